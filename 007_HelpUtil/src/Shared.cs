@@ -1,0 +1,46 @@
+/*
+ * Appends one time-stamped line to a log named after the running process, beside its executable.
+ * Any failure while opening, writing or closing the file is swallowed, so logging never throws.
+ */
+namespace HelpUtil
+{
+   using Microsoft.Win32;
+   using System;
+   using System.IO;
+   using System.Diagnostics;
+   
+   public class Shared
+   {
+      internal static void LogLine(string line)
+      {
+         StreamWriter writer = null;
+         try
+         {
+            string dir = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\";
+
+            string filename = dir + Process.GetCurrentProcess().ProcessName + @".log";
+            writer = new StreamWriter(filename, true);
+            // The hh format is a 12-hour clock with no AM/PM marker, so 14:05:09 is written as
+            // 020509.
+            writer.WriteLine(System.DateTime.Now.ToString("yyyyMMdd") + " "
+                + System.DateTime.Now.ToString("hhmmss") + " " + line);
+         }
+         catch
+         {
+         }
+
+         try
+         {
+            if (writer != null)
+            {
+               writer.Flush();
+               writer.Close();
+               writer = null;
+            }
+         }
+         catch
+         {
+         }
+      }
+   }
+}

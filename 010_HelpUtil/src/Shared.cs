@@ -1,0 +1,30 @@
+/*
+ * Appends one timestamped line to a log file in the executable's folder, named after the process;
+ * every failure is swallowed so logging never stops the caller.
+ */
+using System;
+using System.IO;
+using System.Diagnostics;
+
+namespace HelpUtil {
+	public class Shared {
+		internal static void LogLine(string line) {
+			StreamWriter swLogFile = null;
+			try {
+				string csFilePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\";
+				csFilePath += Process.GetCurrentProcess().ProcessName + ".log";
+				// The true argument opens the file for appending, so lines from earlier runs are
+				// kept.
+				swLogFile = new StreamWriter(csFilePath, true);
+				swLogFile.WriteLine(DateTime.Now.ToString("yyyyMMdd") + " " + DateTime.Now.ToString("HHmmss") + " " + line);
+			} catch {}
+			try {
+				if (null != swLogFile) {
+					swLogFile.Flush();
+					swLogFile.Close();
+					swLogFile = null;
+				}
+			} catch {}
+		}
+	}
+}
