@@ -273,7 +273,7 @@ namespace BridaTix
 				}
 				catch {
 					DTEClass dteClass = (DTEClass)dte;
-					dteWindows = dteClass.Windows;
+					dteWindows = ((DTE)dteClass).Windows;
 				}
 
 				// add our components to the toolbox
@@ -357,6 +357,16 @@ namespace BridaTix
 		/// Checks up to three times over about four seconds, so a devenv process that is still
 		/// exiting gets time to end before the user is asked.
 		/// </summary>
+		/// <summary>
+		/// The console programs' opening text: what TbxForm shows in its caption and labels.
+		/// </summary>
+		internal static void ShowInfo(String ide)
+		{
+			Console.WriteLine(ide + " Toolbox Installation");
+			Console.WriteLine("This process may trigger a Help System Update. If so, it may take a minute or so. Please allow this process to complete.");
+			Console.WriteLine("Loading DTE...");
+		}
+
 		internal static DialogResult CheckProcess()
 		{
 			if (DevEnvRunning()) {
@@ -441,6 +451,15 @@ namespace BridaTix
 				return modifier;
 			else
 				return "";
+		}
+
+		/// <summary>
+		/// The console programs' form of TbxForm's choice: no assembly installs all products, one
+		/// assembly is taken with install off.
+		/// </summary>
+		internal static StringCollection GetAssemblyPaths(String assembly)
+		{
+			return assembly == String.Empty ? GetAssemblyPaths("All", true) : GetAssemblyPaths(assembly, false);
 		}
 
 		/// <summary>

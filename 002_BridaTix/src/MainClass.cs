@@ -79,7 +79,7 @@ namespace BridaTix
 			// exit.
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
-			Thread.Sleep(5000);
+			System.Threading.Thread.Sleep(5000);
 		}
 
 		private static void AddToolBoxItems(string assemblyPath, DTE dte)
@@ -97,7 +97,7 @@ namespace BridaTix
 			catch
 			{
 				DTEClass dte2 = (DTEClass)dte;
-				windows = dte2.Windows;
+				windows = ((DTE)dte2).Windows;
 			}
 			try
 			{

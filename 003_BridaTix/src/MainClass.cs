@@ -92,7 +92,7 @@ namespace BridaTix
 
 			EnvDTE.Windows wdws;
 			try { wdws = dte.Windows; }
-			catch { EnvDTE.DTEClass dteclass = (EnvDTE.DTEClass)dte; wdws = dteclass.Windows; }
+			catch { EnvDTE.DTEClass dteclass = (EnvDTE.DTEClass)dte; wdws = ((EnvDTE.DTE)dteclass).Windows; }
 
 			try
 			{
