@@ -382,7 +382,7 @@ namespace EllaRix
             cmdMerge.Enabled = false;
    
 			// Built from the program's own folder, so the helper must sit next to the executable.
-			string h2regPath = Application.StartupPath + @"\h2reg.exe";
+			string h2regPath = Path.Combine(Application.StartupPath, "h2reg.exe");
             
             // checking devenv.exe being run ... apparently it cannot be run during help merge 
 
@@ -446,7 +446,7 @@ namespace EllaRix
 			// with no arguments.
 			foreach (string sIde in Ides)
 			{
-				string helputilPath = Application.StartupPath + @"\helputil";
+				string helputilPath = Path.Combine(Application.StartupPath, "helputil");
 				// The version string picks the suffix: "7.0" gives helputil10.exe, "7.1"
 				// helputil11.exe, "8.0" helputil20.exe and "9.0" helputil35.exe.
 				switch (sIde)
@@ -605,7 +605,7 @@ namespace EllaRix
 			{
                 // Rebuilt for each version so the previous iteration's suffix or empty value does
                 // not carry over.
-                toolboxPath = Application.StartupPath + @"\BridaTix";
+                toolboxPath = Path.Combine(Application.StartupPath, "BridaTix");
 				switch (sIde)
 				{
 					case ("7.0"):
@@ -667,7 +667,7 @@ namespace EllaRix
 				}
 			}
 
-			string h2regPath = Application.StartupPath + @"\h2reg.exe";
+			string h2regPath = Path.Combine(Application.StartupPath, "h2reg.exe");
 
 			foreach (string sPath in MergePaths)
 			{
@@ -707,7 +707,7 @@ namespace EllaRix
 			// launched again.
 			foreach (string sIde in Ides)
 			{
-				string helputilPath = Application.StartupPath + @"\helputil";
+				string helputilPath = Path.Combine(Application.StartupPath, "helputil");
 				switch (sIde)
 				{
 					case ("7.0"):
