@@ -24,6 +24,8 @@ namespace Security.Tests
             Script("start \"" + Samples + "\" " + Port);
             // The setting that points the downloader at the server, read at its first request.
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
+            // Mono reads the setting once, at a process's first request; other tests may have made one.
+            WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
         }
 
         static void Script(string arguments)

@@ -210,6 +210,15 @@ namespace LiveControls
 			return false;
 		}
 		
+		/// <summary>
+		/// True for the page's ASP.NET validators, which CollectControls gathers apart from the
+		/// other controls.
+		/// </summary>
+		internal static bool IsControlASPValidator(Control control)
+		{
+			return control is BaseValidator;
+		}
+
 		internal static bool ImplementsLiveWebControl(Control control)
 		{
 			String typeName = control.GetType().AssemblyQualifiedName;

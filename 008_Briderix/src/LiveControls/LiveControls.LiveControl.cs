@@ -10,6 +10,7 @@ using System.Web.UI.WebControls;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using Briderix.PowerWEB.Zoom;
+using FileUploadHelpers;
 namespace LiveControls
 {
     internal class LiveControl
@@ -24,7 +25,7 @@ namespace LiveControls
         {
             string l = string.Empty;
                        l = "4213";
-            return (k.StartsWith(l) && LicenseKeyChecker.ja(k));
+            return (k.StartsWith(l) && KeyValidator.IsKeyValid(k));
         }
         #endregion
 
@@ -78,7 +79,7 @@ namespace LiveControls
         internal LiveControl(ILiveControl k, StateBag l, EventHandlerList m, HttpContext n, string o, bool p)
         {
             if (o != null && !isLicensed){isLicensed = IsLicensedKey(o);}
-            p = PageHelper.jb;
+            p = PostBackHelpers.debugEnabled;
             if (!isLicensed && !p){ValidateControlLicense((Control)k);}
 
             if (LicenseManager.UsageMode == LicenseUsageMode.Designtime)
@@ -163,7 +164,7 @@ namespace LiveControls
         {
             page = ((Control)control).Page;
 
-            if (!ClientScriptHelper.ir((Control)control, PageHelper.EventValidation2005Key))
+            if (!ClientScriptHelper.IsStartupScriptRegistered((Control)control, PostBackHelpers.EventValidation2005Key))
             {
                 try
                 {
@@ -180,7 +181,7 @@ namespace LiveControls
                 catch
                 {
                 }
-                ClientScriptHelper.ir((Control)control, PageHelper.EventValidation2005Key, "");
+                ClientScriptHelper.RegisterStartupScriptBlock((Control)control, PostBackHelpers.EventValidation2005Key, "");
 
             }
 
@@ -190,21 +191,21 @@ namespace LiveControls
                 {
                     if (BrowserType == BrowserType.NotSet)
                     {
-                        if (page.Request[PageHelper.BrowserTypeKey] == null)
+                        if (page.Request[PostBackHelpers.BrowserTypeKey] == null)
                             DetectBrowser();
                         else
                         {
-                            BrowserType = (BrowserType)Enum.Parse(typeof(BrowserType), page.Request[PageHelper.BrowserTypeKey], true);
+                            BrowserType = (BrowserType)Enum.Parse(typeof(BrowserType), page.Request[PostBackHelpers.BrowserTypeKey], true);
                         }
                     }
 
 
-                    if (page.Request[PageHelper.CallbackTypeKey] != null)
-                        CallbackType = (CallbackType)Enum.Parse(typeof(CallbackType), page.Request[PageHelper.CallbackTypeKey], true);
+                    if (page.Request[PostBackHelpers.CallbackTypeKey] != null)
+                        CallbackType = (CallbackType)Enum.Parse(typeof(CallbackType), page.Request[PostBackHelpers.CallbackTypeKey], true);
 
                     if (!((Control)control).EnableViewState || !(control is WebControl) || ((Control)control).Page.Session.IsCookieless || !((Control)control).Page.EnableViewState || control.CallbackType == CallbackType.Flash)
                     {
-                        if (page.Request[PageHelper.CallbackKey] == "true")
+                        if (page.Request[PostBackHelpers.CallbackKey] == "true")
                             IsCallback = true;
                     }
                 }
@@ -258,7 +259,7 @@ namespace LiveControls
             if (l == null) 
                 return;
 
-            string m = this.page.Request[PageHelper.NETTargetKey];
+            string m = this.page.Request[PostBackHelpers.NETTargetKey];
             if (m == null) // Wasn't a callback, not our responsibility
                 throw l;
 
@@ -285,7 +286,7 @@ namespace LiveControls
                     {
                         this.WriteErrorPage(n, l);
                     }
-                    if (p.ErrorBehavior == ErrorBehavior.AlertMessage)
+                    if (p.ErrorBehavior == ErrorBehavior.ShowAlert)
                     {
                         n.Page.Response.Clear();
                         string q = "alert(\"" + p.ErrorMessage + "\");";
@@ -311,7 +312,7 @@ namespace LiveControls
                 }
             }
 
-            ArrayList ctrls = PageHelper.je(page, null, true,false,false);
+            ArrayList ctrls = PostBackHelpers.CollectControls(page, null, true,false,false);
             if (ctrls.Count > 0)
             {
                 this.WriteErrorPage(((Control)ctrls[0]), l);
@@ -333,11 +334,11 @@ namespace LiveControls
             string q = "";
             if (detectedCallbackType == CallbackType.IFrame)
             {
-                q = "window.parent.document.write(\"" + PageHelper.je(r, false) + "\");";
+                q = "window.parent.document.write(\"" + PostBackHelpers.EncodeScriptString(r, false) + "\");";
             }
             else
             {
-                q = "document.write(\"" + PageHelper.je(r, false) + "\");";
+                q = "document.write(\"" + PostBackHelpers.EncodeScriptString(r, false) + "\");";
             }
             k.Page.Response.Write(q);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -393,7 +394,7 @@ namespace LiveControls
 
         internal void UpdateCallbackState()
         {
-            if (page.IsPostBack && page.Request[PageHelper.CallbackKey] == "true")
+            if (page.IsPostBack && page.Request[PostBackHelpers.CallbackKey] == "true")
                 IsCallback = true;
         }
 
@@ -420,7 +421,7 @@ namespace LiveControls
                 UpdateCallbackState();
 
             // Process any exceptions from modules (typically Zoom)
-            object l = page.Request[PageHelper.ModuleExceptionKey];
+            object l = page.Request[PostBackHelpers.ModuleExceptionKey];
             if (l != null && l is string)
                 throw new NullReferenceException((string)l);
 
@@ -428,25 +429,25 @@ namespace LiveControls
             if (!IsCallback)
             {
                 
-                if (ClientScriptHelper.it((Control)control, "pwdynamicvalidation") == false)
+                if (ClientScriptHelper.IsClientScriptBlockRegistered((Control)control, "pwdynamicvalidation") == false)
                 {
                     if (control.DynamicValidation)
                     {
                         // This control causes .Net to inject the validation engine scripts into the page
                         System.Web.UI.WebControls.RequiredFieldValidator m = new System.Web.UI.WebControls.RequiredFieldValidator();
                         ((Control)control).Controls.Add(m);
-                        ClientScriptHelper.it((Control)control, "pwdynamicvalidation", "");
+                        ClientScriptHelper.RegisterClientScriptBlock((Control)control, "pwdynamicvalidation", "");
                     }
                 }
-                if (ClientScriptHelper.it((Control)control, "pwScript") == false)
+                if (ClientScriptHelper.IsClientScriptBlockRegistered((Control)control, "pwScript") == false)
                 {
 
                     string n = "";
                     //list of files we emit to the header
                     Version blah = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
-                    n = "<script type=\"text/javascript\">var pwBaseResourcePath = '"+PageHelper.p()+"';</script>";
-                    n += "<script src=\"" + PageHelper.ji("pwz_scripts.js", "pwz_scripts_" + blah + ".js") + "\" type=\"text/javascript\"></script>";
+                    n = "<script type=\"text/javascript\">var pwBaseResourcePath = '"+PostBackHelpers.GetScriptsDirectory()+"';</script>";
+                    n += "<script src=\"" + PostBackHelpers.GetScriptUrl("pwz_scripts.js", "pwz_scripts_" + blah + ".js") + "\" type=\"text/javascript\"></script>";
 
                     string q = "";
                     q = "<script type=\"text/javascript\">//<![CDATA[\r\n";
@@ -465,14 +466,14 @@ namespace LiveControls
 
                     q += "';\r\n";
                     q += "var pwPageBase = '" + fileName + "';\r\n";
-                    q += "var pwEventSrcKey = '" + PageHelper.EventSrcKey + "';\r\n";
-                    q += "var pwEventTargetKey = '" + PageHelper.EventTargetKey + "';\r\n";
-                    q += "var pwEventArgsKey = '" + PageHelper.EventArgsKey + "';\r\n";
-                    q += "var pwCallbackKey = '" + PageHelper.CallbackKey + "';\r\n";
-                    q += "var pwCallbackTypeKey = '" + PageHelper.CallbackTypeKey + "';\r\n";
-                    q += "var pwViewStateKey = '" + PageHelper.ViewStateKey + "';\r\n";
-                    q += "var pwViewStateDelimiter = '" + PageHelper.ViewStateDelimiter + "';\r\n";
-                    q += "var pwCallbackNumberKey = '" + PageHelper.CallbackNumberKey + "'\r\n";
+                    q += "var pwEventSrcKey = '" + PostBackHelpers.EventSrcKey + "';\r\n";
+                    q += "var pwEventTargetKey = '" + PostBackHelpers.EventTargetKey + "';\r\n";
+                    q += "var pwEventArgsKey = '" + PostBackHelpers.EventArgsKey + "';\r\n";
+                    q += "var pwCallbackKey = '" + PostBackHelpers.CallbackKey + "';\r\n";
+                    q += "var pwCallbackTypeKey = '" + PostBackHelpers.CallbackTypeKey + "';\r\n";
+                    q += "var pwViewStateKey = '" + PostBackHelpers.ViewStateKey + "';\r\n";
+                    q += "var pwViewStateDelimiter = '" + PostBackHelpers.ViewStateDelimiter + "';\r\n";
+                    q += "var pwCallbackNumberKey = '" + PostBackHelpers.CallbackNumberKey + "'\r\n";
                     q += "var pwArrGrids = new Array();\r\n";
 
                     // Build arrays of validators and their linked controls and remote source pointers
@@ -500,25 +501,25 @@ namespace LiveControls
                         if ((aga.Length != pageKey.Length) || (pageKey.Length != afx.Length))
                             pageKey = "";
                     }
-                    else if (context.Items[PageHelper.PageKey] != null)
+                    else if (context.Items[PostBackHelpers.PageKey] != null)
                     {
-                        pageKey = (string)context.Items[PageHelper.PageKey];
+                        pageKey = (string)context.Items[PostBackHelpers.PageKey];
                     }
 
                     if (pageKey == "")
                         pageKey = System.Guid.NewGuid().ToString().Replace("-", "");
 
-                    context.Items[PageHelper.PageKey] = pageKey; 
+                    context.Items[PostBackHelpers.PageKey] = pageKey; 
 
                     q += "pwIsInitialized = true;\r\n";
                     q += "//]]></script>";
 
-                    ClientScriptHelper.iu((Control)control, "pwPageKey", pageKey);
-                    ClientScriptHelper.it((Control)control, ("pwScript"), (n+q));
+                    ClientScriptHelper.RegisterHiddenFieldScript((Control)control, "pwPageKey", pageKey);
+                    ClientScriptHelper.RegisterClientScriptBlock((Control)control, ("pwScript"), (n+q));
                     CallbackNumber = -1;
                 }
 
-                if (ClientScriptHelper.it((Control)control,"pwDebugScript") == false)
+                if (ClientScriptHelper.IsClientScriptBlockRegistered((Control)control,"pwDebugScript") == false)
                 {
                     if (control.Debug)
                     {
@@ -526,14 +527,14 @@ namespace LiveControls
                         n += "pwDiagnosticMode = true;\r\n";
                         n += "</script>\r\n";
 
-                        ClientScriptHelper.ir((Control)control, (("pwDebugScript")), n);
+                        ClientScriptHelper.RegisterStartupScriptBlock((Control)control, (("pwDebugScript")), n);
                     }
                 }
             }
             else
             {
                 // Set the viewstate key from this callback so we can compare it to whatever we return
-                string o = page.Request[PageHelper.CallbackNumberKey];
+                string o = page.Request[PostBackHelpers.CallbackNumberKey];
                 if (o != null)
                 {
                     PreviousCallbackNumber = this.CallbackNumber;
@@ -555,7 +556,7 @@ namespace LiveControls
             String output1 = "";
             String output2 = "";
 
-            ArrayList ctrls = PageHelper.je(page, new System.Collections.ArrayList(), true, false, false);
+            ArrayList ctrls = PostBackHelpers.CollectControls(page, new System.Collections.ArrayList(), true, false, false);
             bool found;
             System.Reflection.PropertyInfo pinfo;
             object val;
@@ -635,7 +636,7 @@ namespace LiveControls
             string k = "";
             try
             {
-                System.Reflection.MethodInfo l = PageHelper.pj(page.GetType(), "SaveViewState");
+                System.Reflection.MethodInfo l = PostBackHelpers.FindMethod(page.GetType(), "SaveViewState");
                 if (l != null)
                 {
                     object m = l.Invoke(page, null);
@@ -651,11 +652,11 @@ namespace LiveControls
             string k = "";
             try
             {
-                System.Reflection.MethodInfo l = PageHelper.pj(page.GetType(), "SavePageViewState");
+                System.Reflection.MethodInfo l = PostBackHelpers.FindMethod(page.GetType(), "SavePageViewState");
                 if (l != null)
                 {
                     l.Invoke(page, null);
-                    l = PageHelper.pj(page.GetType(), "OnFormRender");
+                    l = PostBackHelpers.FindMethod(page.GetType(), "OnFormRender");
                     if (l != null)
                     {
                         StringWriter m = new StringWriter();
@@ -664,7 +665,7 @@ namespace LiveControls
                         l.Invoke(page, o);
                         k = m.ToString();
                     }
-                    System.Reflection.FieldInfo p = PageHelper.pk(page.GetType(), "_fOnFormRenderCalled");
+                    System.Reflection.FieldInfo p = PostBackHelpers.FindField(page.GetType(), "_fOnFormRenderCalled");
                     if (p != null)
                     {
                         p.SetValue(page, false);
@@ -677,12 +678,12 @@ namespace LiveControls
                 }
                 else
                 {
-                    l = PageHelper.pj(page.GetType(), "SaveAllState");
+                    l = PostBackHelpers.FindMethod(page.GetType(), "SaveAllState");
                     if (l != null)
                     {
                         l.Invoke(page, null);
                     }
-                    l = PageHelper.pj(page.GetType(), "RenderViewStateFields");
+                    l = PostBackHelpers.FindMethod(page.GetType(), "RenderViewStateFields");
                     if (l != null)
                     {
                         StringWriter q = new StringWriter();
@@ -736,25 +737,25 @@ namespace LiveControls
         {
             Control theControl = (Control)control;
             
-            if (ClientScriptHelper.it((Control)control, PageHelper.PreRenderKey))
+            if (ClientScriptHelper.IsClientScriptBlockRegistered((Control)control, PostBackHelpers.PreRenderKey))
                 return;
-            ClientScriptHelper.it((Control)control, PageHelper.PreRenderKey, " ");
+            ClientScriptHelper.RegisterClientScriptBlock((Control)control, PostBackHelpers.PreRenderKey, " ");
 
             try
             {
                 // Make all controls visible to ensure rendering
                 ArrayList n = new ArrayList();
-                n = PageHelper.je(page,n,true,false,false);
+                n = PostBackHelpers.CollectControls(page,n,true,false,false);
 
                 ArrayList o = new ArrayList();
-                o = PageHelper.je(page, o, false, true, true);
+                o = PostBackHelpers.CollectControls(page, o, false, true, true);
 
 
                 foreach (Control p in n)
                 {
                     if (p is WebControl)
                     {
-                        StateBag q = (StateBag)PageHelper.jh(p, "ViewState");
+                        StateBag q = (StateBag)PostBackHelpers.GetPropertyValue(p, "ViewState");
                         if(q!=null)
                         {
                             q["VisibleHold"] = p.Visible;
@@ -773,11 +774,11 @@ namespace LiveControls
                     {
                         if (p.Visible == true)
                         {
-                            MethodInfo r = PageHelper.pj(p.GetType(), "EnsureChildControls");
+                            MethodInfo r = PostBackHelpers.FindMethod(p.GetType(), "EnsureChildControls");
                             r.Invoke(p, null);
 
 
-                            r = PageHelper.pj(p.GetType(), "OnPreRender");
+                            r = PostBackHelpers.FindMethod(p.GetType(), "OnPreRender");
                             object[] s = { l }; // Event arguments are correct server equivelent of null event args
 
                             //Nothing we can do about exceptions in here right now
@@ -838,11 +839,11 @@ namespace LiveControls
                         script = script.Replace("\\'", "\\\\x27");
                         script = script.Replace("\\\"", "!)@(#*$&%");
                         script = script.Replace("!)@(#*$&%", "\\\"");
-                        script = PageHelper.b(script);
+                        script = PostBackHelpers.StripLineBreaks(script);
                     }
                     if (control.CallbackType == CallbackType.Flash)
                     {
-                        script = PageHelper.b(script);
+                        script = PostBackHelpers.StripLineBreaks(script);
                         script = EncodeSpecialChars(script);
                         script = script.Replace("%\\\"", ("#pwpercentatt#"));
                         script = script.Replace("%;", ("#pwpercentsty#"));
@@ -941,7 +942,7 @@ namespace LiveControls
                     {
                         if (pageControl is System.Web.UI.HtmlControls.HtmlForm)
                         {
-                            HtmlGenericControl browserField = (HtmlGenericControl)pageControl.FindControl(PageHelper.BrowserTypeKey);
+                            HtmlGenericControl browserField = (HtmlGenericControl)pageControl.FindControl(PostBackHelpers.BrowserTypeKey);
                             if (browserField == null)
                             {
                                 if (holder == null)
@@ -950,9 +951,9 @@ namespace LiveControls
                                     holder.Attributes.Add("style", "display:none");
                                 }
                                 browserField = new HtmlGenericControl("input");
-                                browserField.ID = PageHelper.BrowserTypeKey;
+                                browserField.ID = PostBackHelpers.BrowserTypeKey;
                                 browserField.Attributes.Add("type", "hidden");
-                                browserField.Attributes.Add("name", PageHelper.BrowserTypeKey);
+                                browserField.Attributes.Add("name", PostBackHelpers.BrowserTypeKey);
                                 browserField.Attributes.Add("value", this.BrowserType.ToString());
                                 holder.Controls.Add(browserField);
                                 pageControl.Controls.Add(holder);
@@ -981,7 +982,7 @@ namespace LiveControls
         /// <returns>Returns a string of the form: '[clientid],[clientid],[clientid]'</returns>
         private string GetValidatorClientIds()
         {
-            ArrayList ctrls = PageHelper.je(page, new System.Collections.ArrayList(), true, true, true);
+            ArrayList ctrls = PostBackHelpers.CollectControls(page, new System.Collections.ArrayList(), true, true, true);
             string val = "";
             foreach (Control ctrl in ctrls)
             {
@@ -1025,14 +1026,14 @@ namespace LiveControls
         {
             try
             {
-                PageHelper.je(k, l, page);
+                PostBackHelpers.SetPageValue(k, l, page);
             }
             catch { }
         }
 
         internal object ReadPageContextValue(string k)
         {
-            return PageHelper.je(k, page);
+            return PostBackHelpers.GetPageValue(k, page);
         }
 
         #region Script Generation
@@ -1055,7 +1056,7 @@ namespace LiveControls
                         if (ShouldRenderScripts(n))
                         {
                             // Provides the scripts from the Sources aggregated into BufferedScript
-                            string aax = PageHelper.jj(m);
+                            string aax = PostBackHelpers.RenderControlHtml(m);
                             l += ResolveClientScriptFor(aax, m.ClientID);
                         }
                     }
@@ -1073,7 +1074,7 @@ namespace LiveControls
 
         private string GetSharedScript()
         {
-            if (context.Items[PageHelper.SharedScriptWriterKey] == null)
+            if (context.Items[PostBackHelpers.SharedScriptWriterKey] == null)
                 return "";
             return SharedScript.ToString();
         }
@@ -1106,103 +1107,103 @@ namespace LiveControls
         internal void ProcessPostbackEvents()
         {
             HttpRequest k = page.Request;
-            if (k[PageHelper.EventTargetKey] == "GotFocus")
+            if (k[PostBackHelpers.EventTargetKey] == "GotFocus")
             {
                 RaiseGotFocus(new EventArgs());
             }
-            if (k[PageHelper.EventTargetKey] == "LostFocus")
+            if (k[PostBackHelpers.EventTargetKey] == "LostFocus")
             {
                 RaiseLostFocus(new EventArgs());
             }
-            if (k[PageHelper.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(control, "LiveImageButton"))
+            if (k[PostBackHelpers.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(control, "LiveImageButton"))
             {
                 RaiseClick(new EventArgs());
             }
-            if (k[PageHelper.EventTargetKey] == "LocationClick" || ((ControlReflection.TypeNameMatches(control, "LiveButton") || ControlReflection.TypeNameMatches(control, "LiveLinkButton")) && k[PageHelper.EventTargetKey]=="Click"))
+            if (k[PostBackHelpers.EventTargetKey] == "LocationClick" || ((ControlReflection.TypeNameMatches(control, "LiveButton") || ControlReflection.TypeNameMatches(control, "LiveLinkButton")) && k[PostBackHelpers.EventTargetKey]=="Click"))
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseLocationClick(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "ContextMenuChanged")
+            if (k[PostBackHelpers.EventTargetKey] == "ContextMenuChanged")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseContextMenuChanged(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "DoubleClick")
+            if (k[PostBackHelpers.EventTargetKey] == "DoubleClick")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseDoubleClick(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "HelpRequested")
+            if (k[PostBackHelpers.EventTargetKey] == "HelpRequested")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseHelpRequested(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "MouseDown")
+            if (k[PostBackHelpers.EventTargetKey] == "MouseDown")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseMouseDown(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "MouseEnter")
+            if (k[PostBackHelpers.EventTargetKey] == "MouseEnter")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseMouseEnter(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "MouseLeave")
+            if (k[PostBackHelpers.EventTargetKey] == "MouseLeave")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseMouseLeave(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "MouseUp")
+            if (k[PostBackHelpers.EventTargetKey] == "MouseUp")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PageHelper.pf(page.Request[PageHelper.EventArgsKey]);
+                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseMouseUp(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "KeyDown")
+            if (k[PostBackHelpers.EventTargetKey] == "KeyDown")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    KeyEventArgs l = PageHelper.pe(page.Request[PageHelper.EventArgsKey]);
+                    KeyEventArgs l = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseKeyDown(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "KeyPress")
+            if (k[PostBackHelpers.EventTargetKey] == "KeyPress")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    KeyEventArgs l = PageHelper.pe(page.Request[PageHelper.EventArgsKey]);
+                    KeyEventArgs l = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseKeyPress(l);
                 }
             }
-            if (k[PageHelper.EventTargetKey] == "KeyUp")
+            if (k[PostBackHelpers.EventTargetKey] == "KeyUp")
             {
-                if (k[PageHelper.EventArgsKey] != null)
+                if (k[PostBackHelpers.EventArgsKey] != null)
                 {
-                    KeyEventArgs l = PageHelper.pe(page.Request[PageHelper.EventArgsKey]);
+                    KeyEventArgs l = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
                     RaiseKeyUp(l);
                 }
             }
@@ -1435,7 +1436,7 @@ namespace LiveControls
         {
             if (control.IsLive)
             {
-                string k = PageHelper.jj((Control)control);
+                string k = PostBackHelpers.RenderControlHtml((Control)control);
                 k = ResolveClientScript(k);
                 this.SharedScript.Write(k);
             }
@@ -1506,7 +1507,7 @@ namespace LiveControls
 
         internal string ResolveKeyForClient(string k, string l)
         {
-            return PageHelper.jh(k, l);
+            return PostBackHelpers.BuildInnerHtmlScript(k, l);
         }
 
         internal string ResolveClientScript(string k) // Fixes up sources 
@@ -1517,7 +1518,7 @@ namespace LiveControls
 
         internal string ResolveClientScriptFor(string k, string l)
         {
-             return PageHelper.jh(k, l,BrowserType);
+             return PostBackHelpers.BuildOuterHtmlScript(k, l,BrowserType);
         }
 
         internal string BuildBeginCallbackScript(string k, string l)
@@ -1525,8 +1526,8 @@ namespace LiveControls
 
             string m = GetWaitElementClientId();
             string n = ((ILiveCallbackHandler)control).WaitMessage;
-            string o = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.AlertMessage ? ((ILiveCallbackHandler)control).ErrorMessage : "";
-            string p = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.AlertMessage ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
+            string o = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? ((ILiveCallbackHandler)control).ErrorMessage : "";
+            string p = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
             if (control.IsCallback && control.CallbackType == CallbackType.IFrame)
             {
                 return "pwBeginCallback('" + ((Control)control).UniqueID + "', '" + k + "'," + l + ", 'pwInternalCallback', '', " + ((ILiveCallbackHandler)control).Blocking.ToString().ToLower() + ", '" + m + "','" + n + "'," + p + ",'" + o + "'," + UpdateAll.ToString().ToLower() + ")";
@@ -1601,7 +1602,7 @@ namespace LiveControls
             get
             {
                 // First, determine the diagnostic mode from global properties.
-                object k = ReadPageContextValue(PageHelper.DebugKey);
+                object k = ReadPageContextValue(PostBackHelpers.DebugKey);
                 object l = viewState["Debug"];
 
                 // Convert the global property to a local one, if necessary
@@ -1612,7 +1613,7 @@ namespace LiveControls
                 }
                 else if (l != null && k == null)
                 {
-                    StoreInPageContext(PageHelper.DebugKey, l);
+                    StoreInPageContext(PostBackHelpers.DebugKey, l);
                     return (bool)l;
                 }
                 else
@@ -1623,7 +1624,7 @@ namespace LiveControls
             set
             {
                 viewState["Debug"] = value;
-                StoreInPageContext(PageHelper.DebugKey, value);
+                StoreInPageContext(PostBackHelpers.DebugKey, value);
                 WriteDebugMode();
             }
         }
@@ -1637,7 +1638,7 @@ namespace LiveControls
                 if (detectedBrowser != BrowserType.NotSet)
                     return detectedBrowser;
 
-                object k = ReadPageContextValue(PageHelper.BrowserTypeKey);
+                object k = ReadPageContextValue(PostBackHelpers.BrowserTypeKey);
                 if (k == null)
                     return detectedBrowser;
                 detectedBrowser = (BrowserType)k;
@@ -1647,7 +1648,7 @@ namespace LiveControls
             {
                 if (detectedBrowser != value)
                 {
-                    StoreInPageContext(PageHelper.BrowserTypeKey, value);
+                    StoreInPageContext(PostBackHelpers.BrowserTypeKey, value);
                     detectedBrowser = value; 
                 }
             }
@@ -1659,7 +1660,7 @@ namespace LiveControls
                 if (detectedCallbackType != CallbackType.AutoDetect)
                     return detectedCallbackType;
 
-                object k = ReadPageContextValue(PageHelper.CallbackTypeKey);
+                object k = ReadPageContextValue(PostBackHelpers.CallbackTypeKey);
                 if (k == null)
                     return detectedCallbackType;
                 detectedCallbackType = (CallbackType)k;
@@ -1669,7 +1670,7 @@ namespace LiveControls
             {
                 if (detectedCallbackType != value)
                 {
-                    StoreInPageContext(PageHelper.CallbackTypeKey, value);
+                    StoreInPageContext(PostBackHelpers.CallbackTypeKey, value);
                     detectedCallbackType = value;
                 }
             }
@@ -1943,11 +1944,11 @@ namespace LiveControls
                 if (context == null)
                     return null;
 
-                object sw = context.Items[PageHelper.SharedScriptWriterKey];
+                object sw = context.Items[PostBackHelpers.SharedScriptWriterKey];
                 if(sw == null)
                 {
                     sw = new System.IO.StringWriter();
-                    context.Items[PageHelper.SharedScriptWriterKey] = sw;
+                    context.Items[PostBackHelpers.SharedScriptWriterKey] = sw;
                 }
                 
                 return (System.IO.StringWriter)sw;
@@ -2184,10 +2185,10 @@ namespace LiveControls
             {
                 StringWriter l = new StringWriter();
                 HtmlTextWriter m = new HtmlTextWriter(l);
-                HtmlForm n = (HtmlForm)PageHelper.je((Control)control, new HtmlForm().GetType());
+                HtmlForm n = (HtmlForm)PostBackHelpers.FindAncestorByType((Control)control, new HtmlForm().GetType());
                 n.RenderControl(m);
-                string o = PageHelper.je(l.ToString(), false);
-                o = PageHelper.je(o, ((Control)(WebControl)control).ClientID);
+                string o = PostBackHelpers.EncodeScriptString(l.ToString(), false);
+                o = PostBackHelpers.ExtractElementHtml(o, ((Control)(WebControl)control).ClientID);
                 o = o.Replace("\\'", "%%%%%");
                 o = o.Replace("'", "\\'");
                 o = o.Replace("%%%%%", "\\'");
@@ -2222,7 +2223,7 @@ namespace LiveControls
         {
             if (!control.IsCallback)
                 return;
-            currentWriter.Write(control.GetScriptObjectReference() + ".className = '" + PageHelper.je(((WebControl)control).CssClass, true) + "';");
+            currentWriter.Write(control.GetScriptObjectReference() + ".className = '" + PostBackHelpers.EncodeScriptString(((WebControl)control).CssClass, true) + "';");
         }
 
 
@@ -2297,7 +2298,7 @@ namespace LiveControls
         {
             if (!control.IsCallback)
                 return;
-            currentWriter.Write(control.GetScriptObjectReference() + ".title = '" + PageHelper.je(((WebControl)control).ToolTip, true) + "';");
+            currentWriter.Write(control.GetScriptObjectReference() + ".title = '" + PostBackHelpers.EncodeScriptString(((WebControl)control).ToolTip, true) + "';");
         }
 
         internal void WriteTop()
@@ -2317,7 +2318,7 @@ namespace LiveControls
         {
             if (!control.IsCallback)
                 return;
-            currentWriter.Write(control.GetScriptObjectReference() + ".accesskey = '" + PageHelper.je(((WebControl)control).AccessKey, true) + "';");
+            currentWriter.Write(control.GetScriptObjectReference() + ".accesskey = '" + PostBackHelpers.EncodeScriptString(((WebControl)control).AccessKey, true) + "';");
         }
 
 
@@ -2491,17 +2492,17 @@ namespace LiveControls
         {
             if (StyleControlID == "")
                 StyleControlID = ((Control)control).ClientID;
-            return PageHelper.c(StyleControlID);
+            return PostBackHelpers.GetObjectStyleReference(StyleControlID);
         }
         internal string GetScriptReference(string k)
         {
-            return PageHelper.B(k);
+            return PostBackHelpers.GetObjectReference(k);
         }
         internal string GetStyleReference()
         {
             if (StyleControlID == "")
                 StyleControlID = ((Control)control).ClientID;
-            return PageHelper.B(StyleControlID);
+            return PostBackHelpers.GetObjectReference(StyleControlID);
         }
         internal bool HasCallbackNumberChanged()
         {
@@ -2510,11 +2511,11 @@ namespace LiveControls
         internal bool IsEventTargetingThis()
         {
             Control k = (Control)control;
-            if (page.Request[PageHelper.EventSrcKey] == k.UniqueID)
+            if (page.Request[PostBackHelpers.EventSrcKey] == k.UniqueID)
             {
                 return true;
             }
-            else if (page.Request[PageHelper.NETTargetKey] == k.UniqueID)
+            else if (page.Request[PostBackHelpers.NETTargetKey] == k.UniqueID)
             {
                 return true;
             }

@@ -89,7 +89,7 @@ namespace LiveControls
 			if((2 & GetMarkedBits(control.ControlStyle)) != 0)
 			{
 				
-				script+=((Briderix.PowerWEB.Zoom.ILiveControl)control).GetScriptObjectReference()+".className='"+PageHelper.je(control.ControlStyle.CssClass,false)+"';";
+				script+=((Briderix.PowerWEB.Zoom.ILiveControl)control).GetScriptObjectReference()+".className='"+PostBackHelpers.EncodeScriptString(control.ControlStyle.CssClass,false)+"';";
 			}
 			if(control is HyperLink)
 			{

@@ -159,7 +159,7 @@ namespace LiveControls
         internal string ThumbnailPath
         {
             // Every SaveThumbnail call overwrites the file at this path.
-            get { return defDir.FullName + "\\thumb" + Extension; }
+            get { return Path.Combine(defDir.FullName, "thumb" + Extension); }
         }
         /// <summary>
         /// Destination path for generated stubs for the current tile source.
@@ -168,7 +168,7 @@ namespace LiveControls
         {
             // One stub file serves every tile of this generator; GetStubImage writes it once and
             // reuses it afterwards.
-            get { return defDir.FullName + "\\stub" + Extension; }
+            get { return Path.Combine(defDir.FullName, "stub" + Extension); }
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace LiveControls
             
             // if we can't pull out the source from the cache, otherwise source for resampling
             if (source == null)
-                source = PageHelper.pb(defFile.FullName);
+                source = PostBackHelpers.LoadBitmap(defFile.FullName);
 
             // Height comes before width in the parameters, and the source is stretched to exactly
             // this size without keeping its aspect ratio, e.g. (100, 200) gives an image 200 wide
@@ -227,7 +227,7 @@ namespace LiveControls
             }
             else
             {
-                return PageHelper.pb(stubPath);
+                return PostBackHelpers.LoadBitmap(stubPath);
             }
             return stub;
         }
@@ -320,7 +320,7 @@ namespace LiveControls
                     // SaveThumbnail reads.
                     if (original == null)
                     {
-                        original = PageHelper.pb(defFile.FullName); // the source image
+                        original = PostBackHelpers.LoadBitmap(defFile.FullName); // the source image
 						CacheBitmap((Bitmap)original, defFile.FullName, defContext, defAssociationTime); // save original image for reuse
                     }
 
@@ -378,7 +378,7 @@ namespace LiveControls
 			if (temp != null)
 				return temp;
 			else 
-				return PageHelper.pb(renderPath);
+				return PostBackHelpers.LoadBitmap(renderPath);
 		}
         /// <summary>
         /// Convert a named font size to a GDI point size.
@@ -638,7 +638,7 @@ namespace LiveControls
             // The name holds only zoom, column, row, tile size, quality and interpolation code,
             // plus the extension of sourcePath; e.g. 50, 2, 3, 100, 75, HighQualityBicubic and
             // ".png" give "050002003100075ch.png".
-            string tilePath = destDir + "\\" + BuildTileCode(sourcePath, zoom, column, row, tileSize, interpolation, quality);
+            string tilePath = Path.Combine(destDir, BuildTileCode(sourcePath, zoom, column, row, tileSize, interpolation, quality));
             Bitmap tile = null;
 
             if (!File.Exists(tilePath))
@@ -646,7 +646,7 @@ namespace LiveControls
                 // The source is loaded from sourcePath only when the tile must be made and the
                 // caller passed no bitmap.
                 if (source == null)
-                    source = PageHelper.pb(sourcePath);
+                    source = PostBackHelpers.LoadBitmap(sourcePath);
 
                 int tileWidth = tileSize;
                 int tileHeight = tileSize;
@@ -667,7 +667,7 @@ namespace LiveControls
             }
 
             // The tile is always loaded back from disk, including one that was just made.
-            return PageHelper.pb(tilePath);
+            return PostBackHelpers.LoadBitmap(tilePath);
         }
 
         internal static Image GetOrCreateTileDefault(Bitmap source, string sourcePath, string destDir, int zoom, int column, int row, InterpolationMode interpolation, int quality, int tileSize)
@@ -747,7 +747,7 @@ namespace LiveControls
         public static string BuildTilePath(string sourceFile, string sourceExtension, string destDir, int x, int imageQuality)
         {
             // used to reference drives and networks in name (\\)
-            if (sourceFile.IndexOf(":") > -1 || sourceFile.StartsWith(@"\\"))
+            if (sourceFile.IndexOf(":") > -1 || sourceFile.StartsWith(@"\\") || sourceFile.StartsWith("/"))
             {
                 // A name containing a drive colon or starting with a UNC prefix is cut down to its
                 // last segment.

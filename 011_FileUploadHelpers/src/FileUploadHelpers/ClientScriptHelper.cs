@@ -28,7 +28,9 @@ namespace FileUploadHelpers {
 		private static MethodInfo registerHiddenFieldMethod = null;
 		private static MethodInfo registerPostBackControlMethod = null;
 		
-		private static bool useScriptManager = true;
+		// Mono's ScriptManager registers nothing when the page has none, where .NET falls back to the page's own
+		// ClientScript; under Mono the page's ClientScript is used directly.
+		private static bool useScriptManager = Type.GetType("Mono.Runtime") == null;
 		
 		private static void Initialize()
 		{

@@ -1146,7 +1146,7 @@ namespace FileUploadHelpers
 		internal static byte[] ReadFileBytes(string path)
 		{
 			MemoryStream ms = ReadFileToMemory(path);
-			return ms.GetBuffer();
+			return ms.ToArray();
 		}
 
 		internal static MemoryStream ReadFileToMemory(string path)

@@ -116,7 +116,7 @@ namespace Briderix.PowerWEB.Zoom
                 return;
             }
             context.Response.Clear();
-            if (context.Request != null && context.Request[PageHelper.CallbackKey] != "true")
+            if (context.Request != null && context.Request[PostBackHelpers.CallbackKey] != "true")
             {
                 context.Response.Redirect(url);
                 return;
@@ -164,16 +164,16 @@ namespace Briderix.PowerWEB.Zoom
                 this.application.Response.End();
                 return;
             }
-            this.application.Response.Filter = new ViewStateCacheFilter(this.application.Response.Filter, this.application);
+            this.application.Response.Filter = new ViewStateFilterStream(this.application.Response.Filter, this.application);
 
             /// Check QueryString for page key
             /// Try to retrieve corresponding view state for this page using key        
-            string viewStateCacheEnabled = ConfigurationSettings.AppSettings[PageHelper.ViewStateCacheEnabledKey];
+            string viewStateCacheEnabled = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheEnabledKey];
             if (viewStateCacheEnabled != null && String.Compare(viewStateCacheEnabled, "false", true) == 0)
             {
                 return;
             }
-            string viewStateCacheType = ConfigurationSettings.AppSettings[PageHelper.ViewStateCacheTypeKey];
+            string viewStateCacheType = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTypeKey];
             if (viewStateCacheType != null && String.Compare(viewStateCacheType, "Disabled", true) == 0)
             {
                 return;
@@ -189,7 +189,7 @@ namespace Briderix.PowerWEB.Zoom
                     throw (new ArgumentException("'" + viewStateCacheType + "' " + ResourceHelper.GetLocalizedString("InvalidViewStateCacheType")));
                 }
             }
-            string viewStateCacheTimeOut = ConfigurationSettings.AppSettings[PageHelper.ViewStateCacheTimeoutKey];
+            string viewStateCacheTimeOut = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTimeoutKey];
             if (viewStateCacheTimeOut != null && viewStateCacheTimeOut != "")
             {
                 this._timeout = int.Parse(viewStateCacheTimeOut);
@@ -197,7 +197,7 @@ namespace Briderix.PowerWEB.Zoom
             string pageKey = null;
             try
             {
-                pageKey = application.Request[PageHelper.PageKey];
+                pageKey = application.Request[PostBackHelpers.PageKey];
             }
             catch { }
             if (pageKey != null)
@@ -211,11 +211,11 @@ namespace Briderix.PowerWEB.Zoom
                 }
                 else
                 {
-                    this.SetContextValue(application.Context, PageHelper.ModuleExceptionKey, ResourceHelper.GetLocalizedString("ViewStateCacheTimeoutException"));
+                    this.SetContextValue(application.Context, PostBackHelpers.ModuleExceptionKey, ResourceHelper.GetLocalizedString("ViewStateCacheTimeoutException"));
                 }
-                this._threadKey = application.Request[PageHelper.PageKey] + "_threadmanagerkey";
+                this._threadKey = application.Request[PostBackHelpers.PageKey] + "_threadmanagerkey";
 
-                string callbackNumber = application.Request[PageHelper.CallbackNumberKey];
+                string callbackNumber = application.Request[PostBackHelpers.CallbackNumberKey];
                 if (callbackNumber != null && callbackNumber != "" && this._viewStateCacheType == ViewStateCacheType.Ordered)
                 {
                     this._callbackNumber = int.Parse(callbackNumber);
@@ -347,7 +347,7 @@ namespace Briderix.PowerWEB.Zoom
                             InterpolationMode resizekind = TileGenerator.ParseInterpolationMode(filename.Substring(15, 2));
                             string saveAs = filename.Substring(17, 4);
 
-                            string originalImageRes = TileGenerator.BuildTilePath(directory + @"\" + res, saveAs, directory, tilewidth, compression);
+                            string originalImageRes = TileGenerator.BuildTilePath(Path.Combine(directory, res), saveAs, directory, tilewidth, compression);
                             TileGenerator.GetImageFormat(file.Extension);
                             bool finished = false;
                             int waitTimeout = 50;
@@ -360,7 +360,7 @@ namespace Briderix.PowerWEB.Zoom
                                     Bitmap originalImage = TileGenerator.GetCachedBitmap(originalImageRes, hc);
                                     if (originalImage == null)
                                     {
-                                        originalImage = PageHelper.LoadImageFromCache(originalImageRes);
+                                        originalImage = PostBackHelpers.LoadBitmap(originalImageRes);
                                         if (originalImage != null)
                                         {
                                             TileGenerator.CacheBitmap(originalImage, originalImageRes, hc, (int)compQuality);
@@ -382,7 +382,7 @@ namespace Briderix.PowerWEB.Zoom
                             }
                             try
                             {
-                                byte[] output = PageHelper.LoadTileImageFromCache(filepath);
+                                byte[] output = PostBackHelpers.ReadFileBytes(filepath);
                                 hc.Response.OutputStream.Write(output, 0, output.Length);
                                 break;
                             }
@@ -688,7 +688,7 @@ namespace LiveControls
         internal static CallbackGate GetOrCreate(string i)
         {
             int cacheTimeout = 20;
-            string strTimeout = System.Configuration.ConfigurationSettings.AppSettings[PageHelper.ViewStateCacheTimeoutKey];
+            string strTimeout = System.Configuration.ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTimeoutKey];
             if (strTimeout != null && strTimeout != "")
             {
                 cacheTimeout = int.Parse(strTimeout);

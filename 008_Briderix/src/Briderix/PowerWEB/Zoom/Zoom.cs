@@ -16,6 +16,7 @@ using Microsoft.Win32;
 
 using Briderix.PowerWEB.Installer;
 using LiveControls;
+using FileUploadHelpers;
 
 namespace Briderix.PowerWEB.Zoom
 {
@@ -310,11 +311,11 @@ namespace Briderix.PowerWEB.Zoom
 
 			this.Page.ClientTarget = "uplevel";
 
-			bool isExternScript = PageHelper.GetResourcePath().IndexOf("GetResource.aspx?Res=") == -1;
+			bool isExternScript = PostBackHelpers.GetScriptsDirectory().IndexOf("GetResource.aspx?Res=") == -1;
 
-			ClientScriptHelper.AddStartupScript(this, "zoomres", "<script type=\"text/javascript\">var pwzBaseResourcePath = '" + PageHelper.GetResourcePath() + "';var pwExternScript=" + isExternScript.ToString().ToLower() + ";</script>");
+			ClientScriptHelper.RegisterStartupScriptBlock(this, "zoomres", "<script type=\"text/javascript\">var pwzBaseResourcePath = '" + PostBackHelpers.GetScriptsDirectory() + "';var pwExternScript=" + isExternScript.ToString().ToLower() + ";</script>");
 
-			ClientScriptHelper.AddStartupScript(this, "zoomscript", "<script src=\"" + PageHelper.GetResourceUrl("pwz_zoom.js", "pwz_zoom_" + av + ".js") + "\" type=\"text/javascript\"></script>");
+			ClientScriptHelper.RegisterStartupScriptBlock(this, "zoomscript", "<script src=\"" + PostBackHelpers.GetScriptUrl("pwz_zoom.js", "pwz_zoom_" + av + ".js") + "\" type=\"text/javascript\"></script>");
 			
 			//Font styles for text captions are not honored if the name member of the Font member is set to an empty string.
 			if(Caption != "" && CaptionFont.Name == "") 
@@ -405,11 +406,11 @@ namespace Briderix.PowerWEB.Zoom
 			Point point = Point.Empty;
 			if(ZoomLevel == 0)
 			{
-				point = PageHelper.GetZoomLevelSize(SourceWidth, SourceHeight, ActualZ, (int)this.Width.Value, (int)this.Height.Value);
+				point = PostBackHelpers.FitPointToBounds(SourceWidth, SourceHeight, ActualZ, (int)this.Width.Value, (int)this.Height.Value);
 			}
 			else
 			{
-				point = PageHelper.GetZoomLevelSize(SourceWidth, SourceHeight, ActualZ);
+				point = PostBackHelpers.ScalePoint(SourceWidth, SourceHeight, ActualZ);
 			}
 
 			if(point.X == 0 || point.Y == 0)
@@ -754,9 +755,9 @@ namespace Briderix.PowerWEB.Zoom
 				CreateTilesForCurrentZ();
 			}
 
-			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PageHelper.ZoomXKey + "\" id=\"" + this.ClientID + "_" + PageHelper.ZoomXKey + "\" value=\"" + this.PanX.ToString() + "\"/>");
-			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PageHelper.ZoomYKey + "\" id=\"" + this.ClientID + "_" + PageHelper.ZoomYKey + "\" value=\"" + this.PanY.ToString() + "\"/>");
-			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PageHelper.ZoomZKey + "\" id=\"" + this.ClientID + "_" + PageHelper.ZoomZKey + "\" value=\"" + this.ZoomLevel.ToString() + "\"/>");
+			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomXKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomXKey + "\" value=\"" + this.PanX.ToString() + "\"/>");
+			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomYKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomYKey + "\" value=\"" + this.PanY.ToString() + "\"/>");
+			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomZKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomZKey + "\" value=\"" + this.ZoomLevel.ToString() + "\"/>");
 			base.RenderEndTag(output);
 
 			string js = "<script type=\"text/javascript\">//<![CDATA[ \n";
@@ -814,7 +815,7 @@ namespace Briderix.PowerWEB.Zoom
 			js += "//]]>\n</script>";
 
 			//insert global declaration into start of page
-			ClientScriptHelper.InsertStartupScript(this, this.ClientID + "_InitScript", js);
+			ClientScriptHelper.RegisterStartupScriptBlock(this, this.ClientID + "_InitScript", js);
 		}
 
 		#endregion
@@ -919,7 +920,7 @@ namespace Briderix.PowerWEB.Zoom
 				}
 			}
 
-			js += "pwCreateStyleLink('" + PageHelper.GetResourceUrl("pwZoomStyles.css", "pwZoomStyles.css") + "');";
+			js += "pwCreateStyleLink('" + PostBackHelpers.GetScriptUrl("pwZoomStyles.css", "pwZoomStyles.css") + "');";
 
 			return js;
 		}
@@ -1274,78 +1275,78 @@ namespace Briderix.PowerWEB.Zoom
 
 		void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)
 		{
-			if (this.Page.Request[PageHelper.EventTargetKey] == "ZoomChanged")
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "ZoomChanged")
 				FireZoomChangedEvent(new EventArgs());
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "Tick")
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "Tick")
 				FireTickEvent(new EventArgs());
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "EndPan") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "EndPan") 
 				OnMoveEnd(new EventArgs());
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "EndMoveTo") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "EndMoveTo") 
 				OnMoveToEnd(new EventArgs());
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "ZoomResizePoll") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "ZoomResizePoll") 
 				CheckZoomStatus();
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "MouseEnter") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "MouseEnter") 
 			{
-				LocationEventArgs e = PageHelper.ParseLocationEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				LocationEventArgs e = PostBackHelpers.ParseLocationEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnMouseEnter(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "MouseLeave") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "MouseLeave") 
 			{
-				LocationEventArgs e = PageHelper.ParseLocationEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				LocationEventArgs e = PostBackHelpers.ParseLocationEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnMouseLeave(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "MouseUp") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "MouseUp") 
 			{
-				LocationEventArgs e = PageHelper.ParseLocationEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				LocationEventArgs e = PostBackHelpers.ParseLocationEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnMouseUp(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "MouseDown") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "MouseDown") 
 			{
-				LocationEventArgs e = PageHelper.ParseLocationEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				LocationEventArgs e = PostBackHelpers.ParseLocationEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnMouseDown(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "KeyUp") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "KeyUp") 
 			{
-				KeyEventArgs e = PageHelper.ParseKeyEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				KeyEventArgs e = PostBackHelpers.ParseKeyEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnKeyUp(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "KeyDown") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "KeyDown") 
 			{
-				KeyEventArgs e = PageHelper.ParseKeyEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				KeyEventArgs e = PostBackHelpers.ParseKeyEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnKeyDown(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "KeyPress") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "KeyPress") 
 			{
-				KeyEventArgs e = PageHelper.ParseKeyEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				KeyEventArgs e = PostBackHelpers.ParseKeyEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				OnKeyPress(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "OnFocus") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "OnFocus") 
 			{
 				EventArgs e = new EventArgs();
 				OnGotFocus(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "OnFocusOut") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "OnFocusOut") 
 			{
 				EventArgs e = new EventArgs();
 				OnLostFocus(e);
 			}
 
-			if (this.Page.Request[PageHelper.EventTargetKey] == "LocationClick") 
+			if (this.Page.Request[PostBackHelpers.EventTargetKey] == "LocationClick") 
 			{
-				LocationEventArgs e = PageHelper.ParseLocationEvent(this.Page.Request[PageHelper.EventArgsKey]);
+				LocationEventArgs e = PostBackHelpers.ParseLocationEventArgs(this.Page.Request[PostBackHelpers.EventArgsKey]);
 				RaiseLocationClick(e);
 			}
 
@@ -3869,7 +3870,7 @@ namespace Briderix.PowerWEB.Zoom
 			//save correct extension
 			Extension = TileGenerator.GetFormatExtension(Format);
 
-			System.Drawing.Image bmp = PageHelper.LoadBitmap(fi.FullName);
+			System.Drawing.Image bmp = PostBackHelpers.LoadBitmap(fi.FullName);
 
 			InternalSourceWidth = bmp.Width;
 			InternalSourceHeight = bmp.Height;
@@ -4701,8 +4702,8 @@ namespace Briderix.PowerWEB.Zoom
 
 		private void GetPostbackChanges()
 		{
-			object x = this.Context.Request[this.ID + "_" + PageHelper.ZoomXKey];
-			object y = this.Context.Request[this.ID + "_" + PageHelper.ZoomYKey];
+			object x = this.Context.Request[this.ID + "_" + PostBackHelpers.ZoomXKey];
+			object y = this.Context.Request[this.ID + "_" + PostBackHelpers.ZoomYKey];
 
 			if(x != null)
 			{

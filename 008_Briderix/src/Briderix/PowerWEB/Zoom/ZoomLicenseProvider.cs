@@ -10,7 +10,7 @@ using System.Web.UI.WebControls;
 using LiveControls;
 
 namespace Briderix.PowerWEB.Zoom {
-  internal class ZoomLicenseProvider : LicenseProviderBase {
+  internal class ZoomLicenseProvider : FileUploadHelpers.LicenseProviderBase {
     protected override String ProductName() { return "PowerWEB Zoom for ASP.NET"; }
     protected override String ProductNumber() { return "4210"; }
     protected override Type GetLicenseClassType() { return typeof(ZoomLicenseProvider); }
