@@ -76,8 +76,8 @@ namespace FileUploadHelpers
 
 			// LiveCheckBoxList is tested first and left alone; single check boxes and radio
 			// buttons are styled through an element whose id is the client id plus "_Span".
-			if(ControlTypeChecks.IsOfType(control, "LiveCheckBoxList") == false)
-				if(ControlTypeChecks.IsOfType(control, "LiveCheckBox") || ControlTypeChecks.IsOfType(control, "LiveRadioButton"))
+			if(ControlReflection.TypeNameMatches(control, "LiveCheckBoxList") == false)
+				if(ControlReflection.TypeNameMatches(control, "LiveCheckBox") || ControlReflection.TypeNameMatches(control, "LiveRadioButton"))
 					controlClientID += "_Span";
 
 			// Empty when no bits are tracked, so no pwSetStyleString call is written in that case.
@@ -128,7 +128,8 @@ namespace FileUploadHelpers
 			// the loop walks up from the runtime type until some type declares the field.
 			for(Type type = style.GetType(); type != null; type = type.BaseType)
 			{
-				FieldInfo field = type.GetField("markedBits", BindingFlags.Instance | BindingFlags.NonPublic);
+				// Mono's Style keeps the same bits in stylesTraked.
+				FieldInfo field = type.GetField("markedBits", BindingFlags.Instance | BindingFlags.NonPublic) ?? type.GetField("stylesTraked", BindingFlags.Instance | BindingFlags.NonPublic);
 				if(field != null)
 					return (int)field.GetValue(style);
 			}
@@ -143,7 +144,8 @@ namespace FileUploadHelpers
 		{
 			for(Type type = style.GetType(); type != null; type = type.BaseType)
 			{
-				FieldInfo field = type.GetField("setBits", BindingFlags.Instance | BindingFlags.NonPublic);
+				// Mono's Style keeps the same bits in styles.
+				FieldInfo field = type.GetField("setBits", BindingFlags.Instance | BindingFlags.NonPublic) ?? type.GetField("styles", BindingFlags.Instance | BindingFlags.NonPublic);
 				if(field != null)
 					return (int)field.GetValue(style);
 			}

@@ -64,3 +64,21 @@ internal class UploadLicenseProvider : FileUploadLicenseProvider
 		return "'" + returnValue + "'";
 	}	
 }
+
+
+internal class UploadManagerLicenseProvider : FileUploadLicenseProvider
+{
+	protected override string LicXString()
+	{
+		return "'Briderix.PowerWEB.FileUpload.UploadManager, Briderix.PowerWEB.FileUpload.Trial'";
+	}
+}
+
+
+internal class OpenFileDialogLicenseProvider : FileUploadLicenseProvider
+{
+	protected override string LicXString()
+	{
+		return "'Briderix.PowerWEB.FileUpload.OpenFileDialog, Briderix.PowerWEB.FileUpload.Trial'";
+	}
+}

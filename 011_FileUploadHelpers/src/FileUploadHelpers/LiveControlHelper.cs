@@ -21,7 +21,7 @@ namespace FileUploadHelpers
          System.ComponentModel.LicenseManager.Validate(n.GetType() );
       }
 
-      internal static bool IsValidKey(string n) { return n.StartsWith("4313") && KeyValidator.ju(n); }
+      internal static bool IsValidKey(string n) { return n.StartsWith("4313") && KeyValidator.IsKeyValid(n); }
 
       private Briderix.PowerWEB.FileUpload.ILiveControl liveControl = null;
       private WebControl webControl = null;
@@ -193,7 +193,7 @@ namespace FileUploadHelpers
          if(co is Briderix.PowerWEB.FileUpload.UploadManager) throw new 
          Briderix.PowerWEB.FileUpload.CallbackException(l);
 
-         if(ControlTypeChecks.gg(co)) 
+         if(ControlReflection.ImplementsLiveCallbackHandler(co)) 
          {
             Briderix.PowerWEB.FileUpload.CallbackException bb = null;
             try 
@@ -870,12 +870,12 @@ namespace FileUploadHelpers
       private string BuildLiveControlScripts(ArrayList n) {
          string o = "", p = "";
          foreach(System.Web.UI.Control x in n) {
-            if(ControlTypeChecks.gf(x) && ControlTypeChecks.qy(x) && ControlTypeChecks.gd(x)) {
-               if(ControlTypeChecks.gc(x, "LiveSound")) {
-                  p += ControlTypeChecks.rf(x);
+            if(ControlReflection.ImplementsLiveControl(x) && ControlReflection.GetIsCallback(x) && ControlReflection.GetIsLive(x)) {
+               if(ControlReflection.TypeNameMatches(x, "LiveSound")) {
+                  p += ControlReflection.InvokeGetScript(x);
                }
                else {
-                  o += ControlTypeChecks.rf(x);
+                  o += ControlReflection.InvokeGetScript(x);
                }
             }
          }
@@ -887,9 +887,9 @@ namespace FileUploadHelpers
          System.Web.HttpRequest n = page.Request;
          if(n[PostBackHelpers.EventTargetKey] == "GotFocus") RaiseGotFocus(new System.EventArgs());
          if(n[PostBackHelpers.EventTargetKey] == "LostFocus") RaiseLostFocus(new System.EventArgs());
-         if(n[PostBackHelpers.EventTargetKey] == "Click" && !ControlTypeChecks.gc(liveControl, "LiveImageButton")) RaiseClick(new System.EventArgs());
+         if(n[PostBackHelpers.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(liveControl, "LiveImageButton")) RaiseClick(new System.EventArgs());
          if(n[PostBackHelpers.EventTargetKey] == "LocationClick" || (
-            (ControlTypeChecks.gc(liveControl, "LiveButton") || ControlTypeChecks.gc(liveControl, "LiveLinkButton")) && 
+            (ControlReflection.TypeNameMatches(liveControl, "LiveButton") || ControlReflection.TypeNameMatches(liveControl, "LiveLinkButton")) && 
              (n[PostBackHelpers.EventTargetKey] == "Click"))) {
              if(n[PostBackHelpers.EventArgsKey] != null) {
                 Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
@@ -1002,10 +1002,10 @@ namespace FileUploadHelpers
                else
                   n.AddAttribute("onblur", BuildCallbackScript("LostFocus","''"));
 
-            if(events[clickEvent] != null && !ControlTypeChecks.gc(this.liveControl, "LiveImageButton")) 
+            if(events[clickEvent] != null && !ControlReflection.TypeNameMatches(this.liveControl, "LiveImageButton")) 
                n.AddAttribute("onclick", BuildCallbackScript("Click","''"));
 
-            if(events[locationClickEvent] != null && !ControlTypeChecks.gc(this.liveControl, "LiveImageButton")) 
+            if(events[locationClickEvent] != null && !ControlReflection.TypeNameMatches(this.liveControl, "LiveImageButton")) 
                n.AddAttribute("onclick", BuildCallbackScript("LocationClick", "event.clientX + '@' + event.clientY"));
 
             if(events[doubleClickEvent] != null) 

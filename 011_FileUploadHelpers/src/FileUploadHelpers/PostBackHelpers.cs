@@ -787,12 +787,12 @@ namespace FileUploadHelpers
 			{
 				foreach(Control child in Item.Controls)
 				{
-					if(ControlTypeChecks.IsControlASPValidator(child))
+					if(ControlReflection.IsControlASPValidator(child))
 					{
 						if(validators)
 							s.Add(child);
 					}
-					if(ControlTypeChecks.IsControlASPValidator(child) == false)
+					if(ControlReflection.IsControlASPValidator(child) == false)
 					{
 						if(others)
 						{

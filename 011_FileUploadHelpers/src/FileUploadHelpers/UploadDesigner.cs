@@ -511,6 +511,44 @@ namespace Briderix.PowerWEB.FileUpload
 		}
 	}
 }
+namespace FileUploadHelpers
+{
+	/// <summary>
+	/// The upload control's designer; the control also writes its markup when it renders with no
+	/// HTTP context.
+	/// </summary>
+	internal class UploadDesigner : Designers.UploadControlDesigner
+	{
+		public override string GetDesignTimeHtml()
+		{
+			return RenderHtmlUploadMBR((Briderix.PowerWEB.FileUpload.Upload)Component);
+		}
+
+		/// <summary>
+		/// The picker as the page shows it: the text box (when shown) and, beside it, the browse
+		/// button drawn as its ButtonType says.
+		/// </summary>
+		internal static string RenderHtmlUploadMBR(Briderix.PowerWEB.FileUpload.Upload upload)
+		{
+			string left = "0px";
+			string html = "<div style=\"position:relative;width:" + upload.Width + ";height:" + upload.Height + ";\">";
+			if (upload.ShowTextBox)
+			{
+				html += "<input type=\"text\" style=\"position:absolute;top:0px;left:0px;" + PostBackHelpers.BuildStyleCss(upload.TextBoxStyle) + "\" />";
+				left = (upload.Width.Value - upload.ButtonStyle.Width.Value) + "px";
+			}
+			string style = "position:absolute;top:0px;left:" + left + ";" + PostBackHelpers.BuildStyleCss(upload.ButtonStyle);
+			if (upload.ButtonType == Briderix.PowerWEB.FileUpload.ButtonType.ImageButton)
+				html += "<img src=\"" + upload.ButtonImageUrl + "\" style=\"" + style + "\" />";
+			else if (upload.ButtonType == Briderix.PowerWEB.FileUpload.ButtonType.Link)
+				html += "<a href=\"#\" style=\"" + style + "\">" + upload.Text + "</a>";
+			else
+				html += "<input type=\"button\" value=\"" + upload.Text + "\" style=\"" + style + "\" />";
+			return html + "</div>";
+		}
+	}
+}
+
 namespace Designers
 {
 	/// <summary>

@@ -957,7 +957,7 @@ namespace Briderix.PowerWEB.FileUpload
 				lblText.Height = Unit.Empty;
 				lblText.ID = this.ID + "_StatusText";
 
-				if( this.StatusStyle.TextAlign != TextAlign.NotSet )
+				if( this.StatusStyle.TextAlign != HorizontalAlign.NotSet )
 				{
 					// The enum name is lower-cased into CSS, so TextAlign.Right becomes
 					// "text-align: right".
