@@ -1,11 +1,20 @@
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="pw" Namespace="Briderix.PowerWEB.Zoom" Assembly="Briderix.PowerWEB.Zoom" %>
+<script runat="server">
+void Page_Load(object sender, EventArgs e)
+{
+    // Kept in the view state, which the CallbackManager keeps on the server for this page.
+    if (!IsPostBack)
+        Shown.Text = "First shown at " + DateTime.Now.ToString("HH:mm:ss.fff");
+}
+</script>
 <!DOCTYPE html>
 <html>
 <head><title>Zoom</title></head>
 <body>
   <form id="form1" runat="server">
     <pw:Zoom id="Zoom1" runat="server" SourceImage="images/sample.png" Width="480" Height="360" />
+    <p><asp:Label id="Shown" runat="server" /></p>
   </form>
 </body>
 </html>

@@ -530,9 +530,16 @@ namespace EllaRix
         {
             foreach (Process proc in Process.GetProcesses())
             {
-                if (proc.ProcessName == "devenv")
+                // Under Mono the name of a process that ended during the scan can no longer be read.
+                try
                 {
-                    return true;
+                    if (proc.ProcessName == "devenv")
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
             return false;

@@ -388,9 +388,16 @@ namespace BridaTix
 			// Matches the exact, case-sensitive process name with no extension.
 			foreach (System.Diagnostics.Process p in System.Diagnostics.Process.GetProcesses())
 			{
-				if (p.ProcessName == "devenv")
+				// Under Mono the name of a process that ended during the scan can no longer be read.
+				try
 				{
-					return true;
+					if (p.ProcessName == "devenv")
+					{
+						return true;
+					}
+				}
+				catch (InvalidOperationException)
+				{
 				}
 			}
 

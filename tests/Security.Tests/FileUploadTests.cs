@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Web;
@@ -11,51 +10,8 @@ using static Security.Tests.TestEnvironment;
 
 namespace Security.Tests
 {
-    /// <summary>Builds an Upload in an application domain of its own, with or without the site's licences.</summary>
-    public class UploadInADomain : MarshalByRefObject
-    {
-        public string Build(string licenceAssembly)
-        {
-            if (licenceAssembly != null)
-                Assembly.LoadFrom(licenceAssembly);
-            try
-            {
-                new Upload();
-                return "built";
-            }
-            catch (LicenseException e)
-            {
-                return e.Message;
-            }
-        }
-
-        public static string BuildIn(string licenceAssembly)
-        {
-            AppDomain domain = AppDomain.CreateDomain("upload", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                var builder = (UploadInADomain)domain.CreateInstanceAndUnwrap(typeof(UploadInADomain).Assembly.FullName, typeof(UploadInADomain).FullName);
-                return builder.Build(licenceAssembly);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-    }
-
     public class FileUploadTests
     {
-        [Fact]
-        public void AnUploadNeedsTheLicencesThatLcCompiled()
-        {
-            string refused = UploadInADomain.BuildIn(null);
-            Assert.Contains("has not been added to the Project's licenses.licx file", refused);
-            Assert.Contains("Briderix.PowerWEB.FileUpload.Upload, Briderix.PowerWEB.FileUpload.Trial", refused);
-
-            Assert.Equal("built", UploadInADomain.BuildIn(Path.Combine(Root, "site", "bin", "Site.dll")));
-        }
-
         [Fact]
         public void TheUploadPagePostsTheFileWithTheManagersFields()
         {

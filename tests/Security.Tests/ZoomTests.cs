@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Web.UI.Design;
 using System.Xml;
 using Xunit;
@@ -83,6 +84,55 @@ namespace Security.Tests
                 Assert.Equal(new System.Drawing.Size(150, 150), image.Size);
             }
             Assert.Equal(new FileInfo(Path.Combine(tiles, "000001000150060df.jpg")).Length, ExampleSite.Get("PWZoomTiles/sample_png/000001000150060df.jpg").ContentLength);
+        }
+
+        [Fact]
+        public void APostbackThatCarriesOnlyItsPageKeyGetsItsViewStateBack()
+        {
+            string first = ExampleSite.Text("Zoom.aspx");
+            string shown = Regex.Match(first, "id=\"Shown\">([^<]*)").Groups[1].Value;
+            string pageKey = Regex.Match(first, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value;
+
+            var post = (HttpWebRequest)WebRequest.Create(ExampleSite.Url + "Zoom.aspx");
+            post.Method = "POST";
+            post.UserAgent = ExampleSite.Chrome;
+            post.Proxy = null;
+            post.ContentType = "application/x-www-form-urlencoded";
+            using (var body = new StreamWriter(post.GetRequestStream()))
+                body.Write("pwPageKey=" + pageKey + "&__VIEWSTATE=");
+            string again;
+            using (var response = post.GetResponse())
+                again = new StreamReader(response.GetResponseStream()).ReadToEnd();
+
+            Assert.StartsWith("First shown at ", shown);
+            Assert.Contains("id=\"Shown\">" + shown + "<", again);
+        }
+
+        [Fact]
+        public void LoadImageFillsTheTileFolderAndClearTilesEmptiesIt()
+        {
+            Assembly.LoadFrom(LicenceTests.SiteLicences);
+            string app = NewFolder("zoom-app");
+            string image = Path.Combine(NewFolder("image"), "photo.png");
+            File.Copy(Path.Combine(Root, "site", "images", "sample.png"), image);
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", app, "Zoom.aspx", "", new StringWriter()));
+            try
+            {
+                var zoom = new Briderix.PowerWEB.Zoom.Zoom();
+                // Outside an ASP.NET host, MapPath can't find the tile folder; the control keeps it here.
+                typeof(Briderix.PowerWEB.Zoom.Zoom).GetProperty("PhysicalTileDirectory", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(zoom, Path.Combine(app, "PWZoomTiles"));
+                zoom.LoadImage(image);
+                string copy = Path.Combine(app, "PWZoomTiles", "photo_png", "photo.png");
+                Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(copy));
+
+                zoom.ClearTiles();
+                Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(copy)));
+            }
+            finally
+            {
+                System.Web.HttpContext.Current = null;
+            }
         }
 
         /// <summary>A design host's web application service, naming a web folder's web.config.</summary>

@@ -213,6 +213,8 @@ namespace FileUploadHelpers {
                                     // timeout and NotRemovable priority, so the entry is dropped
                                     // only after going unused for that long. Insert replaces any
                                     // older entry under the same key.
+                                    // Mono's cache fails to replace a NotRemovable entry, so the old one goes first.
+                                    application.Context.Cache.Remove(pageKey);
                                     application.Context.Cache.Insert(pageKey, stateString, null, System.DateTime.MaxValue,
                                         TimeSpan.FromMinutes(double.Parse(timeOut)), CacheItemPriority.NotRemovable, null);
                                 }
@@ -290,6 +292,7 @@ namespace FileUploadHelpers {
                 object externalKey = application.Context.Items[PostBackHelpers.PageKey];
                 if (externalKey != null)
                 {
+                    application.Context.Cache.Remove((string)externalKey);
                     application.Context.Cache.Insert((string)externalKey, viewState, null, DateTime.MaxValue,
                         TimeSpan.FromMinutes(double.Parse(timeOut)), CacheItemPriority.NotRemovable, null);
                     content = content.Replace("var pwUsingServerViewState = false;", "var pwUsingServerViewState = true;");
