@@ -967,7 +967,8 @@ namespace LiveControls
             }
             catch (System.Threading.ThreadAbortException)
             {
-                //Nothing we can do with regard to exceptions here
+                // Response.End's abort ends the page; Mono does not raise it again by itself.
+                throw;
             }
             catch (Exception p)
             {

@@ -213,12 +213,14 @@ namespace FileUploadHelpers
 		}
 		
 		/// <summary>
-		/// True for the page's ASP.NET validators, which CollectControls gathers apart from the
-		/// other controls.
+		/// True for the page's ASP.NET web controls (the validators, buttons and live controls that
+		/// CollectControls gathers under its validators flag); false for HTML controls, literal
+		/// text and other containers, which it gathers as the others. Its callers read the first
+		/// group for validation ids, visibility and each live control's callback script.
 		/// </summary>
 		internal static bool IsControlASPValidator(Control control)
 		{
-			return control is BaseValidator;
+			return control is WebControl;
 		}
 
 		internal static bool ImplementsLiveWebControl(Control control)

@@ -4437,21 +4437,21 @@ namespace Briderix.PowerWEB.Zoom
 		internal void WriteStartTimer()
 		{
 			if(!this.IsCallback) return;
-			BufferedScript.Write("var pwCurTimer = pwzGetPageTimer('" + this.UniqueID + "');");
+			BufferedScript.Write("var pwCurTimer = pwGetPageTimer('" + this.UniqueID + "');");
 			BufferedScript.Write("if(pwCurTimer)pwCurTimer.start();");
 		}
 
 		internal void WriteStopTimer()
 		{
 			if(!this.IsCallback) return;
-			BufferedScript.Write("var pwCurTimer = pwzGetPageTimer('" + this.UniqueID + "');");
+			BufferedScript.Write("var pwCurTimer = pwGetPageTimer('" + this.UniqueID + "');");
 			BufferedScript.Write("if(pwCurTimer)pwCurTimer.stop();");
 		}
 
 		internal void WriteTimerInterval()
 		{
 			if(!this.IsCallback) return;
-			BufferedScript.Write("var pwCurTimer = pwzGetPageTimer('" + this.UniqueID + "');");
+			BufferedScript.Write("var pwCurTimer = pwGetPageTimer('" + this.UniqueID + "');");
 			BufferedScript.Write("if(pwCurTimer)pwCurTimer.interval = " + this.AutoUpdateInterval + ";");
 		}
 
