@@ -105,7 +105,8 @@ function pwZoom(clientID, uniqueID, gridHeight, gridWidth, x, y, bufferRing, sou
 	this.moveHandler = function (dx, dy, ended) { zoom.drag(dx, dy, ended); };
 	this.element.style.position = "relative";
 	this.element.tabIndex = 0;
-	this.reinitGrid(x, y, levelWidth, levelHeight, actualZ, serverZ, bufferRing, gridHeight, gridWidth, showGridlines, sourceImage,
+	// The start script then moves the view to (x, y) with repositionBy.
+	this.reinitGrid(0, 0, levelWidth, levelHeight, actualZ, serverZ, bufferRing, gridHeight, gridWidth, showGridlines, sourceImage,
 		backColor, actualZMinimum, actualZMaximum, sourceWidth, sourceHeight, extension);
 	this.attachEvents();
 }
