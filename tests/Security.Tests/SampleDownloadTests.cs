@@ -17,6 +17,8 @@ namespace Security.Tests
         public readonly string Samples = NewFolder("samples");
         public readonly byte[] Sample = new byte[50000];
 
+        readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+
         public SampleServer()
         {
             new Random(7).NextBytes(Sample);
@@ -34,7 +36,12 @@ namespace Security.Tests
                 p.WaitForExit();
         }
 
-        public void Dispose() => Script("stop " + Port);
+        public void Dispose()
+        {
+            Script("stop " + Port);
+            Environment.SetEnvironmentVariable("http_proxy", null);
+            WebRequest.DefaultWebProxy = proxy;
+        }
     }
 
     /// <summary>The downloader's own download routine against the stand-in server.</summary>

@@ -99,9 +99,10 @@ namespace Security.Tests
             foreach (string name in names)
             {
                 string path = Path.Combine(folder, name);
-                File.WriteAllText(path, "#!/bin/sh\nprintf '%s' \"$(basename \"$0\")\" >> '" + log + "'\n" +
-                    "for a in \"$@\"; do printf ' [%s]' \"$a\" >> '" + log + "'; done\n" +
-                    "echo \" @ $(pwd)\" >> '" + log + "'\n");
+                // One write a run, so that runs at the same time don't mix their lines.
+                File.WriteAllText(path, "#!/bin/sh\nline=$(basename \"$0\")\n" +
+                    "for a in \"$@\"; do line=\"$line [$a]\"; done\n" +
+                    "echo \"$line @ $(pwd)\" >> '" + log + "'\n");
                 Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
             }
             return log;

@@ -74,16 +74,24 @@ namespace Security.Tests
 
             Assert.Contains("new pwZoom('Zoom1','Zoom1',", page);
             Assert.Contains("createThumbnail('Zoom1_obj_thumbnail','PWZoomTiles/sample_png/thumb.jpg", page);
-            Assert.True(File.Exists(Path.Combine(tiles, "000060_sample.jpg")), "the first view");
+            using (var response = ExampleSite.Get("PWZoomTiles/sample_png/000060_sample.jpg"))
+            using (var view = System.Drawing.Image.FromStream(response.GetResponseStream()))
+                Assert.Equal(new System.Drawing.Size(480, 360), view.Size);
 
             // Zoom level 0, column 1, row 0 of 150-pixel tiles at quality 60, made on request.
             using (var tile = ExampleSite.Get("Briderix.PowerWEB.Zoom.GetResource.aspx?Res=PWZoomTiles/sample_png/000001000150060df.jpg&tilesrc=sample.png&bc=CCCCCC&ct=5"))
-            using (var image = System.Drawing.Image.FromStream(tile.GetResponseStream()))
+            using (var image = new System.Drawing.Bitmap(tile.GetResponseStream()))
             {
                 Assert.Equal("image/jpeg", tile.ContentType);
                 Assert.Equal(new System.Drawing.Size(150, 150), image.Size);
+                // Its first pixel is the source's (500, 0) at 30 percent: red 500 / 1600 of the way, no green, the blue square.
+                System.Drawing.Color pixel = image.GetPixel(2, 2);
+                Assert.InRange(pixel.R, 65, 95);
+                Assert.InRange(pixel.G, 0, 20);
+                Assert.InRange(pixel.B, 180, 220);
             }
-            Assert.Equal(new FileInfo(Path.Combine(tiles, "000001000150060df.jpg")).Length, ExampleSite.Get("PWZoomTiles/sample_png/000001000150060df.jpg").ContentLength);
+            using (var saved = ExampleSite.Get("PWZoomTiles/sample_png/000001000150060df.jpg"))
+                Assert.Equal(new FileInfo(Path.Combine(tiles, "000001000150060df.jpg")).Length, saved.ContentLength);
         }
 
         [Fact]
