@@ -49,6 +49,30 @@ namespace Security.Tests
         public void Dispose() => Script("stop 8094");
     }
 
+    /// <summary>A design host's web application service, naming a web folder's web.config.</summary>
+    class WebFolder : ISite, IWebApplication
+    {
+        readonly string config;
+
+        public WebFolder(string folder)
+        {
+            config = Path.Combine(folder, "web.config");
+            // The design host (Visual Studio) has its automation assembly EnvDTE loaded; NuGet's is named envdte.
+            if (!AppDomain.CurrentDomain.GetAssemblies().Any(a => a.FullName.StartsWith("EnvDTE")))
+                AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("EnvDTE"), System.Reflection.Emit.AssemblyBuilderAccess.Run)
+                    .DefineDynamicModule("EnvDTE").DefineType("EnvDTE.DTE", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
+        }
+        public object GetService(Type serviceType) => serviceType == typeof(IWebApplication) ? this : null;
+        public Configuration OpenWebConfiguration(bool isReadOnly) =>
+            ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = config }, ConfigurationUserLevel.None);
+        public IProjectItem RootProjectItem => null;
+        public IProjectItem GetProjectItemFromUrl(string appRelativeUrl) => null;
+        public IComponent Component => null;
+        public IContainer Container => null;
+        public bool DesignMode => true;
+        public string Name { get; set; }
+    }
+
     public class ZoomTests : IClassFixture<ExampleSite>
     {
         [Fact]
@@ -143,31 +167,11 @@ namespace Security.Tests
             }
         }
 
-        /// <summary>A design host's web application service, naming a web folder's web.config.</summary>
-        class WebFolder : ISite, IWebApplication
-        {
-            readonly string config;
-            public WebFolder(string folder) { config = Path.Combine(folder, "web.config"); }
-            public object GetService(Type serviceType) => serviceType == typeof(IWebApplication) ? this : null;
-            public Configuration OpenWebConfiguration(bool isReadOnly) =>
-                ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = config }, ConfigurationUserLevel.None);
-            public IProjectItem RootProjectItem => null;
-            public IProjectItem GetProjectItemFromUrl(string appRelativeUrl) => null;
-            public IComponent Component => null;
-            public IContainer Container => null;
-            public bool DesignMode => true;
-            public string Name { get; set; }
-        }
-
         [Fact]
         public void PlacingAZoomRegistersTheCallbackManagerInTheWebConfig()
         {
             string folder = NewFolder("web");
             File.WriteAllText(Path.Combine(folder, "web.config"), "<?xml version=\"1.0\"?><configuration><system.web><httpModules><add name=\"Other\" type=\"Other.Module, Other\" /></httpModules></system.web></configuration>");
-            // The design host (Visual Studio) has its automation assembly EnvDTE loaded; NuGet's is named envdte.
-            if (!AppDomain.CurrentDomain.GetAssemblies().Any(a => a.FullName.StartsWith("EnvDTE")))
-                AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("EnvDTE"), System.Reflection.Emit.AssemblyBuilderAccess.Run)
-                    .DefineDynamicModule("EnvDTE").DefineType("EnvDTE.DTE", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
             var component = new Component { Site = new WebFolder(folder) };
 
             Type registrar = typeof(Briderix.PowerWEB.Zoom.CallbackManager).Assembly.GetType("Briderix.PowerWEB.Installer.WebConfigRegistrar");

@@ -1,7 +1,13 @@
 /*
  * The record of one upload, as the upload module keeps it; UploadPageWriter turns each of its file
- * entries into the PostedFile that the page's code receives.
+ * entries into the PostedFile that the page's code receives. Records are kept in the application's
+ * cache under the page key and the upload id, so another request of the page finds them.
  */
+using System;
+using System.Collections;
+using System.Web;
+using System.Web.Caching;
+
 namespace Briderix.PowerWEB.FileUpload
 {
 	internal class UploadContext
@@ -17,6 +23,24 @@ namespace Briderix.PowerWEB.FileUpload
 			internal long BytesUploaded;
 			internal string ControlID;
 			internal string ControlClientID;
+		}
+
+		/// <summary>The upload's files, in the order they were received.</summary>
+		internal readonly ArrayList Files = new ArrayList();
+
+		internal static void Store(string pageKey, string uploadId, UploadContext upload)
+		{
+			HttpRuntime.Cache.Insert(Key(pageKey, uploadId), upload, null, Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(20));
+		}
+
+		internal static UploadContext Find(string pageKey, string uploadId)
+		{
+			return (UploadContext)HttpRuntime.Cache[Key(pageKey, uploadId)];
+		}
+
+		private static string Key(string pageKey, string uploadId)
+		{
+			return "pwupload_" + pageKey + "_" + uploadId;
 		}
 	}
 }

@@ -2,18 +2,23 @@
  * The page's upload coordinator, which every Upload and OpenFileDialog on the page finds by walking
  * the page's controls. It holds the settings that all uploads of the page share: how the browser
  * sends files, whether the upload frame is reached over https, and the folder that receives the
- * files, which travels with each upload in EncodedString.
+ * files, which travels with each upload in EncodedString. The upload frame posts back to it when a
+ * file has arrived (InternalUploadComplete): it raises UploadComplete with the PostedFile records
+ * and answers the frame, whose page then calls pwUploadComplete.
  */
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Text;
 using System.Web.UI;
+using FileUploadHelpers;
 
 namespace Briderix.PowerWEB.FileUpload
 {
 	[ToolboxData("<{0}:UploadManager runat=server></{0}:UploadManager>"), LicenseProvider(typeof(UploadManagerLicenseProvider))]
-	public class UploadManager : Control
+	public class UploadManager : Control, IPostBackEventHandler
 	{
+		private PostedFile[] postedFiles = new PostedFile[0];
 		public UploadManager()
 		{
 			LicenseManager.Validate(typeof(UploadManager), this).Dispose();
@@ -62,6 +67,46 @@ namespace Briderix.PowerWEB.FileUpload
 		public string EncodedString
 		{
 			get { return Convert.ToBase64String(Encoding.UTF8.GetBytes(SaveFolder)); }
+		}
+
+		/// <summary>The files of the upload that UploadComplete reports.</summary>
+		public PostedFile[] PostedFiles
+		{
+			get { return postedFiles; }
+		}
+
+		/// <summary>Raised when an upload's files have arrived; PostedFiles lists them.</summary>
+		public event EventHandler UploadComplete;
+
+		/// <summary>
+		/// The client global that every Upload of the page is built with, registered ahead of the
+		/// page's controls so that an Upload placed before the manager finds it.
+		/// </summary>
+		protected override void OnPreRender(EventArgs e)
+		{
+			base.OnPreRender(e);
+			ClientScriptHelper.RegisterClientScriptBlock(this, "pwUploadManager",
+				"<script type=\"text/javascript\">var uploadManager = new pwUploadManager('" + ClientID + "','" + EncodedString + "');</script>");
+		}
+
+		void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)
+		{
+			if (Page.Request[PostBackHelpers.EventTargetKey] != "InternalUploadComplete")
+				return;
+			string uploadId = Page.Request[PostBackHelpers.EventSrcKey];
+			UploadContext upload = UploadContext.Find(Page.Request[PostBackHelpers.PageKey], uploadId);
+			ArrayList files = new ArrayList();
+			if (upload != null)
+				foreach (UploadContext.UploadFileInfo file in upload.Files)
+					files.Add(UploadPageWriter.CreatePostedFile(upload, file));
+			postedFiles = (PostedFile[])files.ToArray(typeof(PostedFile));
+			if (UploadComplete != null)
+				UploadComplete(this, EventArgs.Empty);
+
+			// The frame's answer: its page tells the upload control that the upload is done.
+			Page.Response.Clear();
+			Page.Response.Write("<html><body><script type=\"text/javascript\">window.parent.pwUploadComplete('" + uploadId.Replace("'", "") + "');</script></body></html>");
+			Page.Response.End();
 		}
 	}
 }

@@ -1,0 +1,364 @@
+/*
+ * 011's copy of 008's BaseStreamingModule, under this library's namespace; it reaches the worker
+ * request the way both .NET and Mono allow.
+ */
+using System;
+using System.Web;
+using System.IO;
+using System.Reflection;
+
+namespace Briderix.PowerWEB.FileUpload
+{
+    public abstract class BaseStreamingModule : IHttpModule
+    {
+        protected internal const long ChunkSize = 8192;	//size of the chunks read from the HTTP request
+        protected internal byte[] Boundary;				//multipart boundary of the HTTP request
+        protected internal byte[] PendingData;				//contains the bulk of the HTTP request
+        protected internal byte[] LineBreak = new byte[] { 13, 10 };		//value used to indicate line termination "\r\n"
+        protected internal byte[] HeaderEnd = new byte[] { 13, 10, 13, 10 };//value used to indicate end of HTTP request headers value
+        protected internal long contentLength = 0;		//length of HTTP request body
+        protected internal long bytesReceived = 0;		//length of HTTP request that has been read
+        protected internal long bytesConsumed = 0;	//length of HTTP request that has been processed
+        protected internal long bytesWritten = 0;
+        protected internal MemoryStream CaptureStream;
+        protected internal BinaryWriter CaptureWriter;
+        protected internal HttpWorkerRequest workerRequest;
+        protected internal HttpApplication application;
+        protected internal bool IsComplete;
+        protected internal string StatusText;
+
+        void IHttpModule.Dispose()
+        {
+
+        }
+        void IHttpModule.Init(HttpApplication context)
+        {
+            context.BeginRequest += new EventHandler(context_BeginRequest);
+        }
+        protected virtual void context_BeginRequest(object sender, EventArgs args)
+        {
+            this.application = (HttpApplication)sender;
+            this.CaptureStream = new MemoryStream();
+            this.CaptureWriter = new BinaryWriter(this.CaptureStream);
+            // Mono keeps the worker request in a field; the service lookup works on both runtimes.
+            this.workerRequest = (HttpWorkerRequest)((IServiceProvider)application.Context).GetService(typeof(HttpWorkerRequest));
+        }
+        internal void DumpRequestBody()
+        {
+            this.PendingData = this.workerRequest.GetPreloadedEntityBody();
+
+            this.contentLength = long.Parse(this.workerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength));
+            string contentType = this.workerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentType);
+            this.SetBoundary(contentType);
+
+            if (this.PendingData == null)
+            {
+                this.PendingData = new byte[0];
+                this.bytesReceived = 0;
+            }
+            else
+            {
+                this.bytesReceived = this.PendingData.Length;
+            }
+
+            if (!Directory.Exists(this.application.Server.MapPath("dumps")))
+            {
+                Directory.CreateDirectory(this.application.Server.MapPath("dumps"));
+            }
+
+            FileStream fileStream = new FileStream(this.application.Server.MapPath("dumps/" + Guid.NewGuid().ToString() + ".dump"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+            BinaryWriter writer = new BinaryWriter(fileStream);
+
+            int bufferLength = this.PendingData.Length;
+            int sameCharCount, i;
+            while (this.bytesReceived < this.contentLength)
+            {
+                if (bufferLength > 0)
+                {
+                    writer.Write(this.PendingData, 0, bufferLength);
+                }
+                this.PendingData = new byte[BaseStreamingModule.ChunkSize];
+                bufferLength = this.workerRequest.ReadEntityBody(this.PendingData, (int)BaseStreamingModule.ChunkSize);
+                sameCharCount = 0;
+                for (i = 0; i < bufferLength; i++)
+                {
+                    if (i > 0 && this.PendingData[i] == 0 && this.PendingData[i - 1] == 0)
+                    {
+                        sameCharCount++;
+                        if (sameCharCount > 10)
+                        {
+                            break;
+                        }
+                    }
+                }
+                this.bytesReceived += bufferLength;
+            }
+
+            writer.Close();
+        }
+        protected virtual void ProcessPreloadedData()
+        {
+            this.PendingData = this.workerRequest.GetPreloadedEntityBody();
+
+            this.contentLength = long.Parse(this.workerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength));
+            string contentType = this.workerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentType);
+            this.SetBoundary(contentType);
+
+            if (this.PendingData == null)
+            {
+                this.PendingData = new byte[0];
+                this.bytesReceived = 0;
+                return;
+            }
+            this.bytesReceived = this.PendingData.Length;
+        }
+        protected internal byte[] ExtractPart()
+        {
+            long eolIndex = this.IndexOfBytes(this.PendingData, this.Boundary, 0);
+
+            while (eolIndex == -1)
+            {
+                long available = this.ReadMoreBody();
+                if (available == 0) break;
+                eolIndex = this.IndexOfBytes(this.PendingData, this.Boundary, 0);
+            }
+            if (eolIndex != -1)
+            {
+                byte[] returnBytes = new byte[eolIndex];
+                Array.Copy(this.PendingData, returnBytes, returnBytes.Length);
+                byte[] newBufferToParse = new byte[this.PendingData.Length - eolIndex];
+                Array.Copy(this.PendingData, eolIndex, newBufferToParse, 0, newBufferToParse.Length);
+                this.PendingData = newBufferToParse;
+                return returnBytes;
+            }
+            return null;
+        }
+        protected internal void ConsumeBytes(int bytes)
+        {
+            if (this.PendingData.Length > bytes)
+            {
+                long newlen = 0;
+                newlen = this.PendingData.Length - bytes;
+                byte[] newBuffer = new byte[newlen];
+                System.Buffer.BlockCopy(this.PendingData, bytes, newBuffer, 0, newBuffer.Length);
+                this.PendingData = newBuffer;
+                this.bytesConsumed += bytes;
+            }
+            else
+            {
+                //无法移除这么多数据    
+                this.PendingData = new byte[0];
+            }
+        }
+        protected internal byte[] Concatenate(byte[] a, byte[] b)
+        {
+            if (a == null || a.Length == 0)
+            {
+                return b;
+            }
+            if (b == null || b.Length == 0)
+            {
+                return a;
+            }
+
+            byte[] c = new byte[a.Length + b.Length];
+            System.Buffer.BlockCopy(a, 0, c, 0, a.Length);
+            System.Buffer.BlockCopy(b, 0, c, a.Length, b.Length);
+            return c;
+        }
+        protected internal byte[] ReadUntil(byte[] boundry)
+        {
+            byte[] result = null;
+            long pos = this.IndexOfBytes(this.PendingData, boundry, 0);
+
+            while (pos == -1)
+            {
+                long len = this.ReadMoreBody();
+
+                pos = this.IndexOfBytes(this.PendingData, boundry, 0);
+
+                if (len == 0)
+                {
+                    //end of stream, all data will be kept as file data
+                    if (this.PendingData.Length > 0 && this.CaptureWriter != null)
+                    {
+                        this.CaptureWriter.Write(this.PendingData);
+                    }
+                    break;
+                }
+            }
+
+            if (pos != -1)
+            {
+                result = new byte[pos];
+                this.bytesConsumed += result.Length;
+                Array.Copy(this.PendingData, result, result.Length);
+
+                //存储剩下的数据
+                byte[] remainingData = new byte[this.PendingData.Length - pos];
+                Array.Copy(this.PendingData, pos, remainingData, 0, remainingData.Length);
+                this.PendingData = remainingData;
+            }
+            return result;
+        }
+        protected internal long ReadMoreBody()
+        {
+            //need more data to find which parameter/file it is
+            if (this.bytesReceived < this.contentLength)
+            {
+                long chunkSize = BaseStreamingModule.ChunkSize;
+                long remainder = this.contentLength - this.bytesReceived;
+
+                if (remainder < BaseStreamingModule.ChunkSize)
+                {
+                    chunkSize = remainder;
+                }
+                byte[] buffer = new byte[chunkSize];
+
+                int len = 0;
+                while (this.workerRequest.IsClientConnected())
+                {
+                    len = this.workerRequest.ReadEntityBody(buffer, buffer.Length);
+                    if (len > 0)
+                    {
+                        break;
+                    }
+                }
+
+                if (len > 0)
+                {
+                    byte[] temp = new byte[this.PendingData.Length + len];
+                    if (this.PendingData.Length > 0)
+                    {
+                        Buffer.BlockCopy(this.PendingData, 0, temp, 0, this.PendingData.Length);
+                    }
+                    Buffer.BlockCopy(buffer, 0, temp, this.PendingData.Length, len);
+
+                    this.PendingData = temp;
+                    this.bytesReceived += len;
+                    return len;
+                }
+            }
+            return 0;
+        }
+        protected internal string FindAttributeValue(string line, string token)
+        {
+            return this.FindAttributeValue(System.Text.Encoding.UTF8.GetBytes(line), token);
+        }
+        protected internal string FindAttributeValue(byte[] line, string token)
+        {
+            byte[] searchTerm = System.Text.Encoding.UTF8.GetBytes(token + "=\"");
+            int keyBegin = (int)this.IndexOfBytes(line, searchTerm, 0);
+
+            if (keyBegin == -1)
+            {
+                return null;
+            }
+            keyBegin += searchTerm.Length;
+            int keyEnd = (int)this.IndexOfText(line, "\"", keyBegin);
+
+            string returnValue = System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
+            return returnValue;
+        }
+        protected internal string GetContentType(byte[] line)
+        {
+            int startPos = (int)this.IndexOfText(line, "Content-Type:", 0);
+            if (startPos != -1)
+            {
+                int endPos = (int)this.IndexOfBytes(line, this.LineBreak, startPos);
+                if (endPos == -1)
+                {
+                    endPos = line.Length;
+                }
+                return System.Text.Encoding.UTF8.GetString(line, startPos + 13, endPos - (startPos + 13)).Trim();
+            }
+            return null;
+        }
+        protected internal long IndexOfText(byte[] buffer, string search, long offset)
+        {
+            if (search != null && search.Length > 0)
+            {
+                byte[] searchBytes = System.Text.Encoding.UTF8.GetBytes(search);
+                return IndexOfBytes(buffer, searchBytes, offset);
+            }
+            return -1;
+        }
+        protected internal long IndexOfBytes(byte[] buffer, byte[] search, long offset)
+        {
+            if (buffer.Length == 0 || buffer.Length < search.Length)
+            {
+                return -1;
+            }
+            long offset2 = -1;
+            for (long i = offset; i <= buffer.Length - search.Length; i++)
+            {
+                bool matchFound = true;
+                for (int x = 0; x < search.Length; x++)
+                {
+                    if (search[x] != buffer[i + x])
+                    {
+                        matchFound = false;
+                        break;
+                    }
+                }
+                if (matchFound)
+                {
+                    offset2 = i;
+                    break;
+                }
+            }
+            return offset2;
+        }
+
+        protected internal void ExtractBoundary(byte[] datachunk)
+        {
+            long pos1stLine = this.IndexOfBytes(datachunk, this.LineBreak, (long)0);
+            this.Boundary = new byte[pos1stLine];
+            Array.Copy(datachunk, this.Boundary, this.Boundary.Length);
+        }
+        protected internal void SetBoundary(string content)
+        {
+            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(content);
+            long pos = this.IndexOfText(buffer, "boundary=", (long)0) + (long)9;
+            this.Boundary = new byte[buffer.Length - pos + 2];
+            byte[] tempArray = new byte[2];
+            tempArray[0] = 45;
+            tempArray[1] = 45;
+            Array.Copy(tempArray, 0, this.Boundary, 0, 2);
+            Array.Copy(buffer, (int)pos, this.Boundary, 2, this.Boundary.Length - 2);
+        }
+        protected internal void InjectPreloadedContent()
+        {
+            if (this.workerRequest == null)
+            {
+                return;
+            }
+            byte[] buffer = this.CaptureStream.ToArray();
+
+            BindingFlags bfForFields = BindingFlags.NonPublic | BindingFlags.Instance;
+            Type type = workerRequest.GetType();
+            while (type != null && type.FullName != "System.Web.Hosting.ISAPIWorkerRequest" && type.FullName != "Microsoft.VisualStudio.WebHost.Request")
+            {
+                type = type.BaseType;
+            }
+            if (type == null)
+            {
+                return;
+            }
+            int len = buffer.Length;
+            if (type.FullName == "System.Web.Hosting.ISAPIWorkerRequest")
+            {
+                type.GetField("_contentAvailLength", bfForFields).SetValue(workerRequest, len);
+                type.GetField("_contentTotalLength", bfForFields).SetValue(workerRequest, len);
+                type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
+                type.GetField("_preloadedContentRead", bfForFields).SetValue(workerRequest, true);
+            }
+            else if (type.FullName == "Microsoft.VisualStudio.WebHost.Request")
+            {
+                type.GetField("_contentLength", bfForFields).SetValue(workerRequest, len);
+                type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
+                type.GetField("_preloadedContentLength", bfForFields).SetValue(workerRequest, len);
+            }
+        }
+    }
+}
