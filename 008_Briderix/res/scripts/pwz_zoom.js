@@ -224,12 +224,19 @@ pwZoom.prototype.repositionTo = function (x, y)
 	this.y = Math.round(y);
 	this.container.style.left = this.x + "px";
 	this.container.style.top = this.y + "px";
-	var fx = pwObj(this.clientID + "_pwZoomX"), fy = pwObj(this.clientID + "_pwZoomY"), fz = pwObj(this.clientID + "_pwZoomZ");
-	if (fx) fx.value = this.x;
-	if (fy) fy.value = this.y;
+	this.setPanFields(this.x, this.y);
+	var fz = pwObj(this.clientID + "_pwZoomZ");
 	if (fz) fz.value = this.serverZ;
 	this.updateTiles();
 	this.reposThumbnailFrame();
+};
+
+/* The hidden fields that bring the view's position back to the server with every post. */
+pwZoom.prototype.setPanFields = function (x, y)
+{
+	var fx = pwObj(this.clientID + "_pwZoomX"), fy = pwObj(this.clientID + "_pwZoomY");
+	if (fx) fx.value = x;
+	if (fy) fy.value = y;
 };
 
 pwZoom.prototype.repositionBy = function (dx, dy)
@@ -303,9 +310,7 @@ pwZoom.prototype.zoomTo = function (actualZ, cx, cy)
 	var field = document.forms[0].elements[this.uniqueID];
 	field.value = x + "|" + y + "|" + actualZ;
 	// Later posts (the polls) carry the new position in the pan fields.
-	var fx = pwObj(this.clientID + "_pwZoomX"), fy = pwObj(this.clientID + "_pwZoomY");
-	if (fx) fx.value = x;
-	if (fy) fy.value = y;
+	this.setPanFields(x, y);
 	this.pendingZ = actualZ;
 	this.raise("ZoomChanged", "");
 };
@@ -434,14 +439,21 @@ pwZoom.prototype.destroySliderArrow = function ()
 	this.sliderArrow = null;
 };
 
+/* A skin image in the navigation panel. */
+pwZoom.prototype.addImageWidget = function (name, id, file, width, height, title)
+{
+	var img = document.createElement("img");
+	img.id = id;
+	img.src = this.widgetImage(file);
+	img.style.width = width + "px";
+	img.style.height = height + "px";
+	img.title = title;
+	return this.addWidget(name, img);
+};
+
 pwZoom.prototype.createCompass = function (id, width, height, skin)
 {
-	var zoom = this, compass = document.createElement("img");
-	compass.id = id;
-	compass.src = this.widgetImage(skin + "_4way.gif");
-	compass.style.width = width + "px";
-	compass.style.height = height + "px";
-	compass.title = "Pan";
+	var zoom = this, compass = this.addImageWidget("compass", id, skin + "_4way.gif", width, height, "Pan");
 	compass.onclick = function (e)
 	{
 		var r = compass.getBoundingClientRect();
@@ -451,19 +463,13 @@ pwZoom.prototype.createCompass = function (id, width, height, skin)
 		else
 			zoom.slide(zoom.x, zoom.y - (dy > 0 ? 1 : -1) * zoom.viewHeight() / 2, 30, null);
 	};
-	this.addWidget("compass", compass);
 };
 
 pwZoom.prototype.createMagnifier = function (id, width, height, skin)
 {
-	var zoom = this, magnifier = document.createElement("img");
-	magnifier.id = id;
-	magnifier.src = this.widgetImage(skin + "_magnifierbutton.gif");
-	magnifier.style.width = width + "px";
-	magnifier.style.height = height + "px";
-	magnifier.title = "Magnifier: click the image to zoom in there, shift-click to zoom out";
+	var zoom = this, magnifier = this.addImageWidget("magnifier", id, skin + "_magnifierbutton.gif", width, height,
+		"Magnifier: click the image to zoom in there, shift-click to zoom out");
 	magnifier.onclick = function () { zoom.toggleMagnifier(); };
-	this.addWidget("magnifier", magnifier);
 };
 
 pwZoom.prototype.toggleMagnifier = function ()

@@ -83,11 +83,18 @@ function pwGetUpload(varName)
 	return window[varName];
 }
 
+/* The page's uploads; none before the manager's script has run. */
+function pwUploads()
+{
+	return typeof (uploadManager) == "undefined" ? new Array() : uploadManager.uploads;
+}
+
 function pwUploadOf(uploadId)
 {
-	for (var i = 0; typeof (uploadManager) != "undefined" && i < uploadManager.uploads.length; i++)
-		if (uploadManager.uploads[i].uploadId == uploadId || uploadManager.uploads[i].varName == uploadId)
-			return uploadManager.uploads[i];
+	var uploads = pwUploads();
+	for (var i = 0; i < uploads.length; i++)
+		if (uploads[i].uploadId == uploadId || uploads[i].varName == uploadId)
+			return uploads[i];
 	return null;
 }
 
@@ -115,15 +122,17 @@ function pwIsUploadEnabled(uploadId)
 
 function pwToggleUploadControls(enabled)
 {
-	for (var i = 0; typeof (uploadManager) != "undefined" && i < uploadManager.uploads.length; i++)
-		uploadManager.uploads[i].suppressed = !enabled;
+	var uploads = pwUploads();
+	for (var i = 0; i < uploads.length; i++)
+		uploads[i].suppressed = !enabled;
 }
 
 /* Sends the chosen files one frame after another; true while some are on their way. */
 function pwStartUploads()
 {
-	for (var i = 0; typeof (uploadManager) != "undefined" && i < uploadManager.uploads.length; i++)
-		if (uploadManager.uploads[i].send())
+	var uploads = pwUploads();
+	for (var i = 0; i < uploads.length; i++)
+		if (uploads[i].send())
 			return true;
 	return false;
 }
