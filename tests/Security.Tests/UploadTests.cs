@@ -18,23 +18,7 @@ namespace Security.Tests
         readonly CookieContainer session = new CookieContainer();
         readonly string saveFolder = Path.Combine(Root, "site", "Uploads");
 
-        string Request(string method, string contentType, byte[] body)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(ExampleSite.Url + "Upload.aspx");
-            request.Method = method;
-            request.UserAgent = ExampleSite.Chrome;
-            request.Proxy = null;
-            request.CookieContainer = session;
-            if (body != null)
-            {
-                request.ContentType = contentType;
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(body, 0, body.Length);
-            }
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return reader.ReadToEnd();
-        }
+        string Request(string contentType, byte[] body) => ExampleSite.Text("Upload.aspx", contentType, body, session);
 
         /// <summary>A multipart body of the given fields, then of the files under the given field name.</summary>
         static byte[] Multipart(string boundary, string[][] fields, string fileField, params (string Name, byte[] Data)[] files)
@@ -53,7 +37,7 @@ namespace Security.Tests
             return body.ToArray();
         }
 
-        string PageKey() => Regex.Match(Request("GET", null, null), "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value;
+        string PageKey() => Regex.Match(Request(null, null), "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value;
 
         [Fact]
         public void TwoPostedFilesReachTheSaveFolderAndTheServerEvent()
@@ -71,20 +55,20 @@ namespace Security.Tests
             };
 
             // Both files together are longer than the module's 8 KB chunk.
-            string answer = Request("POST", "multipart/form-data; boundary=" + boundary,
+            string answer = Request("multipart/form-data; boundary=" + boundary,
                 Multipart(boundary, fields, "Upload1_Upload", ("first-upload.bin", first), ("second-upload.bin", second)));
 
             Assert.Contains("window.parent.pwUploadComplete('Upload1');", answer);
             Assert.Equal(first, File.ReadAllBytes(Path.Combine(saveFolder, "first-upload.bin")));
             Assert.Equal(second, File.ReadAllBytes(Path.Combine(saveFolder, "second-upload.bin")));
-            Assert.Contains("Received first-upload.bin (30000 bytes). Received second-upload.bin (20000 bytes).", Request("GET", null, null));
+            Assert.Contains("Received first-upload.bin (30000 bytes). Received second-upload.bin (20000 bytes).", Request(null, null));
         }
 
         [Fact]
         public void AMultipartPostWithoutTheUploadDataIsLeftToAspNet()
         {
             string boundary = "----pwtest" + Guid.NewGuid().ToString("N");
-            string page = Request("POST", "multipart/form-data; boundary=" + boundary,
+            string page = Request("multipart/form-data; boundary=" + boundary,
                 Multipart(boundary, new[] { new[] { "pwPageKey", PageKey() }, new[] { "__VIEWSTATE", "" } }, "Other", ("not-an-upload.bin", new byte[10000])));
 
             Assert.Contains("<form", page);

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Web.UI.Design;
 using System.Xml;
@@ -30,18 +31,27 @@ namespace Security.Tests
                 p.WaitForExit();
         }
 
-        public static HttpWebResponse Get(string path)
+        /// <summary>A request as Chrome makes it; a body is posted with the given content type.</summary>
+        public static HttpWebResponse Get(string path, string contentType = null, byte[] body = null, CookieContainer session = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(Url + path);
             request.UserAgent = Chrome;
             request.Proxy = null;
             request.Timeout = 60000;
+            request.CookieContainer = session;
+            if (body != null)
+            {
+                request.Method = "POST";
+                request.ContentType = contentType;
+                using (Stream stream = request.GetRequestStream())
+                    stream.Write(body, 0, body.Length);
+            }
             return (HttpWebResponse)request.GetResponse();
         }
 
-        public static string Text(string path)
+        public static string Text(string path, string contentType = null, byte[] body = null, CookieContainer session = null)
         {
-            using (var response = Get(path))
+            using (var response = Get(path, contentType, body, session))
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return reader.ReadToEnd();
         }
@@ -125,16 +135,7 @@ namespace Security.Tests
             string shown = Regex.Match(first, "id=\"Shown\">([^<]*)").Groups[1].Value;
             string pageKey = Regex.Match(first, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value;
 
-            var post = (HttpWebRequest)WebRequest.Create(ExampleSite.Url + "Zoom.aspx");
-            post.Method = "POST";
-            post.UserAgent = ExampleSite.Chrome;
-            post.Proxy = null;
-            post.ContentType = "application/x-www-form-urlencoded";
-            using (var body = new StreamWriter(post.GetRequestStream()))
-                body.Write("pwPageKey=" + pageKey + "&__VIEWSTATE=");
-            string again;
-            using (var response = post.GetResponse())
-                again = new StreamReader(response.GetResponseStream()).ReadToEnd();
+            string again = ExampleSite.Text("Zoom.aspx", "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes("pwPageKey=" + pageKey + "&__VIEWSTATE="));
 
             Assert.StartsWith("First shown at ", shown);
             Assert.Contains("id=\"Shown\">" + shown + "<", again);
