@@ -94,6 +94,8 @@ namespace Security.Tests
             browser.WaitFor("!pwManager.busy");
 
             browser.Driver.FindElement(By.Id("Refresh")).Click();
+            // The click returns before the postback's page has replaced this one.
+            browser.WaitFor("document.getElementById('Clicked').textContent != ''");
             Assert.Matches("^Clicked at \\d+, \\d+ of the image$", browser.Driver.FindElement(By.Id("Clicked")).Text);
         }
     }
