@@ -357,16 +357,6 @@ namespace BridaTix
 		/// Checks up to three times over about four seconds, so a devenv process that is still
 		/// exiting gets time to end before the user is asked.
 		/// </summary>
-		/// <summary>
-		/// The console programs' opening text: what TbxForm shows in its caption and labels.
-		/// </summary>
-		internal static void ShowInfo(String ide)
-		{
-			Console.WriteLine(ide + " Toolbox Installation");
-			Console.WriteLine("This process may trigger a Help System Update. If so, it may take a minute or so. Please allow this process to complete.");
-			Console.WriteLine("Loading DTE...");
-		}
-
 		internal static DialogResult CheckProcess()
 		{
 			if (DevEnvRunning()) {
@@ -381,6 +371,16 @@ namespace BridaTix
 				}
 			}
 			return DialogResult.OK;
+		}
+
+		/// <summary>
+		/// The console programs' opening text: what TbxForm shows in its caption and labels.
+		/// </summary>
+		internal static void ShowInfo(String ide)
+		{
+			Console.WriteLine(ide + " Toolbox Installation");
+			Console.WriteLine("This process may trigger a Help System Update. If so, it may take a minute or so. Please allow this process to complete.");
+			Console.WriteLine("Loading DTE...");
 		}
 
 		private static Boolean DevEnvRunning()

@@ -196,6 +196,8 @@ namespace SampleDownload
 						SaveStream.Flush();
 						Application.DoEvents();
 					}
+					else
+						throw new IOException("The connection closed before the whole sample arrived.");
 				}
 				if (QuitTime)
 				{

@@ -23,11 +23,26 @@ namespace Security.Tests
         {
             new Random(7).NextBytes(Sample);
             File.WriteAllBytes(Path.Combine(Samples, "zoom_samples.zip"), Sample);
-            Script("start \"" + Samples + "\" " + Port);
+            Start();
             // The setting that points the downloader at the server, read at its first request.
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
             // Mono reads the setting once, at a process's first request; other tests may have made one.
             WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+        }
+
+        /// <summary>Starts the server, at most the given bytes a second (0: no limit).</summary>
+        public void Start(int rate = 0) => Script("start \"" + Samples + "\" " + Port + " " + rate);
+
+        /// <summary>Stops the server and waits until its port is closed.</summary>
+        public void Stop()
+        {
+            Script("stop " + Port);
+            for (int i = 0; i < 100; i++)
+            {
+                try { new System.Net.Sockets.TcpClient("127.0.0.1", int.Parse(Port)).Close(); }
+                catch (System.Net.Sockets.SocketException) { return; }
+                System.Threading.Thread.Sleep(100);
+            }
         }
 
         static void Script(string arguments)
@@ -38,7 +53,7 @@ namespace Security.Tests
 
         public void Dispose()
         {
-            Script("stop " + Port);
+            Stop();
             Environment.SetEnvironmentVariable("http_proxy", null);
             WebRequest.DefaultWebProxy = proxy;
         }
@@ -93,6 +108,32 @@ namespace Security.Tests
             Set("DownloadedBytes", 20000);
             Set("TotalBytes", (long)server.Sample.Length);
 
+            DoDownload();
+
+            Assert.Equal(server.Sample, File.ReadAllBytes(saved));
+            Assert.Equal("Download Completed.", Status);
+        }
+
+        [Fact]
+        public void AServerThatStopsMidDownloadTakesTheRetryPathAndRetryCompletesTheFile()
+        {
+            server.Stop();
+            server.Start(10000);
+            try
+            {
+                // The sample takes five seconds at this rate; the server stops after one.
+                using (new System.Threading.Timer(_ => server.Stop(), null, 1000, System.Threading.Timeout.Infinite))
+                    Assert.Throws<IOException>(DoDownload);
+                Assert.InRange(new FileInfo(saved).Length, 1, server.Sample.Length - 1);
+            }
+            finally
+            {
+                server.Stop();
+                server.Start();
+            }
+
+            // What the Retry button sets before the next attempt.
+            Set("Retry", true);
             DoDownload();
 
             Assert.Equal(server.Sample, File.ReadAllBytes(saved));

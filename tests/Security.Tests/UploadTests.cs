@@ -37,7 +37,20 @@ namespace Security.Tests
             return body.ToArray();
         }
 
-        string PageKey() => Regex.Match(Request(null, null), "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value;
+        string PageKey() => UploadKeys(Request(null, null)).PageKey;
+
+        /// <summary>The page's key, its manager's settings key and the postback target that its upload frames post to.</summary>
+        static (string PageKey, string SettingsKey, string Manager) UploadKeys(string page) =>
+            (Regex.Match(page, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value,
+             Regex.Match(page, "new pwUploadManager\\('[^']*','(\\w+)'\\)").Groups[1].Value,
+             Regex.Match(page, "managerid=([^&]+)&").Groups[1].Value);
+
+        static string[][] FrameFields((string PageKey, string SettingsKey, string Manager) keys, string upload, string uploadData = null) => new[]
+        {
+            new[] { "pwPageKey", keys.PageKey }, new[] { "__VIEWSTATE", "" }, new[] { "__EVENTTARGET", keys.Manager },
+            new[] { "eventToRaise", "InternalUploadComplete" }, new[] { "pwFileUploadData", uploadData ?? keys.SettingsKey },
+            new[] { keys.Manager, "" }, new[] { "pwEventSrc", upload },
+        };
 
         [Fact]
         public void TwoPostedFilesReachTheSaveFolderAndTheServerEvent()
@@ -47,21 +60,63 @@ namespace Security.Tests
             random.NextBytes(first);
             random.NextBytes(second);
             string boundary = "----pwtest" + Guid.NewGuid().ToString("N");
-            string[][] fields =
-            {
-                new[] { "pwPageKey", PageKey() }, new[] { "__VIEWSTATE", "" }, new[] { "__EVENTTARGET", "Manager" },
-                new[] { "eventToRaise", "InternalUploadComplete" }, new[] { "pwFileUploadData", Convert.ToBase64String(Encoding.UTF8.GetBytes("~/Uploads")) },
-                new[] { "Manager", "" }, new[] { "pwEventSrc", "Upload1" },
-            };
 
-            // Both files together are longer than the module's 8 KB chunk.
-            string answer = Request("multipart/form-data; boundary=" + boundary,
-                Multipart(boundary, fields, "Upload1_Upload", ("first-upload.bin", first), ("second-upload.bin", second)));
+            // Both files together are longer than the module's 8 KB chunk; a part with no file name is no file.
+            string answer = Request("multipart/form-data; boundary=" + boundary, Multipart(boundary, FrameFields(UploadKeys(Request(null, null)), "Upload1"),
+                "Upload1_Upload", ("first-upload.bin", first), ("", new byte[0]), ("second-upload.bin", second)));
 
             Assert.Contains("window.parent.pwUploadComplete('Upload1');", answer);
             Assert.Equal(first, File.ReadAllBytes(Path.Combine(saveFolder, "first-upload.bin")));
             Assert.Equal(second, File.ReadAllBytes(Path.Combine(saveFolder, "second-upload.bin")));
-            Assert.Contains("Received first-upload.bin (30000 bytes). Received second-upload.bin (20000 bytes).", Request(null, null));
+            string listed = Request(null, null);
+            Assert.Contains("Received first-upload.bin (30000 bytes). Received second-upload.bin (20000 bytes).", listed);
+            Assert.DoesNotContain("(0 bytes)", listed);
+        }
+
+        [Fact]
+        public void APostThatNamesItsOwnFolderSavesNothing()
+        {
+            string probe = "probe-" + Guid.NewGuid().ToString("N") + ".aspx";
+            string boundary = "----pwtest" + Guid.NewGuid().ToString("N");
+            // The site's root folder as the settings were once sent: in the clear, base64-encoded.
+            string[][] fields = FrameFields(UploadKeys(Request(null, null)), "Upload1", Convert.ToBase64String(Encoding.UTF8.GetBytes("~/")));
+
+            Request("multipart/form-data; boundary=" + boundary, Multipart(boundary, fields, "Upload1_Upload", (probe, Encoding.ASCII.GetBytes("<%= 1 + 1 %>"))));
+
+            Assert.False(File.Exists(Path.Combine(Root, "site", probe)));
+            Assert.False(File.Exists(Path.Combine(saveFolder, probe)));
+        }
+
+        [Fact]
+        public void AnUploadInsideAUserControlCompletesAndRaisesUploadComplete()
+        {
+            string site = Path.Combine(Root, "site"), name = "UploadBox" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(site, name + ".ascx"), "<%@ Control Language=\"C#\" %>\n" +
+                "<%@ Register TagPrefix=\"pw\" Namespace=\"Briderix.PowerWEB.FileUpload\" Assembly=\"Briderix.PowerWEB.FileUpload.Trial\" %>\n" +
+                "<script runat=\"server\">void Manager_UploadComplete(object sender, EventArgs e) { Response.AppendHeader(\"X-Upload-Complete\", Manager.PostedFiles[0].FileName); }</script>\n" +
+                "<pw:UploadManager id=\"Manager\" runat=\"server\" SaveFolder=\"~/Uploads\" OnUploadComplete=\"Manager_UploadComplete\" /><pw:Upload id=\"Upload1\" runat=\"server\" />\n");
+            File.WriteAllText(Path.Combine(site, name + ".aspx"), "<%@ Page Language=\"C#\" %>\n<%@ Register TagPrefix=\"uc\" TagName=\"Box\" Src=\"" + name + ".ascx\" %>\n" +
+                "<html><body><form id=\"form1\" runat=\"server\"><uc:Box id=\"Box\" runat=\"server\" /></form></body></html>\n");
+            try
+            {
+                var keys = UploadKeys(ExampleSite.Text(name + ".aspx", session: session));
+                Assert.Equal("Box$Manager", keys.Manager);
+                string boundary = "----pwtest" + Guid.NewGuid().ToString("N");
+
+                using (var response = ExampleSite.Get(name + ".aspx", "multipart/form-data; boundary=" + boundary,
+                    Multipart(boundary, FrameFields(keys, "Box_Upload1"), "Box_Upload1_Upload", ("in-a-user-control.bin", new byte[100])), session))
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    Assert.Equal("in-a-user-control.bin", response.Headers["X-Upload-Complete"]);
+                    Assert.Contains("window.parent.pwUploadComplete('Box_Upload1');", reader.ReadToEnd());
+                }
+                Assert.True(File.Exists(Path.Combine(saveFolder, "in-a-user-control.bin")));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(site, name + ".ascx"));
+                File.Delete(Path.Combine(site, name + ".aspx"));
+            }
         }
 
         [Fact]

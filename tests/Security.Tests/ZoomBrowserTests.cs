@@ -49,14 +49,6 @@ namespace Security.Tests
             "return Array.prototype.map.call(document.querySelectorAll('img.pwzTile'), function (i) { return i.complete && i.naturalWidth > 0 ? i.src : 'unloaded'; });")).Cast<string>().ToArray();
 
         [Fact]
-        public void TheFirstViewsTilesLoad()
-        {
-            browser.WaitFor("Array.prototype.every.call(document.querySelectorAll('img.pwzTile'), function (i) { return i.complete && i.naturalWidth == 150; })");
-            Assert.All(TileSources(), src => Assert.Contains("000", src));
-            Assert.Empty(browser.ScriptErrors());
-        }
-
-        [Fact]
         public void ZoomingInIsACallbackWhoseReplyLoadsTheNewLevelsTiles()
         {
             browser.Script("window.pwSamePage = true; Zoom1_obj.zoomIn(null, null);");

@@ -147,8 +147,6 @@ function pwBeginCallback(uniqueID, eventName, eventArgs, callback, context, bloc
 /* Runs the script of a callback's reply at the page's top level. */
 function pwInternalCallback(script)
 {
-	if (pwDiagnosticMode)
-		window.status = script;
 	(0, eval)(script);
 }
 

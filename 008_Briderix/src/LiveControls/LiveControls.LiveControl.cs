@@ -1785,7 +1785,7 @@ namespace LiveControls
         }
 
         /// <summary>
-        /// The action that Live Controls will take in response.  AlertMessage will trigger an (out-of-callback)
+        /// The action that Live Controls will take in response.  ShowAlert will trigger an (out-of-callback)
         /// alert box containing the ErrorMessage.  ShowInBrowser will trigger PWebException details to show
         /// up in the calling browser, Eat will eat and suppress exceptions, Default will cause a downstream default 
         /// behavior to process.
@@ -1807,7 +1807,7 @@ namespace LiveControls
         }
 
         /// <summary>
-        /// If ErrorBehavior is set to AlertMessage, then this is the message that will show up in the AlertBox (Web Server
+        /// If ErrorBehavior is set to ShowAlert, then this is the message that will show up in the AlertBox (Web Server
         /// Controls) or the supplied Window Notifier (Batch 3 Controls).
         /// </summary>
         internal string ErrorMessage

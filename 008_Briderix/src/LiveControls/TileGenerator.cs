@@ -746,11 +746,11 @@ namespace LiveControls
         }
         public static string BuildTilePath(string sourceFile, string sourceExtension, string destDir, int x, int imageQuality)
         {
-            // used to reference drives and networks in name (\\)
+            // used to reference drives, networks (\\) and rooted paths (/) in name
             if (sourceFile.IndexOf(":") > -1 || sourceFile.StartsWith(@"\\") || sourceFile.StartsWith("/"))
             {
-                // A name containing a drive colon or starting with a UNC prefix is cut down to its
-                // last segment.
+                // A name containing a drive colon or starting with a UNC prefix or '/' is cut down
+                // to its last segment.
                 sourceFile = new FileInfo(sourceFile).Name;
             }
             if (!destDir.EndsWith(@"\"))

@@ -1,7 +1,5 @@
 /*
  * 008's copy of 011's ViewStateFilterStream, under this library's namespace and enum types.
- */
-/*
  * Acts as a response filter that keeps a copy of the page's view state in the server cache under a
  * page key. Write only appends to a pending buffer. Flush hands the whole buffer to ProcessOutput,
  * which either passes the bytes through unchanged or decodes them, caches the view state and

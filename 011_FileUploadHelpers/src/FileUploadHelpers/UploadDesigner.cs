@@ -519,11 +519,6 @@ namespace FileUploadHelpers
 	/// </summary>
 	internal class UploadDesigner : Designers.UploadControlDesigner
 	{
-		public override string GetDesignTimeHtml()
-		{
-			return RenderHtmlUploadMBR((Briderix.PowerWEB.FileUpload.Upload)Component);
-		}
-
 		/// <summary>
 		/// The picker as the page shows it: the text box (when shown) and, beside it, the browse
 		/// button drawn as its ButtonType says.

@@ -814,7 +814,7 @@ namespace Briderix.PowerWEB.Zoom
 
 			js += "//]]>\n</script>";
 
-			//insert global declaration into start of page
+			//register the global declarations as a startup script
 			ClientScriptHelper.RegisterStartupScriptBlock(this, this.ClientID + "_InitScript", js);
 		}
 

@@ -43,59 +43,6 @@ namespace Briderix.PowerWEB.FileUpload
             // Mono keeps the worker request in a field; the service lookup works on both runtimes.
             this.workerRequest = (HttpWorkerRequest)((IServiceProvider)application.Context).GetService(typeof(HttpWorkerRequest));
         }
-        internal void DumpRequestBody()
-        {
-            this.PendingData = this.workerRequest.GetPreloadedEntityBody();
-
-            this.contentLength = long.Parse(this.workerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength));
-            string contentType = this.workerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentType);
-            this.SetBoundary(contentType);
-
-            if (this.PendingData == null)
-            {
-                this.PendingData = new byte[0];
-                this.bytesReceived = 0;
-            }
-            else
-            {
-                this.bytesReceived = this.PendingData.Length;
-            }
-
-            if (!Directory.Exists(this.application.Server.MapPath("dumps")))
-            {
-                Directory.CreateDirectory(this.application.Server.MapPath("dumps"));
-            }
-
-            FileStream fileStream = new FileStream(this.application.Server.MapPath("dumps/" + Guid.NewGuid().ToString() + ".dump"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-            BinaryWriter writer = new BinaryWriter(fileStream);
-
-            int bufferLength = this.PendingData.Length;
-            int sameCharCount, i;
-            while (this.bytesReceived < this.contentLength)
-            {
-                if (bufferLength > 0)
-                {
-                    writer.Write(this.PendingData, 0, bufferLength);
-                }
-                this.PendingData = new byte[BaseStreamingModule.ChunkSize];
-                bufferLength = this.workerRequest.ReadEntityBody(this.PendingData, (int)BaseStreamingModule.ChunkSize);
-                sameCharCount = 0;
-                for (i = 0; i < bufferLength; i++)
-                {
-                    if (i > 0 && this.PendingData[i] == 0 && this.PendingData[i - 1] == 0)
-                    {
-                        sameCharCount++;
-                        if (sameCharCount > 10)
-                        {
-                            break;
-                        }
-                    }
-                }
-                this.bytesReceived += bufferLength;
-            }
-
-            writer.Close();
-        }
         protected virtual void ProcessPreloadedData()
         {
             this.PendingData = this.workerRequest.GetPreloadedEntityBody();

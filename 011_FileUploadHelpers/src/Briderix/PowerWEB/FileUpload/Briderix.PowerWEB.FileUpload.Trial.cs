@@ -918,7 +918,7 @@ public class Upload : WebControl, System.Web.UI.IPostBackEventHandler, ILiveCont
 				r.Trim().Replace(" ", "%20"),
 				this.ID,
 				this.ClientID,
-				this.uploadManager.ClientID,
+				this.uploadManager.UniqueID,
 				this.Text,
 				this.ButtonImageUrl,
 				div2,

@@ -1,7 +1,8 @@
 /*
  * Receives the upload frame's multipart post before the page does: it streams the body part by
- * part, writes each file to a temporary path and then into the save folder that the manager's
- * EncodedString names (the pwFileUploadData field, which comes before the file), keeps the upload
+ * part, writes each file to a temporary path and then into the save folder that the server keeps
+ * under the manager's EncodedString (the pwFileUploadData field, which comes before the file; a key
+ * that the server never gave saves nothing), keeps the upload
  * record (UploadContext) under the page key and upload id, and gives the other fields back to the
  * page as a body without the files when it had to read the body from the host. A post without
  * pwFileUploadData is left to ASP.NET.
@@ -80,7 +81,12 @@ namespace Briderix.PowerWEB.FileUpload
 				}
 				else
 				{
-					upload.Files.Add(this.ReceiveFile(name, fileName, partEnd, (string)fields[PostBackHelpers.EventSrcKey]));
+					UploadContext.UploadFileInfo file = this.ReceiveFile(name, fileName, partEnd, (string)fields[PostBackHelpers.EventSrcKey]);
+					// A part with no file name is no file.
+					if (file.FileName == "")
+						File.Delete(file.TempFullName);
+					else
+						upload.Files.Add(file);
 				}
 			}
 			this.CaptureWriter.Write(this.Boundary);
@@ -92,13 +98,17 @@ namespace Briderix.PowerWEB.FileUpload
 			if (!this.workerRequest.IsEntireEntityBodyIsPreloaded())
 				this.InjectPreloadedContent();
 
-			string saveFolder = Encoding.UTF8.GetString(Convert.FromBase64String((string)fields["pwFileUploadData"]));
+			string saveFolder = UploadContext.FindSaveFolder((string)fields["pwFileUploadData"]);
+			if (saveFolder == null)
+			{
+				foreach (UploadContext.UploadFileInfo file in upload.Files)
+					File.Delete(file.TempFullName);
+				return;
+			}
 			saveFolder = app.Server.MapPath(saveFolder);
 			Directory.CreateDirectory(saveFolder);
 			foreach (UploadContext.UploadFileInfo file in upload.Files)
 			{
-				if (file.FileName == "")
-					continue;
 				file.SavedFullName = Path.Combine(saveFolder, file.FileName);
 				File.Copy(file.TempFullName, file.SavedFullName, true);
 				File.Delete(file.TempFullName);

@@ -33,6 +33,20 @@ namespace Briderix.PowerWEB.FileUpload
 			HttpRuntime.Cache.Insert(Key(pageKey, uploadId), upload, null, Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(20));
 		}
 
+		/// <summary>Keeps an upload manager's save folder on the server under a new key, which it returns.</summary>
+		internal static string StoreSaveFolder(string saveFolder)
+		{
+			string key = Guid.NewGuid().ToString("N");
+			HttpRuntime.Cache.Insert("pwuploadsettings_" + key, saveFolder, null, Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(20));
+			return key;
+		}
+
+		/// <summary>The save folder kept under the key, or null for a key that the server never gave.</summary>
+		internal static string FindSaveFolder(string key)
+		{
+			return (string)HttpRuntime.Cache["pwuploadsettings_" + key];
+		}
+
 		internal static UploadContext Find(string pageKey, string uploadId)
 		{
 			return (UploadContext)HttpRuntime.Cache[Key(pageKey, uploadId)];

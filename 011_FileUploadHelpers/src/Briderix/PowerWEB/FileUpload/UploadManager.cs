@@ -2,7 +2,8 @@
  * The page's upload coordinator, which every Upload and OpenFileDialog on the page finds by walking
  * the page's controls. It holds the settings that all uploads of the page share: how the browser
  * sends files, whether the upload frame is reached over https, and the folder that receives the
- * files, which travels with each upload in EncodedString. The upload frame posts back to it when a
+ * files, which stays on the server under the key that each upload carries in EncodedString. The
+ * upload frame posts back to it when a
  * file has arrived (InternalUploadComplete): it raises UploadComplete with the PostedFile records
  * and answers the frame, whose page then calls pwUploadComplete.
  */
@@ -19,6 +20,7 @@ namespace Briderix.PowerWEB.FileUpload
 	public class UploadManager : Control, IPostBackEventHandler
 	{
 		private PostedFile[] postedFiles = new PostedFile[0];
+		private string settingsKey;
 		public UploadManager()
 		{
 			LicenseManager.Validate(typeof(UploadManager), this).Dispose();
@@ -61,12 +63,17 @@ namespace Briderix.PowerWEB.FileUpload
 		}
 
 		/// <summary>
-		/// The upload settings as the upload form carries them in its pwFileUploadData field: the
-		/// save folder, base64-encoded so that any characters survive the form post.
+		/// What the upload form carries in its pwFileUploadData field: the key under which the
+		/// upload settings (the save folder) stay on the server, so that a post can name no folder.
 		/// </summary>
 		public string EncodedString
 		{
-			get { return Convert.ToBase64String(Encoding.UTF8.GetBytes(SaveFolder)); }
+			get
+			{
+				if (settingsKey == null)
+					settingsKey = UploadContext.StoreSaveFolder(SaveFolder);
+				return settingsKey;
+			}
 		}
 
 		/// <summary>The files of the upload that UploadComplete reports.</summary>
