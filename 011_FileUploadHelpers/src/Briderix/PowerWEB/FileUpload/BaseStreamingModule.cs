@@ -284,7 +284,7 @@ namespace Briderix.PowerWEB.FileUpload
 
             BindingFlags bfForFields = BindingFlags.NonPublic | BindingFlags.Instance;
             Type type = workerRequest.GetType();
-            while (type != null && type.FullName != "System.Web.Hosting.ISAPIWorkerRequest" && type.FullName != "Microsoft.VisualStudio.WebHost.Request")
+            while (type != null && type.FullName != "System.Web.Hosting.ISAPIWorkerRequest" && type.FullName != "Microsoft.VisualStudio.WebHost.Request" && type.FullName != "Mono.WebServer.MonoWorkerRequest")
             {
                 type = type.BaseType;
             }
@@ -305,6 +305,14 @@ namespace Briderix.PowerWEB.FileUpload
                 type.GetField("_contentLength", bfForFields).SetValue(workerRequest, len);
                 type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
                 type.GetField("_preloadedContentLength", bfForFields).SetValue(workerRequest, len);
+            }
+            else if (type.FullName == "Mono.WebServer.MonoWorkerRequest")
+            {
+                // Mono's worker requests keep no body of their own: the request reads its input
+                // stream once, from the host, unless it has one already.
+                type = typeof(HttpRequest);
+                type.GetField("content_length", bfForFields).SetValue(application.Request, len);
+                type.GetField("input_stream", bfForFields).SetValue(application.Request, new MemoryStream(buffer, 0, len, false, true));
             }
         }
     }
