@@ -21,6 +21,7 @@ void Manager_UploadComplete(object sender, EventArgs e)
     <pw:UploadManager id="Manager" runat="server" SaveFolder="~/Uploads" OnUploadComplete="Manager_UploadComplete" />
     <p><pw:Upload id="Upload1" runat="server" /></p>
     <p><pw:Upload id="Upload2" runat="server" /></p>
+    <pw:ProgressPanel id="Progress" runat="server" />
     <p><asp:Button id="Send" runat="server" Text="Upload" /></p>
     <p><asp:Label id="Received" runat="server" /></p>
   </form>

@@ -6,6 +6,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
 using Xunit;
 using static Security.Tests.TestEnvironment;
@@ -117,6 +118,93 @@ namespace Security.Tests
                 File.Delete(Path.Combine(site, name + ".ascx"));
                 File.Delete(Path.Combine(site, name + ".aspx"));
             }
+        }
+
+        /// <summary>
+        /// Sends the frame's post of a file of the given size to Upload.aspx in 100 KB pieces, 300 ms
+        /// apart, until it is all sent or stop is set; returns what the server answered.
+        /// </summary>
+        static Thread SlowPost(string[][] fields, string fileName, int size, Func<bool> stop, Action<string> answered)
+        {
+            string boundary = "----pwtest" + Guid.NewGuid().ToString("N");
+            byte[] body = Multipart(boundary, fields, "Upload1_Upload", (fileName, new byte[size]));
+            var thread = new Thread(() =>
+            {
+                using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", new Uri(ExampleSite.Url).Port))
+                using (var stream = client.GetStream())
+                {
+                    byte[] head = Encoding.ASCII.GetBytes("POST /Upload.aspx HTTP/1.1\r\nHost: 127.0.0.1\r\nUser-Agent: " + ExampleSite.Chrome +
+                        "\r\nContent-Type: multipart/form-data; boundary=" + boundary + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                    stream.Write(head, 0, head.Length);
+                    for (int sent = 0; sent < body.Length && !stop(); sent += 100000)
+                    {
+                        stream.Write(body, sent, Math.Min(100000, body.Length - sent));
+                        Thread.Sleep(300);
+                    }
+                    if (!stop())
+                        answered(new StreamReader(stream).ReadToEnd());
+                }
+            });
+            thread.Start();
+            return thread;
+        }
+
+        /// <summary>A progress poll as pwStartManagerProgress sends it (a callback to the manager); the reply's script.</summary>
+        static string Poll(string page, string argument)
+        {
+            var keys = UploadKeys(page);
+            string fields = "pwPageKey=" + keys.PageKey + "&__VIEWSTATE=" + Uri.EscapeDataString(Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) +
+                "&__EVENTTARGET=" + keys.Manager + "&__EVENTARGUMENT=&eventToRaise=Progress&eventArgs=" + Uri.EscapeDataString(argument) +
+                "&pwEventSrc=" + keys.Manager + "&pwCallback=true&pwCallbackType=XmlHttp";
+            return ExampleSite.Text("Upload.aspx", "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes(fields));
+        }
+
+        [Fact]
+        public void ProgressPollsReportTheBytesOfASlowPostAsTheyArriveAndItsEnd()
+        {
+            string page = Request(null, null), answer = null;
+            Thread post = SlowPost(FrameFields(UploadKeys(page), "Upload1"), "slow-upload.bin", 600000, () => false, a => answer = a);
+            var received = new System.Collections.Generic.List<long>();
+            string reply = "";
+            for (int i = 0; i < 30 && !reply.Contains("uploadManager.isPolling = false;"); i++)
+            {
+                Thread.Sleep(400);
+                reply = Poll(page, "Upload1");
+                Match bytes = Regex.Match(reply, "pwUpdateProgressBytes\\('Progress',(\\d+),(\\d+),");
+                if (bytes.Success)
+                    received.Add(long.Parse(bytes.Groups[1].Value));
+            }
+            post.Join(20000);
+
+            Assert.True(received.Distinct().Count() >= 3, string.Join(",", received));
+            Assert.Equal(received.OrderBy(r => r), received);
+            Assert.Contains("pwUpdateProgressPanel('Progress',1,1,", reply);
+            Assert.Contains("pwUpdateFileProgress('Progress', 'ProgFile_ProtoType', 'slow-upload.bin', 100);", reply);
+            Assert.Contains("pwSetProgressStatus('Progress', 'Upload complete.');", reply);
+            Assert.Contains("window.parent.pwUploadComplete('Upload1');", answer);
+        }
+
+        [Fact]
+        public void ACancelledPostStopsAndLeavesNoFile()
+        {
+            string page = Request(null, null), reply = "";
+            bool stop = false;
+            Thread post = SlowPost(FrameFields(UploadKeys(page), "Upload1"), "cancelled-upload.bin", 3000000, () => stop, a => { });
+            for (int i = 0; i < 30 && !reply.Contains("pwUpdateProgressBytes"); i++)
+            {
+                Thread.Sleep(300);
+                reply = Poll(page, "Upload1");
+            }
+            for (int i = 0; i < 30 && !reply.Contains("uploadManager.isPolling = false;"); i++)
+            {
+                reply = Poll(page, "Upload1|cancel");
+                Thread.Sleep(300);
+            }
+            stop = true;
+            post.Join(20000);
+
+            Assert.Contains("pwSetProgressStatus('Progress', 'Upload cancelled.');pwUploadCleanup('Upload1','',true);", reply);
+            Assert.False(File.Exists(Path.Combine(saveFolder, "cancelled-upload.bin")));
         }
 
         [Fact]

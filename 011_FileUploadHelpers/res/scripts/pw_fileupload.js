@@ -3,7 +3,9 @@
  * Each Upload (pwUpload) shows its picker in a frame whose page (pwiframe.html) holds the file input
  * and a form that posts the chosen file to the page. When the page's form is submitted, the chosen
  * files are sent first, one frame after another; each frame's answer calls pwUploadComplete, and
- * when no upload is left the page's form is submitted.
+ * when no upload is left the page's form is submitted. While a file is on its way the page polls the
+ * manager (a callback) and the reply's script drives the page's ProgressPanel; the form is then
+ * submitted when the polling ends.
  */
 function pwUploadManager(id, encodedString)
 {
@@ -11,6 +13,9 @@ function pwUploadManager(id, encodedString)
 	this.encodedString = encodedString;
 	this.isPolling = false;
 	this.uploads = new Array();
+	this.progressUpload = "";
+	this.cancel = false;
+	this.submitWhenDone = false;
 }
 
 function pwUpload(manager, uploadId, varName, autoPostBack, enabled, enableCallback, text, showTextBox, buttonImageUrl, tabIndex, toolTip)
@@ -58,7 +63,9 @@ pwUpload.prototype.send = function ()
 	if (this.fileName == "" || this.uploading || !this.pwDoSubmitForm)
 		return false;
 	this.uploading = true;
+	this.manager.progressUpload = this.uploadId;
 	this.pwDoSubmitForm();
+	pwStartManagerProgress();
 	return true;
 };
 
@@ -132,7 +139,7 @@ function pwStartUploads()
 {
 	var uploads = pwUploads();
 	for (var i = 0; i < uploads.length; i++)
-		if (uploads[i].send())
+		if (uploads[i].uploading || uploads[i].send())
 			return true;
 	return false;
 }
@@ -147,24 +154,190 @@ function pwUploadComplete(uploadId)
 		upload.uploading = false;
 	}
 	if (!pwStartUploads() && document.forms[0])
-		document.forms[0].submit();
+	{
+		if (uploadManager.isPolling)
+			uploadManager.submitWhenDone = true;
+		else
+			document.forms[0].submit();
+	}
 }
 
+/* The upload is over without a file for the page (failed or cancelled); reset gives it a new frame. */
 function pwUploadCleanup(uploadId, message, reset)
 {
 	var upload = pwUploadOf(uploadId);
 	if (upload)
+	{
 		upload.uploading = false;
+		upload.fileName = "";
+		var frame = pwObj(upload.uploadId + "_IFrame");
+		if (reset && frame)
+			frame.src = frame.src;
+	}
 	if (message)
 		alert(message);
 }
 
 function pwReportFileCount(uploadId, count)
 {
+	var upload = pwUploadOf(uploadId);
+	if (upload)
+		upload.fileCount = count;
 }
 
+/* The upload under way failed: none is left uploading. */
+function pwReportFileFailed()
+{
+	var uploads = pwUploads();
+	for (var i = 0; i < uploads.length; i++)
+		if (uploads[i].uploading)
+			pwUploadCleanup(uploads[i].uploadId, "", true);
+}
+
+/* Polls the manager for the upload under way while the page has a ProgressPanel. */
 function pwStartManagerProgress()
 {
+	if (typeof (uploadManager) == "undefined" || uploadManager.isPolling || pwProgressPanelCount() == 0)
+		return;
+	uploadManager.isPolling = true;
+	uploadManager.cancel = false;
+	pwPollProgress();
+}
+
+function pwPollProgress()
+{
+	pwBeginCallback(uploadManager.id, "Progress", uploadManager.progressUpload + (uploadManager.cancel ? "|cancel" : ""),
+		"pwProgressReply", "", false, "", "", PW_DISABLEAUTOBEHAVIOR, "", false);
+}
+
+/* The manager's answer; it ends the polling when the upload is over. */
+function pwProgressReply(script)
+{
+	pwInternalCallback(script);
+	if (uploadManager.isPolling)
+	{
+		setTimeout(pwPollProgress, 1000);
+		return;
+	}
+	for (var id in pwProgressPanels)
+		pwEnableCancel(id, false);
+	if (uploadManager.submitWhenDone && document.forms[0])
+		document.forms[0].submit();
+}
+
+/* The page's ProgressPanels by id; each Cancel button asks the next poll to cancel the upload. */
+var pwProgressPanels = {};
+
+function pwProgressPanel(id, uploadingText, hourLabel, minuteLabel, secondLabel)
+{
+	this.id = id;
+	this.uploadingText = uploadingText;
+	this.hourLabel = hourLabel;
+	this.minuteLabel = minuteLabel;
+	this.secondLabel = secondLabel;
+	pwProgressPanels[id] = this;
+	var button = pwObj(id + "_CancelButton");
+	if (button)
+		button.onclick = function ()
+		{
+			if (typeof (uploadManager) != "undefined" && uploadManager.isPolling)
+				uploadManager.cancel = true;
+			pwEnableCancel(id, false);
+		};
+}
+
+function pwProgressPanelCount()
+{
+	var count = 0;
+	for (var id in pwProgressPanels)
+		count++;
+	return count;
+}
+
+function pwEnableCancel(id, enabled)
+{
+	var button = pwObj(id + "_CancelButton");
+	var image = pwObj(id + (enabled ? "_CancelButton_img" : "_CancelButton_imgD"));
+	if (!button)
+		return;
+	if (button.tagName.toLowerCase() == "img")
+	{
+		if (image)
+			button.src = image.src;
+	}
+	else
+		button.disabled = !enabled;
+}
+
+function pwSetText(id, text)
+{
+	var el = pwObj(id);
+	if (el)
+		el.textContent = text;
+}
+
+function pwOpenProgressPanel(id, delay)
+{
+	setTimeout(function ()
+	{
+		var panel = pwObj(id);
+		if (panel && panel.style.display == "none")
+		{
+			panel.style.display = "";
+			pwEnableCancel(id, true);
+		}
+	}, delay);
+}
+
+function pwCloseProgressPanel(id, delay)
+{
+	setTimeout(function ()
+	{
+		var panel = pwObj(id);
+		if (panel)
+			panel.style.display = "none";
+	}, delay);
+}
+
+/* Times come as "h:m:s". */
+function pwFormatProgressTime(panel, time)
+{
+	var parts = time.split(":");
+	var text = parts[0] > 0 ? parts[0] + " " + panel.hourLabel + " " : "";
+	return text + ("0" + parts[1]).slice(-2) + " " + panel.minuteLabel + " " + ("0" + parts[2]).slice(-2) + " " + panel.secondLabel;
+}
+
+function pwUpdateProgressPanel(id, fileIndex, totalFiles, elapsed, remaining)
+{
+	var panel = pwProgressPanels[id];
+	if (!panel)
+		return;
+	pwSetText(id + "_UploadCount_Value", fileIndex + " / " + totalFiles);
+	pwSetText(id + "_UploadTimeElapsed_Value", pwFormatProgressTime(panel, elapsed));
+	pwSetText(id + "_UploadTimeRemaining_Value", pwFormatProgressTime(panel, remaining));
+}
+
+function pwUpdateProgressBytes(id, received, total, milliseconds)
+{
+	var panel = pwProgressPanels[id];
+	if (!panel)
+		return;
+	pwSetText(id + "_UploadBytes_Value", (received / 1024).toFixed(2) + " KB / " + (total / 1024).toFixed(2) + " KB");
+	if (milliseconds > 0)
+		pwSetText(id + "_UploadSpeed_Value", (received / 1.024 / milliseconds).toFixed(2) + " KB/" + panel.secondLabel);
+}
+
+function pwUpdateFileProgress(id, progressId, fileName, pct)
+{
+	var bar = pwObj(id + "_" + progressId);
+	if (bar)
+		bar.style.width = pct + "%";
+	pwSetText(id + "_" + progressId + "_Text", fileName + " (" + pct + "%)");
+}
+
+function pwSetProgressStatus(id, text)
+{
+	pwSetText(id + "_StatusText", text);
 }
 
 function pwBindFlash(uploadId, flash)

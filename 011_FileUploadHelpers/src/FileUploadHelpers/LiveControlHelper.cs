@@ -781,6 +781,8 @@ namespace FileUploadHelpers
             }
 
          } catch(System.Threading.ThreadAbortException) {
+            // Response.End's abort ends the page; Mono does not raise it again by itself.
+            throw;
          } catch(System.Exception aw){ 
             this.HandleException(aw); 
          }

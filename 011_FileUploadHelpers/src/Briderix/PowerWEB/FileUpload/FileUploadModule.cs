@@ -5,13 +5,16 @@
  * that the server never gave saves nothing), keeps the upload
  * record (UploadContext) under the page key and upload id, and gives the other fields back to the
  * page as a body without the files when it had to read the body from the host. A post without
- * pwFileUploadData is left to ASP.NET.
+ * pwFileUploadData is left to ASP.NET. The record is stored when the files start and updated as they
+ * arrive, for the ProgressPanel's polls; a post over the site's maxRequestLength fails, and one that
+ * a poll cancels stops, and both leave nothing behind and answer the frame with pwUploadCleanup.
  */
 using System;
 using System.Collections;
 using System.IO;
 using System.Text;
 using System.Web;
+using System.Web.Configuration;
 using FileUploadHelpers;
 
 namespace Briderix.PowerWEB.FileUpload
@@ -50,6 +53,7 @@ namespace Briderix.PowerWEB.FileUpload
 			}
 
 			UploadContext upload = new UploadContext();
+			upload.TotalLength = this.contentLength;
 			Hashtable fields = new Hashtable();
 			byte[] partEnd = this.Concatenate(this.LineBreak, this.Boundary);
 			while (this.ReadUntil(this.Boundary) != null)
@@ -81,12 +85,25 @@ namespace Briderix.PowerWEB.FileUpload
 				}
 				else
 				{
-					UploadContext.UploadFileInfo file = this.ReceiveFile(name, fileName, partEnd, (string)fields[PostBackHelpers.EventSrcKey]);
+					UploadContext.Store((string)fields[PostBackHelpers.PageKey], (string)fields[PostBackHelpers.EventSrcKey], upload);
+					HttpRuntimeSection runtime = (HttpRuntimeSection)WebConfigurationManager.GetSection("system.web/httpRuntime");
+					if (this.contentLength > runtime.MaxRequestLength * 1024L)
+					{
+						this.EndUpload(app, upload, UploadContext.UploadStatus.Failed, (string)fields[PostBackHelpers.EventSrcKey], ResourceHelper.GetLocalizedString("ProgressPanel_StatusTextFailed_Default"));
+						return;
+					}
+					UploadContext.UploadFileInfo file = this.ReceiveFile(name, fileName, partEnd, (string)fields[PostBackHelpers.EventSrcKey], upload);
+					if (upload.Cancel)
+					{
+						this.EndUpload(app, upload, UploadContext.UploadStatus.Cancelled, (string)fields[PostBackHelpers.EventSrcKey], "");
+						return;
+					}
 					// A part with no file name is no file.
 					if (file.FileName == "")
+					{
 						File.Delete(file.TempFullName);
-					else
-						upload.Files.Add(file);
+						upload.Files.Remove(file);
+					}
 				}
 			}
 			this.CaptureWriter.Write(this.Boundary);
@@ -103,6 +120,9 @@ namespace Briderix.PowerWEB.FileUpload
 			{
 				foreach (UploadContext.UploadFileInfo file in upload.Files)
 					File.Delete(file.TempFullName);
+				upload.Files.Clear();
+				upload.Status = UploadContext.UploadStatus.Failed;
+				UploadContext.Store((string)fields[PostBackHelpers.PageKey], (string)fields[PostBackHelpers.EventSrcKey], upload);
 				return;
 			}
 			saveFolder = app.Server.MapPath(saveFolder);
@@ -113,13 +133,29 @@ namespace Briderix.PowerWEB.FileUpload
 				File.Copy(file.TempFullName, file.SavedFullName, true);
 				File.Delete(file.TempFullName);
 			}
+			upload.Status = UploadContext.UploadStatus.Complete;
 			UploadContext.Store((string)fields[PostBackHelpers.PageKey], (string)fields[PostBackHelpers.EventSrcKey], upload);
 		}
 
+		/// <summary>
+		/// Ends an upload that failed or was cancelled: its temporary files go, the record says why,
+		/// and the frame's answer tells the page that the upload is over.
+		/// </summary>
+		private void EndUpload(HttpApplication app, UploadContext upload, UploadContext.UploadStatus status, string uploadId, string message)
+		{
+			foreach (UploadContext.UploadFileInfo file in upload.Files)
+				File.Delete(file.TempFullName);
+			upload.Files.Clear();
+			upload.Status = status;
+			app.Response.Write("<html><body><script type=\"text/javascript\">window.parent.pwUploadCleanup('" + PostBackHelpers.EscapeJsString(uploadId + "") + "','" + PostBackHelpers.EscapeJsString(message) + "',true);</script></body></html>");
+			app.CompleteRequest();
+		}
+
 		/// <summary>Writes one file part to a temporary file as its bytes arrive.</summary>
-		private UploadContext.UploadFileInfo ReceiveFile(string fieldName, string fileName, byte[] partEnd, string uploadId)
+		private UploadContext.UploadFileInfo ReceiveFile(string fieldName, string fileName, byte[] partEnd, string uploadId, UploadContext upload)
 		{
 			UploadContext.UploadFileInfo file = new UploadContext.UploadFileInfo();
+			upload.Files.Add(file);
 			file.Id = Guid.NewGuid().ToString("N");
 			// Some browsers send the whole client path; only the name is kept.
 			file.FileName = Path.GetFileName(fileName.Replace('\\', '/'));
@@ -146,10 +182,12 @@ namespace Briderix.PowerWEB.FileUpload
 						file.BytesUploaded += safe;
 						this.ConsumeBytes(safe);
 					}
-					if (this.ReadMoreBody() == 0)
+					upload.BytesReceived = this.bytesReceived;
+					if (upload.Cancel || this.ReadMoreBody() == 0)
 						break;
 				}
 			}
+			upload.BytesReceived = this.bytesReceived;
 			file.FileSize = file.BytesUploaded;
 			return file;
 		}

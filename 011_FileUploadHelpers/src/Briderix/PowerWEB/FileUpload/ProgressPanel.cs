@@ -1511,6 +1511,14 @@ namespace Briderix.PowerWEB.FileUpload
 		}
 
 
+		internal void WriteProgressBytes( long bytesReceived, long totalBytes, TimeSpan elapsedTimeSpan )
+		{
+			// Queues the byte counts and the milliseconds elapsed, from which the client shows the
+			// uploaded bytes and the speed.
+			this.BufferedScript.Write("pwUpdateProgressBytes('" + this.ClientID + "'," + bytesReceived + "," + totalBytes + "," +
+				((long)elapsedTimeSpan.TotalMilliseconds) + ");" );
+		}
+
 		internal void WriteFileProgress( string progressID, string fileName, int pct )
 		{
 			// Backslashes are doubled before quotes are escaped. The reverse order would double

@@ -1,7 +1,9 @@
 /*
  * The record of one upload, as the upload module keeps it; UploadPageWriter turns each of its file
  * entries into the PostedFile that the page's code receives. Records are kept in the application's
- * cache under the page key and the upload id, so another request of the page finds them.
+ * cache under the page key and the upload id, so another request of the page finds them: the module
+ * stores the record when it starts reading the files and updates it as the bytes arrive, and the
+ * manager answers the ProgressPanel's polls from it and sets its cancel flag.
  */
 using System;
 using System.Collections;
@@ -25,8 +27,17 @@ namespace Briderix.PowerWEB.FileUpload
 			internal string ControlClientID;
 		}
 
-		/// <summary>The upload's files, in the order they were received.</summary>
+		internal enum UploadStatus { Uploading, Complete, Cancelled, Failed }
+
+		/// <summary>The upload's files, in the order they were received; the last is the one arriving.</summary>
 		internal readonly ArrayList Files = new ArrayList();
+		/// <summary>The length of the whole post and how much of it has arrived.</summary>
+		internal long TotalLength;
+		internal long BytesReceived;
+		internal DateTime StartTime = DateTime.Now;
+		internal UploadStatus Status = UploadStatus.Uploading;
+		/// <summary>Set by a poll when the user cancels; the module then stops reading.</summary>
+		internal volatile bool Cancel;
 
 		internal static void Store(string pageKey, string uploadId, UploadContext upload)
 		{

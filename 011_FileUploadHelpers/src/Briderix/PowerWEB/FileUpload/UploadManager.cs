@@ -5,7 +5,10 @@
  * files, which stays on the server under the key that each upload carries in EncodedString. The
  * upload frame posts back to it when a
  * file has arrived (InternalUploadComplete): it raises UploadComplete with the PostedFile records
- * and answers the frame, whose page then calls pwUploadComplete.
+ * and answers the frame, whose page then calls pwUploadComplete. While a file is on its way the page
+ * polls it (pwStartManagerProgress, a callback with the event "Progress" and the upload's id): it
+ * answers from the upload record through the page's ProgressPanel, cancels the upload when asked,
+ * applies the panel's CloseBehavior at the end and stops the polling.
  */
 using System;
 using System.Collections;
@@ -93,11 +96,13 @@ namespace Briderix.PowerWEB.FileUpload
 		{
 			base.OnPreRender(e);
 			ClientScriptHelper.RegisterClientScriptBlock(this, "pwUploadManager",
-				"<script type=\"text/javascript\">var uploadManager = new pwUploadManager('" + ClientID + "','" + EncodedString + "');</script>");
+				"<script type=\"text/javascript\">var uploadManager = new pwUploadManager('" + UniqueID + "','" + EncodedString + "');</script>");
 		}
 
 		void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)
 		{
+			if (Page.Request[PostBackHelpers.EventTargetKey] == "Progress")
+				AnswerProgress(Page.Request[PostBackHelpers.EventArgsKey]);
 			if (Page.Request[PostBackHelpers.EventTargetKey] != "InternalUploadComplete")
 				return;
 			string uploadId = Page.Request[PostBackHelpers.EventSrcKey];
@@ -114,6 +119,64 @@ namespace Briderix.PowerWEB.FileUpload
 			Page.Response.Clear();
 			Page.Response.Write("<html><body><script type=\"text/javascript\">window.parent.pwUploadComplete('" + uploadId.Replace("'", "") + "');</script></body></html>");
 			Page.Response.End();
+		}
+
+		/// <summary>
+		/// A poll's answer, as script through the page's ProgressPanel: the argument is the upload's
+		/// id, followed by "|cancel" when the user has cancelled it. Nothing is said of an upload
+		/// whose files have not started yet.
+		/// </summary>
+		private void AnswerProgress(string argument)
+		{
+			string[] parts = (argument == null ? "" : argument).Split('|');
+			UploadContext upload = UploadContext.Find(Page.Request[PostBackHelpers.PageKey], parts[0]);
+			ProgressPanel panel = FindProgressPanel(Page);
+			if (upload == null || panel == null)
+				return;
+			if (parts.Length > 1 && parts[1] == "cancel")
+				upload.Cancel = true;
+
+			TimeSpan elapsed = DateTime.Now - upload.StartTime;
+			long received = upload.BytesReceived;
+			TimeSpan remaining = received == 0 ? TimeSpan.Zero : TimeSpan.FromTicks((long)(elapsed.Ticks * (double)(upload.TotalLength - received) / received));
+			int pct = upload.TotalLength == 0 ? 0 : (int)(received * 100 / upload.TotalLength);
+			panel.Show();
+			panel.WriteProgressTimes(upload.Files.Count, upload.Files.Count, elapsed, remaining);
+			panel.WriteProgressBytes(received, upload.TotalLength, elapsed);
+			if (upload.Files.Count > 0)
+				panel.WriteFileProgress("ProgFile_ProtoType", ((UploadContext.UploadFileInfo)upload.Files[upload.Files.Count - 1]).FileName, pct);
+
+			if (upload.Status == UploadContext.UploadStatus.Uploading)
+			{
+				panel.StatusText = panel.StatusTextUploading;
+				return;
+			}
+			if (upload.Status == UploadContext.UploadStatus.Complete)
+			{
+				panel.StatusText = panel.StatusTextComplete;
+				if (panel.CloseBehavior == CloseBehavior.CloseOnComplete)
+					panel.Hide();
+				else if (panel.CloseBehavior == CloseBehavior.ManualCloseOnComplete)
+					panel.BufferedScript.Write(PostBackHelpers.GetObjectStyleReference(panel.ClientID + "_CloseLink") + ".display='';");
+			}
+			else
+			{
+				// The frame still sending the rest of the post is reset, which stops it.
+				panel.StatusText = upload.Status == UploadContext.UploadStatus.Cancelled ? panel.StatusTextCancelled : panel.StatusTextFailed;
+				panel.BufferedScript.Write("pwUploadCleanup('" + PostBackHelpers.EscapeJsString(parts[0]) + "','',true);");
+			}
+			panel.BufferedScript.Write("uploadManager.isPolling = false;");
+		}
+
+		private static ProgressPanel FindProgressPanel(Control parent)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				ProgressPanel found = child as ProgressPanel ?? FindProgressPanel(child);
+				if (found != null)
+					return found;
+			}
+			return null;
 		}
 	}
 }
