@@ -1,5 +1,5 @@
 <%@ Page Language="C#" %>
-<%@ Register TagPrefix="pw" Namespace="Briderix.PowerWEB.Zoom" Assembly="Briderix.PowerWEB.Zoom" %>
+<%@ Register TagPrefix="pw" Namespace="Briderix.PowerWEB.Zoom" Assembly="Briderix.PowerWEB.Zoom.Trial" %>
 <script runat="server">
 void Page_Load(object sender, EventArgs e)
 {

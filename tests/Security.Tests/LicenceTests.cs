@@ -45,7 +45,7 @@ namespace Security.Tests
         public static readonly string SiteLicences = Path.Combine(Root, "site", "bin", "Site.dll");
 
         [Theory]
-        [InlineData("Briderix.PowerWEB.Zoom.Zoom, Briderix.PowerWEB.Zoom")]
+        [InlineData("Briderix.PowerWEB.Zoom.Zoom, Briderix.PowerWEB.Zoom.Trial")]
         [InlineData("Briderix.PowerWEB.FileUpload.Upload, Briderix.PowerWEB.FileUpload.Trial")]
         public void AControlNeedsTheLicencesThatLcCompiled(string control)
         {

@@ -88,7 +88,7 @@ namespace Security.Tests
         [Fact]
         public void TheModuleServesTheLibrarysEmbeddedFiles()
         {
-            using (var response = ExampleSite.Get("Briderix.PowerWEB.Zoom.GetResource.aspx?Res=standard_4way.gif&widget=true"))
+            using (var response = ExampleSite.Get("Briderix.PowerWEB.Zoom.Trial.GetResource.aspx?Res=standard_4way.gif&widget=true"))
             using (var body = new MemoryStream())
             {
                 response.GetResponseStream().CopyTo(body);
@@ -113,7 +113,7 @@ namespace Security.Tests
                 Assert.Equal(new System.Drawing.Size(480, 360), view.Size);
 
             // Zoom level 0, column 1, row 0 of 150-pixel tiles at quality 60, made on request.
-            using (var tile = ExampleSite.Get("Briderix.PowerWEB.Zoom.GetResource.aspx?Res=PWZoomTiles/sample_png/000001000150060df.jpg&tilesrc=sample.png&bc=CCCCCC&ct=5"))
+            using (var tile = ExampleSite.Get("Briderix.PowerWEB.Zoom.Trial.GetResource.aspx?Res=PWZoomTiles/sample_png/000001000150060df.jpg&tilesrc=sample.png&bc=CCCCCC&ct=5"))
             using (var image = new System.Drawing.Bitmap(tile.GetResponseStream()))
             {
                 Assert.Equal("image/jpeg", tile.ContentType);
@@ -182,7 +182,7 @@ namespace Security.Tests
             // It writes "Web.Config" beside the folder's web.config, as Windows would find one file.
             var document = new XmlDocument();
             document.Load(Path.Combine(folder, "Web.Config"));
-            Assert.Equal(new[] { "CallbackManager=Briderix.PowerWEB.Zoom.CallbackManager,Briderix.PowerWEB.Zoom" },
+            Assert.Equal(new[] { "CallbackManager=Briderix.PowerWEB.Zoom.CallbackManager,Briderix.PowerWEB.Zoom.Trial" },
                 document.SelectNodes("/configuration/system.web/httpModules/add[@name='CallbackManager']").Cast<XmlElement>()
                     .Select(e => e.GetAttribute("name") + "=" + e.GetAttribute("type")));
         }

@@ -91,7 +91,9 @@ namespace LiveControls {
 			pendingBuffer.Position = 0; 
 			pendingBuffer.Read(data, 0, data.Length);
 
-			ProcessOutput(data, 0, data.Length);
+			// Mono's response stream refuses a write of no bytes.
+			if (data.Length > 0)
+				ProcessOutput(data, 0, data.Length);
 
 			outputStream.Flush();
 			// Starts a fresh buffer so the bytes just sent are not processed again on the next

@@ -118,11 +118,12 @@ Please contact Briderix support (briderix.example or 555.010.0100).";
 			if(NagShown)
 				return;
 
-			// Escapes single quotes and turns CRLF into the two-character sequences, so the
-			// message fits inside a single-quoted JavaScript string.
+			// Escapes single quotes and turns each line break (CRLF or LF, as the message holds
+			// them) into two-character sequences, so the message fits inside a single-quoted
+			// JavaScript string.
 			oContext.Response.Write(
 				"<script type=\"text/javascript\">alert('" +
-				strMessage.Replace("'", "\\'").Replace("\r\n", "\\r\\n") +
+				strMessage.Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n") +
 				"');</script>");
 
 			// Remember that the message was shown

@@ -259,6 +259,7 @@ namespace Briderix.PowerWEB.Zoom
                 extMapFuncs.Add("jpg", 1);
                 extMapFuncs.Add("jpeg", 2);
                 extMapFuncs.Add("bmp", 3);
+                extMapFuncs.Add("png", 3);
                 extMapFuncs.Add("html", 4);
                 extMapFuncs.Add("htm", 5);
                 extMapFuncs.Add("txt", 6);

@@ -1128,10 +1128,23 @@ namespace Briderix.PowerWEB.Zoom
 		private void ClearOldTiles()
 		{
 			ZoomFileName = TileGenerator.BuildTileFileName(SourceImage, PhysicalTileDirectoryForCurrentImage, ZoomLevel, Quality);
-			object old = this.Context.Cache.Remove(ZoomFileName);
-			if (old != null)
+			// The view is cached under the path the tile generator gave it, in the output format;
+			// this host spells that path with either separator, so every spelling goes.
+			string view = TileGenerator.BuildTilePath(Path.GetFileNameWithoutExtension(SourceImage), TileGenerator.GetFormatExtension(Format), "", ZoomLevel, Quality);
+			view = SameSeparators("pwzoom_" + PhysicalTileDirectoryForCurrentImage + view);
+			ArrayList keys = new ArrayList();
+			foreach (DictionaryEntry entry in this.Context.Cache)
 			{
-				((Bitmap)old).Dispose();
+				if (SameSeparators((string)entry.Key) == view)
+					keys.Add(entry.Key);
+			}
+			foreach (string key in keys)
+			{
+				object old = this.Context.Cache.Remove(key);
+				if (old != null)
+				{
+					((Bitmap)old).Dispose();
+				}
 			}
 			string qMask = ZoomLevel.ToString().PadLeft(3,'0') + "*";
 			string[] tilesToDelete = System.IO.Directory.GetFiles(PhysicalTileDirectoryForCurrentImage, qMask);
@@ -1139,6 +1152,11 @@ namespace Briderix.PowerWEB.Zoom
 			{
 				System.IO.File.Delete(filename);
 			}
+		}
+
+		private static string SameSeparators(string path)
+		{
+			return System.Text.RegularExpressions.Regex.Replace(path.Replace('\\', '/'), "/+", "/");
 		}
 
 		#endregion
@@ -1162,8 +1180,8 @@ namespace Briderix.PowerWEB.Zoom
 				wid.Impersonate();
 			}
 
-			SetZoomLevelSizes();
 			SetSizes();
+			SetZoomLevelSizes();
 
 			string fn = SourceImage;
 
@@ -2112,7 +2130,7 @@ namespace Briderix.PowerWEB.Zoom
 			{
 				if(value != "")
 				{
-					if(value.IndexOf(":") == -1 && this.Context != null)
+					if(value.IndexOf(":") == -1 && !value.StartsWith("/") && this.Context != null)
 					{
 						string cachedPath = PhysicalTileDirectory + "\\" + GetImageKey(value) + "\\" + value;
 						if(File.Exists(cachedPath))
@@ -2124,6 +2142,7 @@ namespace Briderix.PowerWEB.Zoom
 							try
 							{
 								value = this.Context.Server.MapPath(value);
+								OrigSourceImage = value;
 							}
 							catch
 							{
@@ -2337,7 +2356,7 @@ namespace Briderix.PowerWEB.Zoom
 		internal string GetImageKey(string filename)
 		{
 			string correctedFilename = filename;
-			if(filename.IndexOf(":") > -1)
+			if(filename.IndexOf(":") > -1 || filename.StartsWith("/"))
 			{
 				FileInfo fi = new FileInfo(filename);
 				correctedFilename = fi.Name;
@@ -3676,7 +3695,7 @@ namespace Briderix.PowerWEB.Zoom
 		{
 			get
 			{
-				return this.ID + "_obj";
+				return this.ClientID + "_obj";
 			}
 		}
 		
@@ -4214,6 +4233,8 @@ namespace Briderix.PowerWEB.Zoom
 
 				if(!IsServerZooming)
 					ComputeNewRelativeZ();
+				// The view is sized for the level it is cached under, the rounded one.
+				ComputeNewActualZ();
 
 				IsServerZooming = false;
 
@@ -4702,8 +4723,8 @@ namespace Briderix.PowerWEB.Zoom
 
 		private void GetPostbackChanges()
 		{
-			object x = this.Context.Request[this.ID + "_" + PostBackHelpers.ZoomXKey];
-			object y = this.Context.Request[this.ID + "_" + PostBackHelpers.ZoomYKey];
+			object x = this.Context.Request[this.ClientID + "_" + PostBackHelpers.ZoomXKey];
+			object y = this.Context.Request[this.ClientID + "_" + PostBackHelpers.ZoomYKey];
 
 			if(x != null)
 			{

@@ -15,7 +15,7 @@ namespace Briderix.PowerWEB.Zoom {
     protected override String ProductNumber() { return "4210"; }
     protected override Type GetLicenseClassType() { return typeof(ZoomLicenseProvider); }
     protected override String LicXString() {
-      String liceString = "'Briderix.PowerWEB.Zoom.Zoom, Briderix.PowerWEB.Zoom'";
+      String liceString = "'Briderix.PowerWEB.Zoom.Zoom, Briderix.PowerWEB.Zoom";
       liceString += ".Trial'";
       return liceString;
     }
