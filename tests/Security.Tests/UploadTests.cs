@@ -91,20 +91,17 @@ namespace Security.Tests
         [Fact]
         public void AnUploadInsideAUserControlCompletesAndRaisesUploadComplete()
         {
-            string site = Path.Combine(Root, "site"), name = "UploadBox" + Guid.NewGuid().ToString("N");
-            File.WriteAllText(Path.Combine(site, name + ".ascx"), "<%@ Control Language=\"C#\" %>\n" +
+            using (var page = new SitePage("<%@ Register TagPrefix=\"uc\" TagName=\"Box\" Src=\"{control}\" %>\n" +
+                "<html><body><form id=\"form1\" runat=\"server\"><uc:Box id=\"Box\" runat=\"server\" /></form></body></html>\n",
                 "<%@ Register TagPrefix=\"pw\" Namespace=\"Briderix.PowerWEB.FileUpload\" Assembly=\"Briderix.PowerWEB.FileUpload.Trial\" %>\n" +
                 "<script runat=\"server\">void Manager_UploadComplete(object sender, EventArgs e) { Response.AppendHeader(\"X-Upload-Complete\", Manager.PostedFiles[0].FileName); }</script>\n" +
-                "<pw:UploadManager id=\"Manager\" runat=\"server\" SaveFolder=\"~/Uploads\" OnUploadComplete=\"Manager_UploadComplete\" /><pw:Upload id=\"Upload1\" runat=\"server\" />\n");
-            File.WriteAllText(Path.Combine(site, name + ".aspx"), "<%@ Page Language=\"C#\" %>\n<%@ Register TagPrefix=\"uc\" TagName=\"Box\" Src=\"" + name + ".ascx\" %>\n" +
-                "<html><body><form id=\"form1\" runat=\"server\"><uc:Box id=\"Box\" runat=\"server\" /></form></body></html>\n");
-            try
+                "<pw:UploadManager id=\"Manager\" runat=\"server\" SaveFolder=\"~/Uploads\" OnUploadComplete=\"Manager_UploadComplete\" /><pw:Upload id=\"Upload1\" runat=\"server\" />\n"))
             {
-                var keys = UploadKeys(ExampleSite.Text(name + ".aspx", session: session));
+                var keys = UploadKeys(ExampleSite.Text(page.Url, session: session));
                 Assert.Equal("Box$Manager", keys.Manager);
                 string boundary = "----pwtest" + Guid.NewGuid().ToString("N");
 
-                using (var response = ExampleSite.Get(name + ".aspx", "multipart/form-data; boundary=" + boundary,
+                using (var response = ExampleSite.Get(page.Url, "multipart/form-data; boundary=" + boundary,
                     Multipart(boundary, FrameFields(keys, "Box_Upload1"), "Box_Upload1_Upload", ("in-a-user-control.bin", new byte[100])), session))
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
@@ -112,11 +109,6 @@ namespace Security.Tests
                     Assert.Contains("window.parent.pwUploadComplete('Box_Upload1');", reader.ReadToEnd());
                 }
                 Assert.True(File.Exists(Path.Combine(saveFolder, "in-a-user-control.bin")));
-            }
-            finally
-            {
-                File.Delete(Path.Combine(site, name + ".ascx"));
-                File.Delete(Path.Combine(site, name + ".aspx"));
             }
         }
 

@@ -59,6 +59,33 @@ namespace Security.Tests
         public void Dispose() => Script("stop 8094");
     }
 
+    /// <summary>
+    /// A page of the test's (and a user control beside it, when given) in the example site, under
+    /// a new name; disposing removes them.
+    /// </summary>
+    sealed class SitePage : IDisposable
+    {
+        public readonly string Name = "TestPage" + Guid.NewGuid().ToString("N");
+        readonly string path;
+
+        /// <summary>The page's form holds body; "{control}" in it names the user control's file.</summary>
+        public SitePage(string body, string control = null)
+        {
+            path = Path.Combine(Root, "site", Name);
+            if (control != null)
+                File.WriteAllText(path + ".ascx", "<%@ Control Language=\"C#\" %>\n" + control);
+            File.WriteAllText(path + ".aspx", "<%@ Page Language=\"C#\" %>\n" + body.Replace("{control}", Name + ".ascx"));
+        }
+
+        public string Url => Name + ".aspx";
+
+        public void Dispose()
+        {
+            File.Delete(path + ".ascx");
+            File.Delete(path + ".aspx");
+        }
+    }
+
     /// <summary>A design host's web application service, naming a web folder's web.config.</summary>
     class WebFolder : ISite, IWebApplication
     {
@@ -139,6 +166,102 @@ namespace Security.Tests
 
             Assert.StartsWith("First shown at ", shown);
             Assert.Contains("id=\"Shown\">" + shown + "<", again);
+        }
+
+        const string Register = "<%@ Register TagPrefix=\"pw\" Namespace=\"Briderix.PowerWEB.Zoom\" Assembly=\"Briderix.PowerWEB.Zoom.Trial\" %>\n";
+
+        /// <summary>A page whose form holds Zoom1 on the sample image with the given attributes, and the page's script.</summary>
+        static SitePage ZoomPage(string attributes, string script = "") => new SitePage(Register + "<script runat=\"server\">" + script + "</script>\n" +
+            "<html><body><form id=\"form1\" runat=\"server\"><pw:Zoom id=\"Zoom1\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" " +
+            attributes + " /><asp:Button id=\"Refresh\" runat=\"server\" Text=\"Refresh\" /></form></body></html>");
+
+        /// <summary>A post of the page's form: its view state and page key, then the given fields.</summary>
+        static string PostBack(string url, string page, string fields) =>
+            ExampleSite.Text(url, "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes("__VIEWSTATE=" +
+                Uri.EscapeDataString(Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) +
+                "&pwPageKey=" + Regex.Match(page, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value + "&" + fields));
+
+        /// <summary>A tile of the sample's view at the level, cut on request, and its first pixel.</summary>
+        static System.Drawing.Color TilePixel(int level, string extension = ".jpg")
+        {
+            using (var tile = ExampleSite.Get("Briderix.PowerWEB.Zoom.Trial.GetResource.aspx?Res=PWZoomTiles/sample_png/" + level.ToString("000") +
+                "001000150060df" + extension + "&tilesrc=sample.png&bc=CCCCCC&ct=5"))
+            using (var image = new System.Drawing.Bitmap(tile.GetResponseStream()))
+            {
+                Assert.Equal("image/" + extension.Substring(1).Replace("jpg", "jpeg"), tile.ContentType);
+                Assert.Equal(new System.Drawing.Size(150, 150), image.Size);
+                return image.GetPixel(2, 2);
+            }
+        }
+
+        [Fact]
+        public void ZoomsInUserControlsKeepTheirPanAndTheirOwnClientObjectsOverAPostback()
+        {
+            using (var page = new SitePage("<%@ Register TagPrefix=\"uc\" TagName=\"Box\" Src=\"{control}\" %>\n<html><body><form id=\"form1\" runat=\"server\">" +
+                "<uc:Box id=\"UC1\" runat=\"server\" /><uc:Box id=\"UC2\" runat=\"server\" /></form></body></html>",
+                Register + "<pw:Zoom id=\"Z\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" ZoomLevel=\"50\" />"))
+            {
+                string first = ExampleSite.Text(page.Url);
+                Assert.Contains("pwCurZoom = UC1_Z_obj=new pwZoom('UC1_Z'", first);
+                Assert.Contains("pwCurZoom = UC2_Z_obj=new pwZoom('UC2_Z'", first);
+
+                // The position that the viewer's drag left in its pan fields.
+                string again = PostBack(page.Url, first, "UC1_Z_pwZoomX=-120&UC1_Z_pwZoomY=-40&UC1_Z_pwZoomZ=50");
+
+                Assert.Contains("UC1_Z_obj.repositionBy(-120,-40);", again);
+            }
+        }
+
+        [Fact]
+        public void ALevelZoomedToAgainAndAfterClearTilesIsDrawnAgain()
+        {
+            // A click zooms out and back in to the level that is on screen, clearing the tiles first when it is at (1, 1).
+            using (var page = ZoomPage("ZoomLevel=\"50\" OnLocationClick=\"Zoom1_LocationClick\"",
+                "void Zoom1_LocationClick(object sender, LocationEventArgs e) { if (e.X.Value == 1) Zoom1.ClearTiles(); Zoom1.ZoomOut(); Zoom1.ZoomIn(); }"))
+            {
+                string first = ExampleSite.Text(page.Url), view = Path.Combine(Root, "site", "PWZoomTiles", "sample_png", "050060_sample.jpg");
+                foreach (string at in new[] { "2@2", "1@1" })
+                {
+                    string reply = PostBack(page.Url, first, "__EVENTTARGET=Zoom1&__EVENTARGUMENT=&eventToRaise=LocationClick&eventArgs=" +
+                        Uri.EscapeDataString(at) + "&pwEventSrc=Zoom1&pwCallback=true&pwCallbackType=XmlHttp");
+
+                    Assert.Contains("Zoom1_obj.reinitGrid(", reply);
+                    Assert.True(File.Exists(view), at);
+                    Assert.NotEqual(System.Drawing.Color.FromArgb(204, 204, 204), TilePixel(50));
+                }
+            }
+        }
+
+        [Fact]
+        public void ZoomInInAPostbackDrawsTheViewAtTheNewLevelsSize()
+        {
+            string tiles = Path.Combine(Root, "site", "PWZoomTiles", "sample_png");
+            if (Directory.Exists(tiles))
+                Directory.Delete(tiles, true);
+            System.Drawing.Size drawn;
+            using (var page = ZoomPage("", "void Page_Load(object sender, EventArgs e) { Refresh.Click += delegate { Zoom1.ZoomIn(); }; }"))
+                PostBack(page.Url, ExampleSite.Text(page.Url), "Refresh=Refresh");
+            using (var view = System.Drawing.Image.FromFile(Path.Combine(tiles, "005060_sample.jpg")))
+                drawn = view.Size;
+
+            // The size of level 5 as a page that starts there is told it:
+            // pwZoom(clientID, uniqueID, gridHeight, gridWidth, x, y, bufferRing, sourceWidth, sourceHeight, levelWidth, levelHeight, ...
+            using (var page = ZoomPage("ZoomLevel=\"5\""))
+            {
+                string[] arguments = Regex.Match(ExampleSite.Text(page.Url), "new pwZoom\\(([^)]*)\\)").Groups[1].Value.Split(',').Select(a => a.Trim()).ToArray();
+                Assert.Equal(new System.Drawing.Size(int.Parse(arguments[9]), int.Parse(arguments[10])), drawn);
+            }
+        }
+
+        [Fact]
+        public void APngViewsTilesAreServed()
+        {
+            using (var page = ZoomPage("Format=\"Png\""))
+            {
+                ExampleSite.Text(page.Url);
+
+                Assert.InRange(TilePixel(0, ".png").B, 180, 220);
+            }
         }
 
         [Fact]

@@ -194,10 +194,15 @@ function pwSetMozillaOuterHTML(id, html)
 		el.outerHTML = html;
 }
 
+/* F1 on a control whose page handles HelpRequested: the browser's help is cancelled and the
+   control's HelpRequested raised (through its client object's unique id where it has one). */
 function pwCheckMozillaHelpRequested(e)
 {
-	if (e && e.keyCode == 112 && e.preventDefault)
-		e.preventDefault();
+	if (!e || e.keyCode != 112)
+		return;
+	e.preventDefault();
+	var el = e.currentTarget, obj = window[el.id + "_obj"];
+	pwBeginCallback(obj && obj.uniqueID ? obj.uniqueID : el.id, "HelpRequested", "0@0", "pwInternalCallback", "", false, "", "", PW_DISABLEAUTOBEHAVIOR, "", false);
 }
 
 function pwReplaceDotnetTrace(trace)

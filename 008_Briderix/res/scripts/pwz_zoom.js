@@ -17,7 +17,8 @@ function pwzPad(n)
 	return s;
 }
 
-/* Dragging: dragdrop arms an element so that dragging it reports each move to handler(dx, dy, ended). */
+/* Dragging: dragdrop arms an element so that dragging it reports each move to handler(dx, dy, ended);
+   a drag that ends calls snap first, when one is given. */
 function pwMoveInit(el)
 {
 	if (el)
@@ -60,6 +61,8 @@ pwMove.prototype.dragdrop = function (e, handler, snap)
 		{
 			document.onmousemove = null;
 			document.onmouseup = null;
+			if (move.snap && move.moved)
+				move.snap();
 			if (move.handler && move.moved)
 				move.handler(0, 0, true);
 			return false;
@@ -87,7 +90,8 @@ function pwZoom(clientID, uniqueID, gridHeight, gridWidth, x, y, bufferRing, sou
 	this.cacheTime = cacheTime;
 	this.stopOnEdge = stopOnEdge;
 	this.snapToGrid = snapToGrid;
-	this.doSnap = null;
+	// With SnapToGrid, a drag ends with the view on the tile grid.
+	this.doSnap = function () { if (zoom.snapToGrid) zoom.repositionTo(Math.round(zoom.x / zoom.tileSize) * zoom.tileSize, Math.round(zoom.y / zoom.tileSize) * zoom.tileSize); };
 	this.has = { MouseEnter: hasMouseEnter, MouseLeave: hasMouseLeave, MouseDown: hasMouseDown, MouseUp: hasMouseUp, KeyUp: hasKeyUp,
 		KeyDown: hasKeyDown, KeyPress: hasKeyPress, OnFocus: hasGotFocus, OnFocusOut: hasLostFocus, EndPan: hasEndPan, LocationClick: hasLocationClick };
 	this.enabled = true;
@@ -404,7 +408,6 @@ pwZoom.prototype.createSlider = function (id, width, height, min, max, value, sk
 	slider.style.width = width + "px";
 	slider.style.height = height + "px";
 	slider.style.backgroundImage = "url('" + this.widgetImage(skin + "_slider_scale_" + layout + ".gif") + "')";
-	slider.title = "Zoom";
 	slider.onclick = function (e)
 	{
 		var r = slider.getBoundingClientRect();
@@ -440,20 +443,19 @@ pwZoom.prototype.destroySliderArrow = function ()
 };
 
 /* A skin image in the navigation panel. */
-pwZoom.prototype.addImageWidget = function (name, id, file, width, height, title)
+pwZoom.prototype.addImageWidget = function (name, id, file, width, height)
 {
 	var img = document.createElement("img");
 	img.id = id;
 	img.src = this.widgetImage(file);
 	img.style.width = width + "px";
 	img.style.height = height + "px";
-	img.title = title;
 	return this.addWidget(name, img);
 };
 
 pwZoom.prototype.createCompass = function (id, width, height, skin)
 {
-	var zoom = this, compass = this.addImageWidget("compass", id, skin + "_4way.gif", width, height, "Pan");
+	var zoom = this, compass = this.addImageWidget("compass", id, skin + "_4way.gif", width, height);
 	compass.onclick = function (e)
 	{
 		var r = compass.getBoundingClientRect();
@@ -467,8 +469,7 @@ pwZoom.prototype.createCompass = function (id, width, height, skin)
 
 pwZoom.prototype.createMagnifier = function (id, width, height, skin)
 {
-	var zoom = this, magnifier = this.addImageWidget("magnifier", id, skin + "_magnifierbutton.gif", width, height,
-		"Magnifier: click the image to zoom in there, shift-click to zoom out");
+	var zoom = this, magnifier = this.addImageWidget("magnifier", id, skin + "_magnifierbutton.gif", width, height);
 	magnifier.onclick = function () { zoom.toggleMagnifier(); };
 };
 
@@ -591,10 +592,7 @@ pwZoom.prototype.attachEvents = function ()
 		if (zoom.magnify)
 		{
 			var r = el.getBoundingClientRect();
-			if (e.shiftKey)
-				zoom.zoomOut(e.clientX - r.left, e.clientY - r.top);
-			else
-				zoom.zoomIn(e.clientX - r.left, e.clientY - r.top);
+			zoom.zoomIn(e.clientX - r.left, e.clientY - r.top);
 		}
 		else if (zoom.has.LocationClick)
 			zoom.raise("LocationClick", zoom.sourcePoint(e));
@@ -604,6 +602,15 @@ pwZoom.prototype.attachEvents = function ()
 	el.addEventListener("mouseleave", location("MouseLeave"));
 	el.addEventListener("mousedown", location("MouseDown"));
 	el.addEventListener("mouseup", location("MouseUp"));
+	// The control's DoubleClick and ContextMenuChanged attributes send window coordinates; these
+	// listeners run first and send the image's pixels instead, as the other events do.
+	var own = function (name, attribute)
+	{
+		if (el.getAttribute(attribute))
+			el.addEventListener(attribute.substring(2), function (e) { e.stopImmediatePropagation(); e.preventDefault(); zoom.raise(name, zoom.sourcePoint(e)); }, true);
+	};
+	own("DoubleClick", "ondblclick");
+	own("ContextMenuChanged", "oncontextmenu");
 	el.addEventListener("focus", function () { if (zoom.has.OnFocus) zoom.raise("OnFocus", ""); });
 	el.addEventListener("blur", function () { if (zoom.has.OnFocusOut) zoom.raise("OnFocusOut", ""); });
 	var key = function (name) { return function (e) { if (zoom.has[name]) zoom.raise(name, e.keyCode + "@" + e.altKey + "@" + e.ctrlKey + "@" + e.shiftKey); }; };

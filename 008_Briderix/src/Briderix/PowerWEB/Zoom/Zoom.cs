@@ -3904,6 +3904,11 @@ namespace Briderix.PowerWEB.Zoom
 			}
 
 			LastSetSourceImage = SourceImage;
+			// A callback's reply then draws the new image's tiles and thumbnail.
+			if(IsTrackingViewState)
+			{
+				IsReinitGridRequired = true;
+			}
 			ThumbnailHeight = new Unit(0);
 			ThumbnailWidth = new Unit(0);
 
