@@ -144,11 +144,9 @@ namespace Security.Tests
         /// <summary>A progress poll as pwStartManagerProgress sends it (a callback to the manager); the reply's script.</summary>
         static string Poll(string page, string argument)
         {
-            var keys = UploadKeys(page);
-            string fields = "pwPageKey=" + keys.PageKey + "&__VIEWSTATE=" + Uri.EscapeDataString(Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) +
-                "&__EVENTTARGET=" + keys.Manager + "&__EVENTARGUMENT=&eventToRaise=Progress&eventArgs=" + Uri.EscapeDataString(argument) +
-                "&pwEventSrc=" + keys.Manager + "&pwCallback=true&pwCallbackType=XmlHttp";
-            return ExampleSite.Text("Upload.aspx", "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes(fields));
+            string manager = UploadKeys(page).Manager;
+            return ExampleSite.PostBack("Upload.aspx", page, "__EVENTTARGET=" + manager + "&__EVENTARGUMENT=&eventToRaise=Progress&eventArgs=" +
+                Uri.EscapeDataString(argument) + "&pwEventSrc=" + manager + "&pwCallback=true&pwCallbackType=XmlHttp");
         }
 
         [Fact]

@@ -56,6 +56,12 @@ namespace Security.Tests
                 return reader.ReadToEnd();
         }
 
+        /// <summary>A post of the page's form: its view state and page key, then the given fields.</summary>
+        public static string PostBack(string url, string page, string fields) =>
+            Text(url, "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes("__VIEWSTATE=" +
+                Uri.EscapeDataString(Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) +
+                "&pwPageKey=" + Regex.Match(page, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value + "&" + fields));
+
         public void Dispose() => Script("stop 8094");
     }
 
@@ -175,12 +181,6 @@ namespace Security.Tests
             "<html><body><form id=\"form1\" runat=\"server\"><pw:Zoom id=\"Zoom1\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" " +
             attributes + " /><asp:Button id=\"Refresh\" runat=\"server\" Text=\"Refresh\" /></form></body></html>");
 
-        /// <summary>A post of the page's form: its view state and page key, then the given fields.</summary>
-        static string PostBack(string url, string page, string fields) =>
-            ExampleSite.Text(url, "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes("__VIEWSTATE=" +
-                Uri.EscapeDataString(Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) +
-                "&pwPageKey=" + Regex.Match(page, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value + "&" + fields));
-
         /// <summary>A tile of the sample's view at the level, cut on request, and its first pixel.</summary>
         static System.Drawing.Color TilePixel(int level, string extension = ".jpg")
         {
@@ -206,7 +206,7 @@ namespace Security.Tests
                 Assert.Contains("pwCurZoom = UC2_Z_obj=new pwZoom('UC2_Z'", first);
 
                 // The position that the viewer's drag left in its pan fields.
-                string again = PostBack(page.Url, first, "UC1_Z_pwZoomX=-120&UC1_Z_pwZoomY=-40&UC1_Z_pwZoomZ=50");
+                string again = ExampleSite.PostBack(page.Url, first, "UC1_Z_pwZoomX=-120&UC1_Z_pwZoomY=-40&UC1_Z_pwZoomZ=50");
 
                 Assert.Contains("UC1_Z_obj.repositionBy(-120,-40);", again);
             }
@@ -222,7 +222,7 @@ namespace Security.Tests
                 string first = ExampleSite.Text(page.Url), view = Path.Combine(Root, "site", "PWZoomTiles", "sample_png", "050060_sample.jpg");
                 foreach (string at in new[] { "2@2", "1@1" })
                 {
-                    string reply = PostBack(page.Url, first, "__EVENTTARGET=Zoom1&__EVENTARGUMENT=&eventToRaise=LocationClick&eventArgs=" +
+                    string reply = ExampleSite.PostBack(page.Url, first, "__EVENTTARGET=Zoom1&__EVENTARGUMENT=&eventToRaise=LocationClick&eventArgs=" +
                         Uri.EscapeDataString(at) + "&pwEventSrc=Zoom1&pwCallback=true&pwCallbackType=XmlHttp");
 
                     Assert.Contains("Zoom1_obj.reinitGrid(", reply);
@@ -240,7 +240,7 @@ namespace Security.Tests
                 Directory.Delete(tiles, true);
             System.Drawing.Size drawn;
             using (var page = ZoomPage("", "void Page_Load(object sender, EventArgs e) { Refresh.Click += delegate { Zoom1.ZoomIn(); }; }"))
-                PostBack(page.Url, ExampleSite.Text(page.Url), "Refresh=Refresh");
+                ExampleSite.PostBack(page.Url, ExampleSite.Text(page.Url), "Refresh=Refresh");
             using (var view = System.Drawing.Image.FromFile(Path.Combine(tiles, "005060_sample.jpg")))
                 drawn = view.Size;
 

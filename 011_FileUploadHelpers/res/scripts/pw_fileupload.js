@@ -197,7 +197,7 @@ function pwReportFileFailed()
 /* Polls the manager for the upload under way while the page has a ProgressPanel. */
 function pwStartManagerProgress()
 {
-	if (typeof (uploadManager) == "undefined" || uploadManager.isPolling || pwProgressPanelCount() == 0)
+	if (typeof (uploadManager) == "undefined" || uploadManager.isPolling || Object.keys(pwProgressPanels).length == 0)
 		return;
 	uploadManager.isPolling = true;
 	uploadManager.cancel = false;
@@ -244,14 +244,6 @@ function pwProgressPanel(id, uploadingText, hourLabel, minuteLabel, secondLabel)
 				uploadManager.cancel = true;
 			pwEnableCancel(id, false);
 		};
-}
-
-function pwProgressPanelCount()
-{
-	var count = 0;
-	for (var id in pwProgressPanels)
-		count++;
-	return count;
 }
 
 function pwEnableCancel(id, enabled)

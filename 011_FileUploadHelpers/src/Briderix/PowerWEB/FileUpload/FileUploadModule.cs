@@ -117,23 +117,19 @@ namespace Briderix.PowerWEB.FileUpload
 
 			string saveFolder = UploadContext.FindSaveFolder((string)fields["pwFileUploadData"]);
 			if (saveFolder == null)
+				Discard(upload, UploadContext.UploadStatus.Failed);
+			else
 			{
+				saveFolder = app.Server.MapPath(saveFolder);
+				Directory.CreateDirectory(saveFolder);
 				foreach (UploadContext.UploadFileInfo file in upload.Files)
+				{
+					file.SavedFullName = Path.Combine(saveFolder, file.FileName);
+					File.Copy(file.TempFullName, file.SavedFullName, true);
 					File.Delete(file.TempFullName);
-				upload.Files.Clear();
-				upload.Status = UploadContext.UploadStatus.Failed;
-				UploadContext.Store((string)fields[PostBackHelpers.PageKey], (string)fields[PostBackHelpers.EventSrcKey], upload);
-				return;
+				}
+				upload.Status = UploadContext.UploadStatus.Complete;
 			}
-			saveFolder = app.Server.MapPath(saveFolder);
-			Directory.CreateDirectory(saveFolder);
-			foreach (UploadContext.UploadFileInfo file in upload.Files)
-			{
-				file.SavedFullName = Path.Combine(saveFolder, file.FileName);
-				File.Copy(file.TempFullName, file.SavedFullName, true);
-				File.Delete(file.TempFullName);
-			}
-			upload.Status = UploadContext.UploadStatus.Complete;
 			UploadContext.Store((string)fields[PostBackHelpers.PageKey], (string)fields[PostBackHelpers.EventSrcKey], upload);
 		}
 
@@ -143,12 +139,18 @@ namespace Briderix.PowerWEB.FileUpload
 		/// </summary>
 		private void EndUpload(HttpApplication app, UploadContext upload, UploadContext.UploadStatus status, string uploadId, string message)
 		{
+			Discard(upload, status);
+			app.Response.Write("<html><body><script type=\"text/javascript\">window.parent.pwUploadCleanup('" + PostBackHelpers.EscapeJsString(uploadId + "") + "','" + PostBackHelpers.EscapeJsString(message) + "',true);</script></body></html>");
+			app.CompleteRequest();
+		}
+
+		/// <summary>An upload that saves nothing: its temporary files go and the record says why.</summary>
+		private static void Discard(UploadContext upload, UploadContext.UploadStatus status)
+		{
 			foreach (UploadContext.UploadFileInfo file in upload.Files)
 				File.Delete(file.TempFullName);
 			upload.Files.Clear();
 			upload.Status = status;
-			app.Response.Write("<html><body><script type=\"text/javascript\">window.parent.pwUploadCleanup('" + PostBackHelpers.EscapeJsString(uploadId + "") + "','" + PostBackHelpers.EscapeJsString(message) + "',true);</script></body></html>");
-			app.CompleteRequest();
 		}
 
 		/// <summary>Writes one file part to a temporary file as its bytes arrive.</summary>
