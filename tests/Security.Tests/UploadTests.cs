@@ -175,7 +175,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ACancelledPostStopsAndLeavesNoFile()
+        public void ACancelledPostStopsAndLeavesNoFileAndTheNextUploadIsReportedAsItself()
         {
             string page = Request(null, null), reply = "";
             bool stop = false;
@@ -195,6 +195,29 @@ namespace Security.Tests
 
             Assert.Contains("pwSetProgressStatus('Progress', 'Upload cancelled.');pwUploadCleanup('Upload1','',true);", reply);
             Assert.False(File.Exists(Path.Combine(saveFolder, "cancelled-upload.bin")));
+
+            // The next file through the same Upload on the same page: polled at once, as the page
+            // does (here before its post arrives), it is reported as itself, never as the cancelled
+            // one, and it completes.
+            string answer = null;
+            var polls = new System.Collections.Generic.List<string> { Poll(page, "Upload1") };
+            post = SlowPost(FrameFields(UploadKeys(page), "Upload1"), "after-cancel.bin", 300000, () => false, a => answer = a);
+            reply = "";
+            for (int i = 0; i < 30 && !reply.Contains("uploadManager.isPolling = false;"); i++)
+            {
+                polls.Add(reply = Poll(page, "Upload1"));
+                Thread.Sleep(300);
+            }
+            post.Join(20000);
+
+            Assert.DoesNotContain(polls, p => p.Contains("Upload cancelled."));
+            Match bytes = Regex.Match(reply, "pwUpdateProgressBytes\\('Progress',(\\d+),(\\d+),");
+            Assert.Equal(bytes.Groups[2].Value, bytes.Groups[1].Value);
+            Assert.InRange(long.Parse(bytes.Groups[1].Value), 300000, 310000);
+            Assert.Contains("pwUpdateFileProgress('Progress', 'ProgFile_ProtoType', 'after-cancel.bin', 100);", reply);
+            Assert.Contains("pwSetProgressStatus('Progress', 'Upload complete.');", reply);
+            Assert.Contains("window.parent.pwUploadComplete('Upload1');", answer);
+            Assert.True(File.Exists(Path.Combine(saveFolder, "after-cancel.bin")));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
@@ -45,8 +46,8 @@ namespace Security.Tests
             browser.WaitFor("typeof(Zoom1_obj) == 'object' && Zoom1_obj != null && document.querySelectorAll('img.pwzTile').length > 0");
         }
 
-        string[] TileSources() => ((System.Collections.ObjectModel.ReadOnlyCollection<object>)browser.Script(
-            "return Array.prototype.map.call(document.querySelectorAll('img.pwzTile'), function (i) { return i.complete && i.naturalWidth > 0 ? i.src : 'unloaded'; });")).Cast<string>().ToArray();
+        string[] TileSources(string viewer = "") => ((System.Collections.ObjectModel.ReadOnlyCollection<object>)browser.Script(
+            "return Array.prototype.map.call(document.querySelectorAll('" + viewer + "img.pwzTile'), function (i) { return i.complete && i.naturalWidth > 0 ? i.src : 'unloaded'; });")).Cast<string>().ToArray();
 
         [Fact]
         public void ZoomingInIsACallbackWhoseReplyLoadsTheNewLevelsTiles()
@@ -76,6 +77,26 @@ namespace Security.Tests
             browser.Driver.FindElement(By.Id("Refresh")).Click();
             browser.WaitFor("typeof(Zoom1_obj) == 'object' && Zoom1_obj != null && document.querySelectorAll('img.pwzTile').length > 0");
             Assert.Equal(dragged, (long)browser.Script("return Zoom1_obj.x;"));
+        }
+
+        [Fact]
+        public void TwoZoomsOnDifferentImagesEachDrawTheirOwnTiles()
+        {
+            // The sample's tiles at the first level are made by the fixture's page; the other image is new.
+            browser.WaitFor("Array.prototype.every.call(document.querySelectorAll('img.pwzTile'), function (i) { return i.complete && i.naturalWidth > 0; })");
+            string other = Path.Combine(TestEnvironment.NewFolder("zoom-image"), "other" + Guid.NewGuid().ToString("N") + ".png");
+            File.Copy(Path.Combine(TestEnvironment.Root, "site", "images", "sample.png"), other);
+            using (var page = new SitePage(ZoomTests.Register + "<html><body><form id=\"form1\" runat=\"server\">" +
+                "<pw:Zoom id=\"New\" runat=\"server\" SourceImage=\"" + other + "\" Width=\"480\" Height=\"360\" />" +
+                "<pw:Zoom id=\"Seen\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" /></form></body></html>"))
+            {
+                browser.Driver.Navigate().GoToUrl(ExampleSite.Url + page.Url);
+                browser.WaitFor("typeof(Seen_obj) == 'object' && Seen_obj != null && document.querySelectorAll('#New img.pwzTile').length > 0");
+                browser.WaitFor("Array.prototype.every.call(document.querySelectorAll('img.pwzTile'), function (i) { return i.complete; })");
+
+                foreach (string[] viewer in new[] { new[] { "New", Path.GetFileNameWithoutExtension(other) + "_png/" }, new[] { "Seen", "sample_png/" } })
+                    Assert.All(TileSources("#" + viewer[0] + " "), src => Assert.Contains(viewer[1], src));
+            }
         }
 
         [Fact]

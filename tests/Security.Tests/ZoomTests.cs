@@ -174,7 +174,7 @@ namespace Security.Tests
             Assert.Contains("id=\"Shown\">" + shown + "<", again);
         }
 
-        const string Register = "<%@ Register TagPrefix=\"pw\" Namespace=\"Briderix.PowerWEB.Zoom\" Assembly=\"Briderix.PowerWEB.Zoom.Trial\" %>\n";
+        internal const string Register = "<%@ Register TagPrefix=\"pw\" Namespace=\"Briderix.PowerWEB.Zoom\" Assembly=\"Briderix.PowerWEB.Zoom.Trial\" %>\n";
 
         /// <summary>A page whose form holds Zoom1 on the sample image with the given attributes, and the page's script.</summary>
         static SitePage ZoomPage(string attributes, string script = "") => new SitePage(Register + "<script runat=\"server\">" + script + "</script>\n" +

@@ -7,7 +7,8 @@
  * asked for through the CallbackManager, which cuts each one on its first request.
  */
 var pwCurZoom = null;
-var pwCreatedTiles = new Array();
+/* Each viewer's list of the tiles already made at its level, by its client id. */
+var pwCreatedTiles = {};
 
 function pwzPad(n)
 {
@@ -158,7 +159,7 @@ pwZoom.prototype.tileName = function (column, row)
 pwZoom.prototype.tileUrl = function (column, row)
 {
 	var name = this.tileName(column, row);
-	if (pwCreatedTiles.indexOf(name) >= 0)
+	if ((pwCreatedTiles[this.clientID] || []).indexOf(name) >= 0)
 		return this.baseImageUrl + name;
 	return pwzBaseResourcePath + this.baseImageUrl + name + "&tilesrc=" + encodeURIComponent(this.sourceImage) + "&bc=" + this.backColor + "&ct=" + this.cacheTime;
 };
@@ -638,5 +639,5 @@ pwZoom.prototype.attachEvents = function ()
 /* The browser's copies of this image's tiles are dropped by giving new tile addresses. */
 function pwDumpCache()
 {
-	pwCreatedTiles = new Array();
+	pwCreatedTiles = {};
 }

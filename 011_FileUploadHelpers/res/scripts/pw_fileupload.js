@@ -268,6 +268,7 @@ function pwSetText(id, text)
 		el.textContent = text;
 }
 
+/* Cancel is offered only while an upload is polled; a reply may have ended the polling before the delay. */
 function pwOpenProgressPanel(id, delay)
 {
 	setTimeout(function ()
@@ -276,7 +277,7 @@ function pwOpenProgressPanel(id, delay)
 		if (panel && panel.style.display == "none")
 		{
 			panel.style.display = "";
-			pwEnableCancel(id, true);
+			pwEnableCancel(id, typeof (uploadManager) != "undefined" && uploadManager.isPolling);
 		}
 	}, delay);
 }

@@ -974,7 +974,8 @@ namespace Briderix.PowerWEB.Zoom
 		}
 
 		/// <summary>
-		/// Builds the script listing the tiles that already exist for the current zoom level.
+		/// Builds the script listing the tiles that already exist for the current zoom level: this
+		/// control's own list, under its client id, ready before its client object draws the first tiles.
 		/// </summary>
 		private string GetCreatedTilesScript()
 		{
@@ -983,7 +984,7 @@ namespace Briderix.PowerWEB.Zoom
 				return "";
 			}
 
-			string js = "pwCreatedTiles = new Array(";
+			string js = "pwCreatedTiles['" + ClientID + "'] = new Array(";
 			string qMask = ZoomLevel.ToString().PadLeft(3, '0');
 			string[] tiles;
 
@@ -1754,7 +1755,7 @@ namespace Briderix.PowerWEB.Zoom
 				js += GetCreatedTilesScript();
 
 				//clear out the createdtilesimages array
-				js += "pwCreatedTiles = new Array();";
+				js += "pwCreatedTiles['" + ClientID + "'] = new Array();";
 
 				js += GetReinitGridScript();
 				js += GetDestroySliderArrowScript();
@@ -4320,7 +4321,7 @@ namespace Briderix.PowerWEB.Zoom
 
 			js = js + "pwMoveInit(pwObj('" + this.ClientID + "'));";
 			js = js + "var tmpH = new pwMove(" + VarName + ".containerID);";
-			js = js + "tmpH.dragdrop(null," + VarName + ".moveHandler);";
+			js = js + "tmpH.dragdrop(null," + VarName + ".moveHandler" + (SnapToGrid ? "," + VarName + ".doSnap" : "") + ");";
 			js = js + VarName + ".moveHandle = tmpH;";
 
 			return js;
@@ -4444,7 +4445,7 @@ namespace Briderix.PowerWEB.Zoom
 		internal void WriteClearCreatedTiles()
 		{
 			if(!this.IsCallback) return;
-			BufferedScript.Write("pwCreatedTiles = new Array();");
+			BufferedScript.Write("pwCreatedTiles['" + ClientID + "'] = new Array();");
 		}
 
 		internal void WriteCreatedTiles()

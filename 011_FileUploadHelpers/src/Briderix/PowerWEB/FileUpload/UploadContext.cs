@@ -3,7 +3,8 @@
  * entries into the PostedFile that the page's code receives. Records are kept in the application's
  * cache under the page key and the upload id, so another request of the page finds them: the module
  * stores the record when it starts reading the files and updates it as the bytes arrive, and the
- * manager answers the ProgressPanel's polls from it and sets its cancel flag.
+ * manager answers the ProgressPanel's polls from it and sets its cancel flag. A record whose end a
+ * poll has reported is over: an upload through the same Upload on the same page key replaces it.
  */
 using System;
 using System.Collections;
@@ -38,6 +39,8 @@ namespace Briderix.PowerWEB.FileUpload
 		internal UploadStatus Status = UploadStatus.Uploading;
 		/// <summary>Set by a poll when the user cancels; the module then stops reading.</summary>
 		internal volatile bool Cancel;
+		/// <summary>Set when a poll has reported the upload's end; the next upload's polls then find no record until its own.</summary>
+		internal bool EndReported;
 
 		internal static void Store(string pageKey, string uploadId, UploadContext upload)
 		{

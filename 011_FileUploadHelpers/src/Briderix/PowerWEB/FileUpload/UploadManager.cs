@@ -124,14 +124,14 @@ namespace Briderix.PowerWEB.FileUpload
 		/// <summary>
 		/// A poll's answer, as script through the page's ProgressPanel: the argument is the upload's
 		/// id, followed by "|cancel" when the user has cancelled it. Nothing is said of an upload
-		/// whose files have not started yet.
+		/// whose files have not started yet, nor of the one before it, whose end was reported.
 		/// </summary>
 		private void AnswerProgress(string argument)
 		{
 			string[] parts = (argument == null ? "" : argument).Split('|');
 			UploadContext upload = UploadContext.Find(Page.Request[PostBackHelpers.PageKey], parts[0]);
 			ProgressPanel panel = FindProgressPanel(Page);
-			if (upload == null || panel == null)
+			if (upload == null || upload.EndReported || panel == null)
 				return;
 			if (parts.Length > 1 && parts[1] == "cancel")
 				upload.Cancel = true;
@@ -166,6 +166,7 @@ namespace Briderix.PowerWEB.FileUpload
 				panel.BufferedScript.Write("pwUploadCleanup('" + PostBackHelpers.EscapeJsString(parts[0]) + "','',true);");
 			}
 			panel.BufferedScript.Write("uploadManager.isPolling = false;");
+			upload.EndReported = true;
 		}
 
 		private static ProgressPanel FindProgressPanel(Control parent)
