@@ -268,17 +268,15 @@ function pwSetText(id, text)
 		el.textContent = text;
 }
 
-/* Cancel is offered only while an upload is polled; a reply may have ended the polling before the delay. */
+/* Cancel is offered only while an upload is polled and not yet cancelled; a reply may have ended the polling before the delay. */
 function pwOpenProgressPanel(id, delay)
 {
 	setTimeout(function ()
 	{
 		var panel = pwObj(id);
 		if (panel && panel.style.display == "none")
-		{
 			panel.style.display = "";
-			pwEnableCancel(id, typeof (uploadManager) != "undefined" && uploadManager.isPolling);
-		}
+		pwEnableCancel(id, typeof (uploadManager) != "undefined" && uploadManager.isPolling && !uploadManager.cancel);
 	}, delay);
 }
 
