@@ -436,6 +436,7 @@ namespace EllaRix
                     // Only one helper runs at a time; the next check and launch wait for this one
                     // to exit.
                     myProcess.WaitForExit();
+                    myProcess.Dispose();
                 }
                 catch (Exception)
                 {
@@ -487,6 +488,7 @@ namespace EllaRix
 					Process myProcess = Process.Start(psi);
 					
 					myProcess.WaitForExit();
+					myProcess.Dispose();
 				}
 				catch (Exception)
 				{
@@ -559,14 +561,13 @@ namespace EllaRix
                         {
                             if (Convert.ToDouble(version) >= 7.0)
                             {
-                                RegistryKey rk;
-                                rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + version);
                                 // A missing InstallDir value is null and throws on ToString; the
                                 // inner catch then skips that version as if the value were empty.
-                                if (rk.GetValue("InstallDir").ToString() != "")
-                                {
-                                    alist.Add(version);
-                                }
+                                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + version))
+                                    if (rk.GetValue("InstallDir").ToString() != "")
+                                    {
+                                        alist.Add(version);
+                                    }
                             }
                         }
                         catch
@@ -647,6 +648,7 @@ namespace EllaRix
                         Process myProcess = Process.Start(psi);
 
                         myProcess.WaitForExit();
+                        myProcess.Dispose();
                     }
                     catch
                     {
@@ -704,6 +706,7 @@ namespace EllaRix
 					Process myProcess = Process.Start(psi);
 					
 					myProcess.WaitForExit();
+					myProcess.Dispose();
 				}
 				catch (Exception)
 				{
@@ -753,6 +756,7 @@ namespace EllaRix
 					Process myProcess = Process.Start(psi);
 					
 					myProcess.WaitForExit();
+					myProcess.Dispose();
 				}
 				catch (Exception)
 				{

@@ -156,8 +156,8 @@ namespace EllaRix
 			{
 				try
 				{
-					Assembly asm = Assembly.LoadFrom(m_DLLPath);
-					return asm.GetName().Version.ToString();
+					// Read without loading the library, so the file stays free.
+					return AssemblyName.GetAssemblyName(m_DLLPath).Version.ToString();
 				}
 				catch (Exception vExp)
 				{
@@ -191,11 +191,11 @@ namespace EllaRix
 
 				//Determine the history URL from the file name
 				FileInfo fi = new FileInfo(m_DLLPath);
-				// This repeats the constructor's name parsing, but only a Trial part is skipped,
-				// so for "Lib.Ftp.Free.dll" the lookup key is "FREE".
+				// This repeats the constructor's name parsing: a Trial or Free part is skipped, so
+				// for "Lib.Ftp.Free.dll" the lookup key is "FTP".
 				string[] prodParts = fi.Name.Split(".".ToCharArray());
 				string prodName = "";
-				if (prodParts[prodParts.Length-2].ToUpper() == "TRIAL")
+				if (prodParts[prodParts.Length-2].ToUpper() == "TRIAL" || prodParts[prodParts.Length-2].ToUpper() == "FREE")
 				{
 					prodName = prodParts[prodParts.Length-3];
 				}

@@ -268,11 +268,16 @@ namespace BridaTix
 				//Type.GetTypeFromPropID like we are doing here.
 				try {
 					// Windows is read through the _DTE interface first; if that cast or call
-					// throws, the DTEClass cast is tried.
+					// throws, the DTEClass cast is tried; an object that is no DTEClass reports
+					// the first error, and the caller moves on to the next path.
 					dteWindows = ((_DTE)dte).Windows;
 				}
-				catch {
-					DTEClass dteClass = (DTEClass)dte;
+				catch (Exception ex) {
+					if (!(dte is DTEClass dteClass)) {
+						MessageBox.Show("Error adding Toolbox item: " + ex.Message + "\r\ntabName: " + tabName + "\r\nassemblyPath: " + assemblyPath,
+							"An error occured while modifying the toolbox");
+						return;
+					}
 					dteWindows = ((DTE)dteClass).Windows;
 				}
 
@@ -442,7 +447,7 @@ namespace BridaTix
 			int start = assembly.IndexOf(".") + 1;
 			int end = assembly.IndexOf(".", start);
 			if(end < start) 
-				end = assembly.Length - 1;
+				end = assembly.Length;
 
 			return assembly.Substring(start, end - start).ToLower();
 		}

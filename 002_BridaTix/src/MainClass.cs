@@ -89,14 +89,19 @@ namespace BridaTix
 			Console.WriteLine(@"Adding components from " + dllName + @" ...");
 
 			Windows windows;
-			// If reading Windows through _DTE throws, the DTEClass cast is tried instead.
+			// If reading Windows through _DTE throws, the DTEClass cast is tried instead; an object
+			// that is no DTEClass reports the first error, and the next assembly is tried.
 			try
 			{
 				windows = ((_DTE)dte).Windows;
 			}
-			catch
+			catch (Exception e)
 			{
-				DTEClass dte2 = (DTEClass)dte;
+				if (!(dte is DTEClass dte2))
+				{
+					Console.WriteLine(@"Error adding Toolbox item: " + e.Message);
+					return;
+				}
 				windows = ((DTE)dte2).Windows;
 			}
 			try

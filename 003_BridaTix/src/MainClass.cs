@@ -92,7 +92,12 @@ namespace BridaTix
 
 			EnvDTE.Windows wdws;
 			try { wdws = dte.Windows; }
-			catch { EnvDTE.DTEClass dteclass = (EnvDTE.DTEClass)dte; wdws = ((EnvDTE.DTE)dteclass).Windows; }
+			// An object that is no DTEClass reports the first error, and the next assembly is tried.
+			catch (System.Exception ex)
+			{
+				if (!(dte is EnvDTE.DTEClass dteclass)) { Console.WriteLine("Error adding Toolbox item: " + ex.Message); return; }
+				wdws = ((EnvDTE.DTE)dteclass).Windows;
+			}
 
 			try
 			{

@@ -148,6 +148,7 @@ namespace SampleDownload
 			else
 				SaveStream = new FileStream(SaveFilename, FileMode.Create);
 
+			HttpWebResponse WebResp = null;
 			try
 			{
 				StringBuilder sbFileName = new StringBuilder();
@@ -171,7 +172,7 @@ namespace SampleDownload
 					WebReq.AddRange(DownloadedBytes);
 				}
 
-				HttpWebResponse WebResp = (HttpWebResponse) WebReq.GetResponse();
+				WebResp = (HttpWebResponse) WebReq.GetResponse();
 				Stream ResponseStream = WebResp.GetResponseStream();
 
 				lblProg.Text = String.Concat("Downloading ", SampleName, "...");
@@ -182,7 +183,8 @@ namespace SampleDownload
 					TotalBytes = WebResp.ContentLength;
 				}
 				this.pbDownload.Maximum = 100;
-				while (TotalBytes - DownloadedBytes > 0)
+				// A length of -1 (none sent) reads until the server ends the body.
+				while (TotalBytes - DownloadedBytes > 0 || TotalBytes < 0)
 				{
 					if (QuitTime)
 						break;
@@ -192,10 +194,13 @@ namespace SampleDownload
 						SaveStream.Write(buffer, 0, lBytesRead);
 						DownloadedBytes += lBytesRead;
 						int tmpProg = (int)(((double)DownloadedBytes / TotalBytes) * 100);
-						pbDownload.Value = tmpProg;
+						if (TotalBytes > 0)
+							pbDownload.Value = tmpProg;
 						SaveStream.Flush();
 						Application.DoEvents();
 					}
+					else if (TotalBytes < 0)
+						break;
 					else
 						throw new IOException("The connection closed before the whole sample arrived.");
 				}
@@ -215,6 +220,8 @@ namespace SampleDownload
 			}
 			catch (Exception cre)
 			{
+				if (WebResp != null)
+					WebResp.Close();
 				SaveStream.Close();
 				throw cre;
 			}

@@ -18,7 +18,7 @@ namespace HelpUtil
         string path = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)+@"\";
         path += System.Diagnostics.Process.GetCurrentProcess().ProcessName+".log";
         logging = new StreamWriter(path, true);
-        logging.WriteLine(DateTime.Now.ToString("yyyyMMdd")+" "+DateTime.Now.ToString("hhmmss")+" "+line);
+        logging.WriteLine(DateTime.Now.ToString("yyyyMMdd")+" "+DateTime.Now.ToString("HHmmss")+" "+line);
       }
       catch
       {}

@@ -20,10 +20,9 @@ namespace HelpUtil
 
             string filename = dir + Process.GetCurrentProcess().ProcessName + @".log";
             writer = new StreamWriter(filename, true);
-            // The hh format is a 12-hour clock with no AM/PM marker, so 14:05:09 is written as
-            // 020509.
+            // The HH format is a 24-hour clock, so 14:05:09 is written as 140509.
             writer.WriteLine(System.DateTime.Now.ToString("yyyyMMdd") + " "
-                + System.DateTime.Now.ToString("hhmmss") + " " + line);
+                + System.DateTime.Now.ToString("HHmmss") + " " + line);
          }
          catch
          {

@@ -108,6 +108,29 @@ namespace Security.Tests
         }
 
         [Theory]
+        [InlineData("BridaTix10.exe", "BridaTix.MainClass")]
+        [InlineData("BridaTix11.exe", "BridaTix.MainClass")]
+        public void AWindowListTheIdeRejectsSkipsOnlyThatAssemblyAndSaysWhy(string exe, string type)
+        {
+            var toolbox = new ToolboxStandIn() { BusyReads = 1 };
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Call(exe, type, "AddToolBoxItems", @"C:\lib\Briderix.PowerTCP.Ftp.Trial.dll", toolbox.Dte);
+                Call(exe, type, "AddToolBoxItems", @"C:\lib\Briderix.PowerWEB.Zoom.dll", toolbox.Dte);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("Error adding Toolbox item: The IDE is busy", output.ToString());
+            Assert.Equal(new[] { "PowerWEB" }, toolbox.Tabs.Select(t => t.Name));
+        }
+
+        [Theory]
         [InlineData("BridaTix10.exe", "Visual Studio 2002", "ERROR IN MAIN: Unmanaged activation is not supported")]
         [InlineData("BridaTix11.exe", "Visual Studio 2003", "ERROR IN MAIN: Unmanaged activation is not supported")]
         [InlineData("BridaTix20.exe", "Visual Studio 2005", "ERROR: Unmanaged activation is not supported")]

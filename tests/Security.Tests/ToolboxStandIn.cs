@@ -27,6 +27,8 @@ namespace Security.Tests
         public readonly List<Tab> Tabs = new List<Tab>();
         public readonly List<string> Calls = new List<string>();
         public readonly DTE Dte;
+        /// <summary>How many reads of the window list the IDE rejects, as when it is busy.</summary>
+        public int BusyReads;
 
         public ToolboxStandIn(params string[] tabs)
         {
@@ -40,6 +42,7 @@ namespace Security.Tests
             switch (member)
             {
                 case "get_Windows":
+                    if (BusyReads-- > 0) throw new InvalidOperationException("The IDE is busy");
                     return Proxy<Windows>((m, a) => m == "Item" && (string)a[0] == ToolboxWindow ? Window() : throw new ArgumentException("no window " + a[0]));
                 case "get_Solution":
                     return Proxy<Solution2>((m, a) =>

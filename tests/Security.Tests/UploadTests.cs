@@ -72,6 +72,19 @@ namespace Security.Tests
             string listed = Request(null, null);
             Assert.Contains("Received first-upload.bin (30000 bytes). Received second-upload.bin (20000 bytes).", listed);
             Assert.DoesNotContain("(0 bytes)", listed);
+            // A quoted boundary, with a parameter after it.
+            answer = Request("multipart/form-data; boundary=\"" + boundary + "\"; charset=utf-8", Multipart(boundary, FrameFields(UploadKeys(Request(null, null)), "Upload1"),
+                "Upload1_Upload", ("quoted-upload.bin", second)));
+            Assert.Contains("window.parent.pwUploadComplete('Upload1');", answer);
+            Assert.Equal(second, File.ReadAllBytes(Path.Combine(saveFolder, "quoted-upload.bin")));
+        }
+
+        [Fact]
+        public void TheUploadFrameGetsThePagesAddressWithItsQueryWhole()
+        {
+            string page = ExampleSite.Text("Upload.aspx?x=1&y=2", session: session);
+
+            Assert.Equal(ExampleSite.Url + "Upload.aspx?x=1&y=2", Uri.UnescapeDataString(Regex.Match(page, "postbackUrl=([^&']*)&").Groups[1].Value));
         }
 
         [Fact]
@@ -234,18 +247,24 @@ namespace Security.Tests
         [Fact]
         public void PlacingAnUploadRegistersBothModulesInTheWebConfig()
         {
-            string folder = NewFolder("upload-web");
-            File.WriteAllText(Path.Combine(folder, "web.config"), "<?xml version=\"1.0\"?><configuration />");
-            var component = new Component { Site = new WebFolder(folder) };
+            // A new configuration, and one whose CallbackManager entry names no assembly.
+            foreach (string modules in new[] { "", "<system.web><httpModules><add name=\"CallbackManager\" type=\"Briderix.PowerWEB.FileUpload.CallbackManager\" /></httpModules></system.web>" })
+            {
+                string folder = NewFolder("upload-web");
+                // The installer reads and writes "Web.Config", as Windows would find the folder's web.config.
+                foreach (string name in new[] { "web.config", "Web.Config" })
+                    File.WriteAllText(Path.Combine(folder, name), "<?xml version=\"1.0\"?><configuration>" + modules + "</configuration>");
+                var component = new Component { Site = new WebFolder(folder) };
 
-            typeof(Briderix.PowerWEB.FileUpload.Upload).Assembly.GetType("FileUploadHelpers.WebConfigInstaller")
-                .GetMethod("RegisterHttpModules", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { component });
+                typeof(Briderix.PowerWEB.FileUpload.Upload).Assembly.GetType("FileUploadHelpers.WebConfigInstaller")
+                    .GetMethod("RegisterHttpModules", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { component });
 
-            var document = new XmlDocument();
-            document.Load(Path.Combine(folder, "Web.Config"));
-            Assert.Equal(new[] { "FileUploadModule=Briderix.PowerWEB.FileUpload.FileUploadModule,Briderix.PowerWEB.FileUpload.Trial",
-                    "CallbackManager=Briderix.PowerWEB.FileUpload.CallbackManager,Briderix.PowerWEB.FileUpload.Trial" },
-                document.SelectNodes("/configuration/system.web/httpModules/add").Cast<XmlElement>().Select(e => e.GetAttribute("name") + "=" + e.GetAttribute("type")));
+                var document = new XmlDocument();
+                document.Load(Path.Combine(folder, "Web.Config"));
+                Assert.Equal(new[] { "FileUploadModule=Briderix.PowerWEB.FileUpload.FileUploadModule,Briderix.PowerWEB.FileUpload.Trial",
+                        "CallbackManager=Briderix.PowerWEB.FileUpload.CallbackManager,Briderix.PowerWEB.FileUpload.Trial" },
+                    document.SelectNodes("/configuration/system.web/httpModules/add").Cast<XmlElement>().Select(e => e.GetAttribute("name") + "=" + e.GetAttribute("type")));
+            }
         }
     }
 }

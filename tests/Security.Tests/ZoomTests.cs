@@ -143,7 +143,10 @@ namespace Security.Tests
             Assert.Contains("createThumbnail('Zoom1_obj_thumbnail','PWZoomTiles/sample_png/thumb.jpg", page);
             using (var response = ExampleSite.Get("PWZoomTiles/sample_png/000060_sample.jpg"))
             using (var view = System.Drawing.Image.FromStream(response.GetResponseStream()))
+            {
                 Assert.Equal(new System.Drawing.Size(480, 360), view.Size);
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, view.RawFormat);
+            }
 
             // Zoom level 0, column 1, row 0 of 150-pixel tiles at quality 60, made on request.
             using (var tile = ExampleSite.Get("Briderix.PowerWEB.Zoom.Trial.GetResource.aspx?Res=PWZoomTiles/sample_png/000001000150060df.jpg&tilesrc=sample.png&bc=CCCCCC&ct=5"))
@@ -209,6 +212,10 @@ namespace Security.Tests
                 string again = ExampleSite.PostBack(page.Url, first, "UC1_Z_pwZoomX=-120&UC1_Z_pwZoomY=-40&UC1_Z_pwZoomZ=50");
 
                 Assert.Contains("UC1_Z_obj.repositionBy(-120,-40);", again);
+                // Posted again as the page wrote its pan fields, the position stays.
+                string fields = string.Join("&", Regex.Matches(again, "name=\"(UC1_Z_pwZoom[XYZ])\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                    .Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value));
+                Assert.Contains("UC1_Z_obj.repositionBy(-120,-40);", ExampleSite.PostBack(page.Url, again, fields));
             }
         }
 
@@ -229,6 +236,42 @@ namespace Security.Tests
                     Assert.True(File.Exists(view), at);
                     Assert.NotEqual(System.Drawing.Color.FromArgb(204, 204, 204), TilePixel(50));
                 }
+            }
+        }
+
+        [Fact]
+        public void ACallbacksPanAndTheWaitMessageReachTheClientAsScript()
+        {
+            // A click pans towards the top (0 degrees), which the viewer's coast takes as 270; the
+            // page's own script starts a callback with the control's wait message in it.
+            using (var page = ZoomPage("WaitMessage=\"It's loading\" OnLocationClick=\"Zoom1_LocationClick\"",
+                "void Zoom1_LocationClick(object sender, LocationEventArgs e) { Zoom1.BeginPan(0); }\n" +
+                "protected override void Render(HtmlTextWriter w) { base.Render(w); w.Write(\"<script>\" + Zoom1.GetCallbackEventReference(\"LocationClick\", \"'1@1'\") + \"</\" + \"script>\"); }"))
+            {
+                string first = ExampleSite.Text(page.Url);
+                Assert.Contains("'It\\'s loading'", first);
+
+                string reply = ExampleSite.PostBack(page.Url, first, "__EVENTTARGET=Zoom1&__EVENTARGUMENT=&eventToRaise=LocationClick&eventArgs=" +
+                    Uri.EscapeDataString("2@2") + "&pwEventSrc=Zoom1&pwCallback=true&pwCallbackType=XmlHttp");
+                Assert.Contains("Zoom1_obj.coast(270,10);", reply);
+            }
+        }
+
+        [Fact]
+        public void AViewStateKeptOnTheServerOutlivesALaterFlush()
+        {
+            using (var page = new SitePage(Register + "<script runat=\"server\">void Page_Load(object sender, EventArgs e) { if (!IsPostBack) Shown.Text = \"First \" + Guid.NewGuid(); }</script>\n" +
+                "<html><body><form id=\"form1\" runat=\"server\"><pw:Zoom id=\"Zoom1\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" />" +
+                "<asp:Label id=\"Shown\" runat=\"server\" /></form><% Response.Flush(); %></body></html>"))
+            {
+                string first = ExampleSite.Text(page.Url);
+                string shown = Regex.Match(first, "id=\"Shown\">([^<]*)").Groups[1].Value;
+                string pageKey = Regex.Match(first, "name=\"pwPageKey\" id=\"pwPageKey\" value=\"(\\w+)\"").Groups[1].Value;
+
+                string again = ExampleSite.Text(page.Url, "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes("pwPageKey=" + pageKey + "&__VIEWSTATE="));
+
+                Assert.StartsWith("First ", shown);
+                Assert.Contains("id=\"Shown\">" + shown + "<", again);
             }
         }
 

@@ -328,7 +328,7 @@ namespace LiveControls
         {
             // clear any output that was buffered
             k.Page.Response.Clear();
-            string r = this.BuildErrorHtml(l.Message,l.GetType().ToString(),k.Page.Request.Path,l.StackTrace);
+            string r = this.BuildErrorHtml(HttpUtility.HtmlEncode(l.Message),l.GetType().ToString(),HttpUtility.HtmlEncode(k.Page.Request.Path),HttpUtility.HtmlEncode(l.StackTrace));
             r = r.Replace("\"", "'");
             
             string q = "";
@@ -465,7 +465,7 @@ namespace LiveControls
                         q += ":" + page.Request.Url.Port;
 
                     q += "';\r\n";
-                    q += "var pwPageBase = '" + fileName + "';\r\n";
+                    q += "var pwPageBase = '" + EncodeScriptString(fileName) + "';\r\n";
                     q += "var pwEventSrcKey = '" + PostBackHelpers.EventSrcKey + "';\r\n";
                     q += "var pwEventTargetKey = '" + PostBackHelpers.EventTargetKey + "';\r\n";
                     q += "var pwEventArgsKey = '" + PostBackHelpers.EventArgsKey + "';\r\n";
@@ -972,6 +972,9 @@ namespace LiveControls
             }
             catch (Exception p)
             {
+                // Outside a callback the page's own error handling takes it.
+                if (!control.IsCallback)
+                    throw;
                 this.HandleCallbackError(p);
             }
         }
@@ -1526,8 +1529,8 @@ namespace LiveControls
         {
 
             string m = GetWaitElementClientId();
-            string n = ((ILiveCallbackHandler)control).WaitMessage;
-            string o = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? ((ILiveCallbackHandler)control).ErrorMessage : "";
+            string n = PostBackHelpers.EncodeScriptWithBackslash(((ILiveCallbackHandler)control).WaitMessage, true, true);
+            string o = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? PostBackHelpers.EncodeScriptWithBackslash(((ILiveCallbackHandler)control).ErrorMessage, true, true) : "";
             string p = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
             if (control.IsCallback && control.CallbackType == CallbackType.IFrame)
             {
@@ -2338,11 +2341,11 @@ namespace LiveControls
             {
                 l = "table";
             }
-            else if (control is Panel && l == "inline")
+            else if (control is Panel && l == "inline-block")
             {
                 l = "block";
             }
-            else if ((control is BaseDataList && k != false) || (control is Zoom && control.BrowserType != BrowserType.IE && control.BrowserType != BrowserType.IE5 && control.BrowserType != BrowserType.IE5Mac))
+            else if ((control is BaseDataList && k != false) || (control is Zoom && k != false && control.BrowserType != BrowserType.IE && control.BrowserType != BrowserType.IE5 && control.BrowserType != BrowserType.IE5Mac))
             {
                 l = "block";
             }

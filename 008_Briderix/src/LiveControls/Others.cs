@@ -39,14 +39,14 @@ namespace LiveControls
 			Array values = Enum.GetValues(value.GetType());
 			bool valid = false;
 			
-			// For flags enums, any combination of declared values passes. With members 1, 2 and 4,
-			// the sum is 7, so 6 is valid and 8 is not.
+			// For flags enums, any combination of declared bits passes. With members 1, 2 and 4,
+			// their bits make 7, so 6 is valid and 8 is not.
 			if ( value.GetType().GetCustomAttributes(typeof(FlagsAttribute), true).Length > 0 )
 			{
 				int allBits = 0;
 				foreach (Int32 m in values)
 				{
-					allBits = allBits + m;
+					allBits = allBits | m;
 				}
 				int unknownBits = ~allBits;
 				if ((unknownBits & Convert.ToInt32(value)) == 0) valid = true;

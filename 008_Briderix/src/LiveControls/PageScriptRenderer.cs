@@ -32,10 +32,10 @@ namespace LiveControls
 		{
 			String markup = PageHelper.jj(control);
 			
-			String pattern ="<script.*</script>";
+			String pattern ="<script.*?</script>";
 			Regex r = new Regex(pattern,(RegexOptions.IgnoreCase | RegexOptions.Singleline));
 			markup = r.Replace(markup,"");
-			pattern ="<style.*</style>";
+			pattern ="<style.*?</style>";
 			r = new Regex(pattern,(RegexOptions.IgnoreCase | RegexOptions.Singleline));
 			markup = r.Replace(markup,"");
 			return markup;
@@ -111,10 +111,8 @@ namespace LiveControls
 				// selectors and bodies come out lowercase.
 				text+=RemoveTagAttribute(nodeHtml.ToLower(),"style","type","text/css");
 			}
-			text = text.Replace(" ","");
-			text = text.Replace("\r","");
-			text = text.Replace("\n","");
-			text = text.Replace("\t","");
+			// Runs of white space become one space, so values and selectors keep their words.
+			text = Regex.Replace(text,"\\s+"," ");
 			// Splitting on '}' then '{' turns each rule into a pair. A section without exactly one
 			// '{', such as the empty text after the last '}', becomes an empty rule.
 			String[] Section = text.Split('}');
@@ -123,7 +121,7 @@ namespace LiveControls
 			{
 				String[] SelectStyle = Section[i].Split('{');
 				if(SelectStyle.Length==2)
-					hStyles[i] = new StyleRule(SelectStyle[0],SelectStyle[1]);
+					hStyles[i] = new StyleRule(SelectStyle[0].Trim(),SelectStyle[1].Trim());
 				else
 					hStyles[i] = new StyleRule("","");
 			}
@@ -141,7 +139,7 @@ namespace LiveControls
 				{
 					// Empty rules from the parse are skipped.
 					if(hStyle.Selector!="" && hStyle.Style!="")
-						text+="document.styleSheets[0].addRule('"+hStyle.Selector+"','"+hStyle.Style+"');";
+						text+="document.styleSheets[0].addRule('"+hStyle.Selector.Replace("'","\\'")+"','"+hStyle.Style.Replace("'","\\'")+"');";
 				}
 			}
 			// A script that only creates the sheet is discarded, so an empty result means there
@@ -162,6 +160,7 @@ namespace LiveControls
 				String pk = "pwScript"+ l;
 				text += "var " + pk + " = document.createElement('script');";
 				text+=pk+".src = '"+source+@"';";
+				text+="document.getElementsByTagName('head')[0].appendChild("+pk+");";
 				l++;
 			}
 			return text;

@@ -23,8 +23,9 @@ namespace LiveControls
 
 
 		internal static bool debugEnabled = false;
-		private static string splitSource;
-		private static string splitSeparator;
+		// Each thread splits with its own source and separator.
+		[ThreadStatic] private static string splitSource;
+		[ThreadStatic] private static string splitSeparator;
 
 		internal static string RemovePostBackScripts(string html,string optionsTarget,string eventTarget)
 		{
@@ -211,10 +212,10 @@ namespace LiveControls
 			try
 			{
 				Page pp = (Page)page;
-				pp.GetType().GetField(fieldName,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(pp);
+				object value = pp.GetType().GetField(fieldName,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(pp);
 				FieldInfo[] fis =  pp.GetType().GetFields(BindingFlags.NonPublic|BindingFlags.Instance);
 				FieldInfo[] fiss = page.GetType().BaseType.GetFields(BindingFlags.NonPublic|BindingFlags.Instance);
-				return fiss[0].GetValue(page);
+				return value;
 			}
 			catch(Exception)
 			{
@@ -623,7 +624,7 @@ namespace LiveControls
 					{    
 						char[] chars = content.ToCharArray(0,c);
 						int ve = -1;
-						for(int i = chars.Length-1;i > 0; i--)
+						for(int i = chars.Length-1;i >= 0; i--)
 						{
 							if(chars[i] == '<')
 							{
@@ -645,7 +646,7 @@ namespace LiveControls
 						string html =  content.Substring(ve,startTag-ve+endTag.Length);
 						if(html.IndexOf("<" + tag,tag.Length) > -1)
 						{
-							startTag = content.IndexOf(endTag,startTag+1,content.Length-startTag-2); 
+							startTag = content.IndexOf(endTag,startTag+1,content.Length-startTag-1); 
 						}
 						if(startTag != -1)
 						{
@@ -948,7 +949,8 @@ namespace LiveControls
 			{
 				if(c.Page != null && c.Page.Request != null)
 				{
-					return url.Replace("~",c.Page.Request.ApplicationPath);
+					// At the site root the application path is "/", which "~/" already ends with.
+					return url.Replace("~",c.Page.Request.ApplicationPath.TrimEnd('/'));
 				}
 			}
 			catch
@@ -1202,6 +1204,7 @@ namespace LiveControls
 			{
 				s+= "width:" + ps.Width + ";";
 			}
+			string decoration = "";
 			if(ps.Font.Bold == true)
 			{
 				s += "font-weight:bold;";
@@ -1216,7 +1219,7 @@ namespace LiveControls
 			}
 			if(ps.Font.Overline == true)
 			{
-				s += "text-decoration:overline;";
+				decoration += " overline";
 			}
 			if(ps.Font.Size != FontUnit.Empty)
 			{
@@ -1224,11 +1227,16 @@ namespace LiveControls
 			}
 			if(ps.Font.Strikeout == true)
 			{
-				s += "text-decoration:line-through;";
+				decoration += " line-through";
 			}
 			if(ps.Font.Underline == true)
 			{
-				s += "text-decoration:underline;";
+				decoration += " underline";
+			}
+			// The decorations go into one declaration, so none overrides another.
+			if(decoration != "")
+			{
+				s += "text-decoration:" + decoration.Trim() + ";";
 			}
 			return s;
 		}

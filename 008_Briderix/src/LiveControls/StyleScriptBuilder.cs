@@ -93,10 +93,10 @@ namespace LiveControls
 			}
 			if(control is HyperLink)
 			{
-				// The whole script so far is appended a second time with every occurrence of the
-				// id replaced by 'pwHL_Span_' plus the id. For 'a1', the assignments for 'a1' are
+				// The whole script so far is appended a second time with every quoted reference to
+				// the id replaced by 'pwHL_Span_' plus the id. For 'a1', the assignments for 'a1' are
 				// followed by the same ones for 'pwHL_Span_a1'.
-				script+=script.Replace(clientId,"pwHL_Span_"+clientId);
+				script+=script.Replace("\""+clientId+"\"","\"pwHL_Span_"+clientId+"\"").Replace("'"+clientId+"'","'pwHL_Span_"+clientId+"'");
 			}
 			
 			return script;
@@ -347,11 +347,11 @@ namespace LiveControls
 				}
 			}
 
-			// Direction and scroll-bar assignments are attempted only when Type.GetType resolves
-			// this name. The property values are read by reflection and compared as integers with
-			// the enum values.
-			Type panelStyleType = Type.GetType("System.Web.UI.WebControls.PanelStyle");
-            if(panelStyleType!=null)
+			// Direction and scroll-bar assignments are made only for a panel's style, whose type
+			// System.Web holds. The property values are read by reflection and compared as
+			// integers with the enum values.
+			Type panelStyleType = typeof(Style).Assembly.GetType("System.Web.UI.WebControls.PanelStyle");
+            if(panelStyleType!=null && panelStyleType.IsInstanceOfType(style))
             {
                 if((owner & StyleScriptBuilder.DirectionBit)!=0)/// Direction => direction
                 {

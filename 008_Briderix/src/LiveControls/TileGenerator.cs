@@ -51,8 +51,8 @@ namespace LiveControls
         /// </summary>
         private ImageCodecInfo defCodecInfo;
         /// <summary>
-        /// Encoder handed to Image.Save when BuildView writes a view; it holds the same value as
-        /// defCodecInfo.
+        /// Encoder handed to Image.Save when BuildView writes a view: defCodecInfo, or the output
+        /// format's encoder after the constructor that takes an ImageFormat.
         /// </summary>
         private ImageCodecInfo defEncoder;
 
@@ -151,6 +151,8 @@ namespace LiveControls
             // ImageFormat.Png gives ".png"; a format GetFormatExtension does not handle gives
             // names with no extension.
             defExt = GetFormatExtension(outputFormat);
+            // The encoder follows the output format; a format with none keeps the source's.
+            defEncoder = FindEncoder(Extension) ?? defEncoder;
         }
 
         /// <summary>
@@ -195,7 +197,9 @@ namespace LiveControls
             EncoderParameters encoderParameters = new EncoderParameters(1);
             encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, (byte)100);
             g.InterpolationMode = InterpolationMode.High;
-            g.DrawImage(source, 0, 0, width, height);
+            // The source may be the cached bitmap, which one thread at a time draws from.
+            lock (source)
+                g.DrawImage(source, 0, 0, width, height);
             // Saved in defOutput format to ThumbnailPath, replacing any earlier thumbnail; the
             // same bitmap is also returned to the caller.
             thumb.Save(thumbPath, defOutput);
@@ -340,7 +344,9 @@ namespace LiveControls
 					encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)RenderQuality);
 					renderGraphics.InterpolationMode = this.InterpolationMode;
 					
-					renderGraphics.DrawImage(original, 0, 0, ViewWidth, ViewHeight);
+					// The source is the cached bitmap, which one thread at a time draws from.
+					lock (original)
+						renderGraphics.DrawImage(original, 0, 0, ViewWidth, ViewHeight);
 
 					// if navigation is enabled, process
 					if (enableNavigation)
@@ -363,9 +369,8 @@ namespace LiveControls
                     {
                         // FileShare.Read lets other readers open the file while it is being
                         // written; the stream is closed before the bitmap goes into the cache.
-                        FileStream fileStream = new FileStream(renderPath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
-                        temp.Save(fileStream, defEncoder, encoderParameters);
-                        fileStream.Close();
+                        using (FileStream fileStream = new FileStream(renderPath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
+                            temp.Save(fileStream, defEncoder, encoderParameters);
                         // The view is cached under its render path only when this call wrote the
                         // file.
                         CacheBitmap((Bitmap)temp, renderPath, defContext, defAssociationTime); // save rendered image for reuse
@@ -615,13 +620,14 @@ namespace LiveControls
             if (startRow < 0)
                 startRow = 0;
 
-            // An end past the last whole tile, or before the start, becomes the number of whole
-            // tiles across; e.g. width 1050 with tile size 100 gives 10, and column 10 covers
-            // pixels 1000 to 1099, where the area outside the view keeps the tile's fill.
-            if ((endColumn > (toneImage.Width / tilesize - 1)) || endColumn < startColumn)
-                endColumn = toneImage.Width / tilesize;
-            if ((endRow > (toneImage.Height / tilesize - 1)) || endRow < startRow)
-                endRow = toneImage.Height / tilesize;
+            // An end past the last tile, or before the start, becomes the last tile that holds any
+            // of the view; e.g. width 1050 with tile size 100 gives 10, and column 10 covers
+            // pixels 1000 to 1099, where the area outside the view keeps the tile's fill, while
+            // width 1000 gives 9.
+            if ((endColumn > ((toneImage.Width - 1) / tilesize)) || endColumn < startColumn)
+                endColumn = (toneImage.Width - 1) / tilesize;
+            if ((endRow > ((toneImage.Height - 1) / tilesize)) || endRow < startRow)
+                endRow = (toneImage.Height - 1) / tilesize;
 
             // Rows form the outer loop and columns the inner one, both inclusive; GetOrCreateTile
             // skips any tile already on disk.
@@ -659,11 +665,15 @@ namespace LiveControls
                 // Takes the source rectangle at column × tileSize and row × tileSize, the same
                 // size as the tile, and copies it pixel for pixel without scaling.
                 Rectangle sourceRect = new Rectangle(column * tileSize, row * tileSize, tile.Width, tile.Height);
-                g.DrawImage(source, destRect, sourceRect, GraphicsUnit.Pixel);
+                // The source may be the cached bitmap, which one thread at a time draws from.
+                lock (source)
+                    g.DrawImage(source, destRect, sourceRect, GraphicsUnit.Pixel);
 
                 // The format follows sourcePath's extension, and unknown extensions give JPEG.
                 ImageFormat format = GetImageFormat(new FileInfo(sourcePath).Extension);
                 tile.Save(tilePath, format);
+                g.Dispose();
+                tile.Dispose();
             }
 
             // The tile is always loaded back from disk, including one that was just made.
@@ -884,8 +894,7 @@ namespace LiveControls
         /// </summary>
         internal string DestinationPath
         {
-            // Returns the parent of defDir rather than defDir itself.
-            get { return defDir.Parent.FullName; }
+            get { return defDir.FullName; }
             set
             {
                 try

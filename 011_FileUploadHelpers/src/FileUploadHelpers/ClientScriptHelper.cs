@@ -52,6 +52,11 @@ namespace FileUploadHelpers {
 
 					if (useScriptManager && styMT != null)
 					{
+						//RegisterClientScriptBlock(Control, Type, string, string, bool)
+						registerClientScriptBlockMethod = styMT.GetMethod(
+							"RegisterClientScriptBlock", 
+							new Type[]{typeof(System.Web.UI.Control), typeof(Type), typeof(string), typeof(string), typeof(bool)});
+
 						//StartUpScript for .NET 2.0
 						//RegisterStartUpScript(Control, Type, string, string, bool)
 						registerStartupScriptMethod = styMT.GetMethod(
@@ -63,8 +68,8 @@ namespace FileUploadHelpers {
 									"RegisterHiddenField", 
 									new Type[] {typeof(System.Web.UI.Control), typeof(string), typeof(string)});
 
-						// Used only as a flag: when it is found, RequirePostBack registers
-						// nothing.
+						// Looked up with the others; RequirePostBack registers with the page
+						// either way.
 						registerPostBackControlMethod = styMT.GetMethod(
 									"RegisterPostBackControl", 
 									new Type[] {typeof(System.Web.UI.Control)});
@@ -171,13 +176,6 @@ namespace FileUploadHelpers {
 		public static void RequirePostBack(Control control)
 		{
 			Initialize();
-			
-			// When the ScriptManager method was found, the method returns without registering
-			// anything.
-			if (registerPostBackControlMethod != null)
-			{
-				return;
-			}
 			
 			// Adds the control to the page's list of controls needing postback processing; Page
 			// requires such a control to implement IPostBackDataHandler.

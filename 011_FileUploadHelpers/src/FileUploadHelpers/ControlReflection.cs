@@ -38,9 +38,9 @@ namespace FileUploadHelpers
 		/// skips the interface scan. Negative results are not stored, so a type that does not match
 		/// is scanned again on every call.
 		/// </summary>
-		internal static System.Collections.ArrayList LiveControlTypeCache = new ArrayList();
-		internal static System.Collections.ArrayList LiveWebControlTypeCache = new ArrayList();
-		internal static System.Collections.ArrayList LiveCallbackTypeCache = new ArrayList();
+		internal static System.Collections.ArrayList LiveControlTypeCache = ArrayList.Synchronized(new ArrayList());
+		internal static System.Collections.ArrayList LiveWebControlTypeCache = ArrayList.Synchronized(new ArrayList());
+		internal static System.Collections.ArrayList LiveCallbackTypeCache = ArrayList.Synchronized(new ArrayList());
 
 		/// <summary>
 		/// GetProperty throws AmbiguousMatchException if more than one public property has this

@@ -90,10 +90,10 @@ namespace FileUploadHelpers
 			if((StyleWriter.GetMarkedBits(control.ControlStyle) & MW_CSSCLASS) != 0)
 				str = str + ((ILiveControl)control).GetScriptObjectReference() + ".className='" + PostBackHelpers.EncodeScriptString(control.ControlStyle.CssClass, false) + "';";
             
-			// Appends a copy of the script with every occurrence of the client id replaced by the
-			// "pwHL_Span_" id, so the statements run against both elements.
+			// Appends a copy of the script with every quoted reference to the client id replaced by
+			// the "pwHL_Span_" id, so the statements run against both elements.
 			if(control is HyperLink)
-				str += str.Replace(controlClientID, "pwHL_Span_" + controlClientID);
+				str += str.Replace("\"" + controlClientID + "\"", "\"pwHL_Span_" + controlClientID + "\"").Replace("'" + controlClientID + "'", "'pwHL_Span_" + controlClientID + "'");
 
 			return str;
 		}
@@ -377,10 +377,10 @@ namespace FileUploadHelpers
 				}
 			}
 
-			// Resolved by name at run time; the panel branches run only when the lookup returns a
-			// type.
-			Type panelType = Type.GetType("System.Web.UI.WebControls.PanelStyle");
-			if(panelType != null)
+			// Resolved by name in System.Web at run time; the panel branches run only for a panel's
+			// style.
+			Type panelType = typeof(Style).Assembly.GetType("System.Web.UI.WebControls.PanelStyle");
+			if(panelType != null && panelType.IsInstanceOfType(style))
 			{
 				if((styleBits & MW_DIRECTION) != 0)
 				{

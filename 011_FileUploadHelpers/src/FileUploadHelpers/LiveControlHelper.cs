@@ -248,7 +248,7 @@ namespace FileUploadHelpers
 
          n.Page.Response.Clear();
 
-         string p = this.BuildErrorHtml(o.Message, o.GetType().ToString(), n.Page.Request.Path, o.StackTrace );
+         string p = this.BuildErrorHtml(HttpUtility.HtmlEncode(o.Message), o.GetType().ToString(), HttpUtility.HtmlEncode(n.Page.Request.Path), HttpUtility.HtmlEncode(o.StackTrace) );
          p = p.Replace("\"", "'");
 
          string x = "";
@@ -1657,7 +1657,7 @@ namespace FileUploadHelpers
             liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE &&
             liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5 &&
             liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac) o = "table";
-         else if(liveControl is Panel && o == "inline") o = "block";
+         else if(liveControl is Panel && o == "inline-block") o = "block";
          else if(liveControl is BaseDataList) {
             if(n && liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE &&
                liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5 &&
@@ -1688,7 +1688,7 @@ namespace FileUploadHelpers
          if(this.BrowserType != Briderix.PowerWEB.FileUpload.BrowserType.NotSet) return;
 
          HttpBrowserCapabilities b = page.Request.Browser;
-         string ua = page.Request.UserAgent.ToUpper();
+         string ua = (page.Request.UserAgent ?? "").ToUpper();
          if(ua.IndexOf("KONQUEROR") > -1) {
             liveControl.BrowserType = Briderix.PowerWEB.FileUpload.BrowserType.Konqueror;
             return;

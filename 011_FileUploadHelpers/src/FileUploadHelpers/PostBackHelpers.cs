@@ -21,8 +21,9 @@ namespace FileUploadHelpers
 
 
 		internal static bool debugEnabled = false;
-		private static string splitSource;
-		private static string splitSeparator;
+		// Each thread splits with its own source and separator.
+		[ThreadStatic] private static string splitSource;
+		[ThreadStatic] private static string splitSeparator;
 
 		internal static string RemovePostBackScripts(string html,string optionsTarget,string eventTarget)
 		{
@@ -209,10 +210,10 @@ namespace FileUploadHelpers
 			try
 			{
 				Page pp = (Page)page;
-				pp.GetType().GetField(fieldName,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(pp);
+				object value = pp.GetType().GetField(fieldName,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(pp);
 				FieldInfo[] fis =  pp.GetType().GetFields(BindingFlags.NonPublic|BindingFlags.Instance);
 				FieldInfo[] fiss = page.GetType().BaseType.GetFields(BindingFlags.NonPublic|BindingFlags.Instance);
-				return fiss[0].GetValue(page);
+				return value;
 			}
 			catch(Exception)
 			{
@@ -621,7 +622,7 @@ namespace FileUploadHelpers
 					{    
 						char[] chars = content.ToCharArray(0,c);
 						int ve = -1;
-						for(int i = chars.Length-1;i > 0; i--)
+						for(int i = chars.Length-1;i >= 0; i--)
 						{
 							if(chars[i] == '<')
 							{
@@ -643,7 +644,7 @@ namespace FileUploadHelpers
 						string html =  content.Substring(ve,startTag-ve+endTag.Length);
 						if(html.IndexOf("<" + tag,tag.Length) > -1)
 						{
-							startTag = content.IndexOf(endTag,startTag+1,content.Length-startTag-2); 
+							startTag = content.IndexOf(endTag,startTag+1,content.Length-startTag-1); 
 						}
 						if(startTag != -1)
 						{
@@ -946,7 +947,8 @@ namespace FileUploadHelpers
 			{
 				if(c.Page != null && c.Page.Request != null)
 				{
-					return url.Replace("~",c.Page.Request.ApplicationPath);
+					// At the site root the application path is "/", which "~/" already ends with.
+					return url.Replace("~",c.Page.Request.ApplicationPath.TrimEnd('/'));
 				}
 			}
 			catch
@@ -1200,6 +1202,7 @@ namespace FileUploadHelpers
 			{
 				s+= "width:" + ps.Width + ";";
 			}
+			string decoration = "";
 			if(ps.Font.Bold == true)
 			{
 				s += "font-weight:bold;";
@@ -1214,7 +1217,7 @@ namespace FileUploadHelpers
 			}
 			if(ps.Font.Overline == true)
 			{
-				s += "text-decoration:overline;";
+				decoration += " overline";
 			}
 			if(ps.Font.Size != FontUnit.Empty)
 			{
@@ -1222,11 +1225,16 @@ namespace FileUploadHelpers
 			}
 			if(ps.Font.Strikeout == true)
 			{
-				s += "text-decoration:line-through;";
+				decoration += " line-through";
 			}
 			if(ps.Font.Underline == true)
 			{
-				s += "text-decoration:underline;";
+				decoration += " underline";
+			}
+			// The decorations go into one declaration, so none overrides another.
+			if(decoration != "")
+			{
+				s += "text-decoration:" + decoration.Trim() + ";";
 			}
 			return s;
 		}

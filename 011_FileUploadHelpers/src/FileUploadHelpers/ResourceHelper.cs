@@ -45,12 +45,12 @@ internal class ResourceHelper
         bool found = false;
         if(value.GetType().GetCustomAttributes(typeof(FlagsAttribute), true).Length > 0)
         {
-            // Flags enums accept any combination of defined bits. With values 1, 2 and 4 the sum
+            // Flags enums accept any combination of defined bits. With values 1, 2 and 4 the bits
             // is 7, so 5 passes because 5 & ~7 is 0, while 8 fails.
             int sum = 0;
             foreach(int i in values)
             {
-                sum += i;
+                sum |= i;
             }
             int invert = ~sum;
             if( (invert & Convert.ToInt32(value)) == 0)

@@ -282,9 +282,11 @@ namespace FileUploadHelpers
 
 								string sExist = sExisting;
 								// Takes the assembly part after the first comma, trimmed and
-								// lower-cased: "X.CallbackManager, A.B.Trial" gives "a.b.trial".
+								// lower-cased: "X.CallbackManager, A.B.Trial" gives "a.b.trial";
+								// a type that names no assembly gives "".
+								string[] typeParts = sExist.Split(new char[]{','});
 								string s2Exist =
-									sExist.Split(new char[]{','})[1].Trim().ToLower();
+									typeParts.Length > 1 ? typeParts[1].Trim().ToLower() : "";
 
 								string s3 =
 									System.Reflection.Assembly.GetExecutingAssembly(

@@ -103,7 +103,7 @@ namespace FileUploadHelpers
 		///<exclude />
 		internal static string BuildUploadScript( string uploadId, bool autoSelect, bool autoClear, bool multipleUpload, string fileFilterType, bool hasAutoPostbackFlag, string fileFilter, int queueSize, string toolTip )
 		{
-			return "var " + UploadControlId( uploadId ) + " = new pwUpload(uploadManager,\"" + uploadId + "\",\"" + UploadControlId( uploadId ) + "\"," + autoSelect.ToString().ToLower() + "," + autoClear.ToString().ToLower() + "," + multipleUpload.ToString().ToLower() + ",\"" + fileFilterType + "\"," + hasAutoPostbackFlag.ToString().ToLower() + ",\"" + fileFilter + "\"," + queueSize + ",\"" + toolTip.Replace( "\"", "&quot;" ) + "\");\r\n";
+			return "var " + UploadControlId( uploadId ) + " = new pwUpload(uploadManager,\"" + uploadId + "\",\"" + UploadControlId( uploadId ) + "\"," + autoSelect.ToString().ToLower() + "," + autoClear.ToString().ToLower() + "," + multipleUpload.ToString().ToLower() + ",\"" + JsString( fileFilterType ) + "\"," + hasAutoPostbackFlag.ToString().ToLower() + ",\"" + JsString( fileFilter ) + "\"," + queueSize + ",\"" + JsString( toolTip.Replace( "\"", "&quot;" ) ) + "\");\r\n";
 		}
 
 		///<exclude />
@@ -137,30 +137,31 @@ namespace FileUploadHelpers
 		///<exclude />
 		internal static void RenderUploadPage( HttpContext context )
 		{
+			// The values are read from the query string, the part of the address checked here.
 			if ( ValidateRequestUrl( context, context.Request.RawUrl ) == "" )
 			{
 				context.Response.Write( "<html><body><!-- invalid request --></body></html>" );
 				return;
 			}
 
-			object uploadIdParam = context.Request[ "uploadid" ];
-			object managerIdParam = context.Request[ "managerid" ];
-			object postbackUrlParam = context.Request[ "postbackurl" ];
-			object textParam = context.Request[ "text" ];
-			object buttonImageUrlParam = context.Request[ "buttonimageurl" ];
-			object buttonStyleParam = context.Request[ "buttonstyle" ];
-			object textBoxStyleParam = context.Request[ "textboxstyle" ];
-			object filterDescriptionParam = context.Request[ "filterdescription" ];
-			object filterExtensionParam = context.Request[ "filterextension" ];
-			object encodedStringParam = context.Request[ "encodedstring" ];
-			object autoPostBackParam = context.Request[ "autopostback" ];
-			object showTextBoxParam = context.Request[ "showtextbox" ];
-			object buttonTypeParam = context.Request[ "buttontype" ];
-			object uploadTypeParam = context.Request[ "uploadtype" ];
-			object pageKeyParam = context.Request[ "pagekey" ];
-			object viewStateParam = context.Request[ "viewstate" ];
-			object inputLeftParam = context.Request[ "inputleft" ];
-			object toolTipParam = context.Request[ "toolTip" ];
+			object uploadIdParam = context.Request.QueryString[ "uploadid" ];
+			object managerIdParam = context.Request.QueryString[ "managerid" ];
+			object postbackUrlParam = context.Request.QueryString[ "postbackurl" ];
+			object textParam = context.Request.QueryString[ "text" ];
+			object buttonImageUrlParam = context.Request.QueryString[ "buttonimageurl" ];
+			object buttonStyleParam = context.Request.QueryString[ "buttonstyle" ];
+			object textBoxStyleParam = context.Request.QueryString[ "textboxstyle" ];
+			object filterDescriptionParam = context.Request.QueryString[ "filterdescription" ];
+			object filterExtensionParam = context.Request.QueryString[ "filterextension" ];
+			object encodedStringParam = context.Request.QueryString[ "encodedstring" ];
+			object autoPostBackParam = context.Request.QueryString[ "autopostback" ];
+			object showTextBoxParam = context.Request.QueryString[ "showtextbox" ];
+			object buttonTypeParam = context.Request.QueryString[ "buttontype" ];
+			object uploadTypeParam = context.Request.QueryString[ "uploadtype" ];
+			object pageKeyParam = context.Request.QueryString[ "pagekey" ];
+			object viewStateParam = context.Request.QueryString[ "viewstate" ];
+			object inputLeftParam = context.Request.QueryString[ "inputleft" ];
+			object toolTipParam = context.Request.QueryString[ "toolTip" ];
 
 			string uploadId = uploadIdParam == null ? "" : ( string ) uploadIdParam;
 			string managerId = managerIdParam == null ? "" : ( string ) managerIdParam;
@@ -200,7 +201,7 @@ namespace FileUploadHelpers
 		internal static string BuildIFrameSrc( string postbackUrl, string controlId, string uploadId, string managerId, string buttonText, string buttonImageUrl, string buttonStyle, string textboxStyle, string filterDesc, string filterExt, string encodedStr, bool autopostbackFlag, int inputLeft, bool showTextbox, ButtonType buttonType, string toolTip )
 		{
 			string src = PostBackHelpers.GetScriptUrl( "pwiframe.html", null );
-			src = src + "&postbackUrl=" + postbackUrl + "&uploadid=" + uploadId + "&managerid=" + managerId + "&text=" + System.Web.HttpContext.Current.Server.UrlEncode( buttonText ) + "&tooltip=" + toolTip.Replace( "'", "\\'" ) + "&buttonimageurl=" + buttonImageUrl + "&buttonstyle=" + System.Web.HttpContext.Current.Server.UrlEncode( buttonStyle ) + "&textboxstyle=" + System.Web.HttpContext.Current.Server.UrlEncode( textboxStyle ) + "&filterdescription=" + filterDesc + "&filterextension=" + filterExt + "&encodedstring=' + pwGetEncodedString('" + controlId + "','" + uploadId + "') + '&autopostback=" + autopostbackFlag.ToString().ToLower() + "&inputleft=" + inputLeft.ToString() + "&showtextbox=" + showTextbox.ToString().ToLower() + "&buttontype=" + buttonType + "&NoCache=true";
+			src = src + "&postbackUrl=" + System.Web.HttpContext.Current.Server.UrlEncode( postbackUrl ) + "&uploadid=" + uploadId + "&managerid=" + managerId + "&text=" + System.Web.HttpContext.Current.Server.UrlEncode( buttonText ) + "&tooltip=" + toolTip.Replace( "'", "\\'" ) + "&buttonimageurl=" + System.Web.HttpContext.Current.Server.UrlEncode( buttonImageUrl ) + "&buttonstyle=" + System.Web.HttpContext.Current.Server.UrlEncode( buttonStyle ) + "&textboxstyle=" + System.Web.HttpContext.Current.Server.UrlEncode( textboxStyle ) + "&filterdescription=" + System.Web.HttpContext.Current.Server.UrlEncode( filterDesc ).Replace( "'", "\\'" ) + "&filterextension=" + System.Web.HttpContext.Current.Server.UrlEncode( filterExt ).Replace( "'", "\\'" ) + "&encodedstring=' + pwGetEncodedString('" + controlId + "','" + uploadId + "') + '&autopostback=" + autopostbackFlag.ToString().ToLower() + "&inputleft=" + inputLeft.ToString() + "&showtextbox=" + showTextbox.ToString().ToLower() + "&buttontype=" + buttonType + "&NoCache=true";
 			return src;
 		}
 

@@ -289,10 +289,11 @@ namespace FileUploadHelpers {
                     viewState = values[3];
                 }
                 // Here the page key comes from Context.Items rather than from the request. Only
-                // when the key is set is the view state cached (even an empty one) and the page's
-                // pwUsingServerViewState script variable switched to true.
+                // when the key is set is the view state cached and the page's
+                // pwUsingServerViewState script variable switched to true; an empty one (a later
+                // flush holds none) replaces no view state cached before it.
                 object externalKey = application.Context.Items[PostBackHelpers.PageKey];
-                if (externalKey != null)
+                if (externalKey != null && (viewState != "" || application.Context.Cache[(string)externalKey] == null))
                 {
                     application.Context.Cache.Remove((string)externalKey);
                     application.Context.Cache.Insert((string)externalKey, viewState, null, DateTime.MaxValue,

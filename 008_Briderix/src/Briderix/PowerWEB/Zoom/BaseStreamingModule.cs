@@ -66,30 +66,45 @@ namespace Briderix.PowerWEB.Zoom
 
             int bufferLength = this.PendingData.Length;
             int sameCharCount, i;
-            while (this.bytesReceived < this.contentLength)
+            try
             {
+                while (this.bytesReceived < this.contentLength)
+                {
+                    if (bufferLength > 0)
+                    {
+                        writer.Write(this.PendingData, 0, bufferLength);
+                    }
+                    this.PendingData = new byte[BaseStreamingModule.ChunkSize];
+                    bufferLength = this.workerRequest.ReadEntityBody(this.PendingData, (int)BaseStreamingModule.ChunkSize);
+                    // A client that went away before sending the whole body sends no more.
+                    if (bufferLength == 0)
+                    {
+                        break;
+                    }
+                    sameCharCount = 0;
+                    for (i = 0; i < bufferLength; i++)
+                    {
+                        if (i > 0 && this.PendingData[i] == 0 && this.PendingData[i - 1] == 0)
+                        {
+                            sameCharCount++;
+                            if (sameCharCount > 10)
+                            {
+                                break;
+                            }
+                        }
+                    }
+                    this.bytesReceived += bufferLength;
+                }
+                // The last chunk read, or the whole preloaded body, is written too.
                 if (bufferLength > 0)
                 {
                     writer.Write(this.PendingData, 0, bufferLength);
                 }
-                this.PendingData = new byte[BaseStreamingModule.ChunkSize];
-                bufferLength = this.workerRequest.ReadEntityBody(this.PendingData, (int)BaseStreamingModule.ChunkSize);
-                sameCharCount = 0;
-                for (i = 0; i < bufferLength; i++)
-                {
-                    if (i > 0 && this.PendingData[i] == 0 && this.PendingData[i - 1] == 0)
-                    {
-                        sameCharCount++;
-                        if (sameCharCount > 10)
-                        {
-                            break;
-                        }
-                    }
-                }
-                this.bytesReceived += bufferLength;
             }
-
-            writer.Close();
+            finally
+            {
+                writer.Close();
+            }
         }
         protected virtual void ProcessPreloadedData()
         {
@@ -142,6 +157,7 @@ namespace Briderix.PowerWEB.Zoom
             else
             {
                 //无法移除这么多数据    
+                this.bytesConsumed += this.PendingData.Length;
                 this.PendingData = new byte[0];
             }
         }
@@ -251,6 +267,11 @@ namespace Briderix.PowerWEB.Zoom
             }
             keyBegin += searchTerm.Length;
             int keyEnd = (int)this.IndexOfText(line, "\"", keyBegin);
+            // A value with no closing quote runs to the end of the line.
+            if (keyEnd == -1)
+            {
+                keyEnd = line.Length;
+            }
 
             string returnValue = System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
             return returnValue;
@@ -313,14 +334,16 @@ namespace Briderix.PowerWEB.Zoom
         }
         protected internal void SetBoundary(string content)
         {
-            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(content);
-            long pos = this.IndexOfText(buffer, "boundary=", (long)0) + (long)9;
-            this.Boundary = new byte[buffer.Length - pos + 2];
+            // The value of the boundary parameter, without quotes or the parameters after it; none
+            // gives an empty one.
+            int start = content.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
+            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(start == -1 ? "" : content.Substring(start + 9).Split(';')[0].Trim().Trim('"'));
+            this.Boundary = new byte[buffer.Length + 2];
             byte[] tempArray = new byte[2];
             tempArray[0] = 45;
             tempArray[1] = 45;
             Array.Copy(tempArray, 0, this.Boundary, 0, 2);
-            Array.Copy(buffer, (int)pos, this.Boundary, 2, this.Boundary.Length - 2);
+            Array.Copy(buffer, 0, this.Boundary, 2, this.Boundary.Length - 2);
         }
         protected internal void InjectPreloadedContent()
         {

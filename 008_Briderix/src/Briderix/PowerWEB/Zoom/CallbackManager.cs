@@ -496,7 +496,7 @@ namespace Briderix.PowerWEB.Zoom
                         hc.Response.ContentType = "text/javascript";
                         hc.Response.Write("alert(\"Could not load resource '" + EncodeJavaScriptString(resourcename) + "': " + EncodeJavaScriptString(ex.Message) + "\");");
                         break;
-                    case "vb":
+                    case "vbs":
                         hc.Response.ContentType = "text/vbscript";
                         hc.Response.Write("MsgBox \"Could not load resource '" + EncodeVBScriptString(resourcename) + "': " + EncodeVBScriptString(errorMessage) + "\"");
                         break;
@@ -694,13 +694,17 @@ namespace LiveControls
             {
                 cacheTimeout = int.Parse(strTimeout);
             }
-            Object obj = HttpContext.Current.Cache[i];
-            if (obj == null)
+            // One request at a time looks the gate up, so two first callbacks share one.
+            lock (typeof(CallbackGate))
             {
-                obj = new CallbackGate();
-                HttpContext.Current.Cache.Insert(i, obj, null, DateTime.MaxValue, TimeSpan.FromMinutes(cacheTimeout), System.Web.Caching.CacheItemPriority.NotRemovable, null);
+                Object obj = HttpContext.Current.Cache[i];
+                if (obj == null)
+                {
+                    obj = new CallbackGate();
+                    HttpContext.Current.Cache.Insert(i, obj, null, DateTime.MaxValue, TimeSpan.FromMinutes(cacheTimeout), System.Web.Caching.CacheItemPriority.NotRemovable, null);
+                }
+                return (CallbackGate)obj;
             }
-            return (CallbackGate)obj;
         }
     }
 }

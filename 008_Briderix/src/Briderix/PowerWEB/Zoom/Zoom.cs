@@ -561,7 +561,7 @@ namespace Briderix.PowerWEB.Zoom
 				}
 				if(position.IndexOf("middle") > -1 || position == "middle")
 				{
-					navTop = (int)(Height.Value / 2 - ThumbnailWidth.Value / 2);
+					navTop = (int)(Height.Value / 2 - ThumbnailHeight.Value / 2);
 				}
 				if(position.IndexOf("bottom") > -1)
 				{
@@ -624,11 +624,11 @@ namespace Briderix.PowerWEB.Zoom
 			}
 			else
 			{
-				tableHeight = "height='100%' '";
+				tableHeight = "height='100%' ";
 				align = "align='center' ";
 			}
 
-			html = html + "<table " + tableHeight + tableWidth + " style='position:absolute;top:" + navTop + "px;left:" + navLeft + "px;'><tr><td + width + height + " + nowrap + " " + align + valign + ">";
+			html = html + "<table " + tableHeight + tableWidth + " style='position:absolute;top:" + navTop + "px;left:" + navLeft + "px;'><tr><td " + nowrap + " " + align + valign + ">";
 
 			string slider = "";
 			string compass = "";
@@ -755,8 +755,8 @@ namespace Briderix.PowerWEB.Zoom
 				CreateTilesForCurrentZ();
 			}
 
-			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomXKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomXKey + "\" value=\"" + this.PanX.ToString() + "\"/>");
-			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomYKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomYKey + "\" value=\"" + this.PanY.ToString() + "\"/>");
+			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomXKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomXKey + "\" value=\"" + this.InternalX.ToString() + "\"/>");
+			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomYKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomYKey + "\" value=\"" + this.InternalY.ToString() + "\"/>");
 			output.Write("<input type=\"hidden\" name=\"" + this.ClientID + "_" + PostBackHelpers.ZoomZKey + "\" id=\"" + this.ClientID + "_" + PostBackHelpers.ZoomZKey + "\" value=\"" + this.ZoomLevel.ToString() + "\"/>");
 			base.RenderEndTag(output);
 
@@ -3927,10 +3927,15 @@ namespace Briderix.PowerWEB.Zoom
 			byte[] buff = new byte[bs.Length];
 			bs.Read(buff, 0, buff.Length);
 
-			LoadImage(buff, name);
-
-			bs.Close();
-			data.Close();
+			try
+			{
+				LoadImage(buff, name);
+			}
+			finally
+			{
+				bs.Close();
+				data.Close();
+			}
 		}
 
 		/// <summary>
@@ -4257,6 +4262,9 @@ namespace Briderix.PowerWEB.Zoom
 				//build the tiles in the background; the client polls until they are done
 				RebuildTilesHandler fch = new RebuildTilesHandler(this.CreateTilesForCurrentZ);
 				AsyncResult ar = (AsyncResult)fch.BeginInvoke(wi, null, null);
+				// The tiles are made from this control's state and context, so the request waits
+				// for them before it goes on to change and render that state.
+				ar.AsyncWaitHandle.WaitOne();
 
 				StoreZoomResponse(ar, ZoomFileName);
 			}
@@ -4280,7 +4288,14 @@ namespace Briderix.PowerWEB.Zoom
 				{
 					if(cc != null && cc.AsyncDelegate is RebuildTilesHandler)
 					{
-						((RebuildTilesHandler)cc.AsyncDelegate).EndInvoke(cc);
+						// A failed tile run still ends the client's polling.
+						try
+						{
+							((RebuildTilesHandler)cc.AsyncDelegate).EndInvoke(cc);
+						}
+						catch
+						{
+						}
 					}
 					ZoomUnbinaryCompleted();
 
@@ -4487,7 +4502,7 @@ namespace Briderix.PowerWEB.Zoom
 			angle = angle - 90;
 			if(angle < 0)
 			{
-				angle = Math.Abs(angle % 360);
+				angle = (angle % 360 + 360) % 360;
 			}
 
 			if(!this.IsCallback) return;

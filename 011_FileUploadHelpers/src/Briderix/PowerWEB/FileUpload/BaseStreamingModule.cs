@@ -94,6 +94,7 @@ namespace Briderix.PowerWEB.FileUpload
             else
             {
                 //无法移除这么多数据    
+                this.bytesConsumed += this.PendingData.Length;
                 this.PendingData = new byte[0];
             }
         }
@@ -203,6 +204,11 @@ namespace Briderix.PowerWEB.FileUpload
             }
             keyBegin += searchTerm.Length;
             int keyEnd = (int)this.IndexOfText(line, "\"", keyBegin);
+            // A value with no closing quote runs to the end of the line.
+            if (keyEnd == -1)
+            {
+                keyEnd = line.Length;
+            }
 
             string returnValue = System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
             return returnValue;
@@ -265,14 +271,16 @@ namespace Briderix.PowerWEB.FileUpload
         }
         protected internal void SetBoundary(string content)
         {
-            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(content);
-            long pos = this.IndexOfText(buffer, "boundary=", (long)0) + (long)9;
-            this.Boundary = new byte[buffer.Length - pos + 2];
+            // The value of the boundary parameter, without quotes or the parameters after it; none
+            // gives an empty one.
+            int start = content.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
+            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(start == -1 ? "" : content.Substring(start + 9).Split(';')[0].Trim().Trim('"'));
+            this.Boundary = new byte[buffer.Length + 2];
             byte[] tempArray = new byte[2];
             tempArray[0] = 45;
             tempArray[1] = 45;
             Array.Copy(tempArray, 0, this.Boundary, 0, 2);
-            Array.Copy(buffer, (int)pos, this.Boundary, 2, this.Boundary.Length - 2);
+            Array.Copy(buffer, 0, this.Boundary, 2, this.Boundary.Length - 2);
         }
         protected internal void InjectPreloadedContent()
         {

@@ -16,7 +16,7 @@ namespace Briderix.PowerWEB.FileUpload
 		/// <summary>
 		/// Kept in a field rather than in the style's ViewState.
 		/// </summary>
-		private Color barColor;
+		private Color barColor = Color.LightSteelBlue;
 
 		public ProgBarStyle() : base() { }
 

@@ -931,9 +931,9 @@ namespace Briderix.PowerWEB.FileUpload
 				{
 					// Replace the application root marker with the application path.
 					string bgrUrl = this.BackgroundImageUrl;
-					// Every "~" in the URL is replaced with the application path. This needs Page
-					// to be non-null at runtime.
-					bgrUrl = bgrUrl.Replace("~", this.Page.Request.ApplicationPath);
+					// Every "~" in the URL is replaced with the application path, without its
+					// trailing "/" at the site root. This needs Page to be non-null at runtime.
+					bgrUrl = bgrUrl.Replace("~", this.Page.Request.ApplicationPath.TrimEnd('/'));
 					styles = "url('" + bgrUrl + "') left top " + styles;
 				}
 				if( styles != "" )
@@ -1020,7 +1020,7 @@ namespace Briderix.PowerWEB.FileUpload
 					// Image button
 					buttonControl = new HtmlGenericControl("img");
 					buttonControl.Attributes.Add("id",this.ClientID + "_CancelButton");
-					buttonControl.Attributes.Add("cursor","hand");
+					buttonControl.Style.Add("cursor","pointer");
 					if( !this.isDesignTime )
 					{
 						// At runtime the visible image starts with the disabled picture. The
@@ -1136,9 +1136,9 @@ namespace Briderix.PowerWEB.FileUpload
 
 				if( fnt.Names.Length > 0 )
 				{
-					// Font names are joined with spaces, so {"Arial","Verdana"} becomes "Arial
-					// Verdana".
-					ctrlFont.Style.Add("font-family", String.Join(" ",fnt.Names));
+					// Font names are joined with commas, so {"Arial","Verdana"} becomes
+					// "Arial,Verdana".
+					ctrlFont.Style.Add("font-family", String.Join(",",fnt.Names));
 				}
 				if( !fnt.Size.IsEmpty )
 				{
@@ -1489,9 +1489,9 @@ namespace Briderix.PowerWEB.FileUpload
 		internal void WriteProgressTimes( double fileIndex, int totalFiles, TimeSpan elapsedTimeSpan, TimeSpan remainingTimeSpan)
 		{
 			// Formats the time components with no zero padding, so 1 minute 5 seconds becomes
-			// "0:1:5". TimeSpan.Hours ranges from 0 to 23.
-			string pctComplete = elapsedTimeSpan.Hours + ":" + elapsedTimeSpan.Minutes + ":" + elapsedTimeSpan.Seconds;
-			string timeLeft = remainingTimeSpan.Hours + ":" + remainingTimeSpan.Minutes + ":" + remainingTimeSpan.Seconds;
+			// "0:1:5". The hours are whole hours, days included.
+			string pctComplete = (int)elapsedTimeSpan.TotalHours + ":" + elapsedTimeSpan.Minutes + ":" + elapsedTimeSpan.Seconds;
+			string timeLeft = (int)remainingTimeSpan.TotalHours + ":" + remainingTimeSpan.Minutes + ":" + remainingTimeSpan.Seconds;
 
 			// The formatted strings are passed on unchanged as the elapsed and remaining texts.
 			this.WriteProgressUpdate( fileIndex, totalFiles, pctComplete, timeLeft );
