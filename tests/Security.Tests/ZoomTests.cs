@@ -244,7 +244,7 @@ namespace Security.Tests
         {
             // A click pans towards the top (0 degrees), which the viewer's coast takes as 270; the
             // page's own script starts a callback with the control's wait message in it.
-            using (var page = ZoomPage("WaitMessage=\"It's loading\" OnLocationClick=\"Zoom1_LocationClick\"",
+            using (var page = ZoomPage("ZoomLevel=\"40\" WaitMessage=\"It's loading\" OnLocationClick=\"Zoom1_LocationClick\"",
                 "void Zoom1_LocationClick(object sender, LocationEventArgs e) { Zoom1.BeginPan(0); }\n" +
                 "protected override void Render(HtmlTextWriter w) { base.Render(w); w.Write(\"<script>\" + Zoom1.GetCallbackEventReference(\"LocationClick\", \"'1@1'\") + \"</\" + \"script>\"); }"))
             {
@@ -261,7 +261,7 @@ namespace Security.Tests
         public void AViewStateKeptOnTheServerOutlivesALaterFlush()
         {
             using (var page = new SitePage(Register + "<script runat=\"server\">void Page_Load(object sender, EventArgs e) { if (!IsPostBack) Shown.Text = \"First \" + Guid.NewGuid(); }</script>\n" +
-                "<html><body><form id=\"form1\" runat=\"server\"><pw:Zoom id=\"Zoom1\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" />" +
+                "<html><body><form id=\"form1\" runat=\"server\"><pw:Zoom id=\"Zoom1\" runat=\"server\" SourceImage=\"images/sample.png\" Width=\"480\" Height=\"360\" ZoomLevel=\"40\" />" +
                 "<asp:Label id=\"Shown\" runat=\"server\" /></form><% Response.Flush(); %></body></html>"))
             {
                 string first = ExampleSite.Text(page.Url);

@@ -203,6 +203,7 @@ namespace LiveControls
             // Saved in defOutput format to ThumbnailPath, replacing any earlier thumbnail; the
             // same bitmap is also returned to the caller.
             thumb.Save(thumbPath, defOutput);
+            g.Dispose();
             return thumb;
         }
         /// <summary>
@@ -228,6 +229,8 @@ namespace LiveControls
                 g.FillRectangle(brush, 0, 0, defTile_size, defTile_size);
                 // Saved without a format argument, so the stub's format does not follow defOutput.
                 stub.Save(stubPath);
+                brush.Dispose();
+                g.Dispose();
             }
             else
             {
@@ -547,6 +550,9 @@ namespace LiveControls
                     g.DrawImage(icon, new Rectangle(x, y, icon.Width, icon.Height), 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, imgAttr);
                 }
             }
+            g.Dispose();
+            icon.Dispose();
+            stream.Close();
         }
 		
 		/// <summary>
