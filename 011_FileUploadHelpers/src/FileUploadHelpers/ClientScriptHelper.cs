@@ -26,7 +26,6 @@ namespace FileUploadHelpers {
 		private static MethodInfo registerClientScriptBlockMethod = null;
 		private static MethodInfo registerStartupScriptMethod = null;
 		private static MethodInfo registerHiddenFieldMethod = null;
-		private static MethodInfo registerPostBackControlMethod = null;
 		
 		// Mono's ScriptManager registers nothing when the page has none, where .NET falls back to the page's own
 		// ClientScript; under Mono the page's ClientScript is used directly.
@@ -67,12 +66,6 @@ namespace FileUploadHelpers {
 						registerHiddenFieldMethod = styMT.GetMethod(
 									"RegisterHiddenField", 
 									new Type[] {typeof(System.Web.UI.Control), typeof(string), typeof(string)});
-
-						// Looked up with the others; RequirePostBack registers with the page
-						// either way.
-						registerPostBackControlMethod = styMT.GetMethod(
-									"RegisterPostBackControl", 
-									new Type[] {typeof(System.Web.UI.Control)});
 					}
 					
 					// Set even when nothing was found, so a failed lookup is never retried.

@@ -210,10 +210,7 @@ namespace FileUploadHelpers
 			try
 			{
 				Page pp = (Page)page;
-				object value = pp.GetType().GetField(fieldName,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(pp);
-				FieldInfo[] fis =  pp.GetType().GetFields(BindingFlags.NonPublic|BindingFlags.Instance);
-				FieldInfo[] fiss = page.GetType().BaseType.GetFields(BindingFlags.NonPublic|BindingFlags.Instance);
-				return value;
+				return pp.GetType().GetField(fieldName,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(pp);
 			}
 			catch(Exception)
 			{
