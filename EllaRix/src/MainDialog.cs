@@ -307,10 +307,9 @@ namespace EllaRix
 
         private void vsComponents_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
         {
-            VScrollBar vsb = (VScrollBar)sender;
             // A scroll value of 50 moves the inner panel to Top = -50, showing rows that began 50
             // pixels below the top of the viewport. The outer panel clips everything else.
-            panelComponentsInner.Top = (-1 * e.NewValue);
+            panelComponentsInner.Top = -e.NewValue;
         }
 
         #region Properties
@@ -514,10 +513,7 @@ namespace EllaRix
                     Thread.Sleep(3000);
                     if (DevEnvRunning())
                     {
-                        string sMGR = "Visual Studio is running. Please stop all instances of devenv.exe";
-                        string sMGC = "DEVENV.EXE detected";
-                        DialogResult result = MessageBox.Show(sMGR, sMGC, MessageBoxButtons.RetryCancel);
-                        return result;
+                        return MessageBox.Show("Visual Studio is running. Please stop all instances of devenv.exe", "DEVENV.EXE detected", MessageBoxButtons.RetryCancel);
                     }
                 }
             }
@@ -563,7 +559,7 @@ namespace EllaRix
                             {
                                 // A missing InstallDir value is null and throws on ToString; the
                                 // inner catch then skips that version as if the value were empty.
-                                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + version))
+                                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(VisualStudioKey + @"\" + version))
                                     if (rk.GetValue("InstallDir").ToString() != "")
                                     {
                                         alist.Add(version);
@@ -786,7 +782,7 @@ namespace EllaRix
                             {
                                 // In the machine hive the key name itself is the file name: folder
                                 // + "\" + key + ".dll".
-                                string path = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
+                                string path = Registry.LocalMachine.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
                                 if (File.Exists(path))
                                 {
                                     alist.Add(path);
@@ -816,7 +812,7 @@ namespace EllaRix
                                 int stopindex = regkeyName.Length - regkeyName.IndexOf(" for");
                                 string filename = "briderix." + regkeyName.Substring(startindex, regkeyName.Length - startindex - stopindex);
                                 // The derived name is appended directly to the folder value.
-                                string path = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + filename + @".dll";
+                                string path = Registry.CurrentUser.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + filename + @".dll";
                                 if (File.Exists(path))
                                 {
                                     alist.Add(path);
@@ -888,14 +884,14 @@ namespace EllaRix
         /// </summary>
         private void GetBriderixComponents(string[] keyNames, ref ArrayList alist, bool currentuser)
         {
-            bool versiondotnot = false;
+            bool spacedKey = false;
             try
             {
                 foreach (string regkeyName in keyNames)
                 {
                     // Set from the spaced prefix anywhere in the name. It chooses below between
                     // the derived file name and the key name.
-                    versiondotnot = regkeyName.ToUpper().Contains("BRIDERIX POWERTCP");
+                    spacedKey = regkeyName.ToUpper().Contains("BRIDERIX POWERTCP");
 
                     try
                     {
@@ -918,11 +914,11 @@ namespace EllaRix
                             {
                                 // Spaced names append the derived file name straight to the folder
                                 // value; dotted names use folder + "\" + key + ".dll".
-                                path = versiondotnot ? Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + filename + @".dll" : Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
+                                path = spacedKey ? Registry.CurrentUser.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + filename + @".dll" : Registry.CurrentUser.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
                             }
                             else
                             {
-                                path = versiondotnot ? Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + filename + @".dll" : Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
+                                path = spacedKey ? Registry.LocalMachine.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + filename + @".dll" : Registry.LocalMachine.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
                             }
 
                             // Only files that exist are kept, so stale registry entries drop out
@@ -962,7 +958,7 @@ namespace EllaRix
                         {
                             if (regkeyName.ToUpper().StartsWith("BRIDERIX.POWERSNMP"))
                             {
-                                string path = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
+                                string path = Registry.LocalMachine.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
                                 if (File.Exists(path))
                                 {
                                     alist.Add(path);
@@ -972,7 +968,7 @@ namespace EllaRix
                             {
                                 // Every spaced key maps to the same fixed file name, so two such
                                 // keys pointing at one folder add that path twice.
-                                string path = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\Briderix.Snmp.dll";
+                                string path = Registry.LocalMachine.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\Briderix.Snmp.dll";
                                 if (File.Exists(path))
                                 {
                                     alist.Add(path);
@@ -990,7 +986,7 @@ namespace EllaRix
                         {
                             if (regkeyName.ToUpper().StartsWith("BRIDERIX.POWERSNMP"))
                             {
-                                string path = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
+                                string path = Registry.CurrentUser.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\" + regkeyName + @".dll";
                                 if (File.Exists(path))
                                 {
                                     alist.Add(path);
@@ -998,7 +994,7 @@ namespace EllaRix
                             }
                             else if (regkeyName.ToUpper().StartsWith("BRIDERIX POWERSNMP"))
                             {
-                                string path = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders" + @"\" + regkeyName).GetValue("").ToString() + @"\Briderix.Snmp.dll";
+                                string path = Registry.CurrentUser.OpenSubKey(AssemblyFoldersKey + @"\" + regkeyName).GetValue("").ToString() + @"\Briderix.Snmp.dll";
                                 if (File.Exists(path))
                                 {
                                     alist.Add(path);

@@ -43,7 +43,6 @@ namespace EllaRix
 
 			//Create a label to describe the product group column
 			Label lbl = new Label();
-			Font label = lbl.Font;
 			lbl.Font = m_HeaderFont;
 			// For example, a productGroup of "Network" gives the column title "Network Assembly".
 			lbl.Text = productGroup + " Assembly";
@@ -159,7 +158,7 @@ namespace EllaRix
 					// Read without loading the library, so the file stays free.
 					return AssemblyName.GetAssemblyName(m_DLLPath).Version.ToString();
 				}
-				catch (Exception vExp)
+				catch (Exception)
 				{
 				}
 				return "0.0.0.0";
