@@ -151,13 +151,13 @@ namespace BridaTix
 			private void DoControls()
 			{
 				try {
-					DialogResult Continue = DialogResult.Retry;
+					DialogResult answer = DialogResult.Retry;
 					try {
-						while (Continue == DialogResult.Retry) {
+						while (answer == DialogResult.Retry) {
 							// CheckProcess returns OK when devenv isn't running, otherwise the
 							// user's Retry or Cancel choice; Retry loops and checks again.
-							Continue = Shared.CheckProcess();
-							if (Continue == DialogResult.Cancel) {
+							answer = Shared.CheckProcess();
+							if (answer == DialogResult.Cancel) {
 								Close();
 								return;
 							}
@@ -267,10 +267,9 @@ namespace BridaTix
 				//That way the method that is called is just the method that's returned by 
 				//Type.GetTypeFromPropID like we are doing here.
 				try {
-					// Windows is read through the _DTE interface first; if that cast or call
-					// throws, the DTEClass cast is tried; an object that is no DTEClass reports
-					// the first error, and the caller moves on to the next path.
-					dteWindows = ((_DTE)dte).Windows;
+					// If reading Windows throws, the DTEClass cast is tried; an object that is no
+					// DTEClass reports the first error, and the caller moves on to the next path.
+					dteWindows = dte.Windows;
 				}
 				catch (Exception ex) {
 					if (!(dte is DTEClass dteClass)) {
@@ -563,7 +562,7 @@ namespace BridaTix
 
 		internal static void DeleteBriderixTabs(DTE dte, String dll)
 		{
-			EnvDTE.Window w = ((_DTE)dte).Windows.Item("{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+			EnvDTE.Window w = dte.Windows.Item("{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
 			ToolBoxTabs tabs = ((ToolBox)w.Object).ToolBoxTabs;
 
 			//This is a total hack, but I don't see an easy way to separate toolbox tabs
@@ -585,39 +584,39 @@ namespace BridaTix
 			}
 			else
 			{
-				String mProduct = "";
-				Boolean mTrial = false;
-				Boolean fFree = false;
+				String product = "";
+				Boolean trial = false;
+				Boolean free = false;
 
 				// The status suffix of the name picks which tabs go: only "(Trial)" tabs, only
 				// "(Free)" tabs, or only tabs with neither suffix.
 				if (dll.ToLower().EndsWith("trial"))
-					mTrial = true;
+					trial = true;
 				if (dll.ToLower().EndsWith("free"))
-					fFree = true;
+					free = true;
 				
 				if (dll.ToLower().StartsWith("briderix.powertcp"))
-					mProduct = "PowerTCP";
+					product = "PowerTCP";
 				if (dll.ToLower().StartsWith("briderix.powerweb"))
-					mProduct = "PowerWEB";
+					product = "PowerWEB";
 				if (dll.ToLower().StartsWith("briderix.powersnmp"))
-					mProduct = "PowerSNMP";
+					product = "PowerSNMP";
 
 				foreach (ToolBoxTab tab in tabs)
 				{
-					if (mTrial)
+					if (trial)
 					{
-						if (tab.Name.StartsWith(mProduct) && tab.Name.EndsWith("(Trial)"))
+						if (tab.Name.StartsWith(product) && tab.Name.EndsWith("(Trial)"))
 							tab.Delete();
 					}
-                    else if (fFree)
+                    else if (free)
 					{
-						if (tab.Name.StartsWith(mProduct) && tab.Name.EndsWith("(Free)"))
+						if (tab.Name.StartsWith(product) && tab.Name.EndsWith("(Free)"))
 							tab.Delete();
 					}
 					else
 					{
-						if (tab.Name.StartsWith(mProduct) && !tab.Name.EndsWith("(Trial)") && !tab.Name.EndsWith("(Free)"))
+						if (tab.Name.StartsWith(product) && !tab.Name.EndsWith("(Trial)") && !tab.Name.EndsWith("(Free)"))
 							tab.Delete();
 					}
 				}
@@ -631,15 +630,15 @@ namespace BridaTix
 		private Boolean IsComponentOrWebControl(Type type)
 		{
 			//do a walk up the type heirarchy to see if any of the base types is a WebControl
-			Type? T = type.BaseType;
-			while (T != null)
+			Type? baseType = type.BaseType;
+			while (baseType != null)
 			{
-				if (T.Name.IndexOf("WebControl") != -1 || 
-					T.Name.IndexOf("Component") != -1)
+				if (baseType.Name.IndexOf("WebControl") != -1 || 
+					baseType.Name.IndexOf("Component") != -1)
 				{
 					return true;
 				}
-				T = T.BaseType;
+				baseType = baseType.BaseType;
 			}
 			return false; 
 		}

@@ -22,16 +22,16 @@ namespace BridaTix
 			try
 			{
 				Shared.ShowInfo(@"Visual Studio 2003");
-				DialogResult superAdmin;
+				DialogResult answer;
 				try
 				{
-					superAdmin = DialogResult.Retry;
+					answer = DialogResult.Retry;
 					// Retry repeats the check, Cancel leaves Main at once and skips the final
 					// pause, and any other answer goes on.
-					while (superAdmin == DialogResult.Retry)
+					while (answer == DialogResult.Retry)
 					{
-						superAdmin = Shared.CheckProcess();
-						if (superAdmin == DialogResult.Cancel)
+						answer = Shared.CheckProcess();
+						if (answer == DialogResult.Cancel)
 							return;
 					}
 				}
@@ -89,11 +89,11 @@ namespace BridaTix
 			Console.WriteLine(@"Adding components from " + dllName + @" ...");
 
 			Windows windows;
-			// If reading Windows through _DTE throws, the DTEClass cast is tried instead; an object
-			// that is no DTEClass reports the first error, and the next assembly is tried.
+			// If reading Windows throws, the DTEClass cast is tried instead; an object that is no
+			// DTEClass reports the first error, and the next assembly is tried.
 			try
 			{
-				windows = ((_DTE)dte).Windows;
+				windows = dte.Windows;
 			}
 			catch (Exception e)
 			{
@@ -106,8 +106,8 @@ namespace BridaTix
 			}
 			try
 			{
-				Window obj = windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
-				ToolBoxTabs boxTabs = ((ToolBox)obj.Object).ToolBoxTabs;
+				Window window = windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+				ToolBoxTabs boxTabs = ((ToolBox)window.Object).ToolBoxTabs;
 				ToolBoxTab tab = null;
 				// Item throws when no tab has this name, so the catch creates the tab.
 				try
@@ -118,8 +118,8 @@ namespace BridaTix
 				{
 					tab = boxTabs.Add(tabName);
 				}
-				obj.Visible = true;
-				((_DTE)obj.DTE).ExecuteCommand(@"View.PropertiesWindow", "");
+				window.Visible = true;
+				window.DTE.ExecuteCommand(@"View.PropertiesWindow", "");
 				tab.Activate();
 				tab.ToolBoxItems.Item(1).Select();
 				// The new item is named after the tab.
