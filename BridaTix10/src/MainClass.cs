@@ -20,15 +20,15 @@ namespace BridaTix
 			{
 				Shared.ShowInfo("Visual Studio 2002");
 
-				System.Windows.Forms.DialogResult shouldRestart = System.Windows.Forms.DialogResult.Retry;
+				System.Windows.Forms.DialogResult answer = System.Windows.Forms.DialogResult.Retry;
 				try
 				{
 					// Cancel ends the program without installing, and any result other than Retry
 					// or Cancel proceeds.
-					while (shouldRestart == System.Windows.Forms.DialogResult.Retry)
+					while (answer == System.Windows.Forms.DialogResult.Retry)
 					{
-						shouldRestart = Shared.CheckProcess();
-						if (shouldRestart == System.Windows.Forms.DialogResult.Cancel)
+						answer = Shared.CheckProcess();
+						if (answer == System.Windows.Forms.DialogResult.Cancel)
 							return;
 					}
 				}
@@ -57,15 +57,15 @@ namespace BridaTix
 				Type t = Type.GetTypeFromProgID("VisualStudio.DTE.7");
 				if (t != null)
 				{
-					EnvDTE.DTE d = (EnvDTE.DTE)Activator.CreateInstance(t, true);
-					if (d != null)
+					EnvDTE.DTE dte = (EnvDTE.DTE)Activator.CreateInstance(t, true);
+					if (dte != null)
 					{
-						Shared.DeleteBriderixTabs(d);
+						Shared.DeleteBriderixTabs(dte);
 						foreach (string path in paths)
-							AddToolBoxItems(path, d);
+							AddToolBoxItems(path, dte);
 					
 						Console.WriteLine("Done.");
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(d);
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(dte);
 					}
 				}
 			}
@@ -90,27 +90,27 @@ namespace BridaTix
 			string fileName = assemblyPath.Substring(assemblyPath.LastIndexOf('\\') + 1);
 			Console.WriteLine("Adding components from " + fileName  + " ...");
 
-			EnvDTE.Windows wdws;
-			try { wdws = dte.Windows; }
+			EnvDTE.Windows windows;
+			try { windows = dte.Windows; }
 			// An object that is no DTEClass reports the first error, and the next assembly is tried.
 			catch (System.Exception ex)
 			{
 				if (!(dte is EnvDTE.DTEClass dteclass)) { Console.WriteLine("Error adding Toolbox item: " + ex.Message); return; }
-				wdws = ((EnvDTE.DTE)dteclass).Windows;
+				windows = ((EnvDTE.DTE)dteclass).Windows;
 			}
 
 			try
 			{
-				EnvDTE.Window wdw = wdws.Item("{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
-				EnvDTE.ToolBoxTabs tabs = ((EnvDTE.ToolBox)wdw.Object).ToolBoxTabs;
+				EnvDTE.Window window = windows.Item("{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+				EnvDTE.ToolBoxTabs tabs = ((EnvDTE.ToolBox)window.Object).ToolBoxTabs;
 				EnvDTE.ToolBoxTab tab = null;
 				// Item throws when no tab has this name, so the catch creates the tab.
 				try { tab = tabs.Item(tabName); }
 				catch { tab = tabs.Add(tabName); }
 							
 				// Ensure the properties window is shown when we activate the tab
-				wdw.Visible = true;
-				wdw.DTE.ExecuteCommand("View.PropertiesWindow", "");
+				window.Visible = true;
+				window.DTE.ExecuteCommand("View.PropertiesWindow", "");
 				
 				tab.Activate();
 				// ToolBoxItems indexing is one-based.
