@@ -40,7 +40,7 @@ namespace BridaTix
                 }
 
                 // Passes the first command-line argument, or an empty string when none is given.
-                StringCollection obsPaths = Shared.GetAssemblyPaths(args.Length == 0 ? string.Empty : args[0]);
+                StringCollection paths = Shared.GetAssemblyPaths(args.Length == 0 ? string.Empty : args[0]);
 
                 Type t = Type.GetTypeFromProgID("VisualStudio.DTE.8.0");
                 if (t != null)
@@ -52,7 +52,7 @@ namespace BridaTix
                         // once per assembly.
                         Shared.DeleteBriderixTabs(dte);
 
-                        foreach (string assemblyPath in obsPaths)
+                        foreach (string assemblyPath in paths)
                             AddToolBoxItems(assemblyPath, dte);
 
                         Marshal.ReleaseComObject(dte);
@@ -94,17 +94,16 @@ namespace BridaTix
             sln2.AddFromTemplate(template, projPath, "dummyproj", false);
 
             Window w = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
-            ToolBox tb = (ToolBox)w.Object;
-            EnvDTE.ToolBoxTabs tbx = tb.ToolBoxTabs;
+            EnvDTE.ToolBoxTabs tabs = ((ToolBox)w.Object).ToolBoxTabs;
             ToolBoxTab briderixTab;
             // Item throws when no tab has that name, so the catch creates the tab.
             try
             {
-                briderixTab = tbx.Item(tabName);
+                briderixTab = tabs.Item(tabName);
             }
             catch (Exception)
             {
-                briderixTab = tbx.Add(tabName);
+                briderixTab = tabs.Add(tabName);
             }
             briderixTab.Activate();
 
