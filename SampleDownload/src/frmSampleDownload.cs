@@ -151,22 +151,17 @@ namespace SampleDownload
 			HttpWebResponse WebResp = null;
 			try
 			{
-				StringBuilder sbFileName = new StringBuilder();
-				sbFileName.Append("/samples/");
-				sbFileName.Append(SampleName);
-				
 				UriBuilder UrlBuilder = new UriBuilder();
 				UrlBuilder.Host = "www.samples-vendor.example";
 				
-				UrlBuilder.Path = sbFileName.ToString();
+				UrlBuilder.Path = "/samples/" + SampleName;
 				
 				HttpWebRequest WebReq = (HttpWebRequest) WebRequest.Create(UrlBuilder.Uri);
 				if (DownloadedBytes > 0)
 				{
 					if (System.IO.File.Exists(SaveFilename))
 					{
-						FileInfo sfInfo = new FileInfo(SaveFilename);
-						DownloadedBytes = (int)sfInfo.Length;
+						DownloadedBytes = (int)new FileInfo(SaveFilename).Length;
 					}
 
 					WebReq.AddRange(DownloadedBytes);
@@ -177,7 +172,7 @@ namespace SampleDownload
 
 				lblProg.Text = String.Concat("Downloading ", SampleName, "...");
 				byte[] buffer = new byte[8192];
-				int lBytesRead = 0;
+				int bytesRead = 0;
 				if (TotalBytes == 0)
 				{
 					TotalBytes = WebResp.ContentLength;
@@ -188,14 +183,13 @@ namespace SampleDownload
 				{
 					if (QuitTime)
 						break;
-					lBytesRead = ResponseStream.Read(buffer, 0, buffer.Length);
-					if (lBytesRead > 0)
+					bytesRead = ResponseStream.Read(buffer, 0, buffer.Length);
+					if (bytesRead > 0)
 					{
-						SaveStream.Write(buffer, 0, lBytesRead);
-						DownloadedBytes += lBytesRead;
-						int tmpProg = (int)(((double)DownloadedBytes / TotalBytes) * 100);
+						SaveStream.Write(buffer, 0, bytesRead);
+						DownloadedBytes += bytesRead;
 						if (TotalBytes > 0)
-							pbDownload.Value = tmpProg;
+							pbDownload.Value = (int)(((double)DownloadedBytes / TotalBytes) * 100);
 						SaveStream.Flush();
 						Application.DoEvents();
 					}
@@ -218,12 +212,12 @@ namespace SampleDownload
 				WebResp.Close();
 				SaveStream.Close();
 			}
-			catch (Exception cre)
+			catch (Exception ex)
 			{
 				if (WebResp != null)
 					WebResp.Close();
 				SaveStream.Close();
-				throw cre;
+				throw ex;
 			}
 		}
 
