@@ -9,20 +9,20 @@ using System.Diagnostics;
 namespace HelpUtil {
 	public class Shared {
 		internal static void LogLine(string line) {
-			StreamWriter swLogFile = null;
+			StreamWriter logging = null;
 			try {
-				string csFilePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\";
-				csFilePath += Process.GetCurrentProcess().ProcessName + ".log";
+				string path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\";
+				path += Process.GetCurrentProcess().ProcessName + ".log";
 				// The true argument opens the file for appending, so lines from earlier runs are
 				// kept.
-				swLogFile = new StreamWriter(csFilePath, true);
-				swLogFile.WriteLine(DateTime.Now.ToString("yyyyMMdd") + " " + DateTime.Now.ToString("HHmmss") + " " + line);
+				logging = new StreamWriter(path, true);
+				logging.WriteLine(DateTime.Now.ToString("yyyyMMdd") + " " + DateTime.Now.ToString("HHmmss") + " " + line);
 			} catch {}
 			try {
-				if (null != swLogFile) {
-					swLogFile.Flush();
-					swLogFile.Close();
-					swLogFile = null;
+				if (null != logging) {
+					logging.Flush();
+					logging.Close();
+					logging = null;
 				}
 			} catch {}
 		}

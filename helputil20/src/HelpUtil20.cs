@@ -10,9 +10,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
-using EDTE_Automation = EnvDTE;
 using System.Runtime.InteropServices;
-using EDTE80_Automation = EnvDTE80;
 
 namespace HelpUtil
 {
@@ -24,10 +22,10 @@ namespace HelpUtil
             Shared.LogLine("Beginning Merge ...");
             Console.WriteLine("Beginning F1 Help Update for Visual Studio 2005, this could take several minutes...");
             Console.WriteLine("(NOTE: If the Help update progress dialog closes and this window remains open\nthis window may then be closed...)");
-            bool DevEnvActive = true;
+            bool devEnvActive = true;
             // This stays 0 if no new devenv process is found; DevEnvRunning then matches nothing,
             // and the wait loop ends after one pause.
-            int EnvDevCurID = 0;
+            int devEnvId = 0;
             try
             {
                 Type dteType = Type.GetTypeFromProgID("VisualStudio.DTE.8.0");
@@ -37,43 +35,43 @@ namespace HelpUtil
                 {
                     // This snapshot is taken before creation, so the new instance's PID can be
                     // identified afterwards.
-                    ArrayList aryOrigDevenevList = ProcIDList();
+                    ArrayList originalIds = ProcIDList();
                     
 
-                    EDTE_Automation.DTE DTE80 = (EDTE_Automation.DTE)Activator.CreateInstance(dteType, true);
+                    EnvDTE.DTE dte = (EnvDTE.DTE)Activator.CreateInstance(dteType, true);
                     // The first PID missing from the earlier snapshot is taken as the instance
                     // just started; for example, before {100} and after {100, 240} gives 240.
-                    foreach (int iDevenvPID in ProcIDList())
+                    foreach (int id in ProcIDList())
                     {
-                        bool bMatchPID = false;
-                        foreach (int iTestPID in aryOrigDevenevList)
+                        bool matched = false;
+                        foreach (int originalId in originalIds)
                         {
-                            if (iDevenvPID == iTestPID)
+                            if (id == originalId)
                             {
-                                bMatchPID = true;
+                                matched = true;
                                 break;
                             }
                         }
-                        if (!bMatchPID)
+                        if (!matched)
                         {
-                            EnvDevCurID = iDevenvPID;
+                            devEnvId = id;
                             break;
                         }
                     }
 
                     // The window is looked up by a fixed identifier and given focus, which opens
                     // it in the new instance.
-                    EDTE80_Automation.Window2 win = (EDTE80_Automation.Window2)DTE80.Windows.Item("{66DBA47C-61DF-11D2-AA79-00C04F990343}");
+                    EnvDTE80.Window2 win = (EnvDTE80.Window2)dte.Windows.Item("{66DBA47C-61DF-11D2-AA79-00C04F990343}");
                     win.SetFocus();
                     System.Threading.Thread.Sleep(5000);
                     // The COM reference is released before waiting, so from here on the instance
                     // is tracked only by its PID.
-                    Marshal.ReleaseComObject(DTE80);
+                    Marshal.ReleaseComObject(dte);
                     // Polls every five seconds until the process with that ID is gone.
-                    while (DevEnvActive)
+                    while (devEnvActive)
                     {
                         System.Threading.Thread.Sleep(5000);
-                        DevEnvActive = DevEnvRunning(EnvDevCurID);
+                        devEnvActive = DevEnvRunning(devEnvId);
                     }
                     
                 }
@@ -105,26 +103,26 @@ namespace HelpUtil
         /// </summary>
         private static ArrayList ProcIDList()
         {
-            ArrayList aryRetList = new ArrayList();
-            foreach (Process HostProcess in Process.GetProcesses())
+            ArrayList ids = new ArrayList();
+            foreach (Process process in Process.GetProcesses())
             {
-                if (HostProcess.ProcessName == "devenv")
+                if (process.ProcessName == "devenv")
                 {
-                    aryRetList.Add(HostProcess.Id);
+                    ids.Add(process.Id);
                 }
             }
-            return aryRetList;
+            return ids;
         }
 
         /// <summary>
         /// Returns true while a process with this ID exists; a reused ID only matches if that
         /// process is also named devenv.
         /// </summary>
-        private static bool DevEnvRunning(int EnvDevCurID)
+        private static bool DevEnvRunning(int devEnvId)
         {
-            foreach (Process HostProcess in Process.GetProcesses())
+            foreach (Process process in Process.GetProcesses())
             {
-                if (HostProcess.ProcessName == "devenv" && HostProcess.Id == EnvDevCurID)
+                if (process.ProcessName == "devenv" && process.Id == devEnvId)
                 {
                     return true;
                 }

@@ -4,7 +4,6 @@
  */
 namespace HelpUtil
 {
-   using Microsoft.Win32;
    using System;
    using System.IO;
    using System.Diagnostics;

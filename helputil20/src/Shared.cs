@@ -6,8 +6,6 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using EDTE_Automation = EnvDTE;
-using EDTE80_Automation = EnvDTE80;
 
 namespace HelpUtil
 {

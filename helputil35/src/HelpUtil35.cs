@@ -35,8 +35,8 @@ namespace HelpUtil
                // Passing true allows a non-public constructor; this call starts the environment as
                // a COM server.
                DTE2 ide = (DTE2)Activator.CreateInstance(t, true);
-               Window2 miscWin2 = (Window2)ide.Windows.Item("{66DBA47C-61DF-11D2-AA79-00C04F990343}");
-               miscWin2.Activate();
+               Window2 window = (Window2)ide.Windows.Item("{66DBA47C-61DF-11D2-AA79-00C04F990343}");
+               window.Activate();
                Thread.Sleep(5000);
                Marshal.ReleaseComObject(ide);
             }
@@ -73,8 +73,7 @@ namespace HelpUtil
       {
          // Returns true as soon as any process named devenv exists on the machine, whichever
          // session owns it.
-         Process[] pList = Process.GetProcesses();  
-         foreach (Process p in pList) 
+         foreach (Process p in Process.GetProcesses()) 
          {    
             if (p.ProcessName == "devenv")          
                return true; 

@@ -22,7 +22,7 @@ namespace HelpUtil
       }
       catch
       {}
-      //записать на диск и закрыть
+      // flush to disk and close
       try
       {
         // Failures in both steps are swallowed, so a logging error never reaches the caller.

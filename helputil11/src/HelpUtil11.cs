@@ -29,14 +29,14 @@ namespace HelpUtil
         // exit code stays 0.
         if (t != null)
         {
-          EnvDTE.DTE	o = (EnvDTE.DTE)Activator.CreateInstance(t, true);
-          EnvDTE.Window win = o.Windows.Item("{66DBA47C-61DF-11D2-AA79-00C04F990343}");
+          EnvDTE.DTE dte = (EnvDTE.DTE)Activator.CreateInstance(t, true);
+          EnvDTE.Window win = dte.Windows.Item("{66DBA47C-61DF-11D2-AA79-00C04F990343}");
           win.SetFocus();
           System.Threading.Thread.Sleep(5000);
           win.Activate();
           // Releasing the reference, then collecting and running finalizers, drops any remaining
           // runtime wrappers so this process does not keep the automation server alive.
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(o); 
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(dte); 
           System.GC.Collect();
           System.GC.WaitForPendingFinalizers();
           System.Threading.Thread.Sleep(5000);
