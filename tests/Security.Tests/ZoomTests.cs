@@ -126,7 +126,7 @@ namespace Security.Tests
             {
                 response.GetResponseStream().CopyTo(body);
                 Assert.Equal("image/gif", response.ContentType);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(Root, "008_Briderix", "res", "images", "standard_4way.gif")), body.ToArray());
+                Assert.Equal(File.ReadAllBytes(Path.Combine(Root, "Briderix.PowerWEB.Zoom", "res", "images", "standard_4way.gif")), body.ToArray());
             }
         }
 
