@@ -125,15 +125,15 @@ namespace LiveControls
         {
             get
             {
-                object k = null;
+                object o = null;
                 try
                 {
-                    k = page.Session["CallbackNumber"];
+                    o = page.Session["CallbackNumber"];
                 }
                 catch { }
                 
-                if(k != null)
-                    return (int)k;
+                if(o != null)
+                    return (int)o;
                 return -1;
             }
             set
@@ -160,7 +160,7 @@ namespace LiveControls
         }
 
 
-        internal void InitializePage(HttpContext k, EventArgs l)
+        internal void InitializePage(HttpContext httpContext, EventArgs e)
         {
             page = ((Control)control).Page;
 
@@ -213,15 +213,15 @@ namespace LiveControls
                     IsDynamicLoad = false;
                   
 
-                string o = System.Configuration.ConfigurationSettings.AppSettings["Briderix.PowerWEB.LiveControls.DisableExceptionHandling"];
-                bool p = true;
-                if (o != null && o.ToLower() == "true")
+                string disableSetting = System.Configuration.ConfigurationSettings.AppSettings["Briderix.PowerWEB.LiveControls.DisableExceptionHandling"];
+                bool handleErrors = true;
+                if (disableSetting != null && disableSetting.ToLower() == "true")
                 {
-                    p = false;
+                    handleErrors = false;
                 }
 
                 // Page Exception Handling
-                if(p)
+                if(handleErrors)
                 {
                     ((TemplateControl)page).Error += new EventHandler(OnPageError);
                 }
@@ -235,7 +235,7 @@ namespace LiveControls
         }
 
 
-        internal void HandleCallbackError(Exception k)
+        internal void HandleCallbackError(Exception exception)
         {
             if (!control.IsCallback)
             {
@@ -245,150 +245,150 @@ namespace LiveControls
 
 
 
-            Exception l = null;
-            if (k != null)
+            Exception error = null;
+            if (exception != null)
             {
-                l = k;
+                error = exception;
             }
             else
             {
                 // Get the original exception
-                l = this.page.Server.GetLastError().GetBaseException();
+                error = this.page.Server.GetLastError().GetBaseException();
             }
 
-            if (l == null) 
+            if (error == null) 
                 return;
 
-            string m = this.page.Request[PostBackHelpers.NETTargetKey];
-            if (m == null) // Wasn't a callback, not our responsibility
-                throw l;
+            string targetId = this.page.Request[PostBackHelpers.NETTargetKey];
+            if (targetId == null) // Wasn't a callback, not our responsibility
+                throw error;
 
-            Control n = this.page.FindControl(m);
-            if (n == null)
-                throw l;
+            Control target = this.page.FindControl(targetId);
+            if (target == null)
+                throw error;
 
 
-            if (ControlReflection.ImplementsLiveCallbackHandler(n))
+            if (ControlReflection.ImplementsLiveCallbackHandler(target))
             {
-                CallbackException o = null;
+                CallbackException callbackException = null;
                 try
                 {
-                    ILiveCallbackHandler p = (ILiveCallbackHandler)n;
-                    if (p.ErrorBehavior.ToString() == "Default")
+                    ILiveCallbackHandler handler = (ILiveCallbackHandler)target;
+                    if (handler.ErrorBehavior.ToString() == "Default")
                     {
-                        o = new CallbackException(l);
+                        callbackException = new CallbackException(error);
                     }
-                    if (p.ErrorBehavior == ErrorBehavior.Eat)
+                    if (handler.ErrorBehavior == ErrorBehavior.Eat)
                     {
                         return;
                     }
-                    if (p.ErrorBehavior == ErrorBehavior.ShowInBrowser)
+                    if (handler.ErrorBehavior == ErrorBehavior.ShowInBrowser)
                     {
-                        this.WriteErrorPage(n, l);
+                        this.WriteErrorPage(target, error);
                     }
-                    if (p.ErrorBehavior == ErrorBehavior.ShowAlert)
+                    if (handler.ErrorBehavior == ErrorBehavior.ShowAlert)
                     {
-                        n.Page.Response.Clear();
-                        string q = "alert(\"" + p.ErrorMessage + "\");";
-                        n.Page.Response.Write(q);
+                        target.Page.Response.Clear();
+                        string script = "alert(\"" + handler.ErrorMessage + "\");";
+                        target.Page.Response.Write(script);
                         HttpContext.Current.ApplicationInstance.CompleteRequest();
                         try
                         {
-                            n.Page.Response.End();
+                            target.Page.Response.End();
                         }
                         catch { }
                     }
 
-                    if (o == null)
+                    if (callbackException == null)
                     {
                         return;
                     }
                 }
                 catch { }
 
-                if (o != null)
+                if (callbackException != null)
                 {
-                    throw o;
+                    throw callbackException;
                 }
             }
 
             ArrayList ctrls = PostBackHelpers.CollectControls(page, null, true,false,false);
             if (ctrls.Count > 0)
             {
-                this.WriteErrorPage(((Control)ctrls[0]), l);
+                this.WriteErrorPage(((Control)ctrls[0]), error);
             }
         }
 
-        internal void OnPageError(object k, EventArgs l)
+        internal void OnPageError(object sender, EventArgs e)
         {
             this.HandleCallbackError(null);
         }
 
-        void WriteErrorPage(Control k, Exception l)
+        void WriteErrorPage(Control target, Exception error)
         {
             // clear any output that was buffered
-            k.Page.Response.Clear();
-            string r = this.BuildErrorHtml(HttpUtility.HtmlEncode(l.Message),l.GetType().ToString(),HttpUtility.HtmlEncode(k.Page.Request.Path),HttpUtility.HtmlEncode(l.StackTrace));
-            r = r.Replace("\"", "'");
+            target.Page.Response.Clear();
+            string html = this.BuildErrorHtml(HttpUtility.HtmlEncode(error.Message),error.GetType().ToString(),HttpUtility.HtmlEncode(target.Page.Request.Path),HttpUtility.HtmlEncode(error.StackTrace));
+            html = html.Replace("\"", "'");
             
-            string q = "";
+            string script = "";
             if (detectedCallbackType == CallbackType.IFrame)
             {
-                q = "window.parent.document.write(\"" + PostBackHelpers.EncodeScriptString(r, false) + "\");";
+                script = "window.parent.document.write(\"" + PostBackHelpers.EncodeScriptString(html, false) + "\");";
             }
             else
             {
-                q = "document.write(\"" + PostBackHelpers.EncodeScriptString(r, false) + "\");";
+                script = "document.write(\"" + PostBackHelpers.EncodeScriptString(html, false) + "\");";
             }
-            k.Page.Response.Write(q);
+            target.Page.Response.Write(script);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
-            k.Page.Response.End();
+            target.Page.Response.End();
         }
 
-        internal string BuildErrorHtml(string k,string l,string m,string n)
+        internal string BuildErrorHtml(string message,string typeName,string path,string stackTrace)
         {
-            string o = "<html>";
-            o += "<head>";
-            o += "<title>" + k + "</title>";
-            o += "<style>";
-            o += "body {font-family:'Verdana';font-weight:normal;font-size: .7em;color:black;}";
-            o += "p {font-family:'Verdana';font-weight:normal;color:black;margin-top: -5px}";
-            o += "b {font-family:'Verdana';font-weight:bold;color:black;margin-top: -5px}";
-            o += "H1 { font-family:'Verdana';font-weight:normal;font-size:18pt;color:red }";
-            o += "H2 { font-family:'Verdana';font-weight:normal;font-size:14pt;color:maroon }";
-            o += "pre {font-family:'Lucida Console';font-size: .9em}";
-            o += "</style>";
-            o += "</head>";
-            o += "<body bgcolor='white'>";
-            o += "<span><H1>" + ResourceHelper.GetLocalizedString("ServerErrorIn") + " '" + m + "' " + ResourceHelper.GetLocalizedString("Application") + ".<hr width=100% size=1 color=silver></H1>";
-            o += "<h2> <i>" + k + "</i> </h2></span>";
-            o += "<font face='Arial, Helvetica, Geneva, SunSans-Regular, sans-serif '>";
-            o += "<b> " + ResourceHelper.GetLocalizedString("Description") + ": </b>" + ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + ResourceHelper.GetLocalizedString("PleaseReviewStackTrace") + "";
-            o += "<br><br>";
-            o += "<b> " + ResourceHelper.GetLocalizedString("ExceptionDetails") + ": </b>" + l + ": " + k + "<br><br>";
-            o += "<b>" + ResourceHelper.GetLocalizedString("SourceError") + ":</b> <br><br>";
-            o += "<table width=100% bgcolor='#ffffcc'>";
-            o += "<tr>";
-            o += "<td>";
-            o += "<code>";
-            o += ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + ResourceHelper.GetLocalizedString("InformationRegardingOrigin") + " </code>";
-            o += "</td>";
-            o += "</tr>";
-            o += "</table>";
-            o += "<br>";
-            o += "<b>" + ResourceHelper.GetLocalizedString("StackTrace") + ":</b> <br><br>";
-            o += "<table width=100% bgcolor='#ffffcc'>";
-            o += "<tr>";
-            o += "<td>";
-            o += "<code><pre>" + n + "</pre></code>";
-            o += "</td>";
-            o += "</tr>";
-            o += "</table>";
-            o += "<br>";
-            o += "</font>";
-            o += "</body>";
-            o += "</html>";
-            return o;
+            string html = "<html>";
+            html += "<head>";
+            html += "<title>" + message + "</title>";
+            html += "<style>";
+            html += "body {font-family:'Verdana';font-weight:normal;font-size: .7em;color:black;}";
+            html += "p {font-family:'Verdana';font-weight:normal;color:black;margin-top: -5px}";
+            html += "b {font-family:'Verdana';font-weight:bold;color:black;margin-top: -5px}";
+            html += "H1 { font-family:'Verdana';font-weight:normal;font-size:18pt;color:red }";
+            html += "H2 { font-family:'Verdana';font-weight:normal;font-size:14pt;color:maroon }";
+            html += "pre {font-family:'Lucida Console';font-size: .9em}";
+            html += "</style>";
+            html += "</head>";
+            html += "<body bgcolor='white'>";
+            html += "<span><H1>" + ResourceHelper.GetLocalizedString("ServerErrorIn") + " '" + path + "' " + ResourceHelper.GetLocalizedString("Application") + ".<hr width=100% size=1 color=silver></H1>";
+            html += "<h2> <i>" + message + "</i> </h2></span>";
+            html += "<font face='Arial, Helvetica, Geneva, SunSans-Regular, sans-serif '>";
+            html += "<b> " + ResourceHelper.GetLocalizedString("Description") + ": </b>" + ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + ResourceHelper.GetLocalizedString("PleaseReviewStackTrace") + "";
+            html += "<br><br>";
+            html += "<b> " + ResourceHelper.GetLocalizedString("ExceptionDetails") + ": </b>" + typeName + ": " + message + "<br><br>";
+            html += "<b>" + ResourceHelper.GetLocalizedString("SourceError") + ":</b> <br><br>";
+            html += "<table width=100% bgcolor='#ffffcc'>";
+            html += "<tr>";
+            html += "<td>";
+            html += "<code>";
+            html += ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + ResourceHelper.GetLocalizedString("InformationRegardingOrigin") + " </code>";
+            html += "</td>";
+            html += "</tr>";
+            html += "</table>";
+            html += "<br>";
+            html += "<b>" + ResourceHelper.GetLocalizedString("StackTrace") + ":</b> <br><br>";
+            html += "<table width=100% bgcolor='#ffffcc'>";
+            html += "<tr>";
+            html += "<td>";
+            html += "<code><pre>" + stackTrace + "</pre></code>";
+            html += "</td>";
+            html += "</tr>";
+            html += "</table>";
+            html += "<br>";
+            html += "</font>";
+            html += "</body>";
+            html += "</html>";
+            return html;
 
         }
 
@@ -398,18 +398,18 @@ namespace LiveControls
                 IsCallback = true;
         }
 
-        internal void RefreshVisibility(object k)
+        internal void RefreshVisibility(object savedState)
         {
             // Need to access the private variables without going through the property,
             // because the property checks IsLive, etc.
-            bool l = IsLive;
+            bool wasLive = IsLive;
             IsLive = false;
             Visible = VisibleHold;
-            IsLive = l;
+            IsLive = wasLive;
 
             UpdateCallbackState();
         }
-        internal void RegisterClientScripts(EventArgs k)
+        internal void RegisterClientScripts(EventArgs e)
         {
             if (page == null && ((Control)control).Page != null)
                 InitializePage(context, new EventArgs());
@@ -421,9 +421,9 @@ namespace LiveControls
                 UpdateCallbackState();
 
             // Process any exceptions from modules (typically Zoom)
-            object l = page.Request[PostBackHelpers.ModuleExceptionKey];
-            if (l != null && l is string)
-                throw new NullReferenceException((string)l);
+            object moduleException = page.Request[PostBackHelpers.ModuleExceptionKey];
+            if (moduleException != null && moduleException is string)
+                throw new NullReferenceException((string)moduleException);
 
             // PreRender Script Initialization
             if (!IsCallback)
@@ -434,71 +434,71 @@ namespace LiveControls
                     if (control.DynamicValidation)
                     {
                         // This control causes .Net to inject the validation engine scripts into the page
-                        System.Web.UI.WebControls.RequiredFieldValidator m = new System.Web.UI.WebControls.RequiredFieldValidator();
-                        ((Control)control).Controls.Add(m);
+                        System.Web.UI.WebControls.RequiredFieldValidator validator = new System.Web.UI.WebControls.RequiredFieldValidator();
+                        ((Control)control).Controls.Add(validator);
                         ClientScriptHelper.RegisterClientScriptBlock((Control)control, "pwdynamicvalidation", "");
                     }
                 }
                 if (ClientScriptHelper.IsClientScriptBlockRegistered((Control)control, "pwScript") == false)
                 {
 
-                    string n = "";
+                    string includes = "";
                     //list of files we emit to the header
-                    Version blah = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+                    Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
-                    n = "<script type=\"text/javascript\">var pwBaseResourcePath = '"+PostBackHelpers.GetScriptsDirectory()+"';</script>";
-                    n += "<script src=\"" + PostBackHelpers.GetScriptUrl("pwz_scripts.js", "pwz_scripts_" + blah + ".js") + "\" type=\"text/javascript\"></script>";
+                    includes = "<script type=\"text/javascript\">var pwBaseResourcePath = '"+PostBackHelpers.GetScriptsDirectory()+"';</script>";
+                    includes += "<script src=\"" + PostBackHelpers.GetScriptUrl("pwz_scripts.js", "pwz_scripts_" + version + ".js") + "\" type=\"text/javascript\"></script>";
 
-                    string q = "";
-                    q = "<script type=\"text/javascript\">//<![CDATA[\r\n";
+                    string script = "";
+                    script = "<script type=\"text/javascript\">//<![CDATA[\r\n";
 
                     // These variables are present in all PWEB pages
-                    q += "pwIsInitialized = false;\r\n";
+                    script += "pwIsInitialized = false;\r\n";
                     string scriptNotFoundException = ResourceHelper.GetLocalizedString("ScriptsNotFoundException");
-                    q += "if(typeof(pwDiagnosticMode) == 'undefined')alert('"+scriptNotFoundException+"');\r\n";
-                    string turd = page.Server.MapPath(page.Request.Url.LocalPath);
-                    q += "var pwServer = '" + page.Request.Url.Scheme + "://" + page.Request.Url.Host;
+                    script += "if(typeof(pwDiagnosticMode) == 'undefined')alert('"+scriptNotFoundException+"');\r\n";
+                    string physicalPath = page.Server.MapPath(page.Request.Url.LocalPath);
+                    script += "var pwServer = '" + page.Request.Url.Scheme + "://" + page.Request.Url.Host;
 
-                    FileInfo fi = new FileInfo(turd);
+                    FileInfo fi = new FileInfo(physicalPath);
                     string fileName = page.Request.Url.Segments[page.Request.Url.Segments.Length - 1];
                     if (page.Request.Url.Port != 80)
-                        q += ":" + page.Request.Url.Port;
+                        script += ":" + page.Request.Url.Port;
 
-                    q += "';\r\n";
-                    q += "var pwPageBase = '" + EncodeScriptString(fileName) + "';\r\n";
-                    q += "var pwEventSrcKey = '" + PostBackHelpers.EventSrcKey + "';\r\n";
-                    q += "var pwEventTargetKey = '" + PostBackHelpers.EventTargetKey + "';\r\n";
-                    q += "var pwEventArgsKey = '" + PostBackHelpers.EventArgsKey + "';\r\n";
-                    q += "var pwCallbackKey = '" + PostBackHelpers.CallbackKey + "';\r\n";
-                    q += "var pwCallbackTypeKey = '" + PostBackHelpers.CallbackTypeKey + "';\r\n";
-                    q += "var pwViewStateKey = '" + PostBackHelpers.ViewStateKey + "';\r\n";
-                    q += "var pwViewStateDelimiter = '" + PostBackHelpers.ViewStateDelimiter + "';\r\n";
-                    q += "var pwCallbackNumberKey = '" + PostBackHelpers.CallbackNumberKey + "'\r\n";
-                    q += "var pwArrGrids = new Array();\r\n";
+                    script += "';\r\n";
+                    script += "var pwPageBase = '" + EncodeScriptString(fileName) + "';\r\n";
+                    script += "var pwEventSrcKey = '" + PostBackHelpers.EventSrcKey + "';\r\n";
+                    script += "var pwEventTargetKey = '" + PostBackHelpers.EventTargetKey + "';\r\n";
+                    script += "var pwEventArgsKey = '" + PostBackHelpers.EventArgsKey + "';\r\n";
+                    script += "var pwCallbackKey = '" + PostBackHelpers.CallbackKey + "';\r\n";
+                    script += "var pwCallbackTypeKey = '" + PostBackHelpers.CallbackTypeKey + "';\r\n";
+                    script += "var pwViewStateKey = '" + PostBackHelpers.ViewStateKey + "';\r\n";
+                    script += "var pwViewStateDelimiter = '" + PostBackHelpers.ViewStateDelimiter + "';\r\n";
+                    script += "var pwCallbackNumberKey = '" + PostBackHelpers.CallbackNumberKey + "'\r\n";
+                    script += "var pwArrGrids = new Array();\r\n";
 
                     // Build arrays of validators and their linked controls and remote source pointers
-                    string[] ares = this.GetValidatorIds();
-                    q += "var pwArrValidators = new Array(" + ares[0] + ");\r\n";
-                    q += "var pwArrValidationGroups = new Array(" + ares[1] + ");\r\n";
+                    string[] validatorIds = this.GetValidatorIds();
+                    script += "var pwArrValidators = new Array(" + validatorIds[0] + ");\r\n";
+                    script += "var pwArrValidationGroups = new Array(" + validatorIds[1] + ");\r\n";
 
                     //server side source files
-                    q += "var pwArrSources = pwGetScriptSources();\r\n";
-                    q += "var pwCallbackType = '" + control.CallbackType + "';\r\n";
+                    script += "var pwArrSources = pwGetScriptSources();\r\n";
+                    script += "var pwCallbackType = '" + control.CallbackType + "';\r\n";
 
                     // Create the Scripting Manager singleton
-                    q += "var pwManager = new pwRsRequestManager(" + control.BrowserType.GetHashCode() + ");\r\n";
+                    script += "var pwManager = new pwRsRequestManager(" + control.BrowserType.GetHashCode() + ");\r\n";
 
-                    q += "var pwUsingServerViewState = false;\r\n";
+                    script += "var pwUsingServerViewState = false;\r\n";
 
                     // Make a unique page identifier.  Used for server viewstate storage.
                     if (page.IsPostBack && page.Request["pwPageKey"] != null)
                     {
                         pageKey = page.Request["pwPageKey"];
 
-                        string afx = System.Guid.NewGuid().ToString().Replace("-", "");
+                        string sampleKey = System.Guid.NewGuid().ToString().Replace("-", "");
 
-                        string aga = System.Text.RegularExpressions.Regex.Replace(pageKey, @"\W*", "");
-                        if ((aga.Length != pageKey.Length) || (pageKey.Length != afx.Length))
+                        string wordKey = System.Text.RegularExpressions.Regex.Replace(pageKey, @"\W*", "");
+                        if ((wordKey.Length != pageKey.Length) || (pageKey.Length != sampleKey.Length))
                             pageKey = "";
                     }
                     else if (context.Items[PostBackHelpers.PageKey] != null)
@@ -511,11 +511,11 @@ namespace LiveControls
 
                     context.Items[PostBackHelpers.PageKey] = pageKey; 
 
-                    q += "pwIsInitialized = true;\r\n";
-                    q += "//]]></script>";
+                    script += "pwIsInitialized = true;\r\n";
+                    script += "//]]></script>";
 
                     ClientScriptHelper.RegisterHiddenFieldScript((Control)control, "pwPageKey", pageKey);
-                    ClientScriptHelper.RegisterClientScriptBlock((Control)control, ("pwScript"), (n+q));
+                    ClientScriptHelper.RegisterClientScriptBlock((Control)control, "pwScript", includes + script);
                     CallbackNumber = -1;
                 }
 
@@ -523,22 +523,22 @@ namespace LiveControls
                 {
                     if (control.Debug)
                     {
-                        string n = "<script type=\"text/javascript\">\r\n";
-                        n += "pwDiagnosticMode = true;\r\n";
-                        n += "</script>\r\n";
+                        string script = "<script type=\"text/javascript\">\r\n";
+                        script += "pwDiagnosticMode = true;\r\n";
+                        script += "</script>\r\n";
 
-                        ClientScriptHelper.RegisterStartupScriptBlock((Control)control, (("pwDebugScript")), n);
+                        ClientScriptHelper.RegisterStartupScriptBlock((Control)control, "pwDebugScript", script);
                     }
                 }
             }
             else
             {
                 // Set the viewstate key from this callback so we can compare it to whatever we return
-                string o = page.Request[PostBackHelpers.CallbackNumberKey];
-                if (o != null)
+                string callbackNumber = page.Request[PostBackHelpers.CallbackNumberKey];
+                if (callbackNumber != null)
                 {
                     PreviousCallbackNumber = this.CallbackNumber;
-                    CallbackNumber = Convert.ToInt32(o);
+                    CallbackNumber = Convert.ToInt32(callbackNumber);
                 }
             }
         }
@@ -606,9 +606,9 @@ namespace LiveControls
         }
 
 
-        internal string EncodeSpecialChars(string k)
+        internal string EncodeSpecialChars(string script)
         {
-          string[] variable = new string[] 
+          string[] entities = new string[] 
           {
             "&quot;", 
             "&ldquo;", 
@@ -622,105 +622,105 @@ namespace LiveControls
             "&gt;",
           };
 
-          for (int i = 0; i < variable.Length; i++)
+          for (int i = 0; i < entities.Length; i++)
           {
-              string x = "#pwent" + i + "#";
-            k = k.Replace(variable[i], x);
+              string placeholder = "#pwent" + i + "#";
+            script = script.Replace(entities[i], placeholder);
           }
 
-          return k;
+          return script;
         }
 
         internal string InvokePageSaveViewState()
         {
-            string k = "";
+            string state = "";
             try
             {
-                System.Reflection.MethodInfo l = PostBackHelpers.FindMethod(page.GetType(), "SaveViewState");
-                if (l != null)
+                System.Reflection.MethodInfo method = PostBackHelpers.FindMethod(page.GetType(), "SaveViewState");
+                if (method != null)
                 {
-                    object m = l.Invoke(page, null);
+                    method.Invoke(page, null);
                 }
             }
             catch (Exception) { }
 
-            return k;
+            return state;
         }
 
         internal string GetPageViewState()
         {
-            string k = "";
+            string html = "";
             try
             {
-                System.Reflection.MethodInfo l = PostBackHelpers.FindMethod(page.GetType(), "SavePageViewState");
-                if (l != null)
+                System.Reflection.MethodInfo method = PostBackHelpers.FindMethod(page.GetType(), "SavePageViewState");
+                if (method != null)
                 {
-                    l.Invoke(page, null);
-                    l = PostBackHelpers.FindMethod(page.GetType(), "OnFormRender");
-                    if (l != null)
+                    method.Invoke(page, null);
+                    method = PostBackHelpers.FindMethod(page.GetType(), "OnFormRender");
+                    if (method != null)
                     {
-                        StringWriter m = new StringWriter();
-                        HtmlTextWriter n = new HtmlTextWriter(m);
-                        object[] o = { n, "" };
-                        l.Invoke(page, o);
-                        k = m.ToString();
+                        StringWriter formWriter = new StringWriter();
+                        HtmlTextWriter formHtmlWriter = new HtmlTextWriter(formWriter);
+                        object[] formArgs = { formHtmlWriter, "" };
+                        method.Invoke(page, formArgs);
+                        html = formWriter.ToString();
                     }
-                    System.Reflection.FieldInfo p = PostBackHelpers.FindField(page.GetType(), "_fOnFormRenderCalled");
-                    if (p != null)
+                    System.Reflection.FieldInfo formRenderCalled = PostBackHelpers.FindField(page.GetType(), "_fOnFormRenderCalled");
+                    if (formRenderCalled != null)
                     {
-                        p.SetValue(page, false);
+                        formRenderCalled.SetValue(page, false);
                     }
-                    if (k.Length > -1)
+                    if (html.Length > -1)
                     {
-                        return this.ExtractViewStateValue(k);
+                        return this.ExtractViewStateValue(html);
                     }
 
                 }
                 else
                 {
-                    l = PostBackHelpers.FindMethod(page.GetType(), "SaveAllState");
-                    if (l != null)
+                    method = PostBackHelpers.FindMethod(page.GetType(), "SaveAllState");
+                    if (method != null)
                     {
-                        l.Invoke(page, null);
+                        method.Invoke(page, null);
                     }
-                    l = PostBackHelpers.FindMethod(page.GetType(), "RenderViewStateFields");
-                    if (l != null)
+                    method = PostBackHelpers.FindMethod(page.GetType(), "RenderViewStateFields");
+                    if (method != null)
                     {
-                        StringWriter q = new StringWriter();
-                        HtmlTextWriter r = new HtmlTextWriter(q);
-                        object[] s = { r };
-                        l.Invoke(page, s);
-                        k = q.ToString();
-                        if (k.Length > -1)
+                        StringWriter fieldsWriter = new StringWriter();
+                        HtmlTextWriter fieldsHtmlWriter = new HtmlTextWriter(fieldsWriter);
+                        object[] fieldsArgs = { fieldsHtmlWriter };
+                        method.Invoke(page, fieldsArgs);
+                        html = fieldsWriter.ToString();
+                        if (html.Length > -1)
                         {
-                            return this.ExtractViewStateValue(k);
+                            return this.ExtractViewStateValue(html);
                         }
                     }
                 }
             }
             catch (Exception) { }
-            return k;
+            return html;
         }
 
-        internal string ExtractViewStateValue(string k)
+        internal string ExtractViewStateValue(string html)
         {
             try
             {
-                k = k.Trim();
-                string[] l = k.Split('>');
-                foreach (string m in l)
+                html = html.Trim();
+                string[] tags = html.Split('>');
+                foreach (string tag in tags)
                 {
-                    if (m.IndexOf("__VIEWSTATE") > -1)
+                    if (tag.IndexOf("__VIEWSTATE") > -1)
                     {
-                        string[] n = m.Split(' ');
-                        foreach (string o in n)
+                        string[] parts = tag.Split(' ');
+                        foreach (string part in parts)
                         {
-                            if (o.IndexOf("value") == 0)
+                            if (part.IndexOf("value") == 0)
                             {
-                                string[] p = o.Split('"');
-                                if (p.Length >= 2)
+                                string[] quoted = part.Split('"');
+                                if (quoted.Length >= 2)
                                 {
-                                    return p[1];
+                                    return quoted[1];
                                 }
                             }
                         }
@@ -733,7 +733,7 @@ namespace LiveControls
 
 
         // Setup the callback
-        internal void OnPageRender(object k, EventArgs l)
+        internal void OnPageRender(object sender, EventArgs e)
         {
             Control theControl = (Control)control;
             
@@ -744,22 +744,22 @@ namespace LiveControls
             try
             {
                 // Make all controls visible to ensure rendering
-                ArrayList n = new ArrayList();
-                n = PostBackHelpers.CollectControls(page,n,true,false,false);
+                ArrayList validators = new ArrayList();
+                validators = PostBackHelpers.CollectControls(page,validators,true,false,false);
 
-                ArrayList o = new ArrayList();
-                o = PostBackHelpers.CollectControls(page, o, false, true, true);
+                ArrayList controls = new ArrayList();
+                controls = PostBackHelpers.CollectControls(page, controls, false, true, true);
 
 
-                foreach (Control p in n)
+                foreach (Control ctrl in validators)
                 {
-                    if (p is WebControl)
+                    if (ctrl is WebControl)
                     {
-                        StateBag q = (StateBag)PostBackHelpers.GetPropertyValue(p, "ViewState");
-                        if(q!=null)
+                        StateBag controlViewState = (StateBag)PostBackHelpers.GetPropertyValue(ctrl, "ViewState");
+                        if(controlViewState!=null)
                         {
-                            q["VisibleHold"] = p.Visible;
-                            q["Visible"] = (bool)true;
+                            controlViewState["VisibleHold"] = ctrl.Visible;
+                            controlViewState["Visible"] = true;
                         }
                     }
                 }
@@ -770,22 +770,22 @@ namespace LiveControls
                     page.Response.BufferOutput = true;
 
                     // Have the controls render their pre-render scripts into the control script buffer
-                    foreach (Control p in o)
+                    foreach (Control ctrl in controls)
                     {
-                        if (p.Visible == true)
+                        if (ctrl.Visible == true)
                         {
-                            MethodInfo r = PostBackHelpers.FindMethod(p.GetType(), "EnsureChildControls");
-                            r.Invoke(p, null);
+                            MethodInfo method = PostBackHelpers.FindMethod(ctrl.GetType(), "EnsureChildControls");
+                            method.Invoke(ctrl, null);
 
 
-                            r = PostBackHelpers.FindMethod(p.GetType(), "OnPreRender");
-                            object[] s = { l }; // Event arguments are correct server equivelent of null event args
+                            method = PostBackHelpers.FindMethod(ctrl.GetType(), "OnPreRender");
+                            object[] args = { e }; // Event arguments are correct server equivelent of null event args
 
                             //Nothing we can do about exceptions in here right now
                             try
                             {
                                 bool invokePreRender = true;
-                                Type controlType = p.GetType();
+                                Type controlType = ctrl.GetType();
                                 string typeName = controlType.Name;
                                 // Controls derived from a script control base are skipped
                                 while (typeName.ToLower() != "object")
@@ -800,12 +800,11 @@ namespace LiveControls
                                 }
                                 if (invokePreRender)
                                 {
-                                    r.Invoke(p, s);
+                                    method.Invoke(ctrl, args);
                                 }
                             }
-                            catch (Exception etheScope)
+                            catch (Exception)
                             {
-                                string eTheMessage = etheScope.Message;
                             }
                         }
                     }
@@ -824,7 +823,7 @@ namespace LiveControls
                     {
                         try
                         {
-                            script = BuildUpdateScripts(o) + BuildControlScripts(n) + GetSharedScript();
+                            script = BuildUpdateScripts(controls) + BuildControlScripts(validators) + GetSharedScript();
                             script += "pwUpdateViewState('" + viewStateValue + "');";
                         }
                         catch (Exception)
@@ -856,13 +855,13 @@ namespace LiveControls
                     }
                     if (control.CallbackType == CallbackType.IFrame)
                     {
-                        string r1 = "<html><body><script type=\"text/javascript\">//<![CDATA[";
-                        string ry = output.Replace("\\\"", "^&%^$%#$");
-                        ry = ry.Replace("\"", "\\\"");
-                        ry = ry.Replace("^&%^$%#$", "\\\"");
-                        r1 += "window.parent.pwInternalFrameCallback(\"" + EncodeScriptString(page.Request["requestId"]) + "\",\"" + ry + "\");";
-                        r1 += "//]]></script></body></html>";
-                        page.Response.Write(r1);
+                        string frameHtml = "<html><body><script type=\"text/javascript\">//<![CDATA[";
+                        string frameScript = output.Replace("\\\"", "^&%^$%#$");
+                        frameScript = frameScript.Replace("\"", "\\\"");
+                        frameScript = frameScript.Replace("^&%^$%#$", "\\\"");
+                        frameHtml += "window.parent.pwInternalFrameCallback(\"" + EncodeScriptString(page.Request["requestId"]) + "\",\"" + frameScript + "\");";
+                        frameHtml += "//]]></script></body></html>";
+                        page.Response.Write(frameHtml);
                     }
                     else
                     {
@@ -871,23 +870,23 @@ namespace LiveControls
 
                     if (DynamicValidation)
                     {
-                        string ap = GetValidatorClientIds();
-                        string aq = "";
-                        if (ap != "")
+                        string validatorIds = GetValidatorClientIds();
+                        string validatorScript = "";
+                        if (validatorIds != "")
                         {
-                            aq = "pwUpdateValidators('" + ap + "');";
-                            aq += "Page_ValidationActive = false;";
-                            aq += "if (typeof(clientInformation) != \"undefined\" && clientInformation.appName.indexOf(\"Explorer\") != -1)";
-                            aq += "{";
+                            validatorScript = "pwUpdateValidators('" + validatorIds + "');";
+                            validatorScript += "Page_ValidationActive = false;";
+                            validatorScript += "if (typeof(clientInformation) != \"undefined\" && clientInformation.appName.indexOf(\"Explorer\") != -1)";
+                            validatorScript += "{";
                             // In case they didn't include ValidationCore.js
-                            aq += "if (typeof(Page_ValidationVer) == \"undefined\")";
-                            aq += "alert(\"Unable to find script library 'WebUIValidation.js'. Try placing this file manually, or reinstall by running 'aspnet_regiis -c'.\");";
-                            aq += "else if (Page_ValidationVer != \"125\")";
-                            aq += "alert(\"This page uses an incorrect version of WebUIValidation.js.\");";
-                            aq += "else ";
-                            aq += "ValidatorOnLoad();";
-                            aq += "}";
-                            page.Response.Write(aq);
+                            validatorScript += "if (typeof(Page_ValidationVer) == \"undefined\")";
+                            validatorScript += "alert(\"Unable to find script library 'WebUIValidation.js'. Try placing this file manually, or reinstall by running 'aspnet_regiis -c'.\");";
+                            validatorScript += "else if (Page_ValidationVer != \"125\")";
+                            validatorScript += "alert(\"This page uses an incorrect version of WebUIValidation.js.\");";
+                            validatorScript += "else ";
+                            validatorScript += "ValidatorOnLoad();";
+                            validatorScript += "}";
+                            page.Response.Write(validatorScript);
                         }
 
                     }
@@ -970,12 +969,12 @@ namespace LiveControls
                 // Response.End's abort ends the page; Mono does not raise it again by itself.
                 throw;
             }
-            catch (Exception p)
+            catch (Exception ex)
             {
                 // Outside a callback the page's own error handling takes it.
                 if (!control.IsCallback)
                     throw;
-                this.HandleCallbackError(p);
+                this.HandleCallbackError(ex);
             }
         }
 
@@ -1000,44 +999,44 @@ namespace LiveControls
             return val;
         }
 
-        private static string EncodeScriptString(string k)
+        private static string EncodeScriptString(string text)
         {
-            if (k == null)
+            if (text == null)
                 return "";
-            System.Text.StringBuilder l = new System.Text.StringBuilder(k.Length);
-            foreach (char c in k)
+            System.Text.StringBuilder builder = new System.Text.StringBuilder(text.Length);
+            foreach (char c in text)
             {
                 if (c < 128 && char.IsLetterOrDigit(c))
-                    l.Append(c);
+                    builder.Append(c);
                 else
-                    l.Append("\\u" + ((int)c).ToString("x4"));
+                    builder.Append("\\u" + ((int)c).ToString("x4"));
             }
-            return l.ToString();
+            return builder.ToString();
         }
 
-        internal void TriggerPreRender(EventArgs k)
+        internal void TriggerPreRender(EventArgs e)
         {
-            OnPageRender(this, k);
+            OnPageRender(this, e);
         }
 
-        internal void RemoveSharedItem(string k)
+        internal void RemoveSharedItem(string key)
         {
-            context.Items[k] = null;
-            context.Items.Remove(k);
+            context.Items[key] = null;
+            context.Items.Remove(key);
         }
 
-        internal void StoreInPageContext(string k, object l)
+        internal void StoreInPageContext(string key, object value)
         {
             try
             {
-                PostBackHelpers.SetPageValue(k, l, page);
+                PostBackHelpers.SetPageValue(key, value, page);
             }
             catch { }
         }
 
-        internal object ReadPageContextValue(string k)
+        internal object ReadPageContextValue(string key)
         {
-            return PostBackHelpers.GetPageValue(k, page);
+            return PostBackHelpers.GetPageValue(key, page);
         }
 
         #region Script Generation
@@ -1046,34 +1045,33 @@ namespace LiveControls
         /// </summary>
         /// <param name="k">An ArrayList of all visible controls</param>
         /// <returns></returns>
-        private string BuildUpdateScripts(System.Collections.ArrayList k)
+        private string BuildUpdateScripts(System.Collections.ArrayList controls)
         {
-            string l = "";
+            string script = "";
 
-            foreach (Control m in k)
+            foreach (Control ctrl in controls)
             {
-                if (m is System.Web.UI.WebControls.WebControl)
+                if (ctrl is System.Web.UI.WebControls.WebControl)
                 {
-                    System.Web.UI.WebControls.WebControl n = (System.Web.UI.WebControls.WebControl)m;
-                    if (System.String.Compare(n.Attributes["LiveControlUpdate"], "true", true) == 0 || System.String.Compare(n.Attributes["PWCallbackUpdate"], "true", true) == 0)
+                    System.Web.UI.WebControls.WebControl updatable = (System.Web.UI.WebControls.WebControl)ctrl;
+                    if (System.String.Compare(updatable.Attributes["LiveControlUpdate"], "true", true) == 0 || System.String.Compare(updatable.Attributes["PWCallbackUpdate"], "true", true) == 0)
                     {
-                        if (ShouldRenderScripts(n))
+                        if (ShouldRenderScripts(updatable))
                         {
                             // Provides the scripts from the Sources aggregated into BufferedScript
-                            string aax = PostBackHelpers.RenderControlHtml(m);
-                            l += ResolveClientScriptFor(aax, m.ClientID);
+                            string html = PostBackHelpers.RenderControlHtml(ctrl);
+                            script += ResolveClientScriptFor(html, ctrl.ClientID);
                         }
                     }
                 }
             }
-            return l;
+            return script;
         }
         #endregion
 
-        private bool ShouldRenderScripts(WebControl k)
+        private bool ShouldRenderScripts(WebControl ctrl)
         {
-            bool l = true;
-            return l;
+            return true;
         }
 
         private string GetSharedScript()
@@ -1084,149 +1082,144 @@ namespace LiveControls
         }
 
         #region Control Script Rendering
-        private string BuildControlScripts(ArrayList k)
+        private string BuildControlScripts(ArrayList controls)
         {
-            string l = "";
-            string m = "";
-            bool n = false;
-            foreach (Control o in k)
+            string scripts = "";
+            string soundScripts = "";
+            bool isLiveCallback = false;
+            foreach (Control ctrl in controls)
             {
-                n = (ControlReflection.ImplementsLiveControl(o) && ControlReflection.GetIsCallback(o) && ControlReflection.GetIsLive(o));
-                if (n == true)
+                isLiveCallback = (ControlReflection.ImplementsLiveControl(ctrl) && ControlReflection.GetIsCallback(ctrl) && ControlReflection.GetIsLive(ctrl));
+                if (isLiveCallback == true)
                 {
-                    if (ControlReflection.TypeNameMatches(o, "LiveSound"))
+                    if (ControlReflection.TypeNameMatches(ctrl, "LiveSound"))
                     {
-                        m += ControlReflection.InvokeGetScript(o);
+                        soundScripts += ControlReflection.InvokeGetScript(ctrl);
                     }
                     else
                     {
-                        l += ControlReflection.InvokeGetScript(o);
+                        scripts += ControlReflection.InvokeGetScript(ctrl);
                     }
                 }
             }
-            return m + "" + l + "";
+            return soundScripts + scripts;
         }
         #endregion
 
         internal void ProcessPostbackEvents()
         {
-            HttpRequest k = page.Request;
-            if (k[PostBackHelpers.EventTargetKey] == "GotFocus")
+            HttpRequest request = page.Request;
+            if (request[PostBackHelpers.EventTargetKey] == "GotFocus")
             {
                 RaiseGotFocus(new EventArgs());
             }
-            if (k[PostBackHelpers.EventTargetKey] == "LostFocus")
+            if (request[PostBackHelpers.EventTargetKey] == "LostFocus")
             {
                 RaiseLostFocus(new EventArgs());
             }
-            if (k[PostBackHelpers.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(control, "LiveImageButton"))
+            if (request[PostBackHelpers.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(control, "LiveImageButton"))
             {
                 RaiseClick(new EventArgs());
             }
-            if (k[PostBackHelpers.EventTargetKey] == "LocationClick" || ((ControlReflection.TypeNameMatches(control, "LiveButton") || ControlReflection.TypeNameMatches(control, "LiveLinkButton")) && k[PostBackHelpers.EventTargetKey]=="Click"))
+            if (request[PostBackHelpers.EventTargetKey] == "LocationClick" || ((ControlReflection.TypeNameMatches(control, "LiveButton") || ControlReflection.TypeNameMatches(control, "LiveLinkButton")) && request[PostBackHelpers.EventTargetKey]=="Click"))
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseLocationClick(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseLocationClick(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "ContextMenuChanged")
+            if (request[PostBackHelpers.EventTargetKey] == "ContextMenuChanged")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseContextMenuChanged(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseContextMenuChanged(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "DoubleClick")
+            if (request[PostBackHelpers.EventTargetKey] == "DoubleClick")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseDoubleClick(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseDoubleClick(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "HelpRequested")
+            if (request[PostBackHelpers.EventTargetKey] == "HelpRequested")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseHelpRequested(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseHelpRequested(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "MouseDown")
+            if (request[PostBackHelpers.EventTargetKey] == "MouseDown")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseMouseDown(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseMouseDown(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "MouseEnter")
+            if (request[PostBackHelpers.EventTargetKey] == "MouseEnter")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseMouseEnter(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseMouseEnter(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "MouseLeave")
+            if (request[PostBackHelpers.EventTargetKey] == "MouseLeave")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseMouseLeave(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseMouseLeave(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "MouseUp")
+            if (request[PostBackHelpers.EventTargetKey] == "MouseUp")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    LocationEventArgs l = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseMouseUp(l);
+                    LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseMouseUp(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "KeyDown")
+            if (request[PostBackHelpers.EventTargetKey] == "KeyDown")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    KeyEventArgs l = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseKeyDown(l);
+                    KeyEventArgs args = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseKeyDown(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "KeyPress")
+            if (request[PostBackHelpers.EventTargetKey] == "KeyPress")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    KeyEventArgs l = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseKeyPress(l);
+                    KeyEventArgs args = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseKeyPress(args);
                 }
             }
-            if (k[PostBackHelpers.EventTargetKey] == "KeyUp")
+            if (request[PostBackHelpers.EventTargetKey] == "KeyUp")
             {
-                if (k[PostBackHelpers.EventArgsKey] != null)
+                if (request[PostBackHelpers.EventArgsKey] != null)
                 {
-                    KeyEventArgs l = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                    RaiseKeyUp(l);
+                    KeyEventArgs args = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                    RaiseKeyUp(args);
                 }
             }
         }
 
         #region Script Initialization
 
-        internal void AddControlAttributes(HtmlTextWriter k)
+        internal void AddControlAttributes(HtmlTextWriter writer)
         {
             if (control is ILiveWebControl)
             {
-                WebControl l = (WebControl)control;
-                IAttributeAccessor m = (IAttributeAccessor)control;
-
                 // Force an ID constant
-                string n = l.Attributes["id"];
-                string o = m.GetAttribute("id");
                 if (((Control)control).ID == null)
-                    k.AddAttribute("ID", ((Control)control).ClientID);
+                    writer.AddAttribute("ID", ((Control)control).ClientID);
 
                 // Some CSS that's critical to callbacks
                 if (!((ILiveWebControl)control).Top.IsEmpty || !((ILiveWebControl)control).Left.IsEmpty)
@@ -1246,31 +1239,31 @@ namespace LiveControls
                 }
                 if (((WebControl)control).Enabled == false && control.BrowserType != BrowserType.IE)
                 {
-                    k.AddStyleAttribute(HtmlTextWriterStyle.Color, "#ACA899");
+                    writer.AddStyleAttribute(HtmlTextWriterStyle.Color, "#ACA899");
                 }
 
                 if (VisibleHold == false)
                 {
-                    k.AddStyleAttribute("display", "none");
+                    writer.AddStyleAttribute("display", "none");
                 }
 
                 if (events[contextMenuChangedEvent] != null)
                 {
-                    k.AddAttribute("oncontextmenu", this.BuildBeginCallbackScript("ContextMenuChanged", "event.clientX + '@' + event.clientY") + "return false;");
+                    writer.AddAttribute("oncontextmenu", this.BuildBeginCallbackScript("ContextMenuChanged", "event.clientX + '@' + event.clientY") + "return false;");
                 }
                 if (events[gotFocusEvent] != null)
                 {
-                    k.AddAttribute("onfocus", this.BuildBeginCallbackScript("GotFocus","''"));
+                    writer.AddAttribute("onfocus", this.BuildBeginCallbackScript("GotFocus","''"));
                 }
                 if (events[lostFocusEvent] != null)
                 {
                     if((control.BrowserType == BrowserType.IE || control.BrowserType == BrowserType.IE5 || control.BrowserType == BrowserType.IE5Mac))
                     {
-                        k.AddAttribute("onfocusout", this.BuildBeginCallbackScript("LostFocus", "''"));
+                        writer.AddAttribute("onfocusout", this.BuildBeginCallbackScript("LostFocus", "''"));
                     }
                     else
                     {
-                        k.AddAttribute("onblur", this.BuildBeginCallbackScript("LostFocus", "''"));
+                        writer.AddAttribute("onblur", this.BuildBeginCallbackScript("LostFocus", "''"));
                     }
 
                 }
@@ -1279,7 +1272,7 @@ namespace LiveControls
                     // do this unless we're a LiveImageButton (which is handled in processrequest)
                     if (!ControlReflection.TypeNameMatches(control, "LiveImageButton"))
                     {
-                        k.AddAttribute("onclick", this.BuildBeginCallbackScript("Click", "''"));
+                        writer.AddAttribute("onclick", this.BuildBeginCallbackScript("Click", "''"));
                     }
                 }
                 if (events[locationClickEvent] != null)
@@ -1287,26 +1280,26 @@ namespace LiveControls
                     // do this unless we're a LiveImageButton (which is handled in processrequest)
                     if (!ControlReflection.TypeNameMatches(control, "LiveImageButton"))
                     {
-                        k.AddAttribute("onclick", this.BuildBeginCallbackScript("LocationClick", "event.clientX + '@' + event.clientY"));
+                        writer.AddAttribute("onclick", this.BuildBeginCallbackScript("LocationClick", "event.clientX + '@' + event.clientY"));
                     }
                 }
                 if (events[doubleClickEvent] != null)
                 {
-                    k.AddAttribute("ondblclick", this.BuildBeginCallbackScript("DoubleClick", "event.clientX + '@' + event.clientY") + "return false;");
+                    writer.AddAttribute("ondblclick", this.BuildBeginCallbackScript("DoubleClick", "event.clientX + '@' + event.clientY") + "return false;");
                 }
                 if (events[mouseDownEvent] != null)
                 {
-                    k.AddAttribute("onmousedown", this.BuildBeginCallbackScript("MouseDown", "event.clientX + '@' + event.clientY"));
+                    writer.AddAttribute("onmousedown", this.BuildBeginCallbackScript("MouseDown", "event.clientX + '@' + event.clientY"));
                 }
                 if (events[mouseEnterEvent] != null)
                 {
                     if (control.BrowserType == BrowserType.IE || control.BrowserType == BrowserType.IE5 || control.BrowserType == BrowserType.IE5Mac)
                     {
-                        k.AddAttribute("onmouseenter", this.BuildBeginCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
+                        writer.AddAttribute("onmouseenter", this.BuildBeginCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
                     }
                     else
                     {
-                        k.AddAttribute("onmouseover", this.BuildBeginCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
+                        writer.AddAttribute("onmouseover", this.BuildBeginCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
                     }
 
                 }
@@ -1314,135 +1307,135 @@ namespace LiveControls
                 {
                     if (control.BrowserType == BrowserType.IE || control.BrowserType == BrowserType.IE5 || control.BrowserType == BrowserType.IE5Mac)
                     {
-                        k.AddAttribute("onmouseleave", this.BuildBeginCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
+                        writer.AddAttribute("onmouseleave", this.BuildBeginCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
                     }
                     else
                     {
-                        k.AddAttribute("onmouseout", this.BuildBeginCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
+                        writer.AddAttribute("onmouseout", this.BuildBeginCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
                     }
 
                 }
                 if (events[mouseUpEvent] != null)
                 {
-                    k.AddAttribute("onmouseup", this.BuildBeginCallbackScript("MouseUp", "event.clientX + '@' + event.clientY"));
+                    writer.AddAttribute("onmouseup", this.BuildBeginCallbackScript("MouseUp", "event.clientX + '@' + event.clientY"));
                 }
 
-                bool isMoz = false;
-                bool isMoz2 = false;
+                bool checkMozillaHelp = false;
+                bool mozillaKeyDown = false;
                 if (events[helpRequestedEvent] != null) // HelpRequested
                 {
                     if (control.BrowserType == BrowserType.IE || control.BrowserType == BrowserType.IE5 || control.BrowserType == BrowserType.IE5Mac)
                     {
-                        k.AddAttribute("onhelp", this.BuildBeginCallbackScript("HelpRequested", "event.clientX + '@' + event.clientY"));
+                        writer.AddAttribute("onhelp", this.BuildBeginCallbackScript("HelpRequested", "event.clientX + '@' + event.clientY"));
                     }
                     else
                     {
-                        isMoz = true;
+                        checkMozillaHelp = true;
                     }
                 }
                 if (events[keyDownEvent] != null)
                 {
                     if (control.BrowserType == BrowserType.IE || control.BrowserType == BrowserType.IE5 || control.BrowserType == BrowserType.IE5Mac)
                     {
-                        k.AddAttribute("onkeydown", this.BuildBeginCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
+                        writer.AddAttribute("onkeydown", this.BuildBeginCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
                     }
                     else
                     {
-                        isMoz2 = true;
+                        mozillaKeyDown = true;
                     }
                 }
-                if (isMoz || isMoz2)
+                if (checkMozillaHelp || mozillaKeyDown)
                 {
-                    string blah = "";
-                    if (isMoz)
-                        blah += "pwCheckMozillaHelpRequested(event);";
-                    if (isMoz2)
-                        blah += this.BuildBeginCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey");
+                    string keyDownScript = "";
+                    if (checkMozillaHelp)
+                        keyDownScript += "pwCheckMozillaHelpRequested(event);";
+                    if (mozillaKeyDown)
+                        keyDownScript += this.BuildBeginCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey");
 
-                    k.AddAttribute("onkeydown", blah);
+                    writer.AddAttribute("onkeydown", keyDownScript);
                 }
 
                 if (events[keyPressEvent] != null)
                 {
-                    k.AddAttribute("onkeypress", this.BuildBeginCallbackScript("KeyPress", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
+                    writer.AddAttribute("onkeypress", this.BuildBeginCallbackScript("KeyPress", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
                 }
                 if (events[keyUpEvent] != null)
                 {
-                    k.AddAttribute("onkeyup", this.BuildBeginCallbackScript("KeyUp", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
+                    writer.AddAttribute("onkeyup", this.BuildBeginCallbackScript("KeyUp", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
                 }
             }
         }
 
 
-        internal void RemoveStyleProperty(string k)
+        internal void RemoveStyleProperty(string name)
         {
-            string l = ((IAttributeAccessor)control).GetAttribute("style");
-            string m = "";
-            if (l == null)
+            string style = ((IAttributeAccessor)control).GetAttribute("style");
+            string kept = "";
+            if (style == null)
             {
                 return;
             }
-            string[] n = l.Split(';');
-            int o;
-            for (o = 0; o < n.Length; o++)
+            string[] rules = style.Split(';');
+            int i;
+            for (i = 0; i < rules.Length; i++)
             {
-                string[] p = n[o].Split(':');
-                if (p[0].Trim().ToUpper() != k.Trim().ToUpper())
+                string[] parts = rules[i].Split(':');
+                if (parts[0].Trim().ToUpper() != name.Trim().ToUpper())
                 {
-                    m = m + n[o] + ";";
+                    kept = kept + rules[i] + ";";
                 }
             }
-            string q = "";
-            foreach (string lo in ((WebControl)control).Style.Keys)
+            string keys = "";
+            foreach (string styleKey in ((WebControl)control).Style.Keys)
             {
-                if(lo.ToUpper() == k.Trim().ToUpper())
+                if(styleKey.ToUpper() == name.Trim().ToUpper())
                 {
-                    q = q + lo + "|";
+                    keys = keys + styleKey + "|";
                 }
             }
-            foreach (string lp in q.Split('|'))
+            foreach (string key in keys.Split('|'))
             {
-                if(lp != "")
+                if(key != "")
                 {
-                    ((WebControl)control).Style.Remove(lp);
+                    ((WebControl)control).Style.Remove(key);
                 }
             }
 
-            ((IAttributeAccessor)control).SetAttribute("style", m);
+            ((IAttributeAccessor)control).SetAttribute("style", kept);
         }
-        internal void SetStyleProperty(string k, string l)
+        internal void SetStyleProperty(string name, string value)
         {
-            string m = ((IAttributeAccessor)control).GetAttribute("style");
-            if (m == null)
+            string style = ((IAttributeAccessor)control).GetAttribute("style");
+            if (style == null)
             {
                 return;
             }
-            string[] n = m.Split(';');
-            int o;
-            for (o = 0; o < n.Length; o++)
+            string[] rules = style.Split(';');
+            int i;
+            for (i = 0; i < rules.Length; i++)
             {
-                if (n[o].ToUpper().StartsWith(k))
+                if (rules[i].ToUpper().StartsWith(name))
                 {
-                    n[o] = k + ":" + l;
+                    rules[i] = name + ":" + value;
                     break;
                 }
             }
-            m = "";
-            int p;
-            for (p = 0; p < n.Length; p++)
+            style = "";
+            int j;
+            for (j = 0; j < rules.Length; j++)
             {
-                m = m + n[p] + ";";
+                style = style + rules[j] + ";";
             }
-            ((IAttributeAccessor)control).SetAttribute("style", m);
+            ((IAttributeAccessor)control).SetAttribute("style", style);
         }
 
         internal void WriteLiveScript()
         {
             if (control.IsLive)
             {
-                string k = PostBackHelpers.RenderControlHtml((Control)control);
-                k = ResolveClientScript(k);
-                this.SharedScript.Write(k);
+                string html = PostBackHelpers.RenderControlHtml((Control)control);
+                html = ResolveClientScript(html);
+                this.SharedScript.Write(html);
             }
         }
         #endregion
@@ -1450,47 +1443,46 @@ namespace LiveControls
         #region Script Finalization
         internal string GetAutogenScripts()
         {
-            bool k = true;
-            bool l = false;
-            System.Reflection.PropertyInfo m = control.GetType().GetProperty("AutogenScripts");
-            if (m != null)
+            bool autogen = true;
+            bool forceScripts = false;
+            System.Reflection.PropertyInfo autogenProperty = control.GetType().GetProperty("AutogenScripts");
+            if (autogenProperty != null)
             {
-                k = (bool)m.GetValue(control, null);
+                autogen = (bool)autogenProperty.GetValue(control, null);
             }
 
             // Forcing scripts on
-            FieldInfo _doForceScripts = control.GetType().GetField("doForceScripts", BindingFlags.NonPublic | BindingFlags.Instance);
-            if(_doForceScripts != null)
+            FieldInfo forceScriptsField = control.GetType().GetField("doForceScripts", BindingFlags.NonPublic | BindingFlags.Instance);
+            if(forceScriptsField != null)
             {
-                l = (bool)_doForceScripts.GetValue(control);
+                forceScripts = (bool)forceScriptsField.GetValue(control);
             }
 
-            string n = "";
-            n += BufferedScript.ToString();
-            n += TempBufferedScript.ToString();
+            string script = "";
+            script += BufferedScript.ToString();
+            script += TempBufferedScript.ToString();
 
             // Standard CSS rendering for WebControl Derivables
             if (control is WebControl)
             {
-                WebControl o = (WebControl)control;
+                WebControl asWebControl = (WebControl)control;
 
-                n = StyleScriptBuilder.BuildStyleScript(o) + n;
+                script = StyleScriptBuilder.BuildStyleScript(asWebControl) + script;
             }
 
 
-            if ((k != true) && (l != true))
+            if ((autogen != true) && (forceScripts != true))
             {
-                n = "";
+                script = "";
             }
 
-            return n;
+            return script;
         }
         #endregion
 
         internal object InvokeSaveViewState()
         {
-            object o = control.GetType().GetMethod("SaveViewState", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
-            return o;
+            return control.GetType().GetMethod("SaveViewState", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
         }
 
         internal string GetPageKey()
@@ -1498,87 +1490,87 @@ namespace LiveControls
             return pageKey;
         }
 
-        internal string NormalizeKey(string k)
+        internal string NormalizeKey(string key)
         {
-            return k;
+            return key;
         }
 
-        internal string ResolveClientKey(string k) // Fixes up sources 
+        internal string ResolveClientKey(string key) // Fixes up sources 
         {
-            string l = ((Control)control).ClientID;
-            return ResolveKeyForClient(k, l);
+            string clientId = ((Control)control).ClientID;
+            return ResolveKeyForClient(key, clientId);
         }
 
-        internal string ResolveKeyForClient(string k, string l)
+        internal string ResolveKeyForClient(string key, string clientId)
         {
-            return PostBackHelpers.BuildInnerHtmlScript(k, l);
+            return PostBackHelpers.BuildInnerHtmlScript(key, clientId);
         }
 
-        internal string ResolveClientScript(string k) // Fixes up sources 
+        internal string ResolveClientScript(string html) // Fixes up sources 
         {
-            string l = ((Control)control).ClientID;
-            return ResolveClientScriptFor(k, l);
+            string clientId = ((Control)control).ClientID;
+            return ResolveClientScriptFor(html, clientId);
         }
 
-        internal string ResolveClientScriptFor(string k, string l)
+        internal string ResolveClientScriptFor(string html, string clientId)
         {
-             return PostBackHelpers.BuildOuterHtmlScript(k, l,BrowserType);
+             return PostBackHelpers.BuildOuterHtmlScript(html, clientId,BrowserType);
         }
 
-        internal string BuildBeginCallbackScript(string k, string l)
+        internal string BuildBeginCallbackScript(string eventName, string eventArgs)
         {
 
-            string m = GetWaitElementClientId();
-            string n = PostBackHelpers.EncodeScriptWithBackslash(((ILiveCallbackHandler)control).WaitMessage, true, true);
-            string o = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? PostBackHelpers.EncodeScriptWithBackslash(((ILiveCallbackHandler)control).ErrorMessage, true, true) : "";
-            string p = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
+            string waitElementId = GetWaitElementClientId();
+            string waitMessage = PostBackHelpers.EncodeScriptWithBackslash(((ILiveCallbackHandler)control).WaitMessage, true, true);
+            string errorMessage = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? PostBackHelpers.EncodeScriptWithBackslash(((ILiveCallbackHandler)control).ErrorMessage, true, true) : "";
+            string errorFlag = ((ILiveCallbackHandler)control).ErrorBehavior == ErrorBehavior.ShowAlert ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
             if (control.IsCallback && control.CallbackType == CallbackType.IFrame)
             {
-                return "pwBeginCallback('" + ((Control)control).UniqueID + "', '" + k + "'," + l + ", 'pwInternalCallback', '', " + ((ILiveCallbackHandler)control).Blocking.ToString().ToLower() + ", '" + m + "','" + n + "'," + p + ",'" + o + "'," + UpdateAll.ToString().ToLower() + ")";
+                return "pwBeginCallback('" + ((Control)control).UniqueID + "', '" + eventName + "'," + eventArgs + ", 'pwInternalCallback', '', " + ((ILiveCallbackHandler)control).Blocking.ToString().ToLower() + ", '" + waitElementId + "','" + waitMessage + "'," + errorFlag + ",'" + errorMessage + "'," + UpdateAll.ToString().ToLower() + ")";
             }
             else
             {
-                return "pwBeginCallback('" + ((Control)control).UniqueID + "', '" + k + "'," + l + ", 'pwInternalCallback', '', " + ((ILiveCallbackHandler)control).Blocking.ToString().ToLower() + ", '" + m + "','" + n + "'," + p + ",'" + o + "'," + UpdateAll.ToString().ToLower() + ");";
+                return "pwBeginCallback('" + ((Control)control).UniqueID + "', '" + eventName + "'," + eventArgs + ", 'pwInternalCallback', '', " + ((ILiveCallbackHandler)control).Blocking.ToString().ToLower() + ", '" + waitElementId + "','" + waitMessage + "'," + errorFlag + ",'" + errorMessage + "'," + UpdateAll.ToString().ToLower() + ");";
             }
         }
 
         internal string GetWaitElementClientId()
         {
 
-            string k = ((ILiveCallbackHandler)control).WaitElementID;
+            string id = ((ILiveCallbackHandler)control).WaitElementID;
 
-            if (control is Control && k != null && k.Length > 0)
+            if (control is Control && id != null && id.Length > 0)
             {
-                Control l = ((Control)control).Parent;
-                while (l != null)
+                Control parent = ((Control)control).Parent;
+                while (parent != null)
                 {
-                    Control m = l.FindControl(k);
-                    if (m != null)
+                    Control found = parent.FindControl(id);
+                    if (found != null)
                     {
-                        k = m.ClientID;
+                        id = found.ClientID;
                         break;
                     }
-                    l = l.Parent;
+                    parent = parent.Parent;
                 }
             }
 
-            if (k != null)
+            if (id != null)
             {
-                return k;
+                return id;
             }
             else
             {
                 return "";
             }
         }
-        internal string BuildCallbackScript(string k, string l, bool m)
+        internal string BuildCallbackScript(string eventName, string eventArgs, bool escapeQuotes)
         {
-            string n = BuildBeginCallbackScript(k, l);
-            if (m && control.IsCallback)
+            string script = BuildBeginCallbackScript(eventName, eventArgs);
+            if (escapeQuotes && control.IsCallback)
             {
-                n = n.Replace("'", "\\'");
+                script = script.Replace("'", "\\'");
             }
-            return n;
+            return script;
         }
         #endregion
         #region Property Accessors
@@ -1590,8 +1582,8 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["IsDynamicLoad"];
-                return (k == null || (bool)k);
+                object o = viewState["IsDynamicLoad"];
+                return (o == null || (bool)o);
             }
             set { viewState["IsDynamicLoad"] = value; }
         }
@@ -1606,23 +1598,23 @@ namespace LiveControls
             get
             {
                 // First, determine the diagnostic mode from global properties.
-                object k = ReadPageContextValue(PostBackHelpers.DebugKey);
-                object l = viewState["Debug"];
+                object pageValue = ReadPageContextValue(PostBackHelpers.DebugKey);
+                object localValue = viewState["Debug"];
 
                 // Convert the global property to a local one, if necessary
-                if (k != null && l == null)
+                if (pageValue != null && localValue == null)
                 {
-                    viewState["Debug"] = k;
-                    return (bool)k;
+                    viewState["Debug"] = pageValue;
+                    return (bool)pageValue;
                 }
-                else if (l != null && k == null)
+                else if (localValue != null && pageValue == null)
                 {
-                    StoreInPageContext(PostBackHelpers.DebugKey, l);
-                    return (bool)l;
+                    StoreInPageContext(PostBackHelpers.DebugKey, localValue);
+                    return (bool)localValue;
                 }
                 else
                 {
-                    return (k != null && (bool)k);
+                    return (pageValue != null && (bool)pageValue);
                 }
             }
             set
@@ -1642,10 +1634,10 @@ namespace LiveControls
                 if (detectedBrowser != BrowserType.NotSet)
                     return detectedBrowser;
 
-                object k = ReadPageContextValue(PostBackHelpers.BrowserTypeKey);
-                if (k == null)
+                object o = ReadPageContextValue(PostBackHelpers.BrowserTypeKey);
+                if (o == null)
                     return detectedBrowser;
-                detectedBrowser = (BrowserType)k;
+                detectedBrowser = (BrowserType)o;
                 return detectedBrowser;
             }
             set
@@ -1664,10 +1656,10 @@ namespace LiveControls
                 if (detectedCallbackType != CallbackType.AutoDetect)
                     return detectedCallbackType;
 
-                object k = ReadPageContextValue(PostBackHelpers.CallbackTypeKey);
-                if (k == null)
+                object o = ReadPageContextValue(PostBackHelpers.CallbackTypeKey);
+                if (o == null)
                     return detectedCallbackType;
-                detectedCallbackType = (CallbackType)k;
+                detectedCallbackType = (CallbackType)o;
                 return detectedCallbackType;
             }
             set
@@ -1712,8 +1704,8 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["Blocking"];
-                return (k != null && (bool)k);
+                object o = viewState["Blocking"];
+                return (o != null && (bool)o);
             }
             set
             {
@@ -1737,8 +1729,8 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["EnableCallback"];
-                return (k == null || (bool)k);
+                object o = viewState["EnableCallback"];
+                return (o == null || (bool)o);
             }
             set {
                 viewState["EnableCallback"] = value;
@@ -1754,10 +1746,10 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["WaitElementID"];
-                if (k != null)
+                object o = viewState["WaitElementID"];
+                if (o != null)
                 {
-                    return (string)k;
+                    return (string)o;
                 }
                 return "";
             }
@@ -1775,10 +1767,10 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["WaitMessage"];
-                if (k != null)
+                object o = viewState["WaitMessage"];
+                if (o != null)
                 {
-                    return (string)k;
+                    return (string)o;
                 }
                 return "Processing...";
             }
@@ -1797,10 +1789,10 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["ErrorBehavior"];
-                if (k != null)
+                object o = viewState["ErrorBehavior"];
+                if (o != null)
                 {
-                    return (ErrorBehavior)k;
+                    return (ErrorBehavior)o;
                 }
                 return ErrorBehavior.Default;
             }
@@ -1817,10 +1809,10 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["ErrorMessage"];
-                if (k != null)
+                object o = viewState["ErrorMessage"];
+                if (o != null)
                 {
-                    return (string)k;
+                    return (string)o;
                 }
                 return ResourceHelper.GetLocalizedString("UnhandledException");
             }
@@ -1836,8 +1828,8 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["UpdateAll"];
-                return (k == null || (bool)k);
+                object o = viewState["UpdateAll"];
+                return (o == null || (bool)o);
             }
             set {
                 viewState["UpdateAll"] = value;
@@ -1849,8 +1841,8 @@ namespace LiveControls
             //Holds the visible property state so it can be (viewstate) restored later after the callback is processed.
             get
             {
-                object k = viewState["VisibleHold"];
-                return (k == null || (bool)k);
+                object o = viewState["VisibleHold"];
+                return (o == null || (bool)o);
             }
             set
             {
@@ -1862,8 +1854,8 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["Visible"];
-                return (k == null || (bool)k);
+                object o = viewState["Visible"];
+                return (o == null || (bool)o);
             }
             set
             {
@@ -1880,18 +1872,18 @@ namespace LiveControls
             {
                 if (HttpContext.Current == null)
                     return Unit.Empty;
-                object k = viewState["Left"];
-                Unit l = (k == null) ? Unit.Empty : (Unit)k;
-                if (l.IsEmpty)
+                object o = viewState["Left"];
+                Unit unit = (o == null) ? Unit.Empty : (Unit)o;
+                if (unit.IsEmpty)
                 {
-                    string m = GetStyleValue("LEFT");
-                    if (m != null)
+                    string style = GetStyleValue("LEFT");
+                    if (style != null)
                     {
-                        l = new Unit(m);
-                        viewState["Left"] = l;
+                        unit = new Unit(style);
+                        viewState["Left"] = unit;
                     }
                 }
-                return l;
+                return unit;
             }
             set
             {
@@ -1906,18 +1898,18 @@ namespace LiveControls
             {
                 if (HttpContext.Current == null)
                     return Unit.Empty;
-                object k = viewState["Top"];
-                Unit l = (k == null) ? Unit.Empty : (Unit)k;
-                if (l.IsEmpty)
+                object o = viewState["Top"];
+                Unit unit = (o == null) ? Unit.Empty : (Unit)o;
+                if (unit.IsEmpty)
                 {
-                    string m = GetStyleValue("TOP");
-                    if (m != null)
+                    string style = GetStyleValue("TOP");
+                    if (style != null)
                     {
-                        l = new Unit(m);
-                        viewState["Top"] = l;
+                        unit = new Unit(style);
+                        viewState["Top"] = unit;
                     }
                 }
-                return l;
+                return unit;
             }
             set
             {
@@ -1925,15 +1917,15 @@ namespace LiveControls
                 WriteTop();
             }
         }
-        internal string GetStyleValue(string k)
+        internal string GetStyleValue(string name)
         {
-            IEnumerator l = webControl.Style.Keys.GetEnumerator();
-            while (l.MoveNext())
+            IEnumerator keys = webControl.Style.Keys.GetEnumerator();
+            while (keys.MoveNext())
             {
-                string m = (string)l.Current;
-                if (m.ToUpper() == k.ToUpper())
+                string key = (string)keys.Current;
+                if (key.ToUpper() == name.ToUpper())
                 {
-                    return webControl.Style[m];
+                    return webControl.Style[key];
                 }
             }
             return null;
@@ -1994,8 +1986,8 @@ namespace LiveControls
         {
             get
             {
-                object k = viewState["DynamicValidation"];
-                return (k != null && (bool)k);
+                object o = viewState["DynamicValidation"];
+                return (o != null && (bool)o);
             }
             set {
                 viewState["DynamicValidation"] = value;
@@ -2005,155 +1997,155 @@ namespace LiveControls
         #endregion
         #region Event Declarations
 
-        internal void AddClickHandler(Delegate k) { events.AddHandler(clickEvent, k); }
-        internal void RemoveClickHandler(Delegate k) { events.RemoveHandler(clickEvent, k); }
+        internal void AddClickHandler(Delegate handler) { events.AddHandler(clickEvent, handler); }
+        internal void RemoveClickHandler(Delegate handler) { events.RemoveHandler(clickEvent, handler); }
 
-        internal void AddContextMenuChangedHandler(Delegate k) { events.AddHandler(contextMenuChangedEvent, k); }
-        internal void RemoveContextMenuChangedHandler(Delegate k) { events.RemoveHandler(contextMenuChangedEvent, k); }
+        internal void AddContextMenuChangedHandler(Delegate handler) { events.AddHandler(contextMenuChangedEvent, handler); }
+        internal void RemoveContextMenuChangedHandler(Delegate handler) { events.RemoveHandler(contextMenuChangedEvent, handler); }
 
-        internal void AddGotFocusHandler(Delegate k) { events.AddHandler(gotFocusEvent, k); }
-        internal void RemoveGotFocusHandler(Delegate k) { events.RemoveHandler(gotFocusEvent, k); }
+        internal void AddGotFocusHandler(Delegate handler) { events.AddHandler(gotFocusEvent, handler); }
+        internal void RemoveGotFocusHandler(Delegate handler) { events.RemoveHandler(gotFocusEvent, handler); }
 
-        internal void AddLostFocusHandler(Delegate k) { events.AddHandler(lostFocusEvent, k); }
-        internal void RemoveLostFocusHandler(Delegate k) { events.RemoveHandler(lostFocusEvent, k); }
+        internal void AddLostFocusHandler(Delegate handler) { events.AddHandler(lostFocusEvent, handler); }
+        internal void RemoveLostFocusHandler(Delegate handler) { events.RemoveHandler(lostFocusEvent, handler); }
 
-        internal void AddLocationClickHandler(Delegate k) { events.AddHandler(locationClickEvent, k); }
-        internal void RemoveLocationClickHandler(Delegate k) { events.RemoveHandler(locationClickEvent, k); }
+        internal void AddLocationClickHandler(Delegate handler) { events.AddHandler(locationClickEvent, handler); }
+        internal void RemoveLocationClickHandler(Delegate handler) { events.RemoveHandler(locationClickEvent, handler); }
 
-        internal void AddDoubleClickHandler(Delegate k) { events.AddHandler(doubleClickEvent, k); }
-        internal void RemoveDoubleClickHandler(Delegate k) { events.RemoveHandler(doubleClickEvent, k); }
+        internal void AddDoubleClickHandler(Delegate handler) { events.AddHandler(doubleClickEvent, handler); }
+        internal void RemoveDoubleClickHandler(Delegate handler) { events.RemoveHandler(doubleClickEvent, handler); }
 
-        internal void AddHelpRequestedHandler(Delegate k) { events.AddHandler(helpRequestedEvent, k); }
-        internal void RemoveHelpRequestedHandler(Delegate k) { events.RemoveHandler(helpRequestedEvent, k); }
+        internal void AddHelpRequestedHandler(Delegate handler) { events.AddHandler(helpRequestedEvent, handler); }
+        internal void RemoveHelpRequestedHandler(Delegate handler) { events.RemoveHandler(helpRequestedEvent, handler); }
 
-        internal void AddKeyDownHandler(Delegate k) { events.AddHandler(keyDownEvent, k); }
-        internal void RemoveKeyDownHandler(Delegate k) { events.RemoveHandler(keyDownEvent, k); }
+        internal void AddKeyDownHandler(Delegate handler) { events.AddHandler(keyDownEvent, handler); }
+        internal void RemoveKeyDownHandler(Delegate handler) { events.RemoveHandler(keyDownEvent, handler); }
 
-        internal void AddKeyPressHandler(Delegate k) { events.AddHandler(keyPressEvent, k); }
-        internal void RemoveKeyPressHandler(Delegate k) { events.RemoveHandler(keyPressEvent, k); }
+        internal void AddKeyPressHandler(Delegate handler) { events.AddHandler(keyPressEvent, handler); }
+        internal void RemoveKeyPressHandler(Delegate handler) { events.RemoveHandler(keyPressEvent, handler); }
 
-        internal void AddKeyUpHandler(Delegate k) { events.AddHandler(keyUpEvent, k); }
-        internal void RemoveKeyUpHandler(Delegate k) { events.RemoveHandler(keyUpEvent, k); }
+        internal void AddKeyUpHandler(Delegate handler) { events.AddHandler(keyUpEvent, handler); }
+        internal void RemoveKeyUpHandler(Delegate handler) { events.RemoveHandler(keyUpEvent, handler); }
 
-        internal void AddMouseDownHandler(Delegate k) { events.AddHandler(mouseDownEvent, k); }
-        internal void RemoveMouseDownHandler(Delegate k) { events.RemoveHandler(mouseDownEvent, k); }
+        internal void AddMouseDownHandler(Delegate handler) { events.AddHandler(mouseDownEvent, handler); }
+        internal void RemoveMouseDownHandler(Delegate handler) { events.RemoveHandler(mouseDownEvent, handler); }
 
-        internal void AddMouseEnterHandler(Delegate k) { events.AddHandler(mouseEnterEvent, k); }
-        internal void RemoveMouseEnterHandler(Delegate k) { events.RemoveHandler(mouseEnterEvent, k); }
+        internal void AddMouseEnterHandler(Delegate handler) { events.AddHandler(mouseEnterEvent, handler); }
+        internal void RemoveMouseEnterHandler(Delegate handler) { events.RemoveHandler(mouseEnterEvent, handler); }
 
-        internal void AddMouseLeaveHandler(Delegate k) { events.AddHandler(mouseLeaveEvent, k); }
-        internal void RemoveMouseLeaveHandler(Delegate k) { events.RemoveHandler(mouseLeaveEvent, k); }
+        internal void AddMouseLeaveHandler(Delegate handler) { events.AddHandler(mouseLeaveEvent, handler); }
+        internal void RemoveMouseLeaveHandler(Delegate handler) { events.RemoveHandler(mouseLeaveEvent, handler); }
 
-        internal void AddMouseUpHandler(Delegate k) { events.AddHandler(mouseUpEvent, k); }
-        internal void RemoveMouseUpHandler(Delegate k) { events.RemoveHandler(mouseUpEvent, k); }
+        internal void AddMouseUpHandler(Delegate handler) { events.AddHandler(mouseUpEvent, handler); }
+        internal void RemoveMouseUpHandler(Delegate handler) { events.RemoveHandler(mouseUpEvent, handler); }
 
-        internal void AddChangedHandler(Delegate k) { events.AddHandler(changedEvent, k); }
-        internal void RemoveChangedHandler(Delegate k) { events.RemoveHandler(changedEvent, k); }
+        internal void AddChangedHandler(Delegate handler) { events.AddHandler(changedEvent, handler); }
+        internal void RemoveChangedHandler(Delegate handler) { events.RemoveHandler(changedEvent, handler); }
         #endregion
         #region Event Implementations
 
-        internal void RaiseGotFocus(EventArgs k)
+        internal void RaiseGotFocus(EventArgs e)
         {
-            EventHandler l = (EventHandler)events[gotFocusEvent];
-            if (l != null)
-                l(control, k);
+            EventHandler handler = (EventHandler)events[gotFocusEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseLostFocus(EventArgs k)
+        internal void RaiseLostFocus(EventArgs e)
         {
-            EventHandler l = (EventHandler)events[lostFocusEvent];
-            if (l != null)
-                l(control, k);
+            EventHandler handler = (EventHandler)events[lostFocusEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseClick(EventArgs k)
+        internal void RaiseClick(EventArgs e)
         {
-            EventHandler l = (EventHandler)events[clickEvent];
-            if (l != null)
-                l(control, k);
+            EventHandler handler = (EventHandler)events[clickEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseContextMenuChanged(LocationEventArgs k)
+        internal void RaiseContextMenuChanged(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[contextMenuChangedEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[contextMenuChangedEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseLocationClick(LocationEventArgs k)
+        internal void RaiseLocationClick(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[locationClickEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[locationClickEvent];
+            if (handler != null)
+                handler(control, e);
         }
-        internal void RaiseDoubleClick(LocationEventArgs k)
+        internal void RaiseDoubleClick(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[doubleClickEvent];
-            if (l != null)
-                l(control, k);
-        }
-
-        internal void RaiseHelpRequested(LocationEventArgs k)
-        {
-            LocationEventHandler l = (LocationEventHandler)events[helpRequestedEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[doubleClickEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseMouseDown(LocationEventArgs k)
+        internal void RaiseHelpRequested(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[mouseDownEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[helpRequestedEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseMouseEnter(LocationEventArgs k)
+        internal void RaiseMouseDown(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[mouseEnterEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[mouseDownEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseMouseLeave(LocationEventArgs k)
+        internal void RaiseMouseEnter(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[mouseLeaveEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[mouseEnterEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseMouseUp(LocationEventArgs k)
+        internal void RaiseMouseLeave(LocationEventArgs e)
         {
-            LocationEventHandler l = (LocationEventHandler)events[mouseUpEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[mouseLeaveEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseChanged(LocationEventArgs k)
+        internal void RaiseMouseUp(LocationEventArgs e)
         {
-            EventHandler l = (EventHandler)events[changedEvent];
-            if (l != null)
-                l(control, k);
+            LocationEventHandler handler = (LocationEventHandler)events[mouseUpEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseKeyDown(KeyEventArgs k)
+        internal void RaiseChanged(LocationEventArgs e)
         {
-            KeyEventHandler l = (KeyEventHandler)events[keyDownEvent];
-            if (l != null)
-                l(control, k);
+            EventHandler handler = (EventHandler)events[changedEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseKeyPress(KeyEventArgs k)
+        internal void RaiseKeyDown(KeyEventArgs e)
         {
-            KeyEventHandler l = (KeyEventHandler)events[keyPressEvent];
-            if (l != null)
-                l(control, k);
+            KeyEventHandler handler = (KeyEventHandler)events[keyDownEvent];
+            if (handler != null)
+                handler(control, e);
         }
 
-        internal void RaiseKeyUp(KeyEventArgs k)
+        internal void RaiseKeyPress(KeyEventArgs e)
         {
-            KeyEventHandler l = (KeyEventHandler)events[keyUpEvent];
-            if (l != null)
-                l(control, k);
+            KeyEventHandler handler = (KeyEventHandler)events[keyPressEvent];
+            if (handler != null)
+                handler(control, e);
+        }
+
+        internal void RaiseKeyUp(KeyEventArgs e)
+        {
+            KeyEventHandler handler = (KeyEventHandler)events[keyUpEvent];
+            if (handler != null)
+                handler(control, e);
         }
         #endregion
 
@@ -2184,36 +2176,36 @@ namespace LiveControls
         {
             if (!control.IsCallback)
                 return;
-            string k = ((WebControl)control).BorderStyle.ToString();
-            if (control is Button && k == "NotSet")
+            string borderStyle = ((WebControl)control).BorderStyle.ToString();
+            if (control is Button && borderStyle == "NotSet")
             {
-                StringWriter l = new StringWriter();
-                HtmlTextWriter m = new HtmlTextWriter(l);
-                HtmlForm n = (HtmlForm)PostBackHelpers.FindAncestorByType((Control)control, new HtmlForm().GetType());
-                n.RenderControl(m);
-                string o = PostBackHelpers.EncodeScriptString(l.ToString(), false);
-                o = PostBackHelpers.ExtractElementHtml(o, ((Control)(WebControl)control).ClientID);
-                o = o.Replace("\\'", "%%%%%");
-                o = o.Replace("'", "\\'");
-                o = o.Replace("%%%%%", "\\'");
-                o = o.Replace("\\r\\n", "");
-                o = o.Replace("\\t", "");
+                StringWriter stringWriter = new StringWriter();
+                HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);
+                HtmlForm form = (HtmlForm)PostBackHelpers.FindAncestorByType((Control)control, new HtmlForm().GetType());
+                form.RenderControl(htmlWriter);
+                string html = PostBackHelpers.EncodeScriptString(stringWriter.ToString(), false);
+                html = PostBackHelpers.ExtractElementHtml(html, ((Control)(WebControl)control).ClientID);
+                html = html.Replace("\\'", "%%%%%");
+                html = html.Replace("'", "\\'");
+                html = html.Replace("%%%%%", "\\'");
+                html = html.Replace("\\r\\n", "");
+                html = html.Replace("\\t", "");
                 if (control.BrowserType == BrowserType.Mozilla || control.BrowserType == BrowserType.Netscape6)
                 {
-                    o = "pwSetMozillaOuterHTML('" + ((Control)(WebControl)control).ClientID + "','" + o + "');";
+                    html = "pwSetMozillaOuterHTML('" + ((Control)(WebControl)control).ClientID + "','" + html + "');";
                 }
                 else
                 {
-                    o = GetStyleReference() + ".outerHTML = '" + o + "';";
+                    html = GetStyleReference() + ".outerHTML = '" + html + "';";
                 }
-                currentWriter.Write(o);
+                currentWriter.Write(html);
                 return;
             }
-            if (k == "NotSet")
+            if (borderStyle == "NotSet")
             {
-                k = "none";
+                borderStyle = "none";
             }
-            currentWriter.Write(control.GetScriptStyleReference() + ".borderStyle = '" + k + "';");
+            currentWriter.Write(control.GetScriptStyleReference() + ".borderStyle = '" + borderStyle + "';");
         }
 
         internal void WriteBorderWidth()
@@ -2248,9 +2240,9 @@ namespace LiveControls
                     }
                     else if (!(control is HyperLink))
                     {
-                        Color k = ((WebControl)control).ForeColor;
-                        string l = k.IsEmpty ? "" : "#" + k.R.ToString("X2") + k.G.ToString("X2") + k.B.ToString("X2");
-                        currentWriter.Write(control.GetScriptStyleReference() + ".color = '" + l + "';");
+                        Color foreColor = ((WebControl)control).ForeColor;
+                        string color = foreColor.IsEmpty ? "" : "#" + foreColor.R.ToString("X2") + foreColor.G.ToString("X2") + foreColor.B.ToString("X2");
+                        currentWriter.Write(control.GetScriptStyleReference() + ".color = '" + color + "';");
                     }
                 }
                 else
@@ -2331,36 +2323,36 @@ namespace LiveControls
         {
             if (!control.IsCallback)
                 return;
-            bool k = ((Control)(WebControl)control).Visible;
-            string l = k ? "inline-block" : "none";
-            if (k && control.BrowserType == BrowserType.Mozilla)
+            bool visible = ((Control)(WebControl)control).Visible;
+            string display = visible ? "inline-block" : "none";
+            if (visible && control.BrowserType == BrowserType.Mozilla)
             {
-                l = "";
+                display = "";
             }
-            if (control is DataGrid && k != false && control.BrowserType != BrowserType.IE && control.BrowserType != BrowserType.IE5 && control.BrowserType != BrowserType.IE5Mac)
+            if (control is DataGrid && visible != false && control.BrowserType != BrowserType.IE && control.BrowserType != BrowserType.IE5 && control.BrowserType != BrowserType.IE5Mac)
             {
-                l = "table";
+                display = "table";
             }
-            else if (control is Panel && l == "inline-block")
+            else if (control is Panel && display == "inline-block")
             {
-                l = "block";
+                display = "block";
             }
-            else if ((control is BaseDataList && k != false) || (control is Zoom && k != false && control.BrowserType != BrowserType.IE && control.BrowserType != BrowserType.IE5 && control.BrowserType != BrowserType.IE5Mac))
+            else if ((control is BaseDataList && visible != false) || (control is Zoom && visible != false && control.BrowserType != BrowserType.IE && control.BrowserType != BrowserType.IE5 && control.BrowserType != BrowserType.IE5Mac))
             {
-                l = "block";
+                display = "block";
             }
 
-            string m = "";
+            string script = "";
             if (control.BrowserType != BrowserType.IE && control is HyperLink && !((WebControl)control).Enabled)
             {
-                m = "if(pwObj('pwHL_Span_" + ((Control)(WebControl)control).ClientID + "'))pwObj('pwHL_Span_" + ((Control)(WebControl)control).ClientID + "').style.display = '" + l + "';";
+                script = "if(pwObj('pwHL_Span_" + ((Control)(WebControl)control).ClientID + "'))pwObj('pwHL_Span_" + ((Control)(WebControl)control).ClientID + "').style.display = '" + display + "';";
             }
             else
             {
-                m = control.GetScriptStyleReference() + ".display = '" + l + "';";
+                script = control.GetScriptStyleReference() + ".display = '" + display + "';";
             }
 
-            currentWriter.Write(m);
+            currentWriter.Write(script);
         }
 
 
@@ -2379,52 +2371,52 @@ namespace LiveControls
             {
                 return;
             }
-            HttpBrowserCapabilities k = page.Request.Browser;
+            HttpBrowserCapabilities browser = page.Request.Browser;
 
             //we gotta do detection by hand
-            string WackyBrowserByHand = (page.Request.UserAgent ?? "").ToUpper();
+            string userAgent = (page.Request.UserAgent ?? "").ToUpper();
 
             //Konqueror checked must go first.  koqueror is substring of safari
-            if(WackyBrowserByHand.IndexOf("KONQUEROR")>-1)
+            if(userAgent.IndexOf("KONQUEROR")>-1)
                   control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Konqueror);
 
             //Galeon checked must go first.  mozilla is substring of galeon
             //but if the user passes in their own user agent, the browser will not be read as MOZILLA but as
             //'unknown'.  
-            else if(WackyBrowserByHand.IndexOf("GALEON")>-1)
+            else if(userAgent.IndexOf("GALEON")>-1)
                   control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Galeon);
 
             //Pick up Safari.
-            else if(WackyBrowserByHand.IndexOf("SAFARI")>-1)
+            else if(userAgent.IndexOf("SAFARI")>-1)
                   control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Safari);
 
             //Pick up Opera.
-            else if(k.Browser.ToUpper().IndexOf("OPERA")>-1)
+            else if(browser.Browser.ToUpper().IndexOf("OPERA")>-1)
             {
                   //Opera 5
-                  if(k.MajorVersion>=5&&k.MinorVersion>=.5)
+                  if(browser.MajorVersion>=5&&browser.MinorVersion>=.5)
                         control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Opera);
                   //Opera 6
-                  if(k.MajorVersion >= 6)
+                  if(browser.MajorVersion >= 6)
                         control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Opera);
             }
 
             //Try for Microsoft.
-            else if (k.Browser.ToUpper().IndexOf("IE") > -1)
+            else if (browser.Browser.ToUpper().IndexOf("IE") > -1)
             {
                 //5.2 Macintosh - browser seems to think it's version 4
-                if (k.Platform.ToUpper().IndexOf("MAC") > -1)
+                if (browser.Platform.ToUpper().IndexOf("MAC") > -1)
                 {
-                    if(k.MajorVersion >= 4 )
+                    if(browser.MajorVersion >= 4 )
                         control.BrowserType = BrowserType.IE5Mac;
                 }
                 else
                 {
-                    if(WackyBrowserByHand.IndexOf("MSIE 4")>-1)
+                    if(userAgent.IndexOf("MSIE 4")>-1)
                     {
                         control.BrowserType = Briderix.PowerWEB.Zoom.BrowserType.Unsupported;
                     }
-                    else if(WackyBrowserByHand.IndexOf("MSIE 5") > -1) // IE 5, although this might change in the future
+                    else if(userAgent.IndexOf("MSIE 5") > -1) // IE 5, although this might change in the future
                     {
                         control.BrowserType = Briderix.PowerWEB.Zoom.BrowserType.IE5;
                     }
@@ -2434,29 +2426,29 @@ namespace LiveControls
             }
 
             // Mozilla and Netscape 6
-            else if(k.Browser.ToUpper().IndexOf("NETSCAPE")>-1)
+            else if(browser.Browser.ToUpper().IndexOf("NETSCAPE")>-1)
             {
-                if(k.Type.ToUpper()=="NETSCAPE4")
+                if(browser.Type.ToUpper()=="NETSCAPE4")
                 {
                         control.BrowserType=(Briderix.PowerWEB.Zoom.BrowserType.Unsupported);
                         return;
                 }
 
-                if(WackyBrowserByHand.IndexOf("GECKO")>-1)
+                if(userAgent.IndexOf("GECKO")>-1)
                   {
-                        if(WackyBrowserByHand.IndexOf("NETSCAPE6")>-1)
+                        if(userAgent.IndexOf("NETSCAPE6")>-1)
                               control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Netscape6);
                         else
                               control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Mozilla);
                   }
-                else if(WackyBrowserByHand.IndexOf("FIREFOX")>-1)
+                else if(userAgent.IndexOf("FIREFOX")>-1)
                   {
                         control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Mozilla);
                   }
             }
             else 
             {
-                  if(WackyBrowserByHand.IndexOf("GECKO")>-1)
+                  if(userAgent.IndexOf("GECKO")>-1)
                   {
                         control.BrowserType = (Briderix.PowerWEB.Zoom.BrowserType.Mozilla);
                   }
@@ -2498,9 +2490,9 @@ namespace LiveControls
                 StyleControlID = ((Control)control).ClientID;
             return PostBackHelpers.GetObjectStyleReference(StyleControlID);
         }
-        internal string GetScriptReference(string k)
+        internal string GetScriptReference(string id)
         {
-            return PostBackHelpers.GetObjectReference(k);
+            return PostBackHelpers.GetObjectReference(id);
         }
         internal string GetStyleReference()
         {
@@ -2514,12 +2506,12 @@ namespace LiveControls
         }
         internal bool IsEventTargetingThis()
         {
-            Control k = (Control)control;
-            if (page.Request[PostBackHelpers.EventSrcKey] == k.UniqueID)
+            Control ctrl = (Control)control;
+            if (page.Request[PostBackHelpers.EventSrcKey] == ctrl.UniqueID)
             {
                 return true;
             }
-            else if (page.Request[PostBackHelpers.NETTargetKey] == k.UniqueID)
+            else if (page.Request[PostBackHelpers.NETTargetKey] == ctrl.UniqueID)
             {
                 return true;
             }
@@ -2528,20 +2520,20 @@ namespace LiveControls
 
         private System.Web.UI.HtmlControls.HtmlForm FindParentForm()
         {
-            Control k = (Control)control;
-            System.Web.UI.HtmlControls.HtmlForm l = null;
+            Control ctrl = (Control)control;
+            System.Web.UI.HtmlControls.HtmlForm form = null;
             try
             {
                 while (true)
                 {
-                    k = (Control)k.Parent;
-                    if (k is System.Web.UI.HtmlControls.HtmlForm)
+                    ctrl = (Control)ctrl.Parent;
+                    if (ctrl is System.Web.UI.HtmlControls.HtmlForm)
                     {
-                        l = (System.Web.UI.HtmlControls.HtmlForm)k;
+                        form = (System.Web.UI.HtmlControls.HtmlForm)ctrl;
                         break;
                     }
                 }
-                return l;
+                return form;
             }
             catch (Exception)
             {
