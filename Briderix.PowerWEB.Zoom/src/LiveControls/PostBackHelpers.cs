@@ -592,62 +592,59 @@ namespace LiveControls
 			{
 				try
 				{
-					string h;
-					h = content;
-					if(h.ToLower().IndexOf("<html") == -1)
-						h = "<html><body>" + content + "</body></html>";
-					HtmlDocument document = HtmlDocument.Parse(h, true);
+					string markup = content;
+					if(markup.ToLower().IndexOf("<html") == -1)
+						markup = "<html><body>" + content + "</body></html>";
+					HtmlDocument document = HtmlDocument.Parse(markup, true);
 					NodeCollection element = document.Nodes.Search("ID", id,true);
 					if(element.Count == 0)
 					{
-						string[] t = id.Split('_');
-						element = document.Nodes.Search("ID", t[t.Length-1],true);
+						string[] idParts = id.Split('_');
+						element = document.Nodes.Search("ID", idParts[idParts.Length-1],true);
 					}
 
 					result = element[0].HTML;
 				}
 				catch
 				{
-					int c = content.IndexOf("id=\"" + id + "\"");
-					if(c == -1)
+					int idIndex = content.IndexOf("id=\"" + id + "\"");
+					if(idIndex == -1)
 					{
-						c = content.IndexOf("id=\"" + id.Split('_')[id.Split('_').Length-1] + "\"");  
+						idIndex = content.IndexOf("id=\"" + id.Split('_')[id.Split('_').Length-1] + "\"");  
 					}
-					if(c == -1)
+					if(idIndex == -1)
 					{
 						result = "";
 					}
 					else
 					{    
-						char[] chars = content.ToCharArray(0,c);
-						int ve = -1;
+						char[] chars = content.ToCharArray(0,idIndex);
+						int tagStart = -1;
 						for(int i = chars.Length-1;i >= 0; i--)
 						{
 							if(chars[i] == '<')
 							{
-								ve = i;
+								tagStart = i;
 								break;
 							}
 						}  
-						int s = content.IndexOf(" ",ve,content.Length-ve);
-						string tag = content.Substring(ve+1,s-ve-1);
+						int tagEnd = content.IndexOf(" ",tagStart,content.Length-tagStart);
+						string tag = content.Substring(tagStart+1,tagEnd-tagStart-1);
 						string endTag = "</" + tag + ">";
-						int startTag = -1;
-          
-						startTag = content.IndexOf(endTag,ve,content.Length-ve);
-						if(startTag == -1)
+						int endIndex = content.IndexOf(endTag,tagStart,content.Length-tagStart);
+						if(endIndex == -1)
 						{
 							endTag = ">";
-							startTag = content.IndexOf(endTag,ve,content.Length-ve);
+							endIndex = content.IndexOf(endTag,tagStart,content.Length-tagStart);
 						}
-						string html =  content.Substring(ve,startTag-ve+endTag.Length);
+						string html =  content.Substring(tagStart,endIndex-tagStart+endTag.Length);
 						if(html.IndexOf("<" + tag,tag.Length) > -1)
 						{
-							startTag = content.IndexOf(endTag,startTag+1,content.Length-startTag-1); 
+							endIndex = content.IndexOf(endTag,endIndex+1,content.Length-endIndex-1); 
 						}
-						if(startTag != -1)
+						if(endIndex != -1)
 						{
-							html = content.Substring(ve,startTag-ve+endTag.Length);
+							html = content.Substring(tagStart,endIndex-tagStart+endTag.Length);
 						}
 						result =  html;
 					}
@@ -688,27 +685,27 @@ namespace LiveControls
 		{
 			StringWriter sw = new StringWriter();
 			HtmlTextWriter tw = new HtmlTextWriter(sw);
-			string t = "";
+			string pageHtml = "";
 			HttpContext context = (HttpContext)GetPropertyValue(c.Page,"Context");
 			if(context == null || context.Items[PostBackHelpers.PageRenderedKey] == null)
 			{
 				try
 				{
-					Control tc = c;
+					Control pageControl = c;
 					if(c is Page == false)
-						tc = c.Page;
-					PropertyInfo pi = tc.GetType().GetProperty("ControlState",BindingFlags.Instance | BindingFlags.NonPublic);
+						pageControl = c.Page;
+					PropertyInfo pi = pageControl.GetType().GetProperty("ControlState",BindingFlags.Instance | BindingFlags.NonPublic);
 					if(pi != null)
 					{
-						pi.SetValue(tc,6,null);
+						pi.SetValue(pageControl,6,null);
 					}
-					((Page)tc).RenderControl(tw);
-					t = sw.ToString();
+					((Page)pageControl).RenderControl(tw);
+					pageHtml = sw.ToString();
 					if(pi != null)
 					{
-						pi.SetValue(tc,5,null);
+						pi.SetValue(pageControl,5,null);
 					}	
-					context.Items[PostBackHelpers.PageRenderedKey] = t;
+					context.Items[PostBackHelpers.PageRenderedKey] = pageHtml;
 				}
 				catch(Exception ex)
 				{ 
@@ -724,14 +721,14 @@ namespace LiveControls
 			}
 			else
 			{
-				t = (string)context.Items[PostBackHelpers.PageRenderedKey];
+				pageHtml = (string)context.Items[PostBackHelpers.PageRenderedKey];
 			}   
 			if(c is Page)
 			{
-				return t;
+				return pageHtml;
 			}
 
-			return ExtractElementHtml(t,c.ClientID);
+			return ExtractElementHtml(pageHtml,c.ClientID);
 		}
 
 		internal static string EncodeScriptTextDefault(string s)
@@ -973,25 +970,25 @@ namespace LiveControls
 
 		internal static string GetScriptsDirectory()
 		{
-			string s = ConfigurationSettings.AppSettings[AssemBase + ".ScriptsDirectory"];  
-			if(s != null && s.Trim() != "")
+			string directory = ConfigurationSettings.AppSettings[AssemBase + ".ScriptsDirectory"];  
+			if(directory != null && directory.Trim() != "")
 			{
-				s = s.Trim();
-				if(s.EndsWith("/") == false)
-					return s + "/";
+				directory = directory.Trim();
+				if(directory.EndsWith("/") == false)
+					return directory + "/";
 				else
-					return s;
+					return directory;
 			}
 			return AssemBase + ".GetResource.aspx?Res=";
 		}
 
 		internal static string GetScriptUrl(string Script, string Key)
 		{
-			string ss = ConfigurationSettings.AppSettings[AssemBase.Replace(".Trial","") + ".ScriptsDirectory"];
-			if(ss != null)
+			string directory = ConfigurationSettings.AppSettings[AssemBase.Replace(".Trial","") + ".ScriptsDirectory"];
+			if(directory != null)
 			{
-				ss = ss.Trim();
-				if(ss == "")
+				directory = directory.Trim();
+				if(directory == "")
 				{
 					return Script;
 				}
@@ -999,23 +996,23 @@ namespace LiveControls
 				{
 					Script = "placeholderpage.aspx?res=" + Script;
 				}
-				if(ss.EndsWith("/"))
+				if(directory.EndsWith("/"))
 				{
-					Script = ss + Script;
+					Script = directory + Script;
 				}
 				else
 				{
-					Script = ss + "/" + Script;
+					Script = directory + "/" + Script;
 				}
 				return Script;
 			}
 
-			string u = AssemBase + ".GetResource.aspx?Res=";
+			string resourceBase = AssemBase + ".GetResource.aspx?Res=";
 			if(Key == null)
 			{
-				return u + Script;
+				return resourceBase + Script;
 			}
-			return u + Key;
+			return resourceBase + Key;
 		}
 
 		internal static PropertyInfo FindProperty(Type t,string name)
@@ -1086,8 +1083,7 @@ namespace LiveControls
 				System.Reflection.Module module = c.GetType().Module;
 				Type type = module.GetType("System.Web.Util.StringUtil");
 				MethodInfo mi = type.GetMethod("GetStringHashCode",BindingFlags.Static|BindingFlags.NonPublic);
-				object r = mi.Invoke(null,new object[] {text});
-				return (int)r; 
+				return (int)mi.Invoke(null,new object[] {text});
 			}
 			catch(Exception)
 			{
@@ -1113,22 +1109,22 @@ namespace LiveControls
 			int newy = (int)Math.Round(fy);
 			if(newx <= TargetWidth || newy <= TargetHeight)
 			{
-				double d = TargetWidth-x;
-				double e = d/x * 100;
-				double f = TargetHeight-y;
-				double g = f/y*100;
-				int tx = TargetWidth;
-				int ty = TargetHeight;
-				if(e < g)
+				double widthGap = TargetWidth-x;
+				double widthGapPercent = widthGap/x * 100;
+				double heightGap = TargetHeight-y;
+				double heightGapPercent = heightGap/y*100;
+				int fitWidth = TargetWidth;
+				int fitHeight = TargetHeight;
+				if(widthGapPercent < heightGapPercent)
 				{
-					ty = (int)Math.Round((newy*1.0)*((TargetWidth*1.0)/(newx*1.0)));
+					fitHeight = (int)Math.Round((newy*1.0)*((TargetWidth*1.0)/(newx*1.0)));
 				}
 				else
 				{
-					tx = (int)Math.Round((newx*1.0)*((TargetHeight*1.0)/(newy*1.0)));
+					fitWidth = (int)Math.Round((newx*1.0)*((TargetHeight*1.0)/(newy*1.0)));
 				}
-				newx = tx;
-				newy = ty;
+				newx = fitWidth;
+				newy = fitHeight;
 			}
 			return new Point(newx,newy);
 		}
@@ -1334,7 +1330,7 @@ namespace LiveControls
 					parts.Add(text);
 				}
 			}
-			return (string[])parts.ToArray(System.Type.GetType("System.String"));
+			return (string[])parts.ToArray(typeof(string));
 		}
 	}
 }
