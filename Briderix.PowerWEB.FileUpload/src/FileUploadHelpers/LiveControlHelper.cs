@@ -120,17 +120,17 @@ namespace FileUploadHelpers
 
       internal string StyleControlID { get { return styleControlId; } set { styleControlId = value; } }
 
-      internal void InitializePage(HttpContext n, System.EventArgs o) {
+      internal void InitializePage(HttpContext httpContext, System.EventArgs e) {
 
          page = ((Control)liveControl).Page;
 
          if(ClientScriptHelper.IsStartupScriptRegistered((Control)liveControl, PostBackHelpers.EventValidation2005Key) == false) {
             try {
-               System.Reflection.PropertyInfo v = page.GetType().GetProperty("EnableEventValidation");
-               if(v != null) {
-                  object w = v.GetValue(page, null);
-                  if(w != null && (bool)w == true) {
-                     v.SetValue(page, false, null);
+               System.Reflection.PropertyInfo eventValidation = page.GetType().GetProperty("EnableEventValidation");
+               if(eventValidation != null) {
+                  object enabled = eventValidation.GetValue(page, null);
+                  if(enabled != null && (bool)enabled == true) {
+                     eventValidation.SetValue(page, false, null);
                   }
                }
             } catch {}
@@ -156,177 +156,176 @@ namespace FileUploadHelpers
 
             if(page.IsPostBack == false) IsDynamicLoad = false;
 
-            string u = ConfigurationSettings.AppSettings["Briderix.PowerWEB.LiveControls.DisableExceptionHandling"];
-            bool @at = true;
-            if(u != null && u.ToLower() == "true") @at = false;
-            if(@at == true) page.Error += new System.EventHandler(this.OnPageError);
+            string disableSetting = ConfigurationSettings.AppSettings["Briderix.PowerWEB.LiveControls.DisableExceptionHandling"];
+            bool handleErrors = true;
+            if(disableSetting != null && disableSetting.ToLower() == "true") handleErrors = false;
+            if(handleErrors == true) page.Error += new System.EventHandler(this.OnPageError);
 
             page.PreRender += new System.EventHandler(this.OnPreRender);
 
          } catch(Exception) {}
       }
 
-      internal void HandleException(System.Exception n) 
+      internal void HandleException(System.Exception exception) 
       {
          if(!liveControl.IsCallback) return;
 
-         System.Exception l = null;
-         if(n!=null) l = n;
+         System.Exception error = null;
+         if(exception!=null) error = exception;
          else 
          {
-            l = page.Server.GetLastError().GetBaseException();
+            error = page.Server.GetLastError().GetBaseException();
          }
 
-         if(l == null) 
+         if(error == null) 
          {
             return;
          }
 
-         string m = page.Request[PostBackHelpers.NETTargetKey];
+         string targetId = page.Request[PostBackHelpers.NETTargetKey];
 
-         if(m == null) throw l;
+         if(targetId == null) throw error;
 
-         Control co = page.FindControl(m);
+         Control target = page.FindControl(targetId);
 
-         if(co == null) throw l;
+         if(target == null) throw error;
 
-         if(co is Briderix.PowerWEB.FileUpload.UploadManager) throw new 
-         Briderix.PowerWEB.FileUpload.CallbackException(l);
+         if(target is Briderix.PowerWEB.FileUpload.UploadManager) throw new 
+         Briderix.PowerWEB.FileUpload.CallbackException(error);
 
-         if(ControlReflection.ImplementsLiveCallbackHandler(co)) 
+         if(ControlReflection.ImplementsLiveCallbackHandler(target)) 
          {
-            Briderix.PowerWEB.FileUpload.CallbackException bb = null;
+            Briderix.PowerWEB.FileUpload.CallbackException callbackException = null;
             try 
             {
-               Briderix.PowerWEB.FileUpload.ILiveCallbackHandler cc =
-               (Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) co;
+               Briderix.PowerWEB.FileUpload.ILiveCallbackHandler handler =
+               (Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) target;
 
-               if(cc.ErrorBehavior.ToString() == Enum.GetName(typeof(Briderix.PowerWEB.FileUpload.ErrorBehavior), 0)) 
+               if(handler.ErrorBehavior.ToString() == Enum.GetName(typeof(Briderix.PowerWEB.FileUpload.ErrorBehavior), 0)) 
                {
-                  bb = new Briderix.PowerWEB.FileUpload.CallbackException(l);
+                  callbackException = new Briderix.PowerWEB.FileUpload.CallbackException(error);
                }
 
-               if(cc.ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.Eat) {
+               if(handler.ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.Eat) {
                   return; 
                }
 
-               if(cc.ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.ShowInBrowser) {
-                  this.WriteErrorPage(co, l);
+               if(handler.ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.ShowInBrowser) {
+                  this.WriteErrorPage(target, error);
                }
 
-               if((int)cc.ErrorBehavior == (int)Briderix.PowerWEB.FileUpload.ErrorBehavior.Default) {
-                  co.Page.Response.Clear();
-                  string be = "alert(\"" + cc.ErrorMessage + "\");";
-                  co.Page.Response.Write(be);
+               if((int)handler.ErrorBehavior == (int)Briderix.PowerWEB.FileUpload.ErrorBehavior.Default) {
+                  target.Page.Response.Clear();
+                  string script = "alert(\"" + handler.ErrorMessage + "\");";
+                  target.Page.Response.Write(script);
                   HttpContext.Current.ApplicationInstance.CompleteRequest();
                   try {
-                     co.Page.Response.End(); 
+                     target.Page.Response.End(); 
                   } catch {}
                }
 
-               if(bb == null) return;
+               if(callbackException == null) return;
             } catch {}
 
-            if(bb != null) throw bb;
+            if(callbackException != null) throw callbackException;
          }
 
-         ArrayList bf = PostBackHelpers.CollectControls( page, null, true, false, false);
+         ArrayList ctrls = PostBackHelpers.CollectControls( page, null, true, false, false);
 
-         if(bf.Count > 0) 
+         if(ctrls.Count > 0) 
          {
-            Control co2 = (Control) bf[0];
-            this.WriteErrorPage(co2, l);
+            this.WriteErrorPage((Control) ctrls[0], error);
          }
       }
 
-      internal void OnPageError(Object n, System.EventArgs o) 
+      internal void OnPageError(Object sender, System.EventArgs e) 
       {
          this.HandleException(null);
       }
 
-      private void WriteErrorPage(Control n, Exception o) {
+      private void WriteErrorPage(Control target, Exception error) {
 
-         n.Page.Response.Clear();
+         target.Page.Response.Clear();
 
-         string p = this.BuildErrorHtml(HttpUtility.HtmlEncode(o.Message), o.GetType().ToString(), HttpUtility.HtmlEncode(n.Page.Request.Path), HttpUtility.HtmlEncode(o.StackTrace) );
-         p = p.Replace("\"", "'");
+         string html = this.BuildErrorHtml(HttpUtility.HtmlEncode(error.Message), error.GetType().ToString(), HttpUtility.HtmlEncode(target.Page.Request.Path), HttpUtility.HtmlEncode(error.StackTrace) );
+         html = html.Replace("\"", "'");
 
-         string x = "";
+         string script = "";
          if(this.CurrentCallback == Briderix.PowerWEB.FileUpload.CallbackType.IFrame) {
-            x = "window.parent.document.write(\"" + PostBackHelpers.EncodeScriptString(p, false) + "\");";
+            script = "window.parent.document.write(\"" + PostBackHelpers.EncodeScriptString(html, false) + "\");";
          }
          else {
-            x = "document.write(\"" + PostBackHelpers.EncodeScriptString(p, false) + "\");";
+            script = "document.write(\"" + PostBackHelpers.EncodeScriptString(html, false) + "\");";
          }
 
-         n.Page.Response.Write(x);
+         target.Page.Response.Write(script);
          System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
-         n.Page.Response.End();
+         target.Page.Response.End();
       }
 
-      internal string BuildErrorHtml(string n, string o, string p, string x) {
+      internal string BuildErrorHtml(string message, string typeName, string path, string stackTrace) {
 
-         string y = "<html>";
-         y+= "<head>";
-         y+= "<title>" + n + "</title>";
-         y+= "<style>";
-         y+= "body {font-family:'Verdana';font-weight:normal;font-size: .7em;color:black;}"; 
-         y+= "p {font-family:'Verdana';font-weight:normal;color:black;margin-top: -5px}"; 
-         y+= "b {font-family:'Verdana';font-weight:bold;color:black;margin-top: -5px}"; 
-         y+= "H1 { font-family:'Verdana';font-weight:normal;font-size:18pt;color:red }"; 
-         y+= "H2 { font-family:'Verdana';font-weight:normal;font-size:14pt;color:maroon }"; 
-         y+= "pre {font-family:'Lucida Console';font-size: .9em}";
-         y+= "</style>";
-         y+= "</head>";
+         string html = "<html>";
+         html+= "<head>";
+         html+= "<title>" + message + "</title>";
+         html+= "<style>";
+         html+= "body {font-family:'Verdana';font-weight:normal;font-size: .7em;color:black;}"; 
+         html+= "p {font-family:'Verdana';font-weight:normal;color:black;margin-top: -5px}"; 
+         html+= "b {font-family:'Verdana';font-weight:bold;color:black;margin-top: -5px}"; 
+         html+= "H1 { font-family:'Verdana';font-weight:normal;font-size:18pt;color:red }"; 
+         html+= "H2 { font-family:'Verdana';font-weight:normal;font-size:14pt;color:maroon }"; 
+         html+= "pre {font-family:'Lucida Console';font-size: .9em}";
+         html+= "</style>";
+         html+= "</head>";
 
-         y+= "<body bgcolor='white'>";
+         html+= "<body bgcolor='white'>";
 
-         y+= "<span><H1>" + ResourceHelper.GetLocalizedString("ServerErrorIn") + " '" + p + "' " + 
+         html+= "<span><H1>" + ResourceHelper.GetLocalizedString("ServerErrorIn") + " '" + path + "' " + 
          ResourceHelper.GetLocalizedString("Application")+ ".<hr width=100% size=1 color=silver></H1>";
 
-         y+= "<h2> <i>" + n + "</i> </h2></span>";
+         html+= "<h2> <i>" + message + "</i> </h2></span>";
 
-         y+= "<font face='Arial, Helvetica, Geneva, SunSans-Regular, sans-serif '>";
+         html+= "<font face='Arial, Helvetica, Geneva, SunSans-Regular, sans-serif '>";
 
-         y+= "<b> " + ResourceHelper.GetLocalizedString("Description") + ": </b>" +
+         html+= "<b> " + ResourceHelper.GetLocalizedString("Description") + ": </b>" +
          ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + 
          ResourceHelper.GetLocalizedString("PleaseReviewStackTrace") + "" ;
-         y+= "<br><br>";
+         html+= "<br><br>";
 
-         y+= "<b> " + ResourceHelper.GetLocalizedString("ExceptionDetails") + ": </b>" + o + ": " + n + "<br><br>";
+         html+= "<b> " + ResourceHelper.GetLocalizedString("ExceptionDetails") + ": </b>" + typeName + ": " + message + "<br><br>";
 
-         y+= "<b>" + ResourceHelper.GetLocalizedString("SourceError") + ":</b> <br><br>";
+         html+= "<b>" + ResourceHelper.GetLocalizedString("SourceError") + ":</b> <br><br>";
 
-         y+= "<table width=100% bgcolor='#ffffcc'>";
-         y+= "<tr>";
-         y+= "<td>";
-         y+= "<code>";
-         y+= ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + 
+         html+= "<table width=100% bgcolor='#ffffcc'>";
+         html+= "<tr>";
+         html+= "<td>";
+         html+= "<code>";
+         html+= ResourceHelper.GetLocalizedString("UnhandledExceptionWeb") + " " + 
          ResourceHelper.GetLocalizedString("InformationRegardingOrigin") + " ";
-         y+= "</code>";
-         y+= "</td>";
-         y+= "</tr>";
-         y+= "</table>";
-         y+= "<br>";
+         html+= "</code>";
+         html+= "</td>";
+         html+= "</tr>";
+         html+= "</table>";
+         html+= "<br>";
 
-         y+= "<b>" + ResourceHelper.GetLocalizedString("StackTrace") + ":</b> <br><br>";
+         html+= "<b>" + ResourceHelper.GetLocalizedString("StackTrace") + ":</b> <br><br>";
 
-         y += "<table width=100% bgcolor='#ffffcc'>";
-         y += "<tr>";
-         y += "<td>";
-         y+= "<code><pre>" + x + "</pre></code>";
-         y += "</td>";
-         y += "</tr>";
-         y += "</table>";
-         y+= "<br>";
+         html += "<table width=100% bgcolor='#ffffcc'>";
+         html += "<tr>";
+         html += "<td>";
+         html+= "<code><pre>" + stackTrace + "</pre></code>";
+         html += "</td>";
+         html += "</tr>";
+         html += "</table>";
+         html+= "<br>";
 
-         y+= "</font>";
+         html+= "</font>";
 
-         y+= "</body>";
+         html+= "</body>";
 
-         y+= "</html>";
+         html+= "</html>";
 
-         return y;
+         return html;
       }
 
       internal void DetectCallback()
@@ -334,18 +333,18 @@ namespace FileUploadHelpers
          if(page.IsPostBack && page.Request[PostBackHelpers.CallbackKey] == "true") IsCallback = true;
       }
 
-      internal void RestoreVisibility(Object n) 
+      internal void RestoreVisibility(Object savedState) 
       {
-         bool o = IsLive;
+         bool wasLive = IsLive;
          IsLive = false;
 
          this.Visible = this.VisibleHold;
 
-         IsLive = o;
+         IsLive = wasLive;
          this.DetectCallback();
       }
 
-      internal void OnLoad(System.EventArgs n) 
+      internal void OnLoad(System.EventArgs e) 
       {
          if(this.page == null && ((Control)liveControl).Page != null) 
                InitializePage(context, new System.EventArgs());
@@ -362,73 +361,73 @@ namespace FileUploadHelpers
 
          if(this.IsCallback == false) this.DetectCallback();
 
-         object o =  page.Request[PostBackHelpers.ModuleExceptionKey];
-         if(o != null && o is string) throw new System.NullReferenceException((string) o);
+         object moduleException =  page.Request[PostBackHelpers.ModuleExceptionKey];
+         if(moduleException != null && moduleException is string) throw new System.NullReferenceException((string) moduleException);
 
          if(IsCallback == false){
             if(ClientScriptHelper.IsClientScriptBlockRegistered((Control)liveControl, "pwdynamicvalidation") == false){
                if( liveControl.DynamicValidation ) {
-                  RequiredFieldValidator a = new RequiredFieldValidator();
-                  ((Control)liveControl).Controls.Add(a);
+                  RequiredFieldValidator validator = new RequiredFieldValidator();
+                  ((Control)liveControl).Controls.Add(validator);
                   ClientScriptHelper.RegisterClientScriptBlock((Control)liveControl, "pwdynamicvalidation", "");
                }
             }
 
             if(ClientScriptHelper.IsClientScriptBlockRegistered((Control)liveControl, "pwScript") == false) {
 
-               System.Version aa = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+               System.Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
-               string s = "<script type=\"text/javascript\">var pwBaseResourcePath = '" + PostBackHelpers.GetScriptsDirectory() + "';</script>";
+               string includes = "<script type=\"text/javascript\">var pwBaseResourcePath = '" + PostBackHelpers.GetScriptsDirectory() + "';</script>";
 
-               s += "<script src = \"" + PostBackHelpers.GetScriptUrl("pw_scripts.js", "pw_scripts_" + aa + ".js") + "\" type=\"text/javascript\"></script>";
+               includes += "<script src = \"" + PostBackHelpers.GetScriptUrl("pw_scripts.js", "pw_scripts_" + version + ".js") + "\" type=\"text/javascript\"></script>";
 
-               string bc = s;
-               bc += "<script type=\"text/javascript\">//<![CDATA["+Environment.NewLine;
-               bc += "pwIsInitialized = false;"+Environment.NewLine;
-               bc += "pwErrNoFlash = \"" + ResourceHelper.GetLocalizedString("NoFlashError") + "\";"+Environment.NewLine;
+               string script = includes;
+               script += "<script type=\"text/javascript\">//<![CDATA["+Environment.NewLine;
+               script += "pwIsInitialized = false;"+Environment.NewLine;
+               script += "pwErrNoFlash = \"" + ResourceHelper.GetLocalizedString("NoFlashError") + "\";"+Environment.NewLine;
 
-               string bd = ResourceHelper.GetLocalizedString("ScriptsNotFoundException");
-               bc += "if(typeof(pwDiagnosticMode) == 'undefined')alert('" + bd + "');"+Environment.NewLine;
+               string scriptNotFoundException = ResourceHelper.GetLocalizedString("ScriptsNotFoundException");
+               script += "if(typeof(pwDiagnosticMode) == 'undefined')alert('" + scriptNotFoundException + "');"+Environment.NewLine;
 
-               string be = page.Server.MapPath(page.Request.Url.LocalPath);
-               string bf = new System.IO.FileInfo(be).Name;
+               string physicalPath = page.Server.MapPath(page.Request.Url.LocalPath);
+               string physicalFileName = new System.IO.FileInfo(physicalPath).Name;
 
-               string bg = page.Request.Url.Segments[page.Request.Url.Segments.Length - 1]; 
+               string pageBase = page.Request.Url.Segments[page.Request.Url.Segments.Length - 1]; 
 
-               string bh = page.Request.Url.Scheme + "://";
-               string bi = page.Request.Url.Host;
-               if(page.Request.Url.Port != 80) bi += ":" + page.Request.Url.Port.ToString();
+               string scheme = page.Request.Url.Scheme + "://";
+               string host = page.Request.Url.Host;
+               if(page.Request.Url.Port != 80) host += ":" + page.Request.Url.Port.ToString();
 
-               bc += "var pwServer = '" + bh + bi + "';"+Environment.NewLine;
-               bc += "var pwPageBase = '" + bg + "';"+Environment.NewLine;
-               bc += "var pwEventSrcKey = '" + PostBackHelpers.EventSrcKey + "';"+Environment.NewLine;
-               bc += "var pwEventTargetKey = '" + PostBackHelpers.EventTargetKey + "';"+Environment.NewLine;
-               bc += "var pwEventArgsKey = '" + PostBackHelpers.EventArgsKey + "';"+Environment.NewLine;
-               bc += "var pwCallbackKey = '" + PostBackHelpers.CallbackKey + "';"+Environment.NewLine;
-               bc += "var pwCallbackTypeKey = '" + PostBackHelpers.CallbackTypeKey + "';"+Environment.NewLine;
-               bc += "var pwViewStateKey = '" + PostBackHelpers.ViewStateKey + "';"+Environment.NewLine;
-               bc += "var pwViewStateDelimiter = '" + PostBackHelpers.ViewStateDelimiter + "';"+Environment.NewLine;
-               bc += "var pwCallbackNumberKey = '" + PostBackHelpers.CallbackNumberKey + "'"+Environment.NewLine;
-               bc += "var pwArrGrids = new Array();"+Environment.NewLine;
+               script += "var pwServer = '" + scheme + host + "';"+Environment.NewLine;
+               script += "var pwPageBase = '" + pageBase + "';"+Environment.NewLine;
+               script += "var pwEventSrcKey = '" + PostBackHelpers.EventSrcKey + "';"+Environment.NewLine;
+               script += "var pwEventTargetKey = '" + PostBackHelpers.EventTargetKey + "';"+Environment.NewLine;
+               script += "var pwEventArgsKey = '" + PostBackHelpers.EventArgsKey + "';"+Environment.NewLine;
+               script += "var pwCallbackKey = '" + PostBackHelpers.CallbackKey + "';"+Environment.NewLine;
+               script += "var pwCallbackTypeKey = '" + PostBackHelpers.CallbackTypeKey + "';"+Environment.NewLine;
+               script += "var pwViewStateKey = '" + PostBackHelpers.ViewStateKey + "';"+Environment.NewLine;
+               script += "var pwViewStateDelimiter = '" + PostBackHelpers.ViewStateDelimiter + "';"+Environment.NewLine;
+               script += "var pwCallbackNumberKey = '" + PostBackHelpers.CallbackNumberKey + "'"+Environment.NewLine;
+               script += "var pwArrGrids = new Array();"+Environment.NewLine;
 
-               string[] bj = this.GetValidationTargets();
-               bc += "var pwArrValidators = new Array(" + bj[0] + ");"+Environment.NewLine;
-               bc += "var pwArrValidationGroups = new Array(" + bj[1] + ");"+Environment.NewLine;
+               string[] validatorIds = this.GetValidationTargets();
+               script += "var pwArrValidators = new Array(" + validatorIds[0] + ");"+Environment.NewLine;
+               script += "var pwArrValidationGroups = new Array(" + validatorIds[1] + ");"+Environment.NewLine;
 
-               bc += "var pwArrSources = pwGetScriptSources();"+Environment.NewLine;
+               script += "var pwArrSources = pwGetScriptSources();"+Environment.NewLine;
 
-               bc += "var pwCallbackType = '" + this.liveControl.CallbackType + "';"+Environment.NewLine;
-               bc += "var pwManager = new pwRsRequestManager(" + this.liveControl.BrowserType.GetHashCode() + ");"+Environment.NewLine;
+               script += "var pwCallbackType = '" + this.liveControl.CallbackType + "';"+Environment.NewLine;
+               script += "var pwManager = new pwRsRequestManager(" + this.liveControl.BrowserType.GetHashCode() + ");"+Environment.NewLine;
 
-               bc += "var pwUsingServerViewState = false;"+Environment.NewLine;
+               script += "var pwUsingServerViewState = false;"+Environment.NewLine;
 
                if(page.IsPostBack && page.Request["pwPageKey"] != null) {
                   pageKey = page.Request["pwPageKey"];
 
-                  string bk = Guid.NewGuid().ToString().Replace("-", ""); 	
-                  string bl = Regex.Replace(pageKey, "\\W*", "");
+                  string sampleKey = Guid.NewGuid().ToString().Replace("-", ""); 	
+                  string wordKey = Regex.Replace(pageKey, "\\W*", "");
 
-                  if(bl.Length != pageKey.Length || pageKey.Length != bk.Length) 
+                  if(wordKey.Length != pageKey.Length || pageKey.Length != sampleKey.Length) 
                   {
                      pageKey = "";
                   }
@@ -444,164 +443,164 @@ namespace FileUploadHelpers
 
                context.Items[PostBackHelpers.PageKey] = pageKey;
 
-               bc += "pwIsInitialized = true;"+Environment.NewLine;
-               bc += "//]]></script>";
+               script += "pwIsInitialized = true;"+Environment.NewLine;
+               script += "//]]></script>";
 
                ClientScriptHelper.RegisterHiddenFieldScript((Control)liveControl, "pwPageKey", pageKey);
-               ClientScriptHelper.RegisterClientScriptBlock((Control)liveControl, "pwScript", bc);
+               ClientScriptHelper.RegisterClientScriptBlock((Control)liveControl, "pwScript", script);
 
                this.CallbackNumber = -1;
             }
 
             if(ClientScriptHelper.IsClientScriptBlockRegistered((Control)liveControl, "pwDebugScript") == false) {
 
-               string m = ConfigurationSettings.AppSettings["Briderix.PowerWEB.LiveControls.Debug"];
-               if(m != null && m.ToLower() == "true") {
-                  string s = "<script type=\"text/javascript\">"+Environment.NewLine;
-                  s += "pwDiagnosticMode = true;"+Environment.NewLine;
-                  s += "</script>"+Environment.NewLine;
+               string debugSetting = ConfigurationSettings.AppSettings["Briderix.PowerWEB.LiveControls.Debug"];
+               if(debugSetting != null && debugSetting.ToLower() == "true") {
+                  string debugScript = "<script type=\"text/javascript\">"+Environment.NewLine;
+                  debugScript += "pwDiagnosticMode = true;"+Environment.NewLine;
+                  debugScript += "</script>"+Environment.NewLine;
 
-                  ClientScriptHelper.RegisterStartupScriptBlock((Control)liveControl, "pwDebugScript", s);
+                  ClientScriptHelper.RegisterStartupScriptBlock((Control)liveControl, "pwDebugScript", debugScript);
                }
             }
          }
          else {
 
-            string si = page.Request[PostBackHelpers.CallbackNumberKey];
-            if(si != null) {
+            string callbackNumber = page.Request[PostBackHelpers.CallbackNumberKey];
+            if(callbackNumber != null) {
                 this.previousCallbackNumber = this.CallbackNumber;
-                this.CallbackNumber = Convert.ToInt32(si);
+                this.CallbackNumber = Convert.ToInt32(callbackNumber);
             }
          }
       }
 
       internal string[] GetValidationTargets() {
 
-         string n = "";
-         string o = "";
-         System.Collections.ArrayList p = new System.Collections.ArrayList();
-         p = PostBackHelpers.CollectControls(page, p, true, false, false);
+         string clientIds = "";
+         string groups = "";
+         System.Collections.ArrayList ctrls = new System.Collections.ArrayList();
+         ctrls = PostBackHelpers.CollectControls(page, ctrls, true, false, false);
 
-         System.Reflection.PropertyInfo x = null;
-         foreach(Control y in p) {
+         System.Reflection.PropertyInfo property = null;
+         foreach(Control ctrl in ctrls) {
 
-            bool @as = false;
-            x = y.GetType().GetProperty("CausesValidation");
-            if(x != null) {
-               object by = x.GetValue(y, null);
-               if(by != null && by is bool && (bool) by == true) {
-                  n = n + "'" + y.ClientID + "',";
-                  @as = true;
+            bool found = false;
+            property = ctrl.GetType().GetProperty("CausesValidation");
+            if(property != null) {
+               object value = property.GetValue(ctrl, null);
+               if(value != null && value is bool && (bool) value == true) {
+                  clientIds = clientIds + "'" + ctrl.ClientID + "',";
+                  found = true;
                }
             }
 
-            if(@as == true) {
-               x = y.GetType().GetProperty("ValidationGroup");
-               if(x != null) {
-                  object by = x.GetValue(y, null);
-                  if(by != null && by is string)
-                     o = o + "'" + (string)by + "',";
+            if(found == true) {
+               property = ctrl.GetType().GetProperty("ValidationGroup");
+               if(property != null) {
+                  object value = property.GetValue(ctrl, null);
+                  if(value != null && value is string)
+                     groups = groups + "'" + (string)value + "',";
                   else
-                     o = o + "'',"; 
+                     groups = groups + "'',"; 
                }
                else {
-                  o = o + "'',";
+                  groups = groups + "'',";
                }
             }
          }
 
-         if(n != "") n = n.Substring(0, n.Length - 1);
-         if(o != "") o = o.Substring(0, o.Length - 1);
+         if(clientIds != "") clientIds = clientIds.Substring(0, clientIds.Length - 1);
+         if(groups != "") groups = groups.Substring(0, groups.Length - 1);
 
-         return new string[]{n, o};
+         return new string[]{clientIds, groups};
       }
 
-      internal string EscapeEntities(string n) { 
+      internal string EscapeEntities(string script) { 
 
-         string[] m = new string[]{"&quot;", "&ldquo;", "&lsaquo;", 
+         string[] entities = new string[]{"&quot;", "&ldquo;", "&lsaquo;", 
          "&lsquo;", "&rdquo;", "&rsaquo;", "&rsquo;", "&nbsp;", "&lt;", "&gt;"};
 
-         for(int k = 0; k < m.Length; k++) {
-            string x = "#pwent" + k + "#";
-            n = n.Replace(m[k], x);
+         for(int i = 0; i < entities.Length; i++) {
+            string placeholder = "#pwent" + i + "#";
+            script = script.Replace(entities[i], placeholder);
          }
-         return  n;
+         return  script;
       }
 
       internal string InvokeSaveViewState() {
 
-         string n = "";
+         string state = "";
          try {
-            System.Reflection.MethodInfo vs = PostBackHelpers.FindMethod(page.GetType(), "SaveViewState");
-            if(vs != null) {
-               Object v = vs.Invoke(this.page, null);
+            System.Reflection.MethodInfo method = PostBackHelpers.FindMethod(page.GetType(), "SaveViewState");
+            if(method != null) {
+               method.Invoke(this.page, null);
             }
          } catch {}
 
-         return n;
+         return state;
       }
 
       internal string GetPageViewState() {
-         string n = "";
+         string html = "";
 
          try {
-            System.Reflection.MethodInfo m = PostBackHelpers.FindMethod(page.GetType(), "SavePageViewState");
-            if(m != null) {
-               m.Invoke(this.page, null);
+            System.Reflection.MethodInfo method = PostBackHelpers.FindMethod(page.GetType(), "SavePageViewState");
+            if(method != null) {
+               method.Invoke(this.page, null);
 
-               m = PostBackHelpers.FindMethod(page.GetType(), "OnFormRender");
-               if(m != null) {
-                  System.IO.StringWriter x = new System.IO.StringWriter();
-                  System.Web.UI.HtmlTextWriter y = new HtmlTextWriter(x);
-                  object[] @as = new object[]{y, ""};
-                  m.Invoke(this.page, @as);
-                  n = x.ToString();
+               method = PostBackHelpers.FindMethod(page.GetType(), "OnFormRender");
+               if(method != null) {
+                  System.IO.StringWriter stringWriter = new System.IO.StringWriter();
+                  System.Web.UI.HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);
+                  object[] args = new object[]{htmlWriter, ""};
+                  method.Invoke(this.page, args);
+                  html = stringWriter.ToString();
                }
 
-               System.Reflection.FieldInfo by = PostBackHelpers.FindField(page.GetType(), "_fOnFormRenderCalled");
-               if(by != null) {
-                  by.SetValue(this.page, false);
+               System.Reflection.FieldInfo renderCalled = PostBackHelpers.FindField(page.GetType(), "_fOnFormRenderCalled");
+               if(renderCalled != null) {
+                  renderCalled.SetValue(this.page, false);
                }
 
-               if(n.Length > -1) return ExtractViewStateValue(n);
+               if(html.Length > -1) return ExtractViewStateValue(html);
             }
             else {
 
-               m = PostBackHelpers.FindMethod(page.GetType(), "SaveAllState");
-               if(m != null) {
-                  m.Invoke(this.page, null);
+               method = PostBackHelpers.FindMethod(page.GetType(), "SaveAllState");
+               if(method != null) {
+                  method.Invoke(this.page, null);
                }
-               m = PostBackHelpers.FindMethod(page.GetType(), "RenderViewStateFields");
-               if(m != null) {
-                  System.IO.StringWriter x = new System.IO.StringWriter();
-                  System.Web.UI.HtmlTextWriter y = new HtmlTextWriter(x);
-                  object[] @as = new object[]{y};
-                  m.Invoke(this.page, @as);
-                  n = x.ToString();
-                  if(n.Length > -1) return ExtractViewStateValue(n);
+               method = PostBackHelpers.FindMethod(page.GetType(), "RenderViewStateFields");
+               if(method != null) {
+                  System.IO.StringWriter stringWriter = new System.IO.StringWriter();
+                  System.Web.UI.HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);
+                  object[] args = new object[]{htmlWriter};
+                  method.Invoke(this.page, args);
+                  html = stringWriter.ToString();
+                  if(html.Length > -1) return ExtractViewStateValue(html);
                }
             }
          } catch{}
 
-         return n;
+         return html;
       }
 
-      internal string ExtractViewStateValue( string n) {
+      internal string ExtractViewStateValue( string html) {
 
          try {
 
-            n = n.Trim();
-            string[] o = n.Split('>');
-            foreach(string x in o) {
-               if(x.IndexOf("__VIEWSTATE") > -1) {
-                  string[] y = x.Split(' ');
-                  foreach(string by in y) {
-                     if(by.IndexOf("value") == 0) {
+            html = html.Trim();
+            string[] tags = html.Split('>');
+            foreach(string tag in tags) {
+               if(tag.IndexOf("__VIEWSTATE") > -1) {
+                  string[] parts = tag.Split(' ');
+                  foreach(string part in parts) {
+                     if(part.IndexOf("value") == 0) {
 
-                        string[] @as = by.Split('"');
-                        if(@as.Length >= 2) {
+                        string[] quoted = part.Split('"');
+                        if(quoted.Length >= 2) {
 
-                           return  @as[1];
+                           return  quoted[1];
                         }
                      }
                   }
@@ -611,59 +610,59 @@ namespace FileUploadHelpers
          return "";
       }
 
-      internal void OnPreRender(Object n, System.EventArgs o) {
+      internal void OnPreRender(Object sender, System.EventArgs e) {
 
          if(ClientScriptHelper.IsClientScriptBlockRegistered((Control)liveControl, PostBackHelpers.PreRenderKey) == true) return;
          ClientScriptHelper.RegisterClientScriptBlock((Control)liveControl, PostBackHelpers.PreRenderKey, " ");
 
          try {
-            System.Collections.ArrayList p = new System.Collections.ArrayList();
-            p = PostBackHelpers.CollectControls(page, p, true, false, false);
+            System.Collections.ArrayList validators = new System.Collections.ArrayList();
+            validators = PostBackHelpers.CollectControls(page, validators, true, false, false);
 
-            System.Collections.ArrayList s = new System.Collections.ArrayList();
-            s = PostBackHelpers.CollectControls(page, s, false, true, true);
-            StateBag v = null;
+            System.Collections.ArrayList controls = new System.Collections.ArrayList();
+            controls = PostBackHelpers.CollectControls(page, controls, false, true, true);
+            StateBag controlViewState = null;
 
-            foreach(Control y in p) {
-               if(y is System.Web.UI.WebControls.WebControl) {
-                  v = (StateBag) PostBackHelpers.GetPropertyValue(y, "ViewState");
-                  if(v != null) {
-                     v["VisibleHold"] = y.Visible;
-                     v["Visible"] = true;
+            foreach(Control ctrl in validators) {
+               if(ctrl is System.Web.UI.WebControls.WebControl) {
+                  controlViewState = (StateBag) PostBackHelpers.GetPropertyValue(ctrl, "ViewState");
+                  if(controlViewState != null) {
+                     controlViewState["VisibleHold"] = ctrl.Visible;
+                     controlViewState["Visible"] = true;
                   }
                }
             }
 
-            System.Reflection.MethodInfo m = null;
-            object[] b;
-            bool a;
-            Type t;
-            string c, u, s1, s2, s4;
-            HtmlGenericControl ig, ih;
+            System.Reflection.MethodInfo method = null;
+            object[] args;
+            bool invokePreRender;
+            Type controlType;
+            string typeName, script, output, frameHtml, frameScript;
+            HtmlGenericControl holder, browserField;
 
             if(this.liveControl.IsCallback) {
 
                page.Response.BufferOutput = true;
 
-               foreach(Control y in s) {
-                  if(y.Visible == true) {
-                     m = PostBackHelpers.FindMethod(y.GetType(), "EnsureChildControls");
-                     m.Invoke(y, null);
+               foreach(Control ctrl in controls) {
+                  if(ctrl.Visible == true) {
+                     method = PostBackHelpers.FindMethod(ctrl.GetType(), "EnsureChildControls");
+                     method.Invoke(ctrl, null);
 
-                     m = PostBackHelpers.FindMethod(y.GetType(), "OnPreRender");
-                     b = new object[]{o};
+                     method = PostBackHelpers.FindMethod(ctrl.GetType(), "OnPreRender");
+                     args = new object[]{e};
                      try {
-                        a=true;
-                        t=y.GetType();
-                        c = t.Name;
+                        invokePreRender=true;
+                        controlType=ctrl.GetType();
+                        typeName = controlType.Name;
                         do {
-                           if(c.ToLower() == "object") break;
-                           t = t.BaseType;
-                           c = t.Name;
-                        } while(c.ToLower() != "scriptcontrolbase");
+                           if(typeName.ToLower() == "object") break;
+                           controlType = controlType.BaseType;
+                           typeName = controlType.Name;
+                        } while(typeName.ToLower() != "scriptcontrolbase");
 
-                        a = c.ToLower() == "object";
-                        if(a) m.Invoke(y, b);
+                        invokePreRender = typeName.ToLower() == "object";
+                        if(invokePreRender) method.Invoke(ctrl, args);
 
                      } catch(System.Exception) {}
                   }
@@ -671,80 +670,80 @@ namespace FileUploadHelpers
 
                page.Response.Clear();
 
-               string j = GetPageViewState();
+               string viewStateValue = GetPageViewState();
 
-               u = "";
+               script = "";
                if(page.Request.CurrentExecutionFilePath != page.Request.FilePath) {
 
-                  u = "document.location.href='" + page.Request.CurrentExecutionFilePath + "';";
+                  script = "document.location.href='" + page.Request.CurrentExecutionFilePath + "';";
                }
                else {
 
                   try {
-                     u = this.BuildUpdateScripts(s) + this.BuildLiveControlScripts(p) + this.GetSharedScript();
+                     script = this.BuildUpdateScripts(controls) + this.BuildLiveControlScripts(validators) + this.GetSharedScript();
 
-                     u += "pwUpdateViewState('" + j + "');";
+                     script += "pwUpdateViewState('" + viewStateValue + "');";
 
                   } catch(Exception) {}
                }
 
-               s1 = "";
+               output = "";
                if(this.liveControl.CallbackType == Briderix.PowerWEB.FileUpload.CallbackType.IFrame) {
 
-                  u = u.Replace(@"\'", @"\\x27");
-                  u = u.Replace(@"\""", "!)@(#*$&%"); 
-                  u = u.Replace("!)@(#*$&%", @"\""");
+                  script = script.Replace(@"\'", @"\\x27");
+                  script = script.Replace(@"\""", "!)@(#*$&%"); 
+                  script = script.Replace("!)@(#*$&%", @"\""");
 
-                  u = PostBackHelpers.StripLineBreaks(u);
+                  script = PostBackHelpers.StripLineBreaks(script);
                }
 
                if(this.liveControl.CallbackType == Briderix.PowerWEB.FileUpload.CallbackType.Flash) {
 
-                  u = PostBackHelpers.StripLineBreaks(u);
-                  u = EscapeEntities(u); 		
-                  u = u.Replace("%\\\"", "#pwpercentatt#");
-                  u = u.Replace("%;", "#pwpercentsty#");
+                  script = PostBackHelpers.StripLineBreaks(script);
+                  script = EscapeEntities(script); 		
+                  script = script.Replace("%\\\"", "#pwpercentatt#");
+                  script = script.Replace("%;", "#pwpercentsty#");
 
-                  s1 = "script=" + u.Replace("+", "%2B");
-                  s1 += "&viewState=" + j.Replace("+", "%2B");
+                  output = "script=" + script.Replace("+", "%2B");
+                  output += "&viewState=" + viewStateValue.Replace("+", "%2B");
                }
                else {
-                  s1 = u;
+                  output = script;
                }
 
                if(liveControl.CallbackType == Briderix.PowerWEB.FileUpload.CallbackType.IFrame) {
 
-                  s2 = "<html><body><script type=\"text/javascript\">//<![CDATA["+Environment.NewLine;
-                  s4 = s1.Replace("\\\"", "^&%^$%#$");
-                  s4 = s4.Replace("\"", "\\\"");
-                  s4 = s4.Replace("^&%^$%#$", "\\\"");
-                  s2 += "window.parent.pwInternalFrameCallback(\"" + EncodeScriptLiteral(page.Request["requestId"]) + "\",\"" + s4 + "\");";
-                  s2 += "//]]></script></body></html>";
-                  page.Response.Write(s2);
+                  frameHtml = "<html><body><script type=\"text/javascript\">//<![CDATA["+Environment.NewLine;
+                  frameScript = output.Replace("\\\"", "^&%^$%#$");
+                  frameScript = frameScript.Replace("\"", "\\\"");
+                  frameScript = frameScript.Replace("^&%^$%#$", "\\\"");
+                  frameHtml += "window.parent.pwInternalFrameCallback(\"" + EncodeScriptLiteral(page.Request["requestId"]) + "\",\"" + frameScript + "\");";
+                  frameHtml += "//]]></script></body></html>";
+                  page.Response.Write(frameHtml);
                }
                else {
-                  page.Response.Write(s1);
+                  page.Response.Write(output);
                }
 
                if(DynamicValidation == true) {
-                  string l = this.GetValidatorIds();
-                  string ez= "";
-                  if(l != "") {
+                  string validatorIds = this.GetValidatorIds();
+                  string validatorScript= "";
+                  if(validatorIds != "") {
 
-                     ez = "pwUpdateValidators('" + l + "');";
-                     ez += "Page_ValidationActive = false;";
+                     validatorScript = "pwUpdateValidators('" + validatorIds + "');";
+                     validatorScript += "Page_ValidationActive = false;";
 
-                     ez += "if (typeof(clientInformation) != \"undefined\" && clientInformation.appName.indexOf(\"Explorer\") != -1)";
-                     ez += "{";
-                     ez += "if (typeof(Page_ValidationVer) == \"undefined\")";
-                     ez += "alert(\"Unable to find script library 'WebUIValidation.js'. Try placing this file manually, or reinstall by running 'aspnet_regiis -c'.\");";
-                     ez += "else if (Page_ValidationVer != \"125\")";
-                     ez += "alert(\"This page uses an incorrect version of WebUIValidation.js.\");";
-                     ez += "else ";
-                     ez += "ValidatorOnLoad();";
-                     ez += "}";
+                     validatorScript += "if (typeof(clientInformation) != \"undefined\" && clientInformation.appName.indexOf(\"Explorer\") != -1)";
+                     validatorScript += "{";
+                     validatorScript += "if (typeof(Page_ValidationVer) == \"undefined\")";
+                     validatorScript += "alert(\"Unable to find script library 'WebUIValidation.js'. Try placing this file manually, or reinstall by running 'aspnet_regiis -c'.\");";
+                     validatorScript += "else if (Page_ValidationVer != \"125\")";
+                     validatorScript += "alert(\"This page uses an incorrect version of WebUIValidation.js.\");";
+                     validatorScript += "else ";
+                     validatorScript += "ValidatorOnLoad();";
+                     validatorScript += "}";
 
-                     page.Response.Write(ez);
+                     page.Response.Write(validatorScript);
                   }
                }
 
@@ -754,27 +753,27 @@ namespace FileUploadHelpers
             }
             else {
 
-               ig = null;
+               holder = null;
                foreach(Control child in this.page.Controls) {
                   if(child is HtmlForm) {
 
-                     ih = (HtmlGenericControl) child.FindControl(PostBackHelpers.BrowserTypeKey);
+                     browserField = (HtmlGenericControl) child.FindControl(PostBackHelpers.BrowserTypeKey);
 
-                     if(ih == null) {
+                     if(browserField == null) {
 
-                        if(ig ==null) {
-                           ig = new HtmlGenericControl("div");
-                           ig.Attributes.Add("style", "display:none");
+                        if(holder ==null) {
+                           holder = new HtmlGenericControl("div");
+                           holder.Attributes.Add("style", "display:none");
                         }
 
-                        ih = new HtmlGenericControl("input");
-                        ih.ID = PostBackHelpers.BrowserTypeKey;
-                        ih.Attributes.Add("type", "hidden");
-                        ih.Attributes.Add("name", PostBackHelpers.BrowserTypeKey);
-                        ih.Attributes.Add("value", this.BrowserType.ToString());
+                        browserField = new HtmlGenericControl("input");
+                        browserField.ID = PostBackHelpers.BrowserTypeKey;
+                        browserField.Attributes.Add("type", "hidden");
+                        browserField.Attributes.Add("name", PostBackHelpers.BrowserTypeKey);
+                        browserField.Attributes.Add("value", this.BrowserType.ToString());
 
-                        ig.Controls.Add(ih);
-                        child.Controls.Add(ig);
+                        holder.Controls.Add(browserField);
+                        child.Controls.Add(holder);
                      }
                   }
                } 
@@ -783,84 +782,83 @@ namespace FileUploadHelpers
          } catch(System.Threading.ThreadAbortException) {
             // Response.End's abort ends the page; Mono does not raise it again by itself.
             throw;
-         } catch(System.Exception aw){ 
-            this.HandleException(aw); 
+         } catch(System.Exception ex){ 
+            this.HandleException(ex); 
          }
       }
 
-      private static string EncodeScriptLiteral(string n) {
-         if(n == null) return "";
-         System.Text.StringBuilder o = new System.Text.StringBuilder(n.Length);
-         foreach(char c in n) {
-            if((c < 128 && char.IsLetterOrDigit(c)) || c == '-' || c == '_' || c == '.') o.Append(c);
-            else o.Append("\\u" + ((int)c).ToString("x4"));
+      private static string EncodeScriptLiteral(string text) {
+         if(text == null) return "";
+         System.Text.StringBuilder builder = new System.Text.StringBuilder(text.Length);
+         foreach(char c in text) {
+            if((c < 128 && char.IsLetterOrDigit(c)) || c == '-' || c == '_' || c == '.') builder.Append(c);
+            else builder.Append("\\u" + ((int)c).ToString("x4"));
          }
-         return o.ToString();
+         return builder.ToString();
       }
 
       private string GetValidatorIds() { 
-         System.Collections.ArrayList p = new System.Collections.ArrayList();
-         p = PostBackHelpers.CollectControls(page, p, true, true, true);
-         string m = "";
-         foreach(object o in p) 
+         System.Collections.ArrayList ctrls = new System.Collections.ArrayList();
+         ctrls = PostBackHelpers.CollectControls(page, ctrls, true, true, true);
+         string ids = "";
+         foreach(object ctrl in ctrls) 
          {
-            if(o is BaseValidator) {
-               m = m + ((Control)o).ClientID + ",";
+            if(ctrl is BaseValidator) {
+               ids = ids + ((Control)ctrl).ClientID + ",";
             }
          }
-         if(m.Length > 0) m = m.Substring(0, m.Length - 1);
-         return m;
+         if(ids.Length > 0) ids = ids.Substring(0, ids.Length - 1);
+         return ids;
       }
 
-      internal void RaisePreRender(System.EventArgs n) 
+      internal void RaisePreRender(System.EventArgs e) 
       {
-         this.OnPreRender(this, n);
+         this.OnPreRender(this, e);
       }
 
-      internal void RemovePageItem(string n) 
+      internal void RemovePageItem(string key) 
       {
-         context.Items[n] = null; 
-         context.Items.Remove(n);
+         context.Items[key] = null; 
+         context.Items.Remove(key);
       }
 
-      internal void SetPageValue(string n, object o) 
+      internal void SetPageValue(string key, object value) 
       {
          try {
-           PostBackHelpers.SetPageValue(n, o, page);
+           PostBackHelpers.SetPageValue(key, value, page);
          } catch{}
       }
 
-      internal object GetPageValue(string n) 
+      internal object GetPageValue(string key) 
       {
-         return PostBackHelpers.GetPageValue(n, page);
+         return PostBackHelpers.GetPageValue(key, page);
       }
 
-      private string BuildUpdateScripts(ArrayList n) {
+      private string BuildUpdateScripts(ArrayList controls) {
 
-         string o = "";
-         System.Web.UI.WebControls.WebControl x;
-         string y;
-         foreach(System.Web.UI.Control p in n) {
+         string script = "";
+         System.Web.UI.WebControls.WebControl updatable;
+         string html;
+         foreach(System.Web.UI.Control ctrl in controls) {
 
-            if(p is System.Web.UI.WebControls.WebControl) {
-               x = (System.Web.UI.WebControls.WebControl) p;
+            if(ctrl is System.Web.UI.WebControls.WebControl) {
+               updatable = (System.Web.UI.WebControls.WebControl) ctrl;
 
-               if(string.Compare(x.Attributes["LiveControlUpdate"], "true", true) == 0 ||
-               string.Compare(x.Attributes["PWCallbackUpdate"], "true", true) == 0) {
-                  if(this.ShouldUpdate(x) == true) {
-                     y = PostBackHelpers.RenderControlHtml(p);
-                     o += EncodeScriptFor(y, p.ClientID);
+               if(string.Compare(updatable.Attributes["LiveControlUpdate"], "true", true) == 0 ||
+               string.Compare(updatable.Attributes["PWCallbackUpdate"], "true", true) == 0) {
+                  if(this.ShouldUpdate(updatable) == true) {
+                     html = PostBackHelpers.RenderControlHtml(ctrl);
+                     script += EncodeScriptFor(html, ctrl.ClientID);
                   }
                }
             }
          }
-         return o;
+         return script;
       }
 
-      private bool ShouldUpdate(WebControl n) {
+      private bool ShouldUpdate(WebControl ctrl) {
 
-         bool o = true;
-         return o;
+         return true;
       }
 
       private string GetSharedScript() 
@@ -869,103 +867,103 @@ namespace FileUploadHelpers
          return this.SharedScript.ToString();
       }
 
-      private string BuildLiveControlScripts(ArrayList n) {
-         string o = "", p = "";
-         foreach(System.Web.UI.Control x in n) {
-            if(ControlReflection.ImplementsLiveControl(x) && ControlReflection.GetIsCallback(x) && ControlReflection.GetIsLive(x)) {
-               if(ControlReflection.TypeNameMatches(x, "LiveSound")) {
-                  p += ControlReflection.InvokeGetScript(x);
+      private string BuildLiveControlScripts(ArrayList controls) {
+         string scripts = "", soundScripts = "";
+         foreach(System.Web.UI.Control ctrl in controls) {
+            if(ControlReflection.ImplementsLiveControl(ctrl) && ControlReflection.GetIsCallback(ctrl) && ControlReflection.GetIsLive(ctrl)) {
+               if(ControlReflection.TypeNameMatches(ctrl, "LiveSound")) {
+                  soundScripts += ControlReflection.InvokeGetScript(ctrl);
                }
                else {
-                  o += ControlReflection.InvokeGetScript(x);
+                  scripts += ControlReflection.InvokeGetScript(ctrl);
                }
             }
          }
-         return p+o;
+         return soundScripts+scripts;
       }
 
       internal void HandleClientEvents() {
 
-         System.Web.HttpRequest n = page.Request;
-         if(n[PostBackHelpers.EventTargetKey] == "GotFocus") RaiseGotFocus(new System.EventArgs());
-         if(n[PostBackHelpers.EventTargetKey] == "LostFocus") RaiseLostFocus(new System.EventArgs());
-         if(n[PostBackHelpers.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(liveControl, "LiveImageButton")) RaiseClick(new System.EventArgs());
-         if(n[PostBackHelpers.EventTargetKey] == "LocationClick" || (
+         System.Web.HttpRequest request = page.Request;
+         if(request[PostBackHelpers.EventTargetKey] == "GotFocus") RaiseGotFocus(new System.EventArgs());
+         if(request[PostBackHelpers.EventTargetKey] == "LostFocus") RaiseLostFocus(new System.EventArgs());
+         if(request[PostBackHelpers.EventTargetKey] == "Click" && !ControlReflection.TypeNameMatches(liveControl, "LiveImageButton")) RaiseClick(new System.EventArgs());
+         if(request[PostBackHelpers.EventTargetKey] == "LocationClick" || (
             (ControlReflection.TypeNameMatches(liveControl, "LiveButton") || ControlReflection.TypeNameMatches(liveControl, "LiveLinkButton")) && 
-             (n[PostBackHelpers.EventTargetKey] == "Click"))) {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseLocationClick(o);
+             (request[PostBackHelpers.EventTargetKey] == "Click"))) {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseLocationClick(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "ContextMenuChanged") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseContextMenu(o);
+         if(request[PostBackHelpers.EventTargetKey] == "ContextMenuChanged") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseContextMenu(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "DoubleClick") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseDoubleClick(o);
+         if(request[PostBackHelpers.EventTargetKey] == "DoubleClick") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseDoubleClick(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "HelpRequested") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseHelpRequested(o);
+         if(request[PostBackHelpers.EventTargetKey] == "HelpRequested") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseHelpRequested(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "MouseDown") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseMouseDown(o);
+         if(request[PostBackHelpers.EventTargetKey] == "MouseDown") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseMouseDown(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "MouseEnter") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseMouseEnter(o);
+         if(request[PostBackHelpers.EventTargetKey] == "MouseEnter") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseMouseEnter(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "MouseLeave") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseMouseLeave(o);
+         if(request[PostBackHelpers.EventTargetKey] == "MouseLeave") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseMouseLeave(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "MouseUp") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.LocationEventArgs o = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseMouseUp(o);
+         if(request[PostBackHelpers.EventTargetKey] == "MouseUp") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.LocationEventArgs args = PostBackHelpers.ParseLocationEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseMouseUp(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "KeyDown") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.KeyEventArgs o = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseKeyDown(o);
+         if(request[PostBackHelpers.EventTargetKey] == "KeyDown") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.KeyEventArgs args = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseKeyDown(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "KeyPress") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.KeyEventArgs o = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseKeyPress(o);
+         if(request[PostBackHelpers.EventTargetKey] == "KeyPress") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.KeyEventArgs args = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseKeyPress(args);
              }
          }
-         if(n[PostBackHelpers.EventTargetKey] == "KeyUp") {
-             if(n[PostBackHelpers.EventArgsKey] != null) {
-                Briderix.PowerWEB.FileUpload.KeyEventArgs o = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
-                RaiseKeyUp(o);
+         if(request[PostBackHelpers.EventTargetKey] == "KeyUp") {
+             if(request[PostBackHelpers.EventArgsKey] != null) {
+                Briderix.PowerWEB.FileUpload.KeyEventArgs args = PostBackHelpers.ParseKeyEventArgs(page.Request[PostBackHelpers.EventArgsKey]);
+                RaiseKeyUp(args);
              }
          }
       }
 
-      internal void AddClientAttributes(HtmlTextWriter n) {
+      internal void AddClientAttributes(HtmlTextWriter writer) {
 
          if(this.liveControl is Briderix.PowerWEB.FileUpload.ILiveWebControl) {
 
             if(((Control)liveControl).ID == null) {
-               n.AddAttribute("ID", ((Control)this.liveControl).ClientID);
+               writer.AddAttribute("ID", ((Control)this.liveControl).ClientID);
             }
 
             if(((Briderix.PowerWEB.FileUpload.ILiveWebControl)this.liveControl).Top != Unit.Empty || 
@@ -985,260 +983,258 @@ namespace FileUploadHelpers
             }
 
             if(!((WebControl)liveControl).Enabled && this.liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE)
-               n.AddStyleAttribute(HtmlTextWriterStyle.Color, "#ACA899");
+               writer.AddStyleAttribute(HtmlTextWriterStyle.Color, "#ACA899");
 
             if(!VisibleHold)
-               n.AddStyleAttribute("display", "none");
+               writer.AddStyleAttribute("display", "none");
 
             if(events[contextMenuEvent] != null) 
-               n.AddAttribute("oncontextmenu", BuildCallbackScript("ContextMenuChanged", "event.clientX + '@' + event.clientY") + "return false;");
+               writer.AddAttribute("oncontextmenu", BuildCallbackScript("ContextMenuChanged", "event.clientX + '@' + event.clientY") + "return false;");
 
             if(events[gotFocusEvent] != null) 
-               n.AddAttribute("onfocus", BuildCallbackScript("GotFocus","''"));
+               writer.AddAttribute("onfocus", BuildCallbackScript("GotFocus","''"));
 
             if(events[lostFocusEvent] != null) 
                if(this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5 ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac)
-                  n.AddAttribute("onfocusout", BuildCallbackScript("LostFocus","''"));
+                  writer.AddAttribute("onfocusout", BuildCallbackScript("LostFocus","''"));
                else
-                  n.AddAttribute("onblur", BuildCallbackScript("LostFocus","''"));
+                  writer.AddAttribute("onblur", BuildCallbackScript("LostFocus","''"));
 
             if(events[clickEvent] != null && !ControlReflection.TypeNameMatches(this.liveControl, "LiveImageButton")) 
-               n.AddAttribute("onclick", BuildCallbackScript("Click","''"));
+               writer.AddAttribute("onclick", BuildCallbackScript("Click","''"));
 
             if(events[locationClickEvent] != null && !ControlReflection.TypeNameMatches(this.liveControl, "LiveImageButton")) 
-               n.AddAttribute("onclick", BuildCallbackScript("LocationClick", "event.clientX + '@' + event.clientY"));
+               writer.AddAttribute("onclick", BuildCallbackScript("LocationClick", "event.clientX + '@' + event.clientY"));
 
             if(events[doubleClickEvent] != null) 
-               n.AddAttribute("ondblclick", 
+               writer.AddAttribute("ondblclick", 
                   BuildCallbackScript("DoubleClick", "event.clientX + '@' + event.clientY") + "return false;");
 
             if(events[mouseDownEvent] != null) 
-               n.AddAttribute("onmousedown", BuildCallbackScript("MouseDown", "event.clientX + '@' + event.clientY"));
+               writer.AddAttribute("onmousedown", BuildCallbackScript("MouseDown", "event.clientX + '@' + event.clientY"));
 
             if(events[mouseEnterEvent] != null) 
                if(this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5 ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac)
-                  n.AddAttribute("onmouseenter", BuildCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
+                  writer.AddAttribute("onmouseenter", BuildCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
                else
-                  n.AddAttribute("onmouseover", BuildCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
+                  writer.AddAttribute("onmouseover", BuildCallbackScript("MouseEnter", "event.clientX + '@' + event.clientY"));
 
             if(events[mouseLeaveEvent] != null) 
                if(this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5 ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac)
-                  n.AddAttribute("onmouseleave", BuildCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
+                  writer.AddAttribute("onmouseleave", BuildCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
                else
-                  n.AddAttribute("onmouseout", BuildCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
+                  writer.AddAttribute("onmouseout", BuildCallbackScript("MouseLeave", "event.clientX + '@' + event.clientY"));
 
             if(events[mouseUpEvent] != null) 
-               n.AddAttribute("onmouseup", BuildCallbackScript("MouseUp", "event.clientX + '@' + event.clientY"));
+               writer.AddAttribute("onmouseup", BuildCallbackScript("MouseUp", "event.clientX + '@' + event.clientY"));
 
-            bool a = false, aa = false;
+            bool checkMozillaHelp = false, mozillaKeyDown = false;
             if(events[helpEvent] != null) 
                if(this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5 ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac)
-                  n.AddAttribute("onhelp", BuildCallbackScript("HelpRequested", "event.clientX + '@' + event.clientY"));
+                  writer.AddAttribute("onhelp", BuildCallbackScript("HelpRequested", "event.clientX + '@' + event.clientY"));
                else
-                  a = true;
+                  checkMozillaHelp = true;
 
             if(events[keyDownEvent] != null) 
                if(this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5 ||
                this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac)
-               n.AddAttribute("onkeydown",
+               writer.AddAttribute("onkeydown",
                   BuildCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
                else
-                  aa = true;
+                  mozillaKeyDown = true;
 
-            if(a || aa) {
+            if(checkMozillaHelp || mozillaKeyDown) {
 
-               string y = ""; 
-               if(a) y += "pwCheckMozillaHelpRequested(event);";
-               if(aa) 
-                  y += BuildCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey");
-               n.AddAttribute("onkeydown", y);
+               string keyDownScript = ""; 
+               if(checkMozillaHelp) keyDownScript += "pwCheckMozillaHelpRequested(event);";
+               if(mozillaKeyDown) 
+                  keyDownScript += BuildCallbackScript("KeyDown", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey");
+               writer.AddAttribute("onkeydown", keyDownScript);
             }
 
             if(events[keyPressEvent] != null) 
-               n.AddAttribute("onkeypress", BuildCallbackScript("KeyPress", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
+               writer.AddAttribute("onkeypress", BuildCallbackScript("KeyPress", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
 
             if(events[keyUpEvent] != null) 
-               n.AddAttribute("onkeyup", BuildCallbackScript("KeyUp", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
+               writer.AddAttribute("onkeyup", BuildCallbackScript("KeyUp", "event.keyCode + '@' + event.altKey + '@' + event.ctrlKey + '@' + event.shiftKey"));
          }
       }
 
-      internal void RemoveStyleProperty(string n) {
+      internal void RemoveStyleProperty(string name) {
 
-         string o = ((IAttributeAccessor)this.liveControl).GetAttribute("style");
-         string p = "";
-         if(o == null) return;
+         string style = ((IAttributeAccessor)this.liveControl).GetAttribute("style");
+         string kept = "";
+         if(style == null) return;
 
-         string[] x = o.Split(new char[]{';'});
-         for(int y = 0; y < x.Length; y++) {
-            string[] @as = x[y].Split(new char[]{':'});
-            if(@as[0].Trim().ToUpper() != n.Trim().ToUpper())
-               p += x[y] + ";";
+         string[] rules = style.Split(new char[]{';'});
+         for(int i = 0; i < rules.Length; i++) {
+            string[] parts = rules[i].Split(new char[]{':'});
+            if(parts[0].Trim().ToUpper() != name.Trim().ToUpper())
+               kept += rules[i] + ";";
          }
 
-         string by = "";
-         foreach(string @do in ((WebControl)this.liveControl).Style.Keys) {
-            if(@do.ToUpper() == n.Trim().ToUpper()) by += @do + "|";
+         string keys = "";
+         foreach(string styleKey in ((WebControl)this.liveControl).Style.Keys) {
+            if(styleKey.ToUpper() == name.Trim().ToUpper()) keys += styleKey + "|";
          }
 
-         string[] ex = by.Split(new char[]{'|'});
-         foreach(string hc in ex) {
-            if(hc != "") ((WebControl)this.liveControl).Style.Remove(hc);
+         string[] removed = keys.Split(new char[]{'|'});
+         foreach(string key in removed) {
+            if(key != "") ((WebControl)this.liveControl).Style.Remove(key);
          }
-         ((IAttributeAccessor)this.liveControl).SetAttribute("style", p);
+         ((IAttributeAccessor)this.liveControl).SetAttribute("style", kept);
       }
 
-      internal void SetStyleProperty(string n, string o) {
+      internal void SetStyleProperty(string name, string value) {
 
-         string p = ((IAttributeAccessor)this.liveControl).GetAttribute("style");
-         if(p == null) return; 
+         string style = ((IAttributeAccessor)this.liveControl).GetAttribute("style");
+         if(style == null) return; 
 
-		 string[] x = p.Split(new char[]{';'});
+		 string[] rules = style.Split(new char[]{';'});
 
-         for(int y = 0; y < x.Length; y++) {
-            if(x[y].ToUpper().StartsWith(n)) {
-               x[y] = n + ":" + o;
+         for(int i = 0; i < rules.Length; i++) {
+            if(rules[i].ToUpper().StartsWith(name)) {
+               rules[i] = name + ":" + value;
                break;
             }
          }
 
-         p = "";
-         for(int @as = 0; @as < x.Length; @as++) {
-            p += x[@as] + ";";
+         style = "";
+         for(int j = 0; j < rules.Length; j++) {
+            style += rules[j] + ";";
          }
-         ((IAttributeAccessor)this.liveControl).SetAttribute("style", p);
+         ((IAttributeAccessor)this.liveControl).SetAttribute("style", style);
       }
 
       internal void WriteLiveScript() {
          if(liveControl.IsLive) {
-            string n = PostBackHelpers.RenderControlHtml((Control)liveControl);
-            n = this.EncodeScript(n);
-            this.SharedScript.Write(n);
+            string html = PostBackHelpers.RenderControlHtml((Control)liveControl);
+            html = this.EncodeScript(html);
+            this.SharedScript.Write(html);
          }
       }
 
       internal string GetAutogenScript() 
       {
-         bool n = true;
-         bool o = false;
+         bool autogen = true;
+         bool forceScripts = false;
 
-         PropertyInfo s1 = liveControl.GetType().GetProperty("AutogenScripts");
-         if(s1 != null) n = (bool) s1.GetValue(liveControl, null);
+         PropertyInfo autogenProperty = liveControl.GetType().GetProperty("AutogenScripts");
+         if(autogenProperty != null) autogen = (bool) autogenProperty.GetValue(liveControl, null);
 
-         string x = ""; 
+         string script = ""; 
 
-         FieldInfo s3 = liveControl.GetType().GetField("doForceScripts", BindingFlags.NonPublic | BindingFlags.Instance);
-         if(s3 != null) o = (bool)s3.GetValue(liveControl);
+         FieldInfo forceScriptsField = liveControl.GetType().GetField("doForceScripts", BindingFlags.NonPublic | BindingFlags.Instance);
+         if(forceScriptsField != null) forceScripts = (bool)forceScriptsField.GetValue(liveControl);
 
-         x += this.BufferedScript.ToString() + this.TempBufferedScript.ToString();
+         script += this.BufferedScript.ToString() + this.TempBufferedScript.ToString();
 
          if(liveControl is WebControl) {
-            WebControl s2 = (WebControl) liveControl;
-            x = StyleWriter.BuildControlScript(s2) + x;
+            WebControl asWebControl = (WebControl) liveControl;
+            script = StyleWriter.BuildControlScript(asWebControl) + script;
          }
 
-         if(n == false && o == false) x = "";
+         if(autogen == false && forceScripts == false) script = "";
 
-         return x;
+         return script;
       }
 
       internal object InvokeControlSaveViewState() {
 
-         MethodInfo u = liveControl.GetType().GetMethod("SaveViewState", BindingFlags.NonPublic | BindingFlags.Instance);
+         MethodInfo method = liveControl.GetType().GetMethod("SaveViewState", BindingFlags.NonPublic | BindingFlags.Instance);
 
-         Object o = u.Invoke(liveControl, null);
-
-         return o;
+         return method.Invoke(liveControl, null);
       }
 
       internal string GetPageKey() {	
          return pageKey;
       }
 
-      internal string PassThrough(string n) {
-         return n;
+      internal string PassThrough(string key) {
+         return key;
       }
 
-      internal string GetCallbackCall(string n) 
+      internal string GetCallbackCall(string key) 
       {
-         string m = ((Control)liveControl).ClientID;
-         return this.BuildCallbackReference(n, m);
+         string clientId = ((Control)liveControl).ClientID;
+         return this.BuildCallbackReference(key, clientId);
       }
 
-      internal string BuildCallbackReference(string n, string m) {
-         return PostBackHelpers.BuildInnerHtmlScript(n, m);
+      internal string BuildCallbackReference(string key, string clientId) {
+         return PostBackHelpers.BuildInnerHtmlScript(key, clientId);
       }
 
-      internal string EncodeScript(string n) {
-         string m = ((Control)liveControl).ClientID;
-         return this.EncodeScriptFor(n, m);
+      internal string EncodeScript(string html) {
+         string clientId = ((Control)liveControl).ClientID;
+         return this.EncodeScriptFor(html, clientId);
       }
 
-      internal string EncodeScriptFor(string n, string m) {
-         return PostBackHelpers.BuildOuterHtmlScript(n, m, this.BrowserType);
+      internal string EncodeScriptFor(string html, string clientId) {
+         return PostBackHelpers.BuildOuterHtmlScript(html, clientId, this.BrowserType);
       }
 
-      internal string BuildCallbackScript(string n, string m) {
+      internal string BuildCallbackScript(string eventName, string eventArgs) {
 
-         string o = this.GetWaitElementClientId();
-         string x = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).WaitMessage;
-         string y = (int)((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == 0 ? 
+         string waitElementId = this.GetWaitElementClientId();
+         string waitMessage = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).WaitMessage;
+         string errorMessage = (int)((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == 0 ? 
          ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorMessage : "";
 
-         string @as = (int)((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == 0 
+         string errorFlag = (int)((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == 0 
          ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
 
          if(liveControl.IsCallback && this.liveControl.CallbackType == Briderix.PowerWEB.FileUpload.CallbackType.IFrame) {
 
-            string s = "pwBeginCallback('" + ((Control)liveControl).UniqueID + "', '" + n + "'," + m + ", 'pwInternalCallback', '', ";
-            s += ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).Blocking.ToString().ToLower() + ", '";
-            s += o + "','" + x + "'," + @as + ",'" + y + "'," + this.UpdateAll.ToString().ToLower() + ")";
-            return s;
+            string script = "pwBeginCallback('" + ((Control)liveControl).UniqueID + "', '" + eventName + "'," + eventArgs + ", 'pwInternalCallback', '', ";
+            script += ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).Blocking.ToString().ToLower() + ", '";
+            script += waitElementId + "','" + waitMessage + "'," + errorFlag + ",'" + errorMessage + "'," + this.UpdateAll.ToString().ToLower() + ")";
+            return script;
          }
          else {
-            string s = "pwBeginCallback('" + ((Control)liveControl).UniqueID + "', '" + n + "'," + m + ", 'pwInternalCallback', '', ";
-            s += ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).Blocking.ToString().ToLower() + ", '";
-            s += o + "','" + x + "'," + @as + ",'" + y + "'," +
+            string script = "pwBeginCallback('" + ((Control)liveControl).UniqueID + "', '" + eventName + "'," + eventArgs + ", 'pwInternalCallback', '', ";
+            script += ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).Blocking.ToString().ToLower() + ", '";
+            script += waitElementId + "','" + waitMessage + "'," + errorFlag + ",'" + errorMessage + "'," +
             UpdateAll.ToString().ToLower() + ");";
 
-            return s;
+            return script;
          }
 	   }
 
       internal string GetWaitElementClientId() 
       {
-         string n = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler)liveControl).WaitElementID;
-         if(liveControl is System.Web.UI.Control && n!=null && n.Length > 0) {
-            Control o = ((Control)liveControl).Parent;
-            while(o != null) {
-               Control p = o.FindControl(n);
-               if(p != null) {
-                  n = p.ClientID;
+         string id = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler)liveControl).WaitElementID;
+         if(liveControl is System.Web.UI.Control && id!=null && id.Length > 0) {
+            Control parent = ((Control)liveControl).Parent;
+            while(parent != null) {
+               Control found = parent.FindControl(id);
+               if(found != null) {
+                  id = found.ClientID;
                   break;
                }
-               o = o.Parent;
+               parent = parent.Parent;
             }
          }
 
-         if(n != null) return n;
+         if(id != null) return id;
          else return "";
       }
 
-      internal string BuildEscapedCallbackScript(string n, string m, bool o) {
+      internal string BuildEscapedCallbackScript(string eventName, string eventArgs, bool escapeQuotes) {
 
-         string p = BuildCallbackScript(n, m);
+         string script = BuildCallbackScript(eventName, eventArgs);
 
-         if(o && liveControl.IsCallback) p = p.Replace("'", @"\'");
+         if(escapeQuotes && liveControl.IsCallback) script = script.Replace("'", @"\'");
 
-         return p;
+         return script;
       }
 
       internal bool IsDynamicLoad { get { 
@@ -1247,17 +1243,17 @@ namespace FileUploadHelpers
 
       internal bool Debug {
          get { 
-            object m = GetPageValue(PostBackHelpers.DebugKey);
-            object o = viewState["Debug"];
-            if(m != null && o == null) {
-               viewState["Debug"] = m;
-               return (bool)m;
+            object pageValue = GetPageValue(PostBackHelpers.DebugKey);
+            object localValue = viewState["Debug"];
+            if(pageValue != null && localValue == null) {
+               viewState["Debug"] = pageValue;
+               return (bool)pageValue;
             }
-            else if(o != null && m == null) {
-               this.SetPageValue(PostBackHelpers.DebugKey, o);
-               return (bool)o;
+            else if(localValue != null && pageValue == null) {
+               this.SetPageValue(PostBackHelpers.DebugKey, localValue);
+               return (bool)localValue;
             }
-            else return m != null ? (bool)m : false; 
+            else return pageValue != null ? (bool)pageValue : false; 
          }
          set { 
             viewState["Debug"] = value;
@@ -1271,12 +1267,12 @@ namespace FileUploadHelpers
 
          get { 
             if(CurrentBrowser != Briderix.PowerWEB.FileUpload.BrowserType.NotSet) return CurrentBrowser;
-            object n = GetPageValue(PostBackHelpers.BrowserTypeKey);
-            if(n == null) {
+            object o = GetPageValue(PostBackHelpers.BrowserTypeKey);
+            if(o == null) {
                return CurrentBrowser; 
             }
             else {
-               CurrentBrowser = (Briderix.PowerWEB.FileUpload.BrowserType) n;
+               CurrentBrowser = (Briderix.PowerWEB.FileUpload.BrowserType) o;
                return CurrentBrowser;	
             }
          }
@@ -1293,12 +1289,12 @@ namespace FileUploadHelpers
 
          get { 
             if(CurrentCallback != Briderix.PowerWEB.FileUpload.CallbackType.AutoDetect) return CurrentCallback;
-            object n = GetPageValue(PostBackHelpers.CallbackTypeKey);
-            if(n == null) {
+            object o = GetPageValue(PostBackHelpers.CallbackTypeKey);
+            if(o == null) {
                return CurrentCallback; 
             }
             else {
-               CurrentCallback = (Briderix.PowerWEB.FileUpload.CallbackType) n;
+               CurrentCallback = (Briderix.PowerWEB.FileUpload.CallbackType) o;
                return CurrentCallback;	
             }
          }
@@ -1378,15 +1374,15 @@ namespace FileUploadHelpers
             if(HttpContext.Current == null) return Unit.Empty;
 
             object o = viewState["Left"]; 
-            Unit u = o == null ? Unit.Empty : (Unit) o;
-            if(u == Unit.Empty) {
-               string n = GetStyleValue("LEFT");
-               if(n != null) {
-                  u = new Unit(n);
-                  viewState["Left"] = u;
+            Unit unit = o == null ? Unit.Empty : (Unit) o;
+            if(unit == Unit.Empty) {
+               string style = GetStyleValue("LEFT");
+               if(style != null) {
+                  unit = new Unit(style);
+                  viewState["Left"] = unit;
                }
             }
-            return u;
+            return unit;
          }
          set { viewState["Left"] = value; this.WriteLeftPosition(); }
       }
@@ -1396,24 +1392,24 @@ namespace FileUploadHelpers
             if(HttpContext.Current == null) return Unit.Empty;
 
             object o = viewState["Top"]; 
-            Unit u = o == null ? Unit.Empty : (Unit) o;
-            if(u == Unit.Empty) {
-               string n = GetStyleValue("TOP");
-               if(n != null) {
-                  u = new Unit(n);
-                  viewState["Top"] = u;
+            Unit unit = o == null ? Unit.Empty : (Unit) o;
+            if(unit == Unit.Empty) {
+               string style = GetStyleValue("TOP");
+               if(style != null) {
+                  unit = new Unit(style);
+                  viewState["Top"] = unit;
                }
             }
-            return u;
+            return unit;
          }
          set { viewState["Top"] = value; this.WriteTopPosition(); }
       }
 
-      internal string GetStyleValue(string n) {
-         IEnumerator o = webControl.Style.Keys.GetEnumerator();
-         while(o.MoveNext()) {
-            string p = (string)o.Current; 
-            if(p.ToUpper() == n.ToUpper()) return webControl.Style[p];
+      internal string GetStyleValue(string name) {
+         IEnumerator keys = webControl.Style.Keys.GetEnumerator();
+         while(keys.MoveNext()) {
+            string key = (string)keys.Current; 
+            if(key.ToUpper() == name.ToUpper()) return webControl.Style[key];
          }
          return null;
       }
@@ -1444,53 +1440,53 @@ namespace FileUploadHelpers
          return o != null ? (bool) o : false; 
       } set { viewState["DynamicValidation"] = value; } }
 
-      internal void AddClickHandler(Delegate n) { events.AddHandler(clickEvent, n); }
-      internal void RemoveClickHandler(Delegate n) { events.RemoveHandler(clickEvent, n); }
-      internal void AddContextMenuHandler(Delegate n) { events.AddHandler(contextMenuEvent, n); }
-      internal void RemoveContextMenuHandler(Delegate n) { events.RemoveHandler(contextMenuEvent, n); }
-      internal void AddGotFocusHandler(Delegate n) { events.AddHandler(gotFocusEvent, n); }
-      internal void RemoveGotFocusHandler(Delegate n) { events.RemoveHandler(gotFocusEvent, n); }
-      internal void AddLostFocusHandler(Delegate n) { events.AddHandler(lostFocusEvent, n); }
-      internal void RemoveLostFocusHandler(Delegate n) { events.RemoveHandler(lostFocusEvent, n); }
-      internal void AddLocationClickHandler(Delegate n) { events.AddHandler(locationClickEvent, n); }
-      internal void RemoveLocationClickHandler(Delegate n) { events.RemoveHandler(locationClickEvent, n); }
-      internal void AddDoubleClickHandler(Delegate n) { events.AddHandler(doubleClickEvent, n); }
-      internal void RemoveDoubleClickHandler(Delegate n) { events.RemoveHandler(doubleClickEvent, n); }
-      internal void AddHelpHandler(Delegate n) { events.AddHandler(helpEvent, n); }
-      internal void RemoveHelpHandler(Delegate n) { events.RemoveHandler(helpEvent, n); }
-      internal void AddKeyDownHandler(Delegate n) { events.AddHandler(keyDownEvent, n); }
-      internal void RemoveKeyDownHandler(Delegate n) { events.RemoveHandler(keyDownEvent, n); }
-      internal void AddKeyPressHandler(Delegate n) { events.AddHandler(keyPressEvent, n); }
-      internal void RemoveKeyPressHandler(Delegate n) { events.RemoveHandler(keyPressEvent, n); }
-      internal void AddKeyUpHandler(Delegate n) { events.AddHandler(keyUpEvent, n); }
-      internal void RemoveKeyUpHandler(Delegate n) { events.RemoveHandler(keyUpEvent, n); }
-      internal void AddMouseDownHandler(Delegate n) { events.AddHandler(mouseDownEvent, n); }
-      internal void RemoveMouseDownHandler(Delegate n) { events.RemoveHandler(mouseDownEvent, n); }
-      internal void AddMouseEnterHandler(Delegate n) { events.AddHandler(mouseEnterEvent, n); }
-      internal void RemoveMouseEnterHandler(Delegate n) { events.RemoveHandler(mouseEnterEvent, n); }
-      internal void AddMouseLeaveHandler(Delegate n) { events.AddHandler(mouseLeaveEvent, n); }
-      internal void RemoveMouseLeaveHandler(Delegate n) { events.RemoveHandler(mouseLeaveEvent, n); }
-      internal void AddMouseUpHandler(Delegate n) { events.AddHandler(mouseUpEvent, n); }
-      internal void RemoveMouseUpHandler(Delegate n) { events.RemoveHandler(mouseUpEvent, n); }
-      internal void AddActionHandler(Delegate n) { events.AddHandler(actionEvent, n); }
-      internal void RemoveActionHandler(Delegate n) { events.RemoveHandler(actionEvent, n); }
+      internal void AddClickHandler(Delegate handler) { events.AddHandler(clickEvent, handler); }
+      internal void RemoveClickHandler(Delegate handler) { events.RemoveHandler(clickEvent, handler); }
+      internal void AddContextMenuHandler(Delegate handler) { events.AddHandler(contextMenuEvent, handler); }
+      internal void RemoveContextMenuHandler(Delegate handler) { events.RemoveHandler(contextMenuEvent, handler); }
+      internal void AddGotFocusHandler(Delegate handler) { events.AddHandler(gotFocusEvent, handler); }
+      internal void RemoveGotFocusHandler(Delegate handler) { events.RemoveHandler(gotFocusEvent, handler); }
+      internal void AddLostFocusHandler(Delegate handler) { events.AddHandler(lostFocusEvent, handler); }
+      internal void RemoveLostFocusHandler(Delegate handler) { events.RemoveHandler(lostFocusEvent, handler); }
+      internal void AddLocationClickHandler(Delegate handler) { events.AddHandler(locationClickEvent, handler); }
+      internal void RemoveLocationClickHandler(Delegate handler) { events.RemoveHandler(locationClickEvent, handler); }
+      internal void AddDoubleClickHandler(Delegate handler) { events.AddHandler(doubleClickEvent, handler); }
+      internal void RemoveDoubleClickHandler(Delegate handler) { events.RemoveHandler(doubleClickEvent, handler); }
+      internal void AddHelpHandler(Delegate handler) { events.AddHandler(helpEvent, handler); }
+      internal void RemoveHelpHandler(Delegate handler) { events.RemoveHandler(helpEvent, handler); }
+      internal void AddKeyDownHandler(Delegate handler) { events.AddHandler(keyDownEvent, handler); }
+      internal void RemoveKeyDownHandler(Delegate handler) { events.RemoveHandler(keyDownEvent, handler); }
+      internal void AddKeyPressHandler(Delegate handler) { events.AddHandler(keyPressEvent, handler); }
+      internal void RemoveKeyPressHandler(Delegate handler) { events.RemoveHandler(keyPressEvent, handler); }
+      internal void AddKeyUpHandler(Delegate handler) { events.AddHandler(keyUpEvent, handler); }
+      internal void RemoveKeyUpHandler(Delegate handler) { events.RemoveHandler(keyUpEvent, handler); }
+      internal void AddMouseDownHandler(Delegate handler) { events.AddHandler(mouseDownEvent, handler); }
+      internal void RemoveMouseDownHandler(Delegate handler) { events.RemoveHandler(mouseDownEvent, handler); }
+      internal void AddMouseEnterHandler(Delegate handler) { events.AddHandler(mouseEnterEvent, handler); }
+      internal void RemoveMouseEnterHandler(Delegate handler) { events.RemoveHandler(mouseEnterEvent, handler); }
+      internal void AddMouseLeaveHandler(Delegate handler) { events.AddHandler(mouseLeaveEvent, handler); }
+      internal void RemoveMouseLeaveHandler(Delegate handler) { events.RemoveHandler(mouseLeaveEvent, handler); }
+      internal void AddMouseUpHandler(Delegate handler) { events.AddHandler(mouseUpEvent, handler); }
+      internal void RemoveMouseUpHandler(Delegate handler) { events.RemoveHandler(mouseUpEvent, handler); }
+      internal void AddActionHandler(Delegate handler) { events.AddHandler(actionEvent, handler); }
+      internal void RemoveActionHandler(Delegate handler) { events.RemoveHandler(actionEvent, handler); }
 
-      internal void RaiseGotFocus(System.EventArgs n) {System.EventHandler handler = (System.EventHandler) events[gotFocusEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseLostFocus(System.EventArgs n) {System.EventHandler handler = (System.EventHandler) events[lostFocusEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseClick(System.EventArgs n) {System.EventHandler handler = (System.EventHandler) events[clickEvent];if(handler!=null) handler(liveControl, n);}
+      internal void RaiseGotFocus(System.EventArgs e) {System.EventHandler handler = (System.EventHandler) events[gotFocusEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseLostFocus(System.EventArgs e) {System.EventHandler handler = (System.EventHandler) events[lostFocusEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseClick(System.EventArgs e) {System.EventHandler handler = (System.EventHandler) events[clickEvent];if(handler!=null) handler(liveControl, e);}
 
-      internal void RaiseContextMenu(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[contextMenuEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseLocationClick(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[locationClickEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseDoubleClick(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[doubleClickEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseHelpRequested(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[helpEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseMouseDown(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseDownEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseMouseEnter(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseEnterEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseMouseLeave(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseLeaveEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseMouseUp(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseUpEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseAction(Briderix.PowerWEB.FileUpload.LocationEventArgs n) {System.EventHandler handler = (System.EventHandler) events[actionEvent];if(handler!=null) handler(liveControl, n);}
+      internal void RaiseContextMenu(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[contextMenuEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseLocationClick(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[locationClickEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseDoubleClick(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[doubleClickEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseHelpRequested(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[helpEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseMouseDown(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseDownEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseMouseEnter(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseEnterEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseMouseLeave(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseLeaveEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseMouseUp(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {Briderix.PowerWEB.FileUpload.LocationEventHandler handler = (Briderix.PowerWEB.FileUpload.LocationEventHandler) events[mouseUpEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseAction(Briderix.PowerWEB.FileUpload.LocationEventArgs e) {System.EventHandler handler = (System.EventHandler) events[actionEvent];if(handler!=null) handler(liveControl, e);}
 
-      internal void RaiseKeyDown(Briderix.PowerWEB.FileUpload.KeyEventArgs n) {Briderix.PowerWEB.FileUpload.KeyEventHandler handler = (Briderix.PowerWEB.FileUpload.KeyEventHandler) events[keyDownEvent];if(handler!=null) handler(liveControl, n);}
-      internal void RaiseKeyPress(Briderix.PowerWEB.FileUpload.KeyEventArgs n) {Briderix.PowerWEB.FileUpload.KeyEventHandler handler = (Briderix.PowerWEB.FileUpload.KeyEventHandler) events[keyPressEvent];if(handler!=null) handler(liveControl, n);}
+      internal void RaiseKeyDown(Briderix.PowerWEB.FileUpload.KeyEventArgs e) {Briderix.PowerWEB.FileUpload.KeyEventHandler handler = (Briderix.PowerWEB.FileUpload.KeyEventHandler) events[keyDownEvent];if(handler!=null) handler(liveControl, e);}
+      internal void RaiseKeyPress(Briderix.PowerWEB.FileUpload.KeyEventArgs e) {Briderix.PowerWEB.FileUpload.KeyEventHandler handler = (Briderix.PowerWEB.FileUpload.KeyEventHandler) events[keyPressEvent];if(handler!=null) handler(liveControl, e);}
       internal void RaiseKeyUp(Briderix.PowerWEB.FileUpload.KeyEventArgs n) {Briderix.PowerWEB.FileUpload.KeyEventHandler handler = (Briderix.PowerWEB.FileUpload.KeyEventHandler) events[keyUpEvent];if(handler!=null) handler(liveControl, n);}
 
       internal void WriteDebugFlag() {
@@ -1514,38 +1510,38 @@ namespace FileUploadHelpers
 
          if(liveControl.IsCallback == false) return;
 
-         string n = Enum.GetName(typeof(BorderStyle), ((WebControl)liveControl).BorderStyle);
+         string borderStyle = Enum.GetName(typeof(BorderStyle), ((WebControl)liveControl).BorderStyle);
 
-         if(liveControl is Button && n == "NotSet") 
+         if(liveControl is Button && borderStyle == "NotSet") 
          {
-            StringWriter o = new StringWriter();
-            HtmlTextWriter x = new HtmlTextWriter(o);
-            HtmlForm m = (HtmlForm) PostBackHelpers.FindAncestorByType((Control)liveControl, typeof(HtmlForm));
-            m.RenderControl(x);
+            StringWriter stringWriter = new StringWriter();
+            HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);
+            HtmlForm form = (HtmlForm) PostBackHelpers.FindAncestorByType((Control)liveControl, typeof(HtmlForm));
+            form.RenderControl(htmlWriter);
 
-            string y = PostBackHelpers.EncodeScriptString(o.ToString(), false);
+            string html = PostBackHelpers.EncodeScriptString(stringWriter.ToString(), false);
 
-            y = PostBackHelpers.ExtractElementHtml(y, ((Control)this.liveControl).ClientID);
-            y = y.Replace(@"\'", "%%%%%");
-            y = y.Replace("'", @"\'");
-            y = y.Replace("%%%%%", @"\'");
-            y = y.Replace(@"\r\n", "");
-            y = y.Replace(@"\t", "");
+            html = PostBackHelpers.ExtractElementHtml(html, ((Control)this.liveControl).ClientID);
+            html = html.Replace(@"\'", "%%%%%");
+            html = html.Replace("'", @"\'");
+            html = html.Replace("%%%%%", @"\'");
+            html = html.Replace(@"\r\n", "");
+            html = html.Replace(@"\t", "");
 
             if(this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.Mozilla ||
             this.liveControl.BrowserType ==Briderix.PowerWEB.FileUpload.BrowserType.Netscape6) {
-               y = "pwSetMozillaOuterHTML('" + ((Control)liveControl).ClientID + "','" + y + "');";
+               html = "pwSetMozillaOuterHTML('" + ((Control)liveControl).ClientID + "','" + html + "');";
             }
             else {
-               y = GetStyleScriptReference() + ".outerHTML = '" + y + "';";
+               html = GetStyleScriptReference() + ".outerHTML = '" + html + "';";
             }
 
-            currentWriter.Write(y);
+            currentWriter.Write(html);
 
             return;
          }
-         if(n == "NotSet") n = "none";
-         currentWriter.Write(liveControl.GetScriptStyleReference() + ".borderStyle = '" + n + "';");
+         if(borderStyle == "NotSet") borderStyle = "none";
+         currentWriter.Write(liveControl.GetScriptStyleReference() + ".borderStyle = '" + borderStyle + "';");
       }
 
       internal void WriteBorderWidth() {
@@ -1578,9 +1574,9 @@ namespace FileUploadHelpers
                   return;
                }
                if(!(liveControl is HyperLink)) {
-                  Color n = ((WebControl)liveControl).ForeColor;
-                  string o = n.IsEmpty ? "" : ("#" + n.R.ToString("X2") + n.G.ToString("X2") + n.B.ToString("X2"));
-                  currentWriter.Write(liveControl.GetScriptStyleReference() + ".color = '" + o + "';");
+                  Color foreColor = ((WebControl)liveControl).ForeColor;
+                  string color = foreColor.IsEmpty ? "" : ("#" + foreColor.R.ToString("X2") + foreColor.G.ToString("X2") + foreColor.B.ToString("X2"));
+                  currentWriter.Write(liveControl.GetScriptStyleReference() + ".color = '" + color + "';");
                }
             }
             else {
@@ -1649,32 +1645,32 @@ namespace FileUploadHelpers
 
       internal void WriteVisibility() {
          if(liveControl.IsCallback == false) return;
-         bool n = ((Control)(WebControl)liveControl).Visible;
+         bool visible = ((Control)(WebControl)liveControl).Visible;
 
-         string o = n ? "inline-block" : "none";
-         if(n && liveControl.BrowserType == Briderix.PowerWEB.FileUpload.BrowserType.Mozilla) o = "";
-         if(liveControl is DataGrid && n != false && 
+         string display = visible ? "inline-block" : "none";
+         if(visible && liveControl.BrowserType == Briderix.PowerWEB.FileUpload.BrowserType.Mozilla) display = "";
+         if(liveControl is DataGrid && visible != false && 
             liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE &&
             liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5 &&
-            liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac) o = "table";
-         else if(liveControl is Panel && o == "inline-block") o = "block";
+            liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac) display = "table";
+         else if(liveControl is Panel && display == "inline-block") display = "block";
          else if(liveControl is BaseDataList) {
-            if(n && liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE &&
+            if(visible && liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE &&
                liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5 &&
                liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac)
-               o = "block";
+               display = "block";
          }
 
-         string p = "";
+         string script = "";
          if(liveControl.BrowserType !=Briderix.PowerWEB.FileUpload.BrowserType.IE && liveControl is HyperLink && 
-         ((WebControl)(WebControl)liveControl).Enabled == false) {
-            p = "if(pwObj('pwHL_Span_" + ((Control)(WebControl)liveControl).ClientID + "'))" +
-            "pwObj('pwHL_Span_" + ((Control)(WebControl)liveControl).ClientID + "').style.display = '" + o + "';";
+         ((WebControl)liveControl).Enabled == false) {
+            script = "if(pwObj('pwHL_Span_" + ((Control)(WebControl)liveControl).ClientID + "'))" +
+            "pwObj('pwHL_Span_" + ((Control)(WebControl)liveControl).ClientID + "').style.display = '" + display + "';";
          }
          else {
-            p = liveControl.GetScriptStyleReference() + ".display = '" + o + "';";
+            script = liveControl.GetScriptStyleReference() + ".display = '" + display + "';";
          }
-         currentWriter.Write(p);
+         currentWriter.Write(script);
       }
 
       internal void WriteWidth() {
@@ -1687,46 +1683,46 @@ namespace FileUploadHelpers
 
          if(this.BrowserType != Briderix.PowerWEB.FileUpload.BrowserType.NotSet) return;
 
-         HttpBrowserCapabilities b = page.Request.Browser;
-         string ua = (page.Request.UserAgent ?? "").ToUpper();
-         if(ua.IndexOf("KONQUEROR") > -1) {
+         HttpBrowserCapabilities browser = page.Request.Browser;
+         string userAgent = (page.Request.UserAgent ?? "").ToUpper();
+         if(userAgent.IndexOf("KONQUEROR") > -1) {
             liveControl.BrowserType = Briderix.PowerWEB.FileUpload.BrowserType.Konqueror;
             return;
          }
-         if(ua.IndexOf("GALEON") > -1) {
+         if(userAgent.IndexOf("GALEON") > -1) {
             liveControl.BrowserType = Briderix.PowerWEB.FileUpload.BrowserType.Galeon;
             return;
          }
-         if(ua.IndexOf("SAFARI") > -1) {
+         if(userAgent.IndexOf("SAFARI") > -1) {
             liveControl.BrowserType = Briderix.PowerWEB.FileUpload.BrowserType.Safari;
             return;
          }
 
-         if(b.Browser.ToUpper().IndexOf("OPERA") > -1) {
-            if(b.MajorVersion >= 5 && b.MinorVersion >= .50) 
+         if(browser.Browser.ToUpper().IndexOf("OPERA") > -1) {
+            if(browser.MajorVersion >= 5 && browser.MinorVersion >= .50) 
                liveControl.BrowserType = Briderix.PowerWEB.FileUpload.BrowserType.Opera;
-            if(b.MajorVersion >= 6) 
+            if(browser.MajorVersion >= 6) 
             { 
                liveControl.BrowserType = Briderix.PowerWEB.FileUpload.BrowserType.Opera;
                return; 
             }
          }
-         else if(b.Browser.ToUpper().IndexOf("IE") > -1) {
+         else if(browser.Browser.ToUpper().IndexOf("IE") > -1) {
 
-            if(b.Platform.ToUpper().IndexOf("MAC") > -1) {
-                if(b.MajorVersion >= 4) {
+            if(browser.Platform.ToUpper().IndexOf("MAC") > -1) {
+                if(browser.MajorVersion >= 4) {
                     liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.IE5Mac;
                     return;
                 }
             }
             else {
 
-               if(ua.IndexOf("MSIE 4") > -1) {
+               if(userAgent.IndexOf("MSIE 4") > -1) {
                   liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.Unsupported;
                   return;
                }
 
-               if(ua.IndexOf("MSIE 5") > -1) {
+               if(userAgent.IndexOf("MSIE 5") > -1) {
                   liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.IE5;
                   return;
                }
@@ -1735,14 +1731,14 @@ namespace FileUploadHelpers
                return;
             }
          }
-         else if(b.Browser.ToUpper().IndexOf("NETSCAPE") > -1) {
-             if(b.Type.ToUpper() == "NETSCAPE4") {
+         else if(browser.Browser.ToUpper().IndexOf("NETSCAPE") > -1) {
+             if(browser.Type.ToUpper() == "NETSCAPE4") {
                  liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.Unsupported;
                  return;
              }
-            else if(ua.IndexOf("GECKO") > -1) 
+            else if(userAgent.IndexOf("GECKO") > -1) 
             {
-               if(ua.IndexOf("NETSCAPE6") > -1) {
+               if(userAgent.IndexOf("NETSCAPE6") > -1) {
                   liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.Netscape6;
                   return;
                }
@@ -1750,13 +1746,13 @@ namespace FileUploadHelpers
                liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.Mozilla;
                return;
             }
-            else if(ua.IndexOf("FIREFOX") > -1) {
+            else if(userAgent.IndexOf("FIREFOX") > -1) {
                liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.Mozilla;
                return;
             }
          }
          else {
-            if(ua.IndexOf("GECKO") > -1) 
+            if(userAgent.IndexOf("GECKO") > -1) 
             {
                 liveControl.BrowserType =Briderix.PowerWEB.FileUpload.BrowserType.Mozilla;
                 return;
@@ -1785,8 +1781,8 @@ namespace FileUploadHelpers
          return PostBackHelpers.GetObjectStyleReference(StyleControlID);
       }
 
-      internal string GetScriptObjectFor(string n) {
-         return PostBackHelpers.GetObjectReference(n);
+      internal string GetScriptObjectFor(string id) {
+         return PostBackHelpers.GetObjectReference(id);
       }
 
       internal string GetStyleScriptReference() {
@@ -1802,33 +1798,33 @@ namespace FileUploadHelpers
       }
 
       internal bool IsEventTarget() {
-         Control n = (Control)liveControl;
-         if(page.Request[PostBackHelpers.EventSrcKey] == n.UniqueID) return true;
-         if(page.Request[PostBackHelpers.NETTargetKey] == n.UniqueID) return true;
+         Control ctrl = (Control)liveControl;
+         if(page.Request[PostBackHelpers.EventSrcKey] == ctrl.UniqueID) return true;
+         if(page.Request[PostBackHelpers.NETTargetKey] == ctrl.UniqueID) return true;
          return false;
       }
 
       private HtmlForm FindParentForm() {
 
-         Control n = (Control) liveControl;
-         HtmlForm o = null;
+         Control ctrl = (Control) liveControl;
+         HtmlForm form = null;
 
          try {
             while(true) {
-               n = n.Parent;
-               if(n is HtmlForm) {
-                  o = (HtmlForm)n;
+               ctrl = ctrl.Parent;
+               if(ctrl is HtmlForm) {
+                  form = (HtmlForm)ctrl;
                   break;
                }
             }
-         } catch(Exception) {o = null;}
-         return o;
+         } catch(Exception) {form = null;}
+         return form;
       }
 
-      internal void RedirectTo(string n) 
+      internal void RedirectTo(string url) 
       {
          bufferedWriter.GetStringBuilder().Remove(0, bufferedWriter.GetStringBuilder().Length);
-         this.bufferedWriter.Write("window.location='" + n + "';");
+         this.bufferedWriter.Write("window.location='" + url + "';");
       }
    } 
 }
