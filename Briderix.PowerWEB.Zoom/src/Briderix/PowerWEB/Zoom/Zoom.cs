@@ -300,7 +300,7 @@ namespace Briderix.PowerWEB.Zoom
 		{
 			base.OnInit (e);
 
-			System.Version av = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+			System.Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
 			if(ThumbnailFrameStorage == null)
 			{
@@ -315,7 +315,7 @@ namespace Briderix.PowerWEB.Zoom
 
 			ClientScriptHelper.RegisterStartupScriptBlock(this, "zoomres", "<script type=\"text/javascript\">var pwzBaseResourcePath = '" + PostBackHelpers.GetScriptsDirectory() + "';var pwExternScript=" + isExternScript.ToString().ToLower() + ";</script>");
 
-			ClientScriptHelper.RegisterStartupScriptBlock(this, "zoomscript", "<script src=\"" + PostBackHelpers.GetScriptUrl("pwz_zoom.js", "pwz_zoom_" + av + ".js") + "\" type=\"text/javascript\"></script>");
+			ClientScriptHelper.RegisterStartupScriptBlock(this, "zoomscript", "<script src=\"" + PostBackHelpers.GetScriptUrl("pwz_zoom.js", "pwz_zoom_" + version + ".js") + "\" type=\"text/javascript\"></script>");
 			
 			//Font styles for text captions are not honored if the name member of the Font member is set to an empty string.
 			if(Caption != "" && CaptionFont.Name == "") 
@@ -471,12 +471,12 @@ namespace Briderix.PowerWEB.Zoom
 
 				if(!File.Exists(outputPath))
 				{
-					Assembly a = Assembly.GetExecutingAssembly();
-					Stream zs = a.GetManifestResourceStream("Briderix.PowerWEB.Zoom." + name);
+					Assembly assembly = Assembly.GetExecutingAssembly();
+					Stream resource = assembly.GetManifestResourceStream("Briderix.PowerWEB.Zoom." + name);
 
 					FileStream fs = new FileStream(outputPath, FileMode.Create);
-					byte[] buff = new byte[zs.Length];
-					zs.Read(buff, 0, buff.Length);
+					byte[] buff = new byte[resource.Length];
+					resource.Read(buff, 0, buff.Length);
 					fs.Write(buff, 0, buff.Length);
 					fs.Close();
 				}
@@ -513,15 +513,15 @@ namespace Briderix.PowerWEB.Zoom
 
 			try
 			{
-				FileStream fs1 = new FileStream(SourceImage, System.IO.FileMode.Open, FileAccess.Read);
-				Bitmap bmp = new Bitmap(fs1);
+				FileStream stream = new FileStream(SourceImage, System.IO.FileMode.Open, FileAccess.Read);
+				Bitmap bmp = new Bitmap(stream);
 				InternalSourceWidth = bmp.Width;
 				InternalSourceHeight = bmp.Height;
 				SetSizes();
 				SetZoomLevelSizes();
 				height = InternalZoomLevelHeight;
 				width = InternalZoomLevelWidth;
-				fs1.Close();
+				stream.Close();
 			}
 			catch
 			{
@@ -724,11 +724,11 @@ namespace Briderix.PowerWEB.Zoom
 			output.Write("<input type=\"hidden\" name=\"" + this.UniqueID + "\" />");
 
 			string snap = "";
-			string zoomInv = "";
+			string zoomStyle = "";
 
 			if(this.BrowserType == BrowserType.IE)
 			{
-				zoomInv = "zoom:100%;";
+				zoomStyle = "zoom:100%;";
 			}
 
 			if(SnapToGrid)
@@ -738,7 +738,7 @@ namespace Briderix.PowerWEB.Zoom
 
 			string controlParams = "";
 
-			output.Write("<div " + controlParams + " onclick = '" + VarName + ".moveHandle.dragdrop(null," + VarName + ".moveHandler" + snap + ");return false;' style='background-color:" + ColorTranslator.ToHtml(BackColor) + ";" + zoomInv + "top:0px;left:0px;position:absolute;' id='" + ContainerID + "'></div>");
+			output.Write("<div " + controlParams + " onclick = '" + VarName + ".moveHandle.dragdrop(null," + VarName + ".moveHandler" + snap + ");return false;' style='background-color:" + ColorTranslator.ToHtml(BackColor) + ";" + zoomStyle + "top:0px;left:0px;position:absolute;' id='" + ContainerID + "'></div>");
 		}
 
 		public override void RenderEndTag(HtmlTextWriter output) 
@@ -872,14 +872,14 @@ namespace Briderix.PowerWEB.Zoom
 				return js;
 			}
 
-			string tFrameBg = ColorTranslator.ToHtml(ThumbnailFrameStyle.BackColor);
-			string tFrameBorder = ColorTranslator.ToHtml(ThumbnailFrameStyle.BorderColor);
+			string thumbnailBackColor = ColorTranslator.ToHtml(ThumbnailFrameStyle.BackColor);
+			string thumbnailBorderColor = ColorTranslator.ToHtml(ThumbnailFrameStyle.BorderColor);
 
 			if(NavigationLayout == LayoutType.Vertical)
 			{
 				if(EnableThumbnail)
 				{
-					js += VarName + ".createThumbnail('" + this.ThumbnailVarName + "','" + this.ThumbnailPath + "'," + ThumbnailWidth.Value + "," + ThumbnailHeight.Value + ",'" + tFrameBg + "','" + tFrameBorder + "','" + ThumbnailFrameStyle.BorderWidth.ToString() + "','" + ThumbnailFrameStyle.BorderStyle + "');\n";
+					js += VarName + ".createThumbnail('" + this.ThumbnailVarName + "','" + this.ThumbnailPath + "'," + ThumbnailWidth.Value + "," + ThumbnailHeight.Value + ",'" + thumbnailBackColor + "','" + thumbnailBorderColor + "','" + ThumbnailFrameStyle.BorderWidth.ToString() + "','" + ThumbnailFrameStyle.BorderStyle + "');\n";
 				}
 
 				if(EnableCompass)
@@ -916,7 +916,7 @@ namespace Briderix.PowerWEB.Zoom
 
 				if(EnableThumbnail)
 				{
-					js += VarName + ".createThumbnail('" + this.ThumbnailVarName + "','" + this.ThumbnailPath + "'," + ThumbnailWidth.Value + "," + ThumbnailHeight.Value + ",'" + tFrameBg + "','" + tFrameBorder + "','" + ThumbnailFrameStyle.BorderWidth.ToString() + "','" + ThumbnailFrameStyle.BorderStyle + "');\n";
+					js += VarName + ".createThumbnail('" + this.ThumbnailVarName + "','" + this.ThumbnailPath + "'," + ThumbnailWidth.Value + "," + ThumbnailHeight.Value + ",'" + thumbnailBackColor + "','" + thumbnailBorderColor + "','" + ThumbnailFrameStyle.BorderWidth.ToString() + "','" + ThumbnailFrameStyle.BorderStyle + "');\n";
 				}
 			}
 
@@ -1184,23 +1184,23 @@ namespace Briderix.PowerWEB.Zoom
 			SetSizes();
 			SetZoomLevelSizes();
 
-			string fn = SourceImage;
+			string fileName = SourceImage;
 
-			int lastBS = fn.LastIndexOf('\\');
-			if(lastBS >= 0)
+			int lastBackslash = fileName.LastIndexOf('\\');
+			if(lastBackslash >= 0)
 			{
-				fn = fn.Substring(lastBS + 1);
+				fileName = fileName.Substring(lastBackslash + 1);
 			}
 
-			string lf = PhysicalTileDirectoryForCurrentImage + fn;
+			string localFile = PhysicalTileDirectoryForCurrentImage + fileName;
 
-			if (!System.IO.File.Exists(lf))
+			if (!System.IO.File.Exists(localFile))
 			{
-				lf = OrigSourceImage;
+				localFile = OrigSourceImage;
 			}
 
 			TileGenerator imgProc = new TileGenerator(
-				lf, 
+				localFile, 
 				PhysicalTileDirectoryForCurrentImage, 
 				InterpolationMode, 
 				Quality, 
@@ -1233,19 +1233,19 @@ namespace Briderix.PowerWEB.Zoom
 
 			//code executed at design time needs to read in mapped drive info from the registry to figure out how to get the physical path
 
-			RegistryKey objKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\W3SVC\\Parameters\\Virtual Roots");
-			if(objKey == null)
+			RegistryKey rootsKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\W3SVC\\Parameters\\Virtual Roots");
+			if(rootsKey == null)
 			{
 				return "";
 			}
 
 			if(virtualPath.Substring(1).IndexOf("/") == -1)
 			{
-				foreach (string vr in objKey.GetValueNames())
+				foreach (string root in rootsKey.GetValueNames())
 				{
-					if (virtualPath.ToLower() == vr.ToLower())
+					if (virtualPath.ToLower() == root.ToLower())
 					{
-						return fixFDQNString(objKey.GetValue(vr).ToString());
+						return StripRootFlags(rootsKey.GetValue(root).ToString());
 					}
 				}
 			}
@@ -1254,17 +1254,17 @@ namespace Briderix.PowerWEB.Zoom
 				virtualPath = virtualPath.Substring(1);
 				string virtualRoot = virtualPath.Substring(0, virtualPath.IndexOf("/"));
 				string rootPath = virtualPath.Substring(virtualPath.IndexOf("/"), virtualPath.Length - virtualPath.IndexOf("/"));
-				foreach (string vr in objKey.GetValueNames())
+				foreach (string root in rootsKey.GetValueNames())
 				{
-					if ("/" + virtualRoot.ToLower() == vr.ToLower())
+					if ("/" + virtualRoot.ToLower() == root.ToLower())
 					{
-						return fixFDQNString(objKey.GetValue(vr).ToString()) + rootPath.Replace("/", "\\");
+						return StripRootFlags(rootsKey.GetValue(root).ToString()) + rootPath.Replace("/", "\\");
 					}
 				}
 			}
 
 			// need to return the IIS root dir for this server
-			return fixFDQNString(objKey.GetValue("/").ToString()) + virtualPath.Replace("/", "\\");
+			return StripRootFlags(rootsKey.GetValue("/").ToString()) + virtualPath.Replace("/", "\\");
 		}
 
 		/// <summary>
@@ -1272,20 +1272,16 @@ namespace Briderix.PowerWEB.Zoom
 		/// </summary>
 		/// <param name="s">the value of a registered path mapping definition</param>
 		/// <returns>the physical path</returns>
-		private string fixFDQNString(string s)
+		private string StripRootFlags(string value)
 		{
-			string reg = s;
+			string[] parts = value.Split(',');
+			string path = "";
 
-			char[] ch = new char[1];
-			ch[0] = ',';
-			string[] uncs = reg.Split(ch);
-			string nonunc = "";
-
-			for (int i = 0; i < uncs.Length - 2; i++)
+			for (int i = 0; i < parts.Length - 2; i++)
 			{
-				nonunc += uncs[i];
+				path += parts[i];
 			}
-			return nonunc;
+			return path;
 		}
 
 		#endregion
@@ -2592,11 +2588,11 @@ namespace Briderix.PowerWEB.Zoom
 			}
 			set
 			{
-				int v = value;
-				if(v <= 0)
-					v = 0;
+				int width = value;
+				if(width <= 0)
+					width = 0;
 
-				ViewState["BufferRingWidth"] = v;
+				ViewState["BufferRingWidth"] = width;
 				if(IsTrackingViewState)
 				{
 					MarkTileSizeChanged();
@@ -3444,23 +3440,23 @@ namespace Briderix.PowerWEB.Zoom
 			}
 			set
 			{
-				int f = 0;
+				int level = 0;
 				if(value < ZMinimum)
 				{
-					f = ZMinimum;
+					level = ZMinimum;
 				}
 				else if(value > ZMaximum)
 				{
-					f = ZMaximum;
+					level = ZMaximum;
 				}
 				else
 				{
-					f = value;
+					level = value;
 				}
 
-				if(f != ZoomLevel)
+				if(level != ZoomLevel)
 				{
-					ViewState["Z"] = f;
+					ViewState["Z"] = level;
 					if(IsTrackingViewState)
 					{
 						IsReinitGridRequired = true;
@@ -3778,7 +3774,7 @@ namespace Briderix.PowerWEB.Zoom
 
 			//calculate the actual zoom based on the width constraints
 			ComputeNewActualZ();
-			RecalulateThumbnailBoundaryDimensions();
+			RecalculateThumbnailBoundaryDimensions();
 		}
 
 		private void ComputeNewRelativeZ()
@@ -3797,11 +3793,11 @@ namespace Briderix.PowerWEB.Zoom
 			}
 
 			double normalRatio = (ZMaximum - ZMinimum) * 1d / (ZoomLevel * 1d);
-			double myRatio = (ActualZMaximum - ActualZMinimum) * 1d / (normalRatio * 1d);
-			ActualZ = (int)Math.Round(ActualZMinimum + myRatio);
+			double levelOffset = (ActualZMaximum - ActualZMinimum) * 1d / (normalRatio * 1d);
+			ActualZ = (int)Math.Round(ActualZMinimum + levelOffset);
 		}
 
-		private void RecalulateThumbnailBoundaryDimensions()
+		private void RecalculateThumbnailBoundaryDimensions()
 		{
 			int height = (int)ThumbnailHeight.Value;
 			int width = (int)ThumbnailWidth.Value;
@@ -3900,8 +3896,8 @@ namespace Briderix.PowerWEB.Zoom
 			//clean cache of the previous image
 			if(LastSetSourceImage != "" && LastSetSourceImage != SourceImage && this.AutoClearTiles)
 			{
-				DeleteTileCacheHandler del = new DeleteTileCacheHandler(DeleteTileCache);
-				del.BeginInvoke(LastSetSourceImage, null, null);
+				DeleteTileCacheHandler deleteTiles = new DeleteTileCacheHandler(DeleteTileCache);
+				deleteTiles.BeginInvoke(LastSetSourceImage, null, null);
 			}
 
 			LastSetSourceImage = SourceImage;
@@ -4133,7 +4129,7 @@ namespace Briderix.PowerWEB.Zoom
 		/// <summary>
 		/// Sends the client the script to display the tiles of the new zoom level.
 		/// </summary>
-		private void ZoomUnbinaryCompleted()
+		private void WriteZoomCompleted()
 		{
 			WriteCreatedTiles();
 			BufferedScript.Write(VarName + ".stopZoomPolling();");
@@ -4257,16 +4253,16 @@ namespace Briderix.PowerWEB.Zoom
 
 				ZoomFileName = TileGenerator.BuildTileFileName(SourceImage, PhysicalTileDirectoryForCurrentImage, ZoomLevel, Quality);
 
-				WindowsIdentity wi = WindowsIdentity.GetCurrent();
+				WindowsIdentity identity = WindowsIdentity.GetCurrent();
 
 				//build the tiles in the background; the client polls until they are done
-				RebuildTilesHandler fch = new RebuildTilesHandler(this.CreateTilesForCurrentZ);
-				AsyncResult ar = (AsyncResult)fch.BeginInvoke(wi, null, null);
+				RebuildTilesHandler rebuildTiles = new RebuildTilesHandler(this.CreateTilesForCurrentZ);
+				AsyncResult result = (AsyncResult)rebuildTiles.BeginInvoke(identity, null, null);
 				// The tiles are made from this control's state and context, so the request waits
 				// for them before it goes on to change and render that state.
-				ar.AsyncWaitHandle.WaitOne();
+				result.AsyncWaitHandle.WaitOne();
 
-				StoreZoomResponse(ar, ZoomFileName);
+				StoreZoomResponse(result, ZoomFileName);
 			}
 
 			EventHandler eh = (EventHandler)Events[EventZoomChanged];
@@ -4280,24 +4276,24 @@ namespace Briderix.PowerWEB.Zoom
 		{
 			ResetKvps();
 
-			AsyncResult cc = GetZoomResponseCache(ZoomFileName);
+			AsyncResult response = GetZoomResponseCache(ZoomFileName);
 
 			try
 			{
-				if(cc == null || cc.IsCompleted)
+				if(response == null || response.IsCompleted)
 				{
-					if(cc != null && cc.AsyncDelegate is RebuildTilesHandler)
+					if(response != null && response.AsyncDelegate is RebuildTilesHandler)
 					{
 						// A failed tile run still ends the client's polling.
 						try
 						{
-							((RebuildTilesHandler)cc.AsyncDelegate).EndInvoke(cc);
+							((RebuildTilesHandler)response.AsyncDelegate).EndInvoke(response);
 						}
 						catch
 						{
 						}
 					}
-					ZoomUnbinaryCompleted();
+					WriteZoomCompleted();
 
 					//remove item from cache so we don't get stuck here forever
 					RemoveZoomResponse(ZoomFileName);
@@ -4520,9 +4516,9 @@ namespace Briderix.PowerWEB.Zoom
 		internal void StartSlide(int X, int Y, int speed, int acceleration)
 		{
 			if(!this.IsCallback) return;
-			string s = speed == -1 ? "null" : speed.ToString();
-			string a = acceleration == -1 ? "null" : acceleration.ToString();
-			BufferedScript.Write(VarName + ".slide(" + X + "," + Y + "," + s + "," + a + ");");
+			string speedArg = speed == -1 ? "null" : speed.ToString();
+			string accelerationArg = acceleration == -1 ? "null" : acceleration.ToString();
+			BufferedScript.Write(VarName + ".slide(" + X + "," + Y + "," + speedArg + "," + accelerationArg + ");");
 		}
 
 		internal void WriteStopMove()
@@ -4744,17 +4740,17 @@ namespace Briderix.PowerWEB.Zoom
 
 		private void GetPostbackChanges()
 		{
-			object x = this.Context.Request[this.ClientID + "_" + PostBackHelpers.ZoomXKey];
-			object y = this.Context.Request[this.ClientID + "_" + PostBackHelpers.ZoomYKey];
+			object postedX = this.Context.Request[this.ClientID + "_" + PostBackHelpers.ZoomXKey];
+			object postedY = this.Context.Request[this.ClientID + "_" + PostBackHelpers.ZoomYKey];
 
-			if(x != null)
+			if(postedX != null)
 			{
-				this.BackdoorX = int.Parse((string)x);
+				this.BackdoorX = int.Parse((string)postedX);
 			}
 
-			if(y != null)
+			if(postedY != null)
 			{
-				this.BackdoorY = int.Parse((string)y);
+				this.BackdoorY = int.Parse((string)postedY);
 			}
 		}
 
