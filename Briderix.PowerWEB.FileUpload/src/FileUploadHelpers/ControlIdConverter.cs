@@ -30,8 +30,8 @@ internal class ControlIdConverter : TypeConverter
         {
            if (component is Control)
            {
-               Control c = (Control)component;
-               CollectControlIds(c); 
+               Control control = (Control)component;
+               CollectControlIds(control); 
            }
 
         }
@@ -39,21 +39,21 @@ internal class ControlIdConverter : TypeConverter
         return this.controlIds.ToArray();
     }
 
-    private void CollectControlIds(Control c) {
-        if(this.IsFileUploadControl(c)) 
+    private void CollectControlIds(Control control) {
+        if(this.IsFileUploadControl(control)) 
             return;
 
-        foreach(Control c1 in c.Controls)
+        foreach(Control child in control.Controls)
         {
-            if(c1 is WebControl && !this.IsFileUploadControl(c1))
+            if(child is WebControl && !this.IsFileUploadControl(child))
             {
                 // The Contains check keeps each ID once, so two controls sharing an ID give a
                 // single entry.
-                if(c1.ID != null && c1.ID != "" && !this.controlIds.Contains(c1.ID))
-                    this.controlIds.Add(c1.ID);
+                if(child.ID != null && child.ID != "" && !this.controlIds.Contains(child.ID))
+                    this.controlIds.Add(child.ID);
             }
-            if(!this.IsFileUploadControl(c1)) 
-                this.CollectControlIds(c1);
+            if(!this.IsFileUploadControl(child)) 
+                this.CollectControlIds(child);
         }
     }
 

@@ -14,7 +14,7 @@ using System.Web.UI;
 using FileUploadHelpers;
 
 
-#region License
+#region WebConfigInstaller
 
 namespace FileUploadHelpers
 {
@@ -36,32 +36,32 @@ namespace FileUploadHelpers
 
 				// Load all loaded assemblies one at a time, and evaluate
 				// those that start with "EnvDTE"
-				System.Reflection.Assembly[] rgAssemblies =
+				System.Reflection.Assembly[] assemblies =
 					AppDomain.CurrentDomain.GetAssemblies();
 
-				string strWriterDLL = string.Empty;
-				Type DTEype = null;
+				string dteAssemblyName = string.Empty;
+				Type dteType = null;
 				// Walks the loaded assemblies and stops at the first EnvDTE assembly that exposes
 				// the DTE type; that Type is later used both as the service key and as the target
 				// of reflective InvokeMember calls.
-				foreach(System.Reflection.Assembly Assembly in rgAssemblies)
+				foreach(System.Reflection.Assembly assembly in assemblies)
 				{
-					if(Assembly.FullName.StartsWith("EnvDTE"))
+					if(assembly.FullName.StartsWith("EnvDTE"))
 					{
-						strWriterDLL = Assembly.FullName;
-						DTEype = Assembly.GetType("EnvDTE.DTE");
-						if(DTEype != null)
+						dteAssemblyName = assembly.FullName;
+						dteType = assembly.GetType("EnvDTE.DTE");
+						if(dteType != null)
 							break;
 					}
 				}
 
 				// Guard against failing to get a type for the VS.NET description
-				string strDTE = "EnvDTE.DTE, " + strWriterDLL;
+				string dteTypeName = "EnvDTE.DTE, " + dteAssemblyName;
 				// The message built here is never shown, because the outer catch discards it; the
 				// throw only ends registration early.
-				if(DTEype == null)
+				if(dteType == null)
 				throw new ApplicationException(ResourceHelper.GetLocalizedString("UnableToGetType") +
-					" '" + strDTE + "'.");
+					" '" + dteTypeName + "'.");
 
 				// Grab the VS.NET instance
 				object oVsInstance = null;
@@ -80,18 +80,16 @@ namespace FileUploadHelpers
 					oService.GetType().GetInterface("IWebApplication").GetMethod(
 						"GetProjectItemFromUrl");
 
-					// add the license from the project
-					System.Reflection.MethodInfo miOpenconfig =
+					// open the project's web configuration
+					System.Reflection.MethodInfo openWebConfiguration =
 						oService.GetType().GetInterface(
 						"IWebApplication").GetMethod("OpenWebConfiguration");
 					// OpenWebConfiguration is invoked reflectively with true, and only the
 					// FilePath of the returned configuration object is used.
-					object oWbCofig =
-						miOpenconfig.Invoke(oService, new object[]{true});
-					object u =
-						oWbCofig.GetType().GetProperty("FilePath").GetValue(
-						oWbCofig, null);
-					strWebAppPath = (string)u;
+					object webConfiguration =
+						openWebConfiguration.Invoke(oService, new object[]{true});
+					strWebAppPath = (string)webConfiguration.GetType().GetProperty("FilePath").GetValue(
+						webConfiguration, null);
 					// Strips the 10-character file name, so "C:\Site\web.config" becomes
 					// "C:\Site\", leaving just the folder.
 					if(strWebAppPath.ToLower().EndsWith("web.config"))
@@ -106,22 +104,22 @@ namespace FileUploadHelpers
 					// The DTE service is fetched only when the first route threw, so the
 					// project-property lookup below runs only on that path and only while
 					// strWebAppPath is still empty.
-					oVsInstance = ((IServiceProvider) component.Site).GetService(DTEype);
+					oVsInstance = ((IServiceProvider) component.Site).GetService(dteType);
 				}
 
 				// Only continue if we did find an Instance of some flavor
 				if (null != oVsInstance && string.Empty == strWebAppPath)
 				{
-					// Set up arguemnts for the Invokation Helper
+					// Set up arguments for the invocation helper
 					System.Reflection.BindingFlags
-						Flags = System.Reflection.BindingFlags.GetProperty |
+						flags = System.Reflection.BindingFlags.GetProperty |
 						System.Reflection.BindingFlags.DeclaredOnly |
 						System.Reflection.BindingFlags.Instance |
 						System.Reflection.BindingFlags.Public;
 
 					// Get the active projects of the solution
-					object oActiveProjects = DTEype.InvokeMember(
-						"ActiveSolutionProjects", Flags, null, oVsInstance, null);
+					object oActiveProjects = dteType.InvokeMember(
+						"ActiveSolutionProjects", flags, null, oVsInstance, null);
 
 					if(null != oActiveProjects)
 					{
@@ -194,9 +192,9 @@ namespace FileUploadHelpers
 					// The namespace of the module types is the assembly's simple name without its
 					// edition suffix: "A.B.Trial" gives "A.B", and "A.B.Free" gives "A.B" through
 					// the second replace.
-					string ns = assemblyNoVer.Replace(".Trial", "");
+					string typeNamespace = assemblyNoVer.Replace(".Trial", "");
 					if(assemblyNoVer.EndsWith(".Free"))
-						ns = assemblyNoVer.Replace(".Free", "");
+						typeNamespace = assemblyNoVer.Replace(".Free", "");
 				
 					try
 					{
@@ -212,18 +210,18 @@ namespace FileUploadHelpers
 							sw.Close();
 						}
 
-						System.Xml.XmlDocument doc1 = new
+						System.Xml.XmlDocument doc = new
 							System.Xml.XmlDocument();
 						bool bFoundChange = false;
 
-						doc1.Load(webConfig);
+						doc.Load(webConfig);
 
 						// ensure the setting exists in the config
 						System.Xml.XmlElement rootElem =
-							doc1.DocumentElement;
+							doc.DocumentElement;
 				
 						System.Xml.XmlNamespaceManager nsmgr =
-							new System.Xml.XmlNamespaceManager(doc1.NameTable);
+							new System.Xml.XmlNamespaceManager(doc.NameTable);
 						// The ns1 prefix is bound to whatever namespace the root element uses, so
 						// the XPath queries below find children declared in that same namespace.
 						nsmgr.AddNamespace("ns1", rootElem.NamespaceURI);
@@ -237,8 +235,8 @@ namespace FileUploadHelpers
 						// lookups can find them.
 						if(null==systemWebElement)
 							systemWebElement =
-								(System.Xml.XmlElement)doc1.DocumentElement.AppendChild(
-								doc1.CreateElement(null, "system.web",
+								(System.Xml.XmlElement)doc.DocumentElement.AppendChild(
+								doc.CreateElement(null, "system.web",
 								rootElem.NamespaceURI));
 
 						// add or change the callback manager module if needed
@@ -247,69 +245,68 @@ namespace FileUploadHelpers
 						// With assembly "A.B.Trial" this gives "A.B.CallbackManager,A.B.Trial",
 						// which is the exact type string written and searched for.
 						string desiredType =
-							ns + ".CallbackManager," + assemblyNoVer;
+							typeNamespace + ".CallbackManager," + assemblyNoVer;
 
 						System.Xml.XmlElement httpModules =
 							(System.Xml.XmlElement)systemWebElement.
 							SelectSingleNode("ns1:httpModules", nsmgr);
 
-						bool AddSwitch = true;
+						bool addCallbackManager = true;
 
 						if(httpModules==null)
 							httpModules = (System.Xml.XmlElement)systemWebElement.
 								AppendChild(
-								doc1.CreateElement(null, "httpModules",
+								doc.CreateElement(null, "httpModules",
 								rootElem.NamespaceURI));
 						else
 						{
 							// Finds existing CallbackManager entries whose type begins with the
 							// fixed prefix. Each one is removed unless it points at the running
 							// assembly.
-							System.Xml.XmlNodeList ExtantModules =
+							System.Xml.XmlNodeList existingModules =
 								httpModules.SelectNodes(
 								"ns1:add[@name='CallbackManager' and starts-with(@type,'Briderix.PowerWEB')]",
 								nsmgr);
 
-							ArrayList TypesToRemove = new ArrayList();
+							ArrayList typesToRemove = new ArrayList();
 
-							foreach(System.Xml.XmlNode extantModule in ExtantModules)
-								TypesToRemove.Add(((System.Xml.XmlElement)extantModule).GetAttribute("type"));
+							foreach(System.Xml.XmlNode extantModule in existingModules)
+								typesToRemove.Add(((System.Xml.XmlElement)extantModule).GetAttribute("type"));
 
-							foreach(System.Xml.XmlNode extantModule in ExtantModules)
+							foreach(System.Xml.XmlNode extantModule in existingModules)
 							{
-								string sExisting =
+								string existingType =
 									((System.Xml.XmlElement)extantModule).GetAttribute("type");
 
-								string sExist = sExisting;
 								// Takes the assembly part after the first comma, trimmed and
 								// lower-cased: "X.CallbackManager, A.B.Trial" gives "a.b.trial";
 								// a type that names no assembly gives "".
-								string[] typeParts = sExist.Split(new char[]{','});
-								string s2Exist =
+								string[] typeParts = existingType.Split(new char[]{','});
+								string existingAssembly =
 									typeParts.Length > 1 ? typeParts[1].Trim().ToLower() : "";
 
-								string s3 =
+								string thisAssembly =
 									System.Reflection.Assembly.GetExecutingAssembly(
 									).GetName().Name.ToLower();
 
 								// An entry already naming this assembly is kept untouched and
 								// suppresses adding a new one; every other matching entry stays in
 								// the removal list.
-								if(s3==s2Exist)
+								if(thisAssembly==existingAssembly)
 								{
-									AddSwitch = false;
-									TypesToRemove.Remove(sExisting);
+									addCallbackManager = false;
+									typesToRemove.Remove(existingType);
 								}
 							}
 
 							// Each outdated entry is located again by its exact type attribute and
 							// removed, which marks the document as changed.
-							foreach(string TypeToRemove in TypesToRemove)
+							foreach(string typeToRemove in typesToRemove)
 							{
 								httpModules.RemoveChild(
 									httpModules.SelectSingleNode(
 									"ns1:add[@type='" +
-									TypeToRemove + "']",
+									typeToRemove + "']",
 									nsmgr)
 									);
 
@@ -318,7 +315,7 @@ namespace FileUploadHelpers
 							}
 						}
 				
-						if(AddSwitch)
+						if(addCallbackManager)
 						{
 							// Verify that elem is available in the appropriate 
 							// node to manipulate it
@@ -335,7 +332,7 @@ namespace FileUploadHelpers
 								// it in where it should be
 								elem = (System.Xml.XmlElement)
 									httpModules.AppendChild(
-									doc1.CreateElement(
+									doc.CreateElement(
 									"add", httpModules.NamespaceURI));
 								elem.SetAttribute("name", "CallbackManager");
 								elem.SetAttribute("type", desiredType);
@@ -348,12 +345,12 @@ namespace FileUploadHelpers
 
 						// FileUploadModule is added only when no entry with that name and prefix
 						// exists and no entry carries the bare fixed type checked next.
-						System.Xml.XmlNode extYUModule = httpModules.
+						System.Xml.XmlNode existingUploadModule = httpModules.
 							SelectSingleNode(
 							"ns1:add[@name='FileUploadModule' and starts-with(@type,'Briderix.PowerWEB')]",
 							nsmgr);
 
-						if(null==extYUModule)
+						if(null==existingUploadModule)
 						{
 							elem = (System.Xml.XmlElement)httpModules.
 								SelectSingleNode(
@@ -363,10 +360,10 @@ namespace FileUploadHelpers
 							if(null==elem)
 							{
 								desiredType =
-									ns + ".FileUploadModule," + assemblyNoVer;
+									typeNamespace + ".FileUploadModule," + assemblyNoVer;
 
 								System.Xml.XmlElement newModule =
-									doc1.CreateElement(
+									doc.CreateElement(
 									"add", httpModules.NamespaceURI);
 
 								// The new entry goes first in httpModules, ahead of any existing
@@ -387,7 +384,7 @@ namespace FileUploadHelpers
 
 						// save to the project
 						if(bFoundChange)
-							doc1.Save(webConfig);
+							doc.Save(webConfig);
 					}
 					catch(Exception)
 					{
@@ -408,19 +405,19 @@ namespace FileUploadHelpers
 			// ns1x.ns2x.ns3x.ns4.ClassName becomes Ns1x.Ns2x.Ns3x.Ns4.Classname
 			typeName = typeName.ToLower();
 
-			string[] ns = typeName.Split('.');
+			string[] segments = typeName.Split('.');
 			System.Text.StringBuilder returnValue = new System.Text.StringBuilder();
 
-			for(int i=0;i<ns.Length;i++)
+			for(int i=0;i<segments.Length;i++)
 			{
 				// Empty segments, as in "a..b", add nothing but still keep their dots, giving
 				// "A..B".
-				if(ns[i].Length>=1)
+				if(segments[i].Length>=1)
 				{
-					returnValue.Append(ns[i].Substring(0,1).ToUpper());
-					returnValue.Append(ns[i].Substring(1, ns[i].Length-1));
+					returnValue.Append(segments[i].Substring(0,1).ToUpper());
+					returnValue.Append(segments[i].Substring(1, segments[i].Length-1));
 				}
-				if(i<ns.Length-1)
+				if(i<segments.Length-1)
 					returnValue.Append(".");
 			}
 
@@ -525,7 +522,7 @@ namespace FileUploadHelpers
 		/// The picker as the page shows it: the text box (when shown) and, beside it, the browse
 		/// button drawn as its ButtonType says.
 		/// </summary>
-		internal static string RenderHtmlUploadMBR(Briderix.PowerWEB.FileUpload.Upload upload)
+		internal static string RenderDesignTimeHtml(Briderix.PowerWEB.FileUpload.Upload upload)
 		{
 			string left = "0px";
 			string html = "<div style=\"position:relative;width:" + upload.Width + ";height:" + upload.Height + ";\">";

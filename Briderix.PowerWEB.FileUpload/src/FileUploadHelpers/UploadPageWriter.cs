@@ -241,7 +241,7 @@ namespace FileUploadHelpers
 			html = html + "var formSubmitted = false; \n";
 			html = html + "var curX = 0; var curY = 0; \n";
 
-			//确认上传框放置在正确的位置
+			// Keep the file input under the mouse pointer.
 			html = html + "document.onmousemove = pwMouseCap; \n";
 			html = html + "function getPosition(e) { \n";
 			html = html + "    e = e || window.event; \n";
@@ -270,7 +270,7 @@ namespace FileUploadHelpers
 			html = html + "    objFile.style.left = (posX - wid + parseInt(window.frameElement.width) +25) + 'px'; \n";
 			html = html + "} \n";
 
-			//确认表单只能发送一次post
+			// Let the form post only once.
 			html = html + "function pwDoSubmitForm() { \n";
 			html = html + "\tif (!formSubmitted){ \n";
 			html = html + "\t\tformSubmitted=true; document.forms[0].submit(); \n";

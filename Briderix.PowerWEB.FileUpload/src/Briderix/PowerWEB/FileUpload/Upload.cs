@@ -266,20 +266,20 @@ public class Upload : WebControl, System.Web.UI.IPostBackEventHandler, ILiveCont
 	{
 		if (ButtonStyle.Height.IsEmpty)
 			ButtonStyle.Height = Unit.Parse(DefaultButtonHeight);
-		double height = ButtonStyle.Height.Value;
-		double h = 0;
-		double n = 0;
+		double buttonHeight = ButtonStyle.Height.Value;
+		double textBoxHeight = 0;
+		double tallest = 0;
 		if(ShowTextBox)
 		{
 			if (!TextBoxStyle.Height.IsEmpty)
-				h += TextBoxStyle.Height.Value;
+				textBoxHeight += TextBoxStyle.Height.Value;
 			else
-				h += 22;
+				textBoxHeight += 22;
 		}
-		n = height;
-		if (height < h)
-			n = h;
-		return Unit.Pixel((int)(n));
+		tallest = buttonHeight;
+		if (buttonHeight < textBoxHeight)
+			tallest = textBoxHeight;
+		return Unit.Pixel((int)(tallest));
 	}
 	#endregion
 	#endregion
@@ -843,7 +843,7 @@ public class Upload : WebControl, System.Web.UI.IPostBackEventHandler, ILiveCont
 			// instead.
 			if(System.Web.HttpContext.Current == null)
             {
-                writer.Write(UploadDesigner.RenderHtmlUploadMBR(this));
+                writer.Write(UploadDesigner.RenderDesignTimeHtml(this));
 				return;
             }
 			// The page is searched only once. The result is kept in uploadManager for later
@@ -855,13 +855,13 @@ public class Upload : WebControl, System.Web.UI.IPostBackEventHandler, ILiveCont
 			}
 			if (uploadManager == null)
 				throw new Exception(ResourceHelper.GetLocalizedString("UploadManagerNotFound"));
-			string r = "";
+			string pageUrl = "";
 			if (this.Page != null)
 				if (this.Page.Request != null)
 				{
-					r = this.Page.Request.Url.ToString();
+					pageUrl = this.Page.Request.Url.ToString();
 					if (Manager.ForceSSL == true)
-						r = r.Replace("http://", "https://");
+						pageUrl = pageUrl.Replace("http://", "https://");
 				}
 			// With default styles this adds width 228px and height 22px to the div's style.
 			this.Style.Add("width", this.Width.ToString());
@@ -884,45 +884,45 @@ public class Upload : WebControl, System.Web.UI.IPostBackEventHandler, ILiveCont
 			// which equals the text box width. With defaults that is 228 - 75 = 153px, and overlap
 			// is 153 - 155 = -2. With the text box hidden, the offset is 0px and overlap stays
 			// -155.
-			string width = "0px";
+			string buttonLeft = "0px";
 			int overlap = -155;
 			if(ShowTextBox==true)
 			{
 				overlap = (int)TextBoxStyle.Width.Value-155;
-				width = (Width.Value-ButtonStyle.Width.Value)+"px";
+				buttonLeft = (Width.Value-ButtonStyle.Width.Value)+"px";
 			}
-			string div1 = "position:absolute;top:0px;left:0px;";
+			string textBoxCss = "position:absolute;top:0px;left:0px;";
 			// An empty text box height is filled with the control's height. This stays in the
 			// style and is saved if the style is tracking view state.
 			if (TextBoxStyle.Height.IsEmpty)
 				TextBoxStyle.Height = Height;
-			// div1 positions the text box at the top left, and div2 places the button just to its
+			// textBoxCss positions the text box at the top left, and buttonCss places the button just to its
 			// right.
-			div1 += PostBackHelpers.BuildStyleCss(TextBoxStyle);
-			string div2 = "cursor:pointer;position:absolute;top:0px;left:" + width + ";";
-			div2 += PostBackHelpers.BuildStyleCss(ButtonStyle);
+			textBoxCss += PostBackHelpers.BuildStyleCss(TextBoxStyle);
+			string buttonCss = "cursor:pointer;position:absolute;top:0px;left:" + buttonLeft + ";";
+			buttonCss += PostBackHelpers.BuildStyleCss(ButtonStyle);
 			
 			#endregion
 			writer.Write("<script>\n");
 			writer.Write(UploadPageWriter.BuildUploadScript(this.ClientID, this.AutoPostBack, this.Enabled, this.EnableCallback, this.Text, this.ShowTextBox, this.ButtonImageUrl, this.TabIndex, this.ToolTip));
 			// The tooltip is URL-encoded for the frame address, while BuildUploadScript gets the
 			// raw ToolTip.
-			string t = "";
+			string encodedToolTip = "";
 			if (this.Page != null)
 				if (this.Page.Server != null)
-					t = this.Page.Server.UrlEncode(ToolTip);
+					encodedToolTip = this.Page.Server.UrlEncode(ToolTip);
 			// The result is a JavaScript expression, not a finished string. The quoted address is
 			// joined with pwDetectUploadType and pwGetPageKey calls that run in the browser.
 			// Spaces in the request URL become %20 first.
 			string url = "'" + UploadPageWriter.BuildIFrameSrc(
-				r.Trim().Replace(" ", "%20"),
+				pageUrl.Trim().Replace(" ", "%20"),
 				this.ID,
 				this.ClientID,
 				this.uploadManager.UniqueID,
 				this.Text,
 				this.ButtonImageUrl,
-				div2,
-				div1,
+				buttonCss,
+				textBoxCss,
 				this.FilterDescription,
 				this.FilterExtension,
 				this.uploadManager.EncodedString,
@@ -930,7 +930,7 @@ public class Upload : WebControl, System.Web.UI.IPostBackEventHandler, ILiveCont
 				overlap,
 				this.ShowTextBox,
 				this.ButtonType,
-				t
+				encodedToolTip
 				) 
 				+ "&uploadtype=' + pwDetectUploadType('" + uploadManager.UploadType + "') + '&pagekey=' + pwGetPageKey()";
 			// Hands the address to the client object for this control, whose name is built from
