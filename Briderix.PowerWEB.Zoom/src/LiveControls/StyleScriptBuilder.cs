@@ -123,12 +123,12 @@ namespace LiveControls
         /// </summary>
         private static int GetMarkedBits(Style style)
         {
-            Type t = style.GetType();
-            while(t!=null)
+            Type type = style.GetType();
+            while(type!=null)
             {
-                FieldInfo fi = t.GetField("markedBits", BindingFlags.NonPublic | BindingFlags.Instance);
+                FieldInfo fi = type.GetField("markedBits", BindingFlags.NonPublic | BindingFlags.Instance);
                 if(fi!=null) return (int)fi.GetValue(style);
-                t = t.BaseType;
+                type = type.BaseType;
             }
             return 0;
         }

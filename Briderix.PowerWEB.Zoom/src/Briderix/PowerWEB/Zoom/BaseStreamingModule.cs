@@ -156,26 +156,26 @@ namespace Briderix.PowerWEB.Zoom
             }
             else
             {
-                //无法移除这么多数据    
+                // More than is pending: all of it is consumed.
                 this.bytesConsumed += this.PendingData.Length;
                 this.PendingData = new byte[0];
             }
         }
-        protected internal byte[] Concatenate(byte[] a, byte[] b)
+        protected internal byte[] Concatenate(byte[] first, byte[] second)
         {
-            if (a == null || a.Length == 0)
+            if (first == null || first.Length == 0)
             {
-                return b;
+                return second;
             }
-            if (b == null || b.Length == 0)
+            if (second == null || second.Length == 0)
             {
-                return a;
+                return first;
             }
 
-            byte[] c = new byte[a.Length + b.Length];
-            System.Buffer.BlockCopy(a, 0, c, 0, a.Length);
-            System.Buffer.BlockCopy(b, 0, c, a.Length, b.Length);
-            return c;
+            byte[] joined = new byte[first.Length + second.Length];
+            System.Buffer.BlockCopy(first, 0, joined, 0, first.Length);
+            System.Buffer.BlockCopy(second, 0, joined, first.Length, second.Length);
+            return joined;
         }
         protected internal byte[] ReadUntil(byte[] boundry)
         {
@@ -205,7 +205,7 @@ namespace Briderix.PowerWEB.Zoom
                 this.bytesConsumed += result.Length;
                 Array.Copy(this.PendingData, result, result.Length);
 
-                //存储剩下的数据
+                // Keep the rest for the next read.
                 byte[] remainingData = new byte[this.PendingData.Length - pos];
                 Array.Copy(this.PendingData, pos, remainingData, 0, remainingData.Length);
                 this.PendingData = remainingData;

@@ -2066,12 +2066,12 @@ namespace Briderix.PowerWEB.Zoom
 			}
 			set
 			{
-				ImageFormat v = value;
-				if(v == null)
+				ImageFormat format = value;
+				if(format == null)
 				{
-					v = ImageFormat.Jpeg;
+					format = ImageFormat.Jpeg;
 				}
-				ViewState["Format"] = v;
+				ViewState["Format"] = format;
 			}
 		}
 
@@ -4367,8 +4367,8 @@ namespace Briderix.PowerWEB.Zoom
 				object o = SaveViewState();
 				
 				MemoryStream ms = new MemoryStream();
-				LosFormatter lf = CreateBookmarkFormatter();
-				lf.Serialize(ms, o);
+				LosFormatter formatter = CreateBookmarkFormatter();
+				formatter.Serialize(ms, o);
 				ms.Position = 0;
 				
 				StreamReader sr = new StreamReader(ms);
@@ -4384,8 +4384,8 @@ namespace Briderix.PowerWEB.Zoom
 		{
 			try
 			{
-				LosFormatter lf = CreateBookmarkFormatter();
-				LoadViewState(lf.Deserialize(bookmark));
+				LosFormatter formatter = CreateBookmarkFormatter();
+				LoadViewState(formatter.Deserialize(bookmark));
 			}
 			catch
 			{
