@@ -56,7 +56,7 @@ namespace Briderix.PowerWEB.FileUpload
 		private string _progressBarImageUrl;
 		/// <summary>
 		/// Switches rendering to a static preview. BuildLayout sets it to true whenever
-		/// HttpContext.Current is null, and HandleWidth and makeProgressBar read it, so its value
+		/// HttpContext.Current is null, and HandleWidth and MakeProgressBar read it, so its value
 		/// depends on whether BuildLayout has already run.
 		/// </summary>
 		internal bool isDesignTime = false;
@@ -374,8 +374,7 @@ namespace Briderix.PowerWEB.FileUpload
 		{
 			// The helper builds the client callback call from the event name and argument string.
 			// This class only passes the result through.
-			string sRet = this._Helper.BuildCallbackScript(eventName, argument);
-			return sRet;
+			return this._Helper.BuildCallbackScript(eventName, argument);
 		}
 
 		/// <summary>
@@ -386,8 +385,7 @@ namespace Briderix.PowerWEB.FileUpload
 		{
 			// Returns whatever the helper's InvokeControlSaveViewState produces, so callback code
 			// sees the same state object the helper works with.
-			object oRet = this._Helper.InvokeControlSaveViewState();
-			return oRet;
+			return this._Helper.InvokeControlSaveViewState();
 		}
 
 		/// <summary>
@@ -401,8 +399,7 @@ namespace Briderix.PowerWEB.FileUpload
 		{
 			// Returns the script the helper generates for this instance, not the BufferedScript
 			// content.
-			string sRet = this._Helper.GetAutogenScript();
-			return sRet;
+			return this._Helper.GetAutogenScript();
 		}
 		/// <summary>
 		/// Returns the reference to the client-side CSS code component of this control's script.
@@ -410,8 +407,7 @@ namespace Briderix.PowerWEB.FileUpload
 		/// <returns></returns>
 		public string GetScriptStyleReference()
 		{
-			string sRet = this._Helper.GetStyleObjectName();
-			return sRet;
+			return this._Helper.GetStyleObjectName();
 		}
 		/// <summary>
 		/// Returns the reference to the client-side JavaScript object of this control's script.
@@ -419,8 +415,7 @@ namespace Briderix.PowerWEB.FileUpload
 		/// <returns></returns>
 		public string GetScriptObjectReference()
 		{
-			string sRet = this._Helper.GetStyleScriptReference();
-			return sRet;
+			return this._Helper.GetStyleScriptReference();
 		}
 		/// <summary>
 		/// Exposes the <b>LoadViewState</b> method to callback code. This method is InternalOnly.
@@ -757,8 +752,7 @@ namespace Briderix.PowerWEB.FileUpload
 		{
 			// Adds nothing to the base snapshot. Styles and flags reach ViewState through the base
 			// class and the tracked style objects.
-			object oRet = base.SaveViewState ();
-			return oRet;
+			return base.SaveViewState ();
 		}
 
 		/// <summary>
@@ -863,9 +857,9 @@ namespace Briderix.PowerWEB.FileUpload
 			// postDiv is a 1px-wide right float that sets the minimum height. For Height 120px it
 			// becomes 120px tall, and with no Height it is 1px. Unit.Value ignores the unit type,
 			// so a Height of 50% yields 50px.
-			double nHt = (this.outerDivHeight.IsEmpty ? 1 : this.outerDivHeight.Value );
+			double postHeight = (this.outerDivHeight.IsEmpty ? 1 : this.outerDivHeight.Value );
 			postDiv.Style.Add("width", "1px");
-			postDiv.Style.Add("height", nHt.ToString() + "px" );
+			postDiv.Style.Add("height", postHeight.ToString() + "px" );
 			postDiv.Style.Add("float", "right");
 
 			HtmlGenericControl clearDiv = new HtmlGenericControl("div");
@@ -983,8 +977,8 @@ namespace Briderix.PowerWEB.FileUpload
 				HtmlGenericControl progFileTest1 = new HtmlGenericControl("div");
 				HtmlGenericControl progFileTest2 = new HtmlGenericControl("div");
 
-				progFileTest1.InnerHtml = makeProgressBar("ProgFile_1", "file1.txt", 100);
-				progFileTest2.InnerHtml = makeProgressBar("ProgFile_2", "file2.txt", 45);
+				progFileTest1.InnerHtml = MakeProgressBar("ProgFile_1", "file1.txt", 100);
+				progFileTest2.InnerHtml = MakeProgressBar("ProgFile_2", "file2.txt", 45);
 				progFileTest1.Attributes.Add("id", this.ClientID + "_ProgFile_1_Container");
 				progFileTest2.Attributes.Add("id", this.ClientID + "_ProgFile_2_Container");
 
@@ -994,7 +988,7 @@ namespace Briderix.PowerWEB.FileUpload
 			else
 			{
 				HtmlGenericControl progFileTest = new HtmlGenericControl("div");
-				progFileTest.InnerHtml = makeProgressBar("ProgFile_ProtoType", "", 0);
+				progFileTest.InnerHtml = MakeProgressBar("ProgFile_ProtoType", "", 0);
 
 				progFileTest.Attributes.Add("id", this.ClientID + "_ProgFile_ProtoType_Container");
 				progFileContainer.Controls.Add( progFileTest );
@@ -1132,40 +1126,40 @@ namespace Briderix.PowerWEB.FileUpload
 
 				// Font
  
-				FontInfo fnt = this.CancelButtonStyle.Font;
+				FontInfo font = this.CancelButtonStyle.Font;
 
-				if( fnt.Names.Length > 0 )
+				if( font.Names.Length > 0 )
 				{
 					// Font names are joined with commas, so {"Arial","Verdana"} becomes
 					// "Arial,Verdana".
-					ctrlFont.Style.Add("font-family", String.Join(",",fnt.Names));
+					ctrlFont.Style.Add("font-family", String.Join(",",font.Names));
 				}
-				if( !fnt.Size.IsEmpty )
+				if( !font.Size.IsEmpty )
 				{
-					ctrlFont.Style.Add("font-size",fnt.Size.ToString());
+					ctrlFont.Style.Add("font-size",font.Size.ToString());
 				}
-				if( fnt.Bold )
+				if( font.Bold )
 				{
 					ctrlFont.Style.Add("font-weight","bold");
 				}
-				if( fnt.Italic )
+				if( font.Italic )
 				{
 					ctrlFont.Style.Add("font-style","italic");
 				}
-				if( fnt.Underline || fnt.Overline || fnt.Strikeout )
+				if( font.Underline || font.Overline || font.Strikeout )
 				{
 					// Builds a space-separated list and trims it, so underline plus strikeout
 					// gives "underline line-through".
 					string decor = "";
-					if( fnt.Underline )
+					if( font.Underline )
 					{
 						decor += "underline ";
 					}
-					if( fnt.Overline )
+					if( font.Overline )
 					{
 						decor += "overline ";
 					}
-					if( fnt.Strikeout )
+					if( font.Strikeout )
 					{
 						decor += "line-through";
 					}
@@ -1219,22 +1213,22 @@ namespace Briderix.PowerWEB.FileUpload
 					{
 						// The placeholder text shows the display format until client updates
 						// replace it. With the default second label it reads "0000.00 KB/sec.".
-						this.renderProgressDataRow( tblFileData, "UploadSpeed", this.UploadSpeedLabel, "0000.00 KB/"+this.SecondUnitLabel);
+						this.RenderProgressDataRow( tblFileData, "UploadSpeed", this.UploadSpeedLabel, "0000.00 KB/"+this.SecondUnitLabel);
 					}
 					if( this.ShowUploadBytes )
 					{
-						this.renderProgressDataRow( tblFileData, "UploadBytes", this.UploadBytesLabel, "00000.00 KB" );
+						this.RenderProgressDataRow( tblFileData, "UploadBytes", this.UploadBytesLabel, "00000.00 KB" );
 					}
 					if( this.ShowFileCount )
 					{
-						this.renderProgressDataRow( tblFileData, "UploadCount", this.UploadFileCountLabel, "0 / 0" );
+						this.RenderProgressDataRow( tblFileData, "UploadCount", this.UploadFileCountLabel, "0 / 0" );
 					}
 					if( this.ShowUploadTime )
 					{
 						// The elapsed and remaining rows share one switch and use the minute and
 						// second unit labels in their placeholders.
-						this.renderProgressDataRow( tblFileData, "UploadTimeElapsed", this.UploadTimeElapsedLabel, "00 "+this.MinuteUnitLabel+" 00 "+this.SecondUnitLabel );
-						this.renderProgressDataRow( tblFileData, "UploadTimeRemaining", this.UploadTimeRemainingLabel, "00 "+this.MinuteUnitLabel+" 00 "+this.SecondUnitLabel );
+						this.RenderProgressDataRow( tblFileData, "UploadTimeElapsed", this.UploadTimeElapsedLabel, "00 "+this.MinuteUnitLabel+" 00 "+this.SecondUnitLabel );
+						this.RenderProgressDataRow( tblFileData, "UploadTimeRemaining", this.UploadTimeRemainingLabel, "00 "+this.MinuteUnitLabel+" 00 "+this.SecondUnitLabel );
 					}
 					innerDiv.Controls.Add( tblFileData );
 				}
@@ -1288,11 +1282,11 @@ namespace Briderix.PowerWEB.FileUpload
 		/// border and background, a relative inner div, an absolute bar div with id
 		/// ClientID_progressID, and an absolute text div with id ClientID_progressID_Text.
 		/// </summary>
-		private string makeProgressBar(string progressID, string _fileName, int pct)
+		private string MakeProgressBar(string progressID, string fileName, int pct)
 		{
 			// Reading ProgressBarStyle runs HandleWidth and creates the style with its defaults on
 			// first use.
-			ProgBarStyle fs = this.ProgressBarStyle;
+			ProgBarStyle barStyle = this.ProgressBarStyle;
 
 			// style buildup
 			string styleBar = "";
@@ -1300,7 +1294,7 @@ namespace Briderix.PowerWEB.FileUpload
 			string template = @"<div style='" + styleBar + "##outer##'>" +
 				"<div style='##inner##'>" +
 				"<div id='"+this.ClientID+"_"+progressID+"' style='##bar##'></div>" +
-				"<div id='"+this.ClientID+"_"+progressID+"_Text' style='##text##'>"+_fileName+"</div>" +
+				"<div id='"+this.ClientID+"_"+progressID+"_Text' style='##text##'>"+fileName+"</div>" +
 				"</div></div>";
 
 			// Styles applied to outer DIV
@@ -1308,18 +1302,18 @@ namespace Briderix.PowerWEB.FileUpload
 			string styleOuterDiv = "margin:1px 0 0 0;"+
 				"position:relative;"+
 				"width:100%;"+
-				"height:"+fs.Height.ToString()+";"+
+				"height:"+barStyle.Height.ToString()+";"+
 				"padding:0px;";
 
 			// A border is written only when the style, width and color are all set. The defaults
 			// give "border:Solid 1px Gray;".
-			if( fs.BorderStyle != BorderStyle.None && fs.BorderStyle != BorderStyle.NotSet )
+			if( barStyle.BorderStyle != BorderStyle.None && barStyle.BorderStyle != BorderStyle.NotSet )
 			{
-				if( !fs.BorderWidth.IsEmpty )
+				if( !barStyle.BorderWidth.IsEmpty )
 				{
-					if( !fs.BorderColor.IsEmpty )
+					if( !barStyle.BorderColor.IsEmpty )
 					{
-						styleOuterDiv +="border:"+fs.BorderStyle.ToString()+" "+fs.BorderWidth.ToString()+" "+System.Drawing.ColorTranslator.ToHtml(fs.BorderColor)+";";
+						styleOuterDiv +="border:"+barStyle.BorderStyle.ToString()+" "+barStyle.BorderWidth.ToString()+" "+System.Drawing.ColorTranslator.ToHtml(barStyle.BorderColor)+";";
 					}
 				}
 			}
@@ -1327,7 +1321,7 @@ namespace Briderix.PowerWEB.FileUpload
 			// Builds a background shorthand with the image first, positioned at "0 0", and the
 			// color after it, so the color shows wherever the image does not cover.
 			string sBKIMG = "";
-			if( !fs.BackColor.IsEmpty && fs.BackColor != Color.Transparent ||
+			if( !barStyle.BackColor.IsEmpty && barStyle.BackColor != Color.Transparent ||
 				this.ProgressBarBackImageUrl != "" )
 			{
 				sBKIMG += "background:";
@@ -1335,9 +1329,9 @@ namespace Briderix.PowerWEB.FileUpload
 				{
 					sBKIMG += "url(" + PostBackHelpers.ResolveUrl( this, this.ProgressBarBackImageUrl ) + ") 0 0 ";
 				}
-				if( !fs.BackColor.IsEmpty && fs.BackColor != Color.Transparent )
+				if( !barStyle.BackColor.IsEmpty && barStyle.BackColor != Color.Transparent )
 				{
-					sBKIMG += ColorTranslator.ToHtml(fs.BackColor);
+					sBKIMG += ColorTranslator.ToHtml(barStyle.BackColor);
 				}				
 				styleOuterDiv += sBKIMG + ";";
 			}
@@ -1349,7 +1343,7 @@ namespace Briderix.PowerWEB.FileUpload
 
 			string styleInnerDiv = "position:relative;"+
 				"width:100%;"+
-				"height:"+fs.Height.ToString()+";"+
+				"height:"+barStyle.Height.ToString()+";"+
 				"padding:0 0 0 0;";
 
 			template = template.Replace("##inner##",styleInnerDiv);
@@ -1367,12 +1361,12 @@ namespace Briderix.PowerWEB.FileUpload
 			// font-size:1px keeps the empty div from stretching to a text line height.
 			string styleProgressDiv = "font-size:1px;position:absolute;" +
 				"width:"+percentPct+";" +
-				"height:"+fs.Height.Value+"px;" +
+				"height:"+barStyle.Height.Value+"px;" +
 				"left:0px;top:0px;";
 
 			// The bar gets a background only when a bar image or a non-transparent bar color
 			// exists, composed the same way as the outer background.
-			if( !fs.BarColor.IsEmpty && fs.BarColor != Color.Transparent ||
+			if( !barStyle.BarColor.IsEmpty && barStyle.BarColor != Color.Transparent ||
 				this.ProgressBarImageUrl != "" )
 			{
 				styleProgressDiv += "background:";
@@ -1380,9 +1374,9 @@ namespace Briderix.PowerWEB.FileUpload
 				{
 					styleProgressDiv += "url(" + PostBackHelpers.ResolveUrl( this, this.ProgressBarImageUrl ) + ") 0 0 ";
 				}
-				if( !fs.BarColor.IsEmpty && fs.BarColor != Color.Transparent )
+				if( !barStyle.BarColor.IsEmpty && barStyle.BarColor != Color.Transparent )
 				{
-					styleProgressDiv += ColorTranslator.ToHtml(fs.BarColor);
+					styleProgressDiv += ColorTranslator.ToHtml(barStyle.BarColor);
 				}				
 				styleProgressDiv += ";";
 			}
@@ -1395,41 +1389,41 @@ namespace Briderix.PowerWEB.FileUpload
 
 			// The decoration list is written with no trimming, so underline alone gives
 			// "text-decoration:underline ;".
-			if( fs.Font.Underline || fs.Font.Overline || fs.Font.Strikeout )
+			if( barStyle.Font.Underline || barStyle.Font.Overline || barStyle.Font.Strikeout )
 			{
 				styleTextDiv += "text-decoration:" +
-					(fs.Font.Underline ? "underline ":"") +
-					(fs.Font.Overline ? "overline ":"") +
-					(fs.Font.Strikeout?"line-through":"") +
+					(barStyle.Font.Underline ? "underline ":"") +
+					(barStyle.Font.Overline ? "overline ":"") +
+					(barStyle.Font.Strikeout?"line-through":"") +
 					";";
 			}
 			// Font.Name is the first of the style's font names, and nothing is emitted when it is
 			// empty.
-			if( fs.Font.Name != "" )
+			if( barStyle.Font.Name != "" )
 			{
-				styleTextDiv += "font-family:"+fs.Font.Name+";";
+				styleTextDiv += "font-family:"+barStyle.Font.Name+";";
 			}
-			if( fs.Font.Italic )
+			if( barStyle.Font.Italic )
 			{
 				styleTextDiv += "font-style:italic;";
 			}
-			if( fs.Font.Bold )
+			if( barStyle.Font.Bold )
 			{
 				styleTextDiv += "font-weight:bold;";
 			}
-			if( !fs.ForeColor.IsEmpty )
+			if( !barStyle.ForeColor.IsEmpty )
 			{
-				styleTextDiv += "color:" + ColorTranslator.ToHtml(fs.ForeColor) + ";";
+				styleTextDiv += "color:" + ColorTranslator.ToHtml(barStyle.ForeColor) + ";";
 			}
 
 			// The text is centered vertically when a font size is set: offset = (bar height − font
 			// size) / 2 − 1, clamped at 0. The defaults of 12px and 10px give 0px, and a 20px bar
 			// with 10px text gives 4px.
-			if( !fs.Font.Size.IsEmpty )
+			if( !barStyle.Font.Size.IsEmpty )
 			{
-				styleTextDiv += "font-size:" + fs.Font.Size.ToString() + ";";
+				styleTextDiv += "font-size:" + barStyle.Font.Size.ToString() + ";";
 
-				int offset = (int)(((double)fs.Height.Value - fs.Font.Size.Unit.Value )/2 )-1;
+				int offset = (int)(((double)barStyle.Height.Value - barStyle.Font.Size.Unit.Value )/2 )-1;
 				if( offset < 0 ) offset = 0;
 				styleTextDiv += "top:" + offset + "px;";
 			}
@@ -1448,7 +1442,7 @@ namespace Briderix.PowerWEB.FileUpload
 		/// are ID_key_Label and ID_key_Value, so key "UploadSpeed" on ID "P1" gives
 		/// "P1_UploadSpeed_Value".
 		/// </summary>
-		private void renderProgressDataRow(HtmlTable table, string key, string label, string data)
+		private void RenderProgressDataRow(HtmlTable table, string key, string label, string data)
 		{
 			HtmlTableRow row = new HtmlTableRow();
 			HtmlTableCell labelCell = new HtmlTableCell();
@@ -1715,7 +1709,7 @@ namespace Briderix.PowerWEB.FileUpload
 			get{ return base.Width; }
 		}
 
-		private Style _labelStyleValue
+		private Style LabelStyle
 		{
 			// Created on first access by copying the control's Font at that moment and forcing
 			// bold. Later changes to the control's Font do not reach it.
@@ -1746,8 +1740,8 @@ namespace Briderix.PowerWEB.FileUpload
 			get
 			{
 				// LabelFont returns the live FontInfo of this lazily built style, so edits made
-				// through it change the labels that renderProgressDataRow creates.
-				return( this._labelStyleValue.Font );
+				// through it change the labels that RenderProgressDataRow creates.
+				return( this.LabelStyle.Font );
 			}
 		}
 
@@ -1926,19 +1920,19 @@ namespace Briderix.PowerWEB.FileUpload
 				// The design width is the control width minus 10, minus twice the border width,
 				// with a floor of 5. A width of 300 with a 1px border gives 288px, and an empty
 				// Width (value 0) gives 5px.
-				double dW = this.Width.Value - 10;
+				double width = this.Width.Value - 10;
 
 				// If border width, remove from total width
 				if( !this._progressBarStyle.BorderWidth.IsEmpty )
 				{
-					dW -= (this._progressBarStyle.BorderWidth.Value * 2 );
+					width -= (this._progressBarStyle.BorderWidth.Value * 2 );
 				}
-				if( dW <= 5 )
+				if( width <= 5 )
 				{
-					dW = 5;
+					width = 5;
 				}
 
-				this._progressBarStyle.Width = new Unit( dW.ToString() + "px" );
+				this._progressBarStyle.Width = new Unit( width.ToString() + "px" );
 			}
 		}
 
@@ -1957,7 +1951,7 @@ namespace Briderix.PowerWEB.FileUpload
 		{
 			get
 			{
-				// Null is returned as an empty string so makeProgressBar can compare against "".
+				// Null is returned as an empty string so MakeProgressBar can compare against "".
 				if (this._progressBarBackImageUrl == null)
 				{
 					return string.Empty;
