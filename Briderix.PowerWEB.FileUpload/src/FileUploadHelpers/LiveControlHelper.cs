@@ -201,7 +201,7 @@ namespace FileUploadHelpers
                Briderix.PowerWEB.FileUpload.ILiveCallbackHandler handler =
                (Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) target;
 
-               if(handler.ErrorBehavior.ToString() == Enum.GetName(typeof(Briderix.PowerWEB.FileUpload.ErrorBehavior), 0)) 
+               if(handler.ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.ShowAlert) 
                {
                   callbackException = new Briderix.PowerWEB.FileUpload.CallbackException(error);
                }
@@ -214,7 +214,7 @@ namespace FileUploadHelpers
                   this.WriteErrorPage(target, error);
                }
 
-               if((int)handler.ErrorBehavior == (int)Briderix.PowerWEB.FileUpload.ErrorBehavior.Default) {
+               if(handler.ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.Default) {
                   target.Page.Response.Clear();
                   string script = "alert(\"" + handler.ErrorMessage + "\");";
                   target.Page.Response.Write(script);
@@ -1186,10 +1186,10 @@ namespace FileUploadHelpers
 
          string waitElementId = this.GetWaitElementClientId();
          string waitMessage = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).WaitMessage;
-         string errorMessage = (int)((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == 0 ? 
+         string errorMessage = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.ShowAlert ? 
          ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorMessage : "";
 
-         string errorFlag = (int)((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == 0 
+         string errorFlag = ((Briderix.PowerWEB.FileUpload.ILiveCallbackHandler) liveControl).ErrorBehavior == Briderix.PowerWEB.FileUpload.ErrorBehavior.ShowAlert 
          ? "PW_SHOWALERT" : "PW_DISABLEAUTOBEHAVIOR";
 
          if(liveControl.IsCallback && this.liveControl.CallbackType == Briderix.PowerWEB.FileUpload.CallbackType.IFrame) {
