@@ -1,10 +1,10 @@
 /*
  * Builds client script from a page's markup so a callback can recreate style rules and script
- * elements. The constructor stores the page and the document built by HtmlDocument.ej from
- * PageHelper.jj's result. ParseStyleSheetRules reads that document's style nodes, strips tags and
- * whitespace, and splits the text into selector and body pairs. BuildStyleSheetScript then turns
- * those pairs into rule-adding calls. Other helpers remove script and style blocks from a
- * control's markup and gather event-handler attributes.
+ * elements. The constructor stores the page and the document built by HtmlDocument.Parse from
+ * PostBackHelpers.RenderControlHtml's result. ParseStyleSheetRules reads that document's style
+ * nodes, strips tags and whitespace, and splits the text into selector and body pairs.
+ * BuildStyleSheetScript then turns those pairs into rule-adding calls. Other helpers remove script
+ * and style blocks from a control's markup and gather event-handler attributes.
  */
 using System;
 using System.Web.UI;
@@ -20,8 +20,8 @@ namespace LiveControls
 		
 		internal PageScriptRenderer(Page owner)
 		{
-			page = owner;html = PageHelper.jj(owner);
-			document = HtmlDocument.ej(html,true);
+			page = owner;html = PostBackHelpers.RenderControlHtml(owner);
+			document = HtmlDocument.Parse(html,true);
 		}
 
 		/// <summary>
@@ -30,14 +30,14 @@ namespace LiveControls
 		/// </summary>
 		internal String StripScriptsAndStyles(Control control)
 		{
-			String markup = PageHelper.jj(control);
+			String markup = PostBackHelpers.RenderControlHtml(control);
 			
 			String pattern ="<script.*?</script>";
-			Regex r = new Regex(pattern,(RegexOptions.IgnoreCase | RegexOptions.Singleline));
-			markup = r.Replace(markup,"");
+			Regex regex = new Regex(pattern,(RegexOptions.IgnoreCase | RegexOptions.Singleline));
+			markup = regex.Replace(markup,"");
 			pattern ="<style.*?</style>";
-			r = new Regex(pattern,(RegexOptions.IgnoreCase | RegexOptions.Singleline));
-			markup = r.Replace(markup,"");
+			regex = new Regex(pattern,(RegexOptions.IgnoreCase | RegexOptions.Singleline));
+			markup = regex.Replace(markup,"");
 			return markup;
 		}
 
@@ -103,7 +103,7 @@ namespace LiveControls
 		{
 			
 			String text = "";
-			HtmlNodeCollection namedAll = document.Nodes.fa("style",true);
+			HtmlNodeCollection namedAll = document.Nodes.FindByName("style",true);
 			foreach(HtmlNode node in namedAll)
 			{
 				String nodeHtml = node.HTML;
@@ -115,31 +115,31 @@ namespace LiveControls
 			text = Regex.Replace(text,"\\s+"," ");
 			// Splitting on '}' then '{' turns each rule into a pair. A section without exactly one
 			// '{', such as the empty text after the last '}', becomes an empty rule.
-			String[] Section = text.Split('}');
-			StyleRule[] hStyles = new StyleRule[Section.Length];
-			for(int i=0;i<hStyles.Length;i++)
+			String[] sections = text.Split('}');
+			StyleRule[] rules = new StyleRule[sections.Length];
+			for(int i=0;i<rules.Length;i++)
 			{
-				String[] SelectStyle = Section[i].Split('{');
-				if(SelectStyle.Length==2)
-					hStyles[i] = new StyleRule(SelectStyle[0].Trim(),SelectStyle[1].Trim());
+				String[] parts = sections[i].Split('{');
+				if(parts.Length==2)
+					rules[i] = new StyleRule(parts[0].Trim(),parts[1].Trim());
 				else
-					hStyles[i] = new StyleRule("","");
+					rules[i] = new StyleRule("","");
 			}
-			return hStyles;
+			return rules;
 		}
 
 		internal String BuildStyleSheetScript()
 		{
 			String text = "";
-			StyleRule[] hStyles = ParseStyleSheetRules();
-			if(hStyles.Length>0)
+			StyleRule[] rules = ParseStyleSheetRules();
+			if(rules.Length>0)
 			{
 				text += "document.createStyleSheet();";
-				foreach(StyleRule hStyle in hStyles)
+				foreach(StyleRule rule in rules)
 				{
 					// Empty rules from the parse are skipped.
-					if(hStyle.Selector!="" && hStyle.Style!="")
-						text+="document.styleSheets[0].addRule('"+hStyle.Selector.Replace("'","\\'")+"','"+hStyle.Style.Replace("'","\\'")+"');";
+					if(rule.Selector!="" && rule.Style!="")
+						text+="document.styleSheets[0].addRule('"+rule.Selector.Replace("'","\\'")+"','"+rule.Style.Replace("'","\\'")+"');";
 				}
 			}
 			// A script that only creates the sheet is discarded, so an empty result means there
@@ -152,16 +152,16 @@ namespace LiveControls
 		{
 			String[] sources = GetScriptSources();
 			String text = "";
-			int l = 0;
+			int index = 0;
 			foreach(String source in sources)
 			{
 				// Each source gets its own numbered variable, pwScript0, pwScript1 and so on, so
 				// the declarations do not collide within one script string.
-				String pk = "pwScript"+ l;
-				text += "var " + pk + " = document.createElement('script');";
-				text+=pk+".src = '"+source+@"';";
-				text+="document.getElementsByTagName('head')[0].appendChild("+pk+");";
-				l++;
+				String variable = "pwScript"+ index;
+				text += "var " + variable + " = document.createElement('script');";
+				text+=variable+".src = '"+source+@"';";
+				text+="document.getElementsByTagName('head')[0].appendChild("+variable+");";
+				index++;
 			}
 			return text;
 		}

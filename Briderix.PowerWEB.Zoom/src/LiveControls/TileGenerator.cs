@@ -863,17 +863,17 @@ namespace LiveControls
             return ret;
         }
 
-        public static string GetFormatExtension(ImageFormat ret) // output format detector
+        public static string GetFormatExtension(ImageFormat format) // output format detector
         {
             // Formats that are not matched give an empty string.
             string outString = "";
-            if (ret == ImageFormat.Jpeg)
+            if (format == ImageFormat.Jpeg)
                 outString = ".jpg";
-            else if (ret == ImageFormat.Png)
+            else if (format == ImageFormat.Png)
                 outString = ".png";
-            else if (ret == ImageFormat.Gif)
+            else if (format == ImageFormat.Gif)
                 outString = ".gif";
-            else if (ret == ImageFormat.Bmp)
+            else if (format == ImageFormat.Bmp)
                 outString = ".bmp";
             return outString;
         }

@@ -210,8 +210,7 @@ namespace Briderix.PowerWEB.FileUpload
                 keyEnd = line.Length;
             }
 
-            string returnValue = System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
-            return returnValue;
+            return System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
         }
         protected internal string GetContentType(byte[] line)
         {

@@ -273,8 +273,7 @@ namespace Briderix.PowerWEB.Zoom
                 keyEnd = line.Length;
             }
 
-            string returnValue = System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
-            return returnValue;
+            return System.Text.Encoding.UTF8.GetString(line, keyBegin, keyEnd - keyBegin);
         }
         protected internal string GetContentType(byte[] line)
         {
