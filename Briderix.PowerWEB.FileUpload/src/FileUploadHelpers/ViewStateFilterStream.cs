@@ -106,12 +106,12 @@ namespace FileUploadHelpers {
             string enabled = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheEnabledKey];
             string timeOut = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTimeoutKey];
             ViewStateCacheType cacheType = ViewStateCacheType.Enabled;
-            string cType =ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTypeKey];
-            if( cType != null && cType != "" )
+            string typeSetting =ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTypeKey];
+            if( typeSetting != null && typeSetting != "" )
             {
                 // The name is parsed case-insensitively; an unknown name makes Enum.Parse throw
                 // out of Flush.
-                cacheType = (ViewStateCacheType)Enum.Parse(typeof(ViewStateCacheType), cType, true );
+                cacheType = (ViewStateCacheType)Enum.Parse(typeof(ViewStateCacheType), typeSetting, true );
             }
             bool passThrough = false;
             // Because && binds tighter than ||, this reads as: the enabled setting equals "false"
@@ -164,10 +164,10 @@ namespace FileUploadHelpers {
                 int pos = content.IndexOf(searchString);
                 if (pos > -1)
                 {
-                    int endPs = content.IndexOf(";", pos);
-                    if (endPs > -1)
+                    int semicolon = content.IndexOf(";", pos);
+                    if (semicolon > -1)
                     {
-                        String temp = content.Substring(pos, endPs - pos + 1);
+                        String temp = content.Substring(pos, semicolon - pos + 1);
 
                         int start = temp.IndexOf("'");
                         if (start > -1)

@@ -17,7 +17,7 @@ namespace LiveControls {
     /// <summary>
     /// Both fields start null until some code assigns them.
     /// </summary>
-    internal static Hashtable Licenses;
+    internal static Hashtable ResourceTypes;
     internal static Hashtable LicenseTable;
   }
 }

@@ -107,12 +107,12 @@ namespace LiveControls {
             string enabled = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheEnabledKey];
             string timeOut = ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTimeoutKey];
             ViewStateCacheType cacheType = ViewStateCacheType.Enabled;
-            string cType =ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTypeKey];
-            if( cType != null && cType != "" )
+            string typeSetting =ConfigurationSettings.AppSettings[PostBackHelpers.ViewStateCacheTypeKey];
+            if( typeSetting != null && typeSetting != "" )
             {
                 // The name is parsed case-insensitively; an unknown name makes Enum.Parse throw
                 // out of Flush.
-                cacheType = (ViewStateCacheType)Enum.Parse(typeof(ViewStateCacheType), cType, true );
+                cacheType = (ViewStateCacheType)Enum.Parse(typeof(ViewStateCacheType), typeSetting, true );
             }
             bool passThrough = false;
             // Because && binds tighter than ||, this reads as: the enabled setting equals "false"
@@ -165,10 +165,10 @@ namespace LiveControls {
                 int pos = content.IndexOf(searchString);
                 if (pos > -1)
                 {
-                    int endPs = content.IndexOf(";", pos);
-                    if (endPs > -1)
+                    int semicolon = content.IndexOf(";", pos);
+                    if (semicolon > -1)
                     {
-                        String temp = content.Substring(pos, endPs - pos + 1);
+                        String temp = content.Substring(pos, semicolon - pos + 1);
 
                         int start = temp.IndexOf("'");
                         if (start > -1)

@@ -114,16 +114,16 @@ namespace Briderix.PowerWEB.FileUpload
             System.Buffer.BlockCopy(second, 0, joined, first.Length, second.Length);
             return joined;
         }
-        protected internal byte[] ReadUntil(byte[] boundry)
+        protected internal byte[] ReadUntil(byte[] boundary)
         {
             byte[] result = null;
-            long pos = this.IndexOfBytes(this.PendingData, boundry, 0);
+            long pos = this.IndexOfBytes(this.PendingData, boundary, 0);
 
             while (pos == -1)
             {
                 long len = this.ReadMoreBody();
 
-                pos = this.IndexOfBytes(this.PendingData, boundry, 0);
+                pos = this.IndexOfBytes(this.PendingData, boundary, 0);
 
                 if (len == 0)
                 {
@@ -289,7 +289,7 @@ namespace Briderix.PowerWEB.FileUpload
             }
             byte[] buffer = this.CaptureStream.ToArray();
 
-            BindingFlags bfForFields = BindingFlags.NonPublic | BindingFlags.Instance;
+            BindingFlags fieldFlags = BindingFlags.NonPublic | BindingFlags.Instance;
             Type type = workerRequest.GetType();
             while (type != null && type.FullName != "System.Web.Hosting.ISAPIWorkerRequest" && type.FullName != "Microsoft.VisualStudio.WebHost.Request" && type.FullName != "Mono.WebServer.MonoWorkerRequest")
             {
@@ -302,24 +302,24 @@ namespace Briderix.PowerWEB.FileUpload
             int len = buffer.Length;
             if (type.FullName == "System.Web.Hosting.ISAPIWorkerRequest")
             {
-                type.GetField("_contentAvailLength", bfForFields).SetValue(workerRequest, len);
-                type.GetField("_contentTotalLength", bfForFields).SetValue(workerRequest, len);
-                type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
-                type.GetField("_preloadedContentRead", bfForFields).SetValue(workerRequest, true);
+                type.GetField("_contentAvailLength", fieldFlags).SetValue(workerRequest, len);
+                type.GetField("_contentTotalLength", fieldFlags).SetValue(workerRequest, len);
+                type.GetField("_preloadedContent", fieldFlags).SetValue(workerRequest, buffer);
+                type.GetField("_preloadedContentRead", fieldFlags).SetValue(workerRequest, true);
             }
             else if (type.FullName == "Microsoft.VisualStudio.WebHost.Request")
             {
-                type.GetField("_contentLength", bfForFields).SetValue(workerRequest, len);
-                type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
-                type.GetField("_preloadedContentLength", bfForFields).SetValue(workerRequest, len);
+                type.GetField("_contentLength", fieldFlags).SetValue(workerRequest, len);
+                type.GetField("_preloadedContent", fieldFlags).SetValue(workerRequest, buffer);
+                type.GetField("_preloadedContentLength", fieldFlags).SetValue(workerRequest, len);
             }
             else if (type.FullName == "Mono.WebServer.MonoWorkerRequest")
             {
                 // Mono's worker requests keep no body of their own: the request reads its input
                 // stream once, from the host, unless it has one already.
                 type = typeof(HttpRequest);
-                type.GetField("content_length", bfForFields).SetValue(application.Request, len);
-                type.GetField("input_stream", bfForFields).SetValue(application.Request, new MemoryStream(buffer, 0, len, false, true));
+                type.GetField("content_length", fieldFlags).SetValue(application.Request, len);
+                type.GetField("input_stream", fieldFlags).SetValue(application.Request, new MemoryStream(buffer, 0, len, false, true));
             }
         }
     }

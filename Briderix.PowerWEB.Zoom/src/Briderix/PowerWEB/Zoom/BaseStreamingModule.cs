@@ -177,16 +177,16 @@ namespace Briderix.PowerWEB.Zoom
             System.Buffer.BlockCopy(second, 0, joined, first.Length, second.Length);
             return joined;
         }
-        protected internal byte[] ReadUntil(byte[] boundry)
+        protected internal byte[] ReadUntil(byte[] boundary)
         {
             byte[] result = null;
-            long pos = this.IndexOfBytes(this.PendingData, boundry, 0);
+            long pos = this.IndexOfBytes(this.PendingData, boundary, 0);
 
             while (pos == -1)
             {
                 long len = this.ReadMoreBody();
 
-                pos = this.IndexOfBytes(this.PendingData, boundry, 0);
+                pos = this.IndexOfBytes(this.PendingData, boundary, 0);
 
                 if (len == 0)
                 {
@@ -352,7 +352,7 @@ namespace Briderix.PowerWEB.Zoom
             }
             byte[] buffer = this.CaptureStream.ToArray();
 
-            BindingFlags bfForFields = BindingFlags.NonPublic | BindingFlags.Instance;
+            BindingFlags fieldFlags = BindingFlags.NonPublic | BindingFlags.Instance;
             Type type = workerRequest.GetType();
             while (type != null && type.FullName != "System.Web.Hosting.ISAPIWorkerRequest" && type.FullName != "Microsoft.VisualStudio.WebHost.Request")
             {
@@ -365,16 +365,16 @@ namespace Briderix.PowerWEB.Zoom
             int len = buffer.Length;
             if (type.FullName == "System.Web.Hosting.ISAPIWorkerRequest")
             {
-                type.GetField("_contentAvailLength", bfForFields).SetValue(workerRequest, len);
-                type.GetField("_contentTotalLength", bfForFields).SetValue(workerRequest, len);
-                type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
-                type.GetField("_preloadedContentRead", bfForFields).SetValue(workerRequest, true);
+                type.GetField("_contentAvailLength", fieldFlags).SetValue(workerRequest, len);
+                type.GetField("_contentTotalLength", fieldFlags).SetValue(workerRequest, len);
+                type.GetField("_preloadedContent", fieldFlags).SetValue(workerRequest, buffer);
+                type.GetField("_preloadedContentRead", fieldFlags).SetValue(workerRequest, true);
             }
             else if (type.FullName == "Microsoft.VisualStudio.WebHost.Request")
             {
-                type.GetField("_contentLength", bfForFields).SetValue(workerRequest, len);
-                type.GetField("_preloadedContent", bfForFields).SetValue(workerRequest, buffer);
-                type.GetField("_preloadedContentLength", bfForFields).SetValue(workerRequest, len);
+                type.GetField("_contentLength", fieldFlags).SetValue(workerRequest, len);
+                type.GetField("_preloadedContent", fieldFlags).SetValue(workerRequest, buffer);
+                type.GetField("_preloadedContentLength", fieldFlags).SetValue(workerRequest, len);
             }
         }
     }

@@ -202,11 +202,11 @@ namespace Briderix.PowerWEB.Zoom
             catch { }
             if (pageKey != null)
             {
-                Object objViewState = application.Context.Cache[pageKey];
+                Object cachedViewState = application.Context.Cache[pageKey];
                 string viewState;
-                if (objViewState != null)
+                if (cachedViewState != null)
                 {
-                    viewState = (string)objViewState;
+                    viewState = (string)cachedViewState;
                     this.SetContextValue(application.Context, "__VIEWSTATE", viewState);
                 }
                 else
@@ -252,29 +252,29 @@ namespace Briderix.PowerWEB.Zoom
         }
         private void ProvideResources()
         {
-            if (LicenseRegistry.Licenses == null)
+            if (LicenseRegistry.ResourceTypes == null)
             {
-                Hashtable extMapFuncs = new Hashtable(24, 0.5f);
-                extMapFuncs.Add("gif", 0);
-                extMapFuncs.Add("jpg", 1);
-                extMapFuncs.Add("jpeg", 2);
-                extMapFuncs.Add("bmp", 3);
-                extMapFuncs.Add("png", 3);
-                extMapFuncs.Add("html", 4);
-                extMapFuncs.Add("htm", 5);
-                extMapFuncs.Add("txt", 6);
-                extMapFuncs.Add("css", 7);
-                extMapFuncs.Add("swf", 8);
-                extMapFuncs.Add("js", 9);
-                extMapFuncs.Add("vbs", 10);
+                Hashtable resourceTypes = new Hashtable(24, 0.5f);
+                resourceTypes.Add("gif", 0);
+                resourceTypes.Add("jpg", 1);
+                resourceTypes.Add("jpeg", 2);
+                resourceTypes.Add("bmp", 3);
+                resourceTypes.Add("png", 3);
+                resourceTypes.Add("html", 4);
+                resourceTypes.Add("htm", 5);
+                resourceTypes.Add("txt", 6);
+                resourceTypes.Add("css", 7);
+                resourceTypes.Add("swf", 8);
+                resourceTypes.Add("js", 9);
+                resourceTypes.Add("vbs", 10);
 
-                LicenseRegistry.Licenses = extMapFuncs;
+                LicenseRegistry.ResourceTypes = resourceTypes;
             }
 
             HttpContext hc = this.application.Context;
-            string resourcename;
-            resourcename = application.Request.QueryString["Res"];
-            string type = resourcename.Substring(resourcename.LastIndexOf('.') + 1).ToLower();
+            string resourceName;
+            resourceName = application.Request.QueryString["Res"];
+            string type = resourceName.Substring(resourceName.LastIndexOf('.') + 1).ToLower();
             try
             {
                 hc.Response.Clear();
@@ -293,7 +293,7 @@ namespace Briderix.PowerWEB.Zoom
                     hc.Response.Cache.SetExpires(DateTime.Now.AddDays(-1));
                     hc.Response.Cache.SetCacheability(HttpCacheability.NoCache);
                 }
-                object typeIndex = LicenseRegistry.Licenses[type];
+                object typeIndex = LicenseRegistry.ResourceTypes[type];
                 switch (typeIndex == null ? -1 : (int)typeIndex)
                 {
                     case 0:
@@ -307,7 +307,7 @@ namespace Briderix.PowerWEB.Zoom
                         hc.Response.ContentType = "image/" + type;
                         if (hc.Request["widget"] != null)
                         {
-                            this.WriteStream(hc, this.GetResourceStream(resourcename));
+                            this.WriteStream(hc, this.GetResourceStream(resourceName));
                             break;
                         }
                         else if (hc.Request["tilesrc"] != null)
@@ -336,7 +336,7 @@ namespace Briderix.PowerWEB.Zoom
                             {
                                 res = res.Substring(0, res.Length - 1);
                             }
-                            string filepath = hc.Server.MapPath(resourcename);
+                            string filepath = hc.Server.MapPath(resourceName);
                             FileInfo file = new FileInfo(filepath);
                             string directory = file.DirectoryName;
                             string filename = file.Name;
@@ -352,9 +352,9 @@ namespace Briderix.PowerWEB.Zoom
                             TileGenerator.GetImageFormat(file.Extension);
                             bool finished = false;
                             int waitTimeout = 50;
-                            int executingWaittime = 0;
-                            int waittimeout = 5000; //5 sec (max)
-                            while (!finished && executingWaittime < waittimeout)
+                            int waitedTime = 0;
+                            int maxWaitTime = 5000; //5 sec (max)
+                            while (!finished && waitedTime < maxWaitTime)
                             {
                                 try
                                 {
@@ -378,7 +378,7 @@ namespace Briderix.PowerWEB.Zoom
                                 catch
                                 {
                                     Thread.Sleep(waitTimeout);
-                                    executingWaittime += waitTimeout;
+                                    waitedTime += waitTimeout;
                                 }
                             }
                             try
@@ -391,21 +391,21 @@ namespace Briderix.PowerWEB.Zoom
                             {
                             }
                         }
-                        this.WriteStream(hc, this.GetResourceStream(resourcename));
+                        this.WriteStream(hc, this.GetResourceStream(resourceName));
                         break;
                     case 4:
                     case 5:
                     case 6:
                         hc.Response.ContentType = "text/html";
-                        this.WriteStream(hc, this.GetResourceStream(resourcename));
+                        this.WriteStream(hc, this.GetResourceStream(resourceName));
                         break;
                     case 7:
                         hc.Response.ContentType = "text/css";
-                        this.WriteStream(hc, this.GetResourceStream(resourcename));
+                        this.WriteStream(hc, this.GetResourceStream(resourceName));
                         break;
                     case 8:
                         hc.Response.ContentType = "application/x-shockwave-flash";
-                        this.WriteStream(hc, this.GetResourceStream(resourcename));
+                        this.WriteStream(hc, this.GetResourceStream(resourceName));
                         break;
                     case 9:
                     case 10:
@@ -418,67 +418,67 @@ namespace Briderix.PowerWEB.Zoom
                             hc.Response.ContentType = "text/vbscript";
                         }
 
-                        if (resourcename.StartsWith("pw_scripts_"))
+                        if (resourceName.StartsWith("pw_scripts_"))
                         {
-                            resourcename = "pw_scripts.js";
+                            resourceName = "pw_scripts.js";
                         }
-                        if (resourcename.StartsWith("pw_livecontrols_"))
+                        if (resourceName.StartsWith("pw_livecontrols_"))
                         {
-                            resourcename = "pw_livecontrols.js";
+                            resourceName = "pw_livecontrols.js";
                         }
-                        if (resourcename.StartsWith("pwt_scripts_"))
+                        if (resourceName.StartsWith("pwt_scripts_"))
                         {
-                            resourcename = "pwt_scripts.js";
+                            resourceName = "pwt_scripts.js";
                         }
-                        if (resourcename.StartsWith("pwtb_scripts_"))
+                        if (resourceName.StartsWith("pwtb_scripts_"))
                         {
-                            resourcename = "pwtb_scripts.js";
+                            resourceName = "pwtb_scripts.js";
                         }
-                        if (resourcename.StartsWith("ie_scripts_"))
+                        if (resourceName.StartsWith("ie_scripts_"))
                         {
-                            resourcename = "ie_scripts.js";
+                            resourceName = "ie_scripts.js";
                         }
-                        if (resourcename.StartsWith("ie_tables_"))
+                        if (resourceName.StartsWith("ie_tables_"))
                         {
-                            resourcename = "ie_tables.js";
+                            resourceName = "ie_tables.js";
                         }
-                        if (resourcename.StartsWith("mozilla_scripts_"))
+                        if (resourceName.StartsWith("mozilla_scripts_"))
                         {
-                            resourcename = "mozilla_scripts.js";
+                            resourceName = "mozilla_scripts.js";
                         }
-                        if (resourcename.StartsWith("mozilla_tables_"))
+                        if (resourceName.StartsWith("mozilla_tables_"))
                         {
-                            resourcename = "mozilla_tables.js";
+                            resourceName = "mozilla_tables.js";
                         }
-                        if (resourcename.StartsWith("upload_"))
+                        if (resourceName.StartsWith("upload_"))
                         {
-                            resourcename = "upload.js";
+                            resourceName = "upload.js";
                         }
-                        if (resourcename.StartsWith("pwz_reinit_"))
+                        if (resourceName.StartsWith("pwz_reinit_"))
                         {
-                            resourcename = "pwz_reinit.js";
+                            resourceName = "pwz_reinit.js";
                         }
-                        if (resourcename.StartsWith("pwz_scripts_"))
+                        if (resourceName.StartsWith("pwz_scripts_"))
                         {
-                            resourcename = "pwz_scripts.js";
+                            resourceName = "pwz_scripts.js";
                         }
-                        if (resourcename.StartsWith("pwz_zoom_"))
+                        if (resourceName.StartsWith("pwz_zoom_"))
                         {
-                            resourcename = "pwz_zoom.js";
+                            resourceName = "pwz_zoom.js";
                         }
-                        if (resourcename.StartsWith("pwz_move_"))
+                        if (resourceName.StartsWith("pwz_move_"))
                         {
-                            resourcename = "pwz_move.js";
+                            resourceName = "pwz_move.js";
                         }
-                        if (resourcename.StartsWith("pwz_nav_"))
+                        if (resourceName.StartsWith("pwz_nav_"))
                         {
-                            resourcename = "pwz_nav.js";
+                            resourceName = "pwz_nav.js";
                         }
-                        if (resourcename.StartsWith("pw_fileupload_"))
+                        if (resourceName.StartsWith("pw_fileupload_"))
                         {
-                            resourcename = "pw_fileupload.js";
+                            resourceName = "pw_fileupload.js";
                         }
-                        this.WriteStream(hc, this.GetResourceStream(resourcename));
+                        this.WriteStream(hc, this.GetResourceStream(resourceName));
                         break;
                     default:
                         throw (new Exception("Unknown resource type"));
@@ -494,11 +494,11 @@ namespace Briderix.PowerWEB.Zoom
                 {
                     case "js":
                         hc.Response.ContentType = "text/javascript";
-                        hc.Response.Write("alert(\"Could not load resource '" + EncodeJavaScriptString(resourcename) + "': " + EncodeJavaScriptString(ex.Message) + "\");");
+                        hc.Response.Write("alert(\"Could not load resource '" + EncodeJavaScriptString(resourceName) + "': " + EncodeJavaScriptString(ex.Message) + "\");");
                         break;
                     case "vbs":
                         hc.Response.ContentType = "text/vbscript";
-                        hc.Response.Write("MsgBox \"Could not load resource '" + EncodeVBScriptString(resourcename) + "': " + EncodeVBScriptString(errorMessage) + "\"");
+                        hc.Response.Write("MsgBox \"Could not load resource '" + EncodeVBScriptString(resourceName) + "': " + EncodeVBScriptString(errorMessage) + "\"");
                         break;
                 }
             }
