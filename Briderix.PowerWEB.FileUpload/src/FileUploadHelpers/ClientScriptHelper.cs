@@ -37,33 +37,33 @@ namespace FileUploadHelpers {
 			{
 				if (!initialized)
 				{
-					Type styMT = null;
+					Type scriptManagerType = null;
 					try
 					{
 						// A failed load throws, because throwOnError is true, and is swallowed,
-						// leaving styMT null so no method is bound.
+						// leaving scriptManagerType null so no method is bound.
 						if (Environment.Version.Major > 1)
 						{
-							styMT = Type.GetType("System.Web.UI.ScriptManager, System.Web.Extensions, Version=1.0.61025.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+							scriptManagerType = Type.GetType("System.Web.UI.ScriptManager, System.Web.Extensions, Version=1.0.61025.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
 						}
 					}
 					catch {}
 
-					if (useScriptManager && styMT != null)
+					if (useScriptManager && scriptManagerType != null)
 					{
 						//RegisterClientScriptBlock(Control, Type, string, string, bool)
-						registerClientScriptBlockMethod = styMT.GetMethod(
+						registerClientScriptBlockMethod = scriptManagerType.GetMethod(
 							"RegisterClientScriptBlock", 
 							new Type[]{typeof(System.Web.UI.Control), typeof(Type), typeof(string), typeof(string), typeof(bool)});
 
 						//StartUpScript for .NET 2.0
 						//RegisterStartUpScript(Control, Type, string, string, bool)
-						registerStartupScriptMethod = styMT.GetMethod(
+						registerStartupScriptMethod = scriptManagerType.GetMethod(
 							"RegisterStartupScript", 
 							new Type[]{typeof(System.Web.UI.Control), typeof(Type), typeof(string), typeof(string), typeof(bool)});
 
 						//hidden field
-						registerHiddenFieldMethod = styMT.GetMethod(
+						registerHiddenFieldMethod = scriptManagerType.GetMethod(
 									"RegisterHiddenField", 
 									new Type[] {typeof(System.Web.UI.Control), typeof(string), typeof(string)});
 					}
@@ -74,7 +74,7 @@ namespace FileUploadHelpers {
 			}
 		}
 		
-		public static void RegisterClientScriptBlock(Control control, String key, String cliScript)
+		public static void RegisterClientScriptBlock(Control control, String key, String script)
 		{
 			Initialize();
 			
@@ -82,55 +82,55 @@ namespace FileUploadHelpers {
 			{
 				// On this path a null or blank script is skipped; the page fallback below passes
 				// the script on unchanged.
-				if (cliScript != null && cliScript.Trim() != "")
+				if (script != null && script.Trim() != "")
 				{
 					// Invoked as a static method with a null target, using the control's type to
 					// scope the key and false for adding script tags.
-					registerClientScriptBlockMethod.Invoke(null, new Object[] {control, control.GetType(), key, cliScript, false});
+					registerClientScriptBlockMethod.Invoke(null, new Object[] {control, control.GetType(), key, script, false});
 				}
 			}
 			else
 			{
-				control.Page.RegisterClientScriptBlock(key, cliScript);
+				control.Page.RegisterClientScriptBlock(key, script);
 			}			
 		}
 
-		//Page.RegisterStartupScript(key, cliScript)
-		public static void RegisterStartupScriptBlock(Control control, String key, String cliScript)
+		//Page.RegisterStartupScript(key, script)
+		public static void RegisterStartupScriptBlock(Control control, String key, String script)
 		{
 			Initialize();
 			
 			if (registerStartupScriptMethod != null)
 			{
-				if (cliScript != null && cliScript.Trim() != "")
+				if (script != null && script.Trim() != "")
 				{
-					// False for the script-tag flag means cliScript must already contain its own
+					// False for the script-tag flag means script must already contain its own
 					// script element.
-					registerStartupScriptMethod.Invoke(null, new Object[] {control, control.GetType(), key, cliScript, false});
+					registerStartupScriptMethod.Invoke(null, new Object[] {control, control.GetType(), key, script, false});
 				}					
 			}
 			else
 			{
                 // When the page exposes ClientScript but the value is null or lacks a matching
                 // RegisterStartupScript, nothing is registered and no fallback is tried.
-                System.Reflection.PropertyInfo clientScriptPI = control.Page.GetType().GetProperty("ClientScript");
-                if (clientScriptPI != null)
+                System.Reflection.PropertyInfo clientScriptProperty = control.Page.GetType().GetProperty("ClientScript");
+                if (clientScriptProperty != null)
                 {
-                    object value = clientScriptPI.GetValue(control.Page, null);
+                    object value = clientScriptProperty.GetValue(control.Page, null);
                     if (value != null)
                     {
-                        MethodInfo InfoOfRegisterStartupScript = clientScriptPI.PropertyType.GetMethod("RegisterStartupScript",
+                        MethodInfo registerStartupScript = clientScriptProperty.PropertyType.GetMethod("RegisterStartupScript",
                                     new Type[] { typeof(Type), typeof(string), typeof(string), typeof(bool) });
 
-                        if (InfoOfRegisterStartupScript != null)
+                        if (registerStartupScript != null)
                         {
-                            InfoOfRegisterStartupScript.Invoke(value, new Object[] { control.GetType(), key, cliScript, false });
+                            registerStartupScript.Invoke(value, new Object[] { control.GetType(), key, script, false });
                         }
                     }
                 }
                 else
                 {
-                    control.Page.RegisterStartupScript(key, cliScript);
+                    control.Page.RegisterStartupScript(key, script);
                 }				
 			}			
 		}
@@ -147,16 +147,16 @@ namespace FileUploadHelpers {
 			}
             // Same order as startup scripts: ClientScript by reflection first, and
             // Page.RegisterHiddenField only when the property does not exist.
-            System.Reflection.PropertyInfo clientScriptPI = control.Page.GetType().GetProperty("ClientScript");
-            if (clientScriptPI != null)
+            System.Reflection.PropertyInfo clientScriptProperty = control.Page.GetType().GetProperty("ClientScript");
+            if (clientScriptProperty != null)
             {
-                object iafObject = clientScriptPI.GetValue(control.Page, null);
-                if (iafObject != null)
+                object clientScript = clientScriptProperty.GetValue(control.Page, null);
+                if (clientScript != null)
                 {
-                    MethodInfo iafMethod = clientScriptPI.PropertyType.GetMethod("RegisterHiddenField", new Type[] { typeof(string), typeof(string) });
-                    if (iafMethod != null)
+                    MethodInfo registerHiddenField = clientScriptProperty.PropertyType.GetMethod("RegisterHiddenField", new Type[] { typeof(string), typeof(string) });
+                    if (registerHiddenField != null)
                     {
-                        iafMethod.Invoke(iafObject, new Object[] { key, value });
+                        registerHiddenField.Invoke(clientScript, new Object[] { key, value });
                     }
                 }
             }
@@ -184,10 +184,10 @@ namespace FileUploadHelpers {
 			// cannot be found.
 			if (registerClientScriptBlockMethod == null)
 			{
-                System.Reflection.PropertyInfo clientScriptPI = control.Page.GetType().GetProperty("ClientScript");
-                if (clientScriptPI != null)
+                System.Reflection.PropertyInfo clientScriptProperty = control.Page.GetType().GetProperty("ClientScript");
+                if (clientScriptProperty != null)
                 {
-                    object iafObject = clientScriptPI.GetValue(control.Page, null);
+                    object iafObject = clientScriptProperty.GetValue(control.Page, null);
                     if (iafObject != null)
                     {
                         MethodInfo iafMethod = iafObject.GetType().GetMethod("IsClientScriptBlockRegistered", new Type[] { typeof(string) });

@@ -26,8 +26,7 @@ namespace FileUploadHelpers {
 			HtmlTextWriter htmlTextWriter=new HtmlTextWriter(stringWriter);
 
 			aspControl.RenderControl(htmlTextWriter);
-			String strDesignHtml=stringWriter.ToString();
-			return strDesignHtml;
+			return stringWriter.ToString();
 
         }
 

@@ -1004,8 +1004,8 @@ namespace Briderix.PowerWEB.FileUpload
 				cancelContainer.Style.Add("margin","2px 0 0 0");
 		
 				HtmlControl buttonControl = null;
-				HtmlControl imgH = null;
-				HtmlControl imgD = null;
+				HtmlControl cancelImage = null;
+				HtmlControl disabledImage = null;
 
 				// The CancelButtonImageUrl getter never returns null, so a non-empty URL selects
 				// the image variant and an empty one selects a plain input button.
@@ -1027,35 +1027,35 @@ namespace Briderix.PowerWEB.FileUpload
 					}
 
 					// Image mouse over
-					imgH = new HtmlGenericControl("img");
+					cancelImage = new HtmlGenericControl("img");
 					// Hidden img elements with the ids _CancelButton_img and _CancelButton_imgD
 					// carry the normal and disabled images alongside the visible button.
-					imgH.Attributes.Add("src", PostBackHelpers.ResolveUrl( this, this.CancelButtonImageUrl));
-					imgH.Attributes.Add("id", this.ClientID + "_CancelButton_img");
-					imgH.Attributes.Add("style","display:none;");
+					cancelImage.Attributes.Add("src", PostBackHelpers.ResolveUrl( this, this.CancelButtonImageUrl));
+					cancelImage.Attributes.Add("id", this.ClientID + "_CancelButton_img");
+					cancelImage.Attributes.Add("style","display:none;");
 
-					imgD = new HtmlGenericControl("img");
+					disabledImage = new HtmlGenericControl("img");
 					// The getter never returns null, so this test depends only on whether a
 					// disabled URL is set. Without one, the hidden disabled image falls back to
 					// the normal image.
 					if( this.CancelButtonImageUrl != null && this.CancelButtonDisabledImageUrl != "" )
 					{
-						imgD.Attributes.Add("src", PostBackHelpers.ResolveUrl( this, this.CancelButtonDisabledImageUrl));
+						disabledImage.Attributes.Add("src", PostBackHelpers.ResolveUrl( this, this.CancelButtonDisabledImageUrl));
 					}
 					else
 					{
-						imgD.Attributes.Add("src", PostBackHelpers.ResolveUrl( this, this.CancelButtonImageUrl));
+						disabledImage.Attributes.Add("src", PostBackHelpers.ResolveUrl( this, this.CancelButtonImageUrl));
 					}
-					imgD.Attributes.Add("id", this.ClientID + "_CancelButton_imgD");
-					imgD.Attributes.Add("style","display:none;");
+					disabledImage.Attributes.Add("id", this.ClientID + "_CancelButton_imgD");
+					disabledImage.Attributes.Add("style","display:none;");
 
 					if( this.CancelButtonStyle.Text != "" )
 					{
 						// The button text becomes the image's alt text only when it is non-empty.
 						buttonControl.Attributes.Add("alt", this.CancelButtonStyle.Text );
 					}
-					cancelContainer.Controls.Add( imgH );
-					cancelContainer.Controls.Add( imgD );
+					cancelContainer.Controls.Add( cancelImage );
+					cancelContainer.Controls.Add( disabledImage );
 				}
 				else
 				{
