@@ -1043,7 +1043,7 @@ namespace LiveControls
         /// <summary>
         /// Renders scripts for all visible updatable controls on the page.
         /// </summary>
-        /// <param name="k">An ArrayList of all visible controls</param>
+        /// <param name="controls">An ArrayList of all visible controls</param>
         /// <returns></returns>
         private string BuildUpdateScripts(System.Collections.ArrayList controls)
         {

@@ -1270,7 +1270,7 @@ namespace Briderix.PowerWEB.Zoom
 		/// <summary>
 		/// Returns the path portion of a registered virtual root value, dropping its trailing flags.
 		/// </summary>
-		/// <param name="s">the value of a registered path mapping definition</param>
+		/// <param name="value">the value of a registered path mapping definition</param>
 		/// <returns>the physical path</returns>
 		private string StripRootFlags(string value)
 		{
